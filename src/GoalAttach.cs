@@ -1,0 +1,20 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Has no behaviour; Start and Update are empty.
+/// </summary>
+public class GoalAttach : MonoBehaviour
+{	
+
+	
+	void Start ()
+    {	   
+    }
+
+	
+	void Update ()
+    {
+    }
+
+}

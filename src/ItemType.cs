@@ -1,0 +1,8 @@
+/// <summary>
+/// Values are 0 and 1 in declared order; reordering changes any stored number.
+/// </summary>
+public enum ItemType
+{
+	Magnet,
+	Backward
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PlantUnlockInfo 
+{ 
+	public int PlantID;  
+	public int PlantTime;  
+	public int UnlockLevel;
+} 

@@ -1,0 +1,2661 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PuzzleGameF : MonoBehaviour
+{
+	private const float m_loseExpMultiply = 0.5f;
+	public static PuzzleGameF Instance;
+	public string m_debugState;
+	public GameObject m_UIGame;
+	public GameObject m_audioEventHandler;
+	public GridGround[,] m_mapGround;
+	public GridElement[,] m_mapElement;
+	public GridArrow[,] m_mapArrow;
+	public GridArrow[,] m_mapSpecialArrow;
+	public GridPickup[,] m_mapPickup;
+	private static GridArrow[,] m_arrowRecorder;
+	private static string m_recorderStage = string.Empty;
+	private List<GameObject> m_motionObjectList;
+	public int m_mapWidth = 5;
+	public int m_mapLength = 5;
+	public int[] m_arrowAmount = new int[5];
+	private int m_challengeArrow = 5;
+	private float m_stateTimer;
+	public GameObject[] m_prefabArrow;
+	public bool m_testMode;
+	public bool m_testChallenge;
+	public GameObject m_dragHintHorizon;
+	public GameObject m_dragHintVertical;
+	private Vector3 m_centerMap;
+	private GameObject m_currDragObj;
+	private PuzzleArrow m_currDragComp;
+	private int m_currDragArrow = -1;
+	private int m_arrowIdRegister;
+	private int m_numArrowUsed;
+	private iVector2 m_immediateJumpPos = new iVector2(-1, -1);
+	private float m_immediateJumpTime;
+	private float m_doubleClickSpace = 0.3f;
+	public GameObject m_drawHintBox;
+	private int m_currSelectArrow = -1;
+	private iVector2 m_prevDrawPlace = new iVector2(-1, -1);
+	private iVector2 m_currDrawPlace = new iVector2(-1, -1);
+	private ArrowType m_prevDrawType = ArrowType.Empty;
+	private PuzzleGameF.SetPanelType m_currSetType;
+	public float m_gridSize = 15f;
+	private float m_winFireworkTaketime = 1.5f;
+	public float m_wallHeight = 8f;
+	private float m_bonusMultiply = 1f;
+	public string[] m_blockerTag;
+	private GameObject m_mainCamera;
+	private string m_nextLevel = string.Empty;
+	private float m_victoryTaketime = 5f;
+	private PuzzleGameF.GameState m_currState = PuzzleGameF.GameState.None;
+	private string m_tutorialID = string.Empty;
+	public GameObject m_prefabChallengeTutorial;
+	public bool m_isEditPlay;
+	private int m_bonusGroup;
+	private int m_starAmount;
+	private float m_starFound;
+	private float m_thinkTime;
+	private bool m_bUseHintShowed;
+	public float m_showUseHintTime = 60f;
+	private int m_numEnemyDefeated;
+	public GameObject m_prefabChallengeStar;
+	public float m_challengeStarRatio = 0.8f;
+	private bool m_reachTrophyCopper;
+	private bool m_reachTrophySilver;
+	private bool m_reachTrophyGold;
+	public float m_trophyRatioCopper = 0.2f;
+	public float m_trophyRatioSilver = 0.5f;
+	public float m_trophyRatioGold = 0.9f;
+	private int m_trophyCopperAmount;
+	private int m_trophySilverAmount;
+	private int m_trophyGoldAmount;
+	private int m_rankHigh;
+	public static bool m_hideOptionPanel;
+	private bool m_bAbleSpeedUp;
+	public float m_speedUpMultiply = 2f;
+	private bool m_bSpeedUp;
+	public static bool m_challengeMode;
+	private bool m_mapSetupComplete;
+	private bool m_readyUnlockStar;
+	private bool m_readyUnlockShare;
+	private bool m_firstUnlockChallenge;
+	private bool m_isFirstEndChapter;
+	public static int m_currRank;
+	public static float m_trophyMultiplyCopper = 1.5f;
+	public static float m_trophyMultiplySilver = 2f;
+	public static float m_trophyMultiplyGold = 3f;
+	private bool m_isRevertStage;
+	public GameObject m_prefabPhotoCameraSystem;
+	private bool needTakeHelpScreenShot = true;
+	private bool m_lockControl;
+	private int m_stageDifficulty;
+	private string m_currStageName = string.Empty;
+	private bool m_isUseSkipToken;
+	private float m_skipTokenTutorialTime = 300f;
+	private ConstructLevelInfo levelInfo;
+	public SkipTokenObjectData[] m_SkipTokenObjs;
+	private GameObject m_skipToken;
+	private static System.Collections.Generic.Dictionary<string, int> m_retryCountDict = new System.Collections.Generic.Dictionary<string, int>();
+
+	public PuzzleGameF.GameState currState {
+		get { return this.m_currState; }
+	}
+
+	public bool isRevertStage {
+		get { return this.m_isRevertStage; }
+	}
+
+	/// <summary>
+	/// Only one instance can be active. A duplicate removes only its own component, and still goes
+	/// on to register its listeners.
+	/// </summary>
+	private void Awake()
+	{
+		if (PuzzleGameF.Instance == null) {
+			PuzzleGameF.Instance = this;
+		} else {
+			Debug.LogError("Duplicated PuzzleGame!");
+			UnityEngine.Object.Destroy(this);
+		}
+		this.m_motionObjectList = new List<GameObject>();
+		this.m_arrowIdRegister = 0;
+		this.m_currDragArrow = -1;
+		this.m_numArrowUsed = 0;
+		Telmeno.EventManager.AddEventListener(base.gameObject, "GameplayPanelReady", new Telmeno.ParamEventDelegate(this.EventGameplayPanelReady));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "GamePlayGo", new Telmeno.ParamEventDelegate(this.EventPuzzleStart));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "GamePlayRestart", new Telmeno.ParamEventDelegate(this.EventGamePlayRestart));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "RecyclePiece", new Telmeno.ParamEventDelegate(this.EventRecycleArrow));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "ArrowDrag", new Telmeno.ParamEventDelegate(this.EventArrowOnDrag));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "ArrowSelected", new Telmeno.ParamEventDelegate(this.EventArrowSelect));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "PlayerGetStar", new Telmeno.ParamEventDelegate(this.EventPlayerGetStar));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "EnemyDefeat", new Telmeno.ParamEventDelegate(this.EventEnemyDefeat));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "PlayerGetBonus", new Telmeno.ParamEventDelegate(this.EventPlayerGetBonus));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "EditorStartPlay", new Telmeno.ParamEventDelegate(this.EventEditorStartPlay));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "BackButtonPressed", new Telmeno.ParamEventDelegate(this.OnBackButtonPressed));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "GamePause", new Telmeno.ParamEventDelegate(this.EventGamePause));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "GameFastForward", new Telmeno.ParamEventDelegate(this.EventFastForward));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "PuzzleGameVictory", new Telmeno.ParamEventDelegate(this.EventPuzzleGameVictory));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "SkipVictoryAnim", new Telmeno.ParamEventDelegate(this.EventSkipVictoryAnim));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "ChallengePlayStart", new Telmeno.ParamEventDelegate(this.EventChallengePlayStart));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "ItemSkip", new Telmeno.ParamEventDelegate(this.EventItemSkip));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "ItemExtra", new Telmeno.ParamEventDelegate(this.EventItemExtra));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "ExtraArrowTutorialStart", new Telmeno.ParamEventDelegate(this.OnExtraArrowTutorialStart));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "StartExtraArrowTutorial", new Telmeno.ParamEventDelegate(this.EventStartExtraArrowTutorial));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "EnterWinState", new Telmeno.ParamEventDelegate(this.EventEnterWinState));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "WinUnlockChallenge", new Telmeno.ParamEventDelegate(this.EventWinUnlockChallenge));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "NextStageInfo", new Telmeno.ParamEventDelegate(this.EventNextStageInfo));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "Win-Map", new Telmeno.ParamEventDelegate(this.WinToMap));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "Win-Retry", new Telmeno.ParamEventDelegate(this.WinToRetry));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "Win-Next", new Telmeno.ParamEventDelegate(this.WinToNext));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "Win-Challenge", new Telmeno.ParamEventDelegate(this.WinToChallenge));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "FirstAwardConfirm", new Telmeno.ParamEventDelegate(this.EventFirstAwardConfirm));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "EnterLoseState", new Telmeno.ParamEventDelegate(this.EventEnterLoseState));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "LosePanelStart", new Telmeno.ParamEventDelegate(this.EventLosePanelStart));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "Lose-Retry", new Telmeno.ParamEventDelegate(this.LoseToRetry));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "Lose-Map", new Telmeno.ParamEventDelegate(this.LoseToMap));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "INeedHelp", new Telmeno.ParamEventDelegate(this.INeedHelp));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "OnPlayerLose", new Telmeno.ParamEventDelegate(this.EventOnPlayerLose));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "OnPlayerDead", new Telmeno.ParamEventDelegate(this.EventOnPlayerDead));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "CinmaticMode", new Telmeno.ParamEventDelegate(this.OnCinmaticMode));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "ExitCinmaticMode", new Telmeno.ParamEventDelegate(this.OnExitCinmaticMode));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "StartTutorial", new Telmeno.ParamEventDelegate(this.EventStartTutorial));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "TutorialHintStart", new Telmeno.ParamEventDelegate(this.EventTutorialHintStart));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "PhotoButtonPressed", new Telmeno.ParamEventDelegate(this.OnPhotoButtonPressed));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "LeavePhotoMode", new Telmeno.ParamEventDelegate(this.OnLeavePhotoMode));
+		Telmeno.EventManager.AddEventListener(base.gameObject, "PuzzleGameLocker", new Telmeno.ParamEventDelegate(this.EventPuzzleGameLocker));
+	}
+
+	/// <summary>
+	/// Passing isOnDestroy keeps LeaveState from adding think time to the saved clear time while
+	/// the scene is unloading.
+	/// </summary>
+	private void OnDestroy()
+	{
+		PuzzleGameF.m_hideOptionPanel = false;
+		if (PuzzleGameF.Instance == this) {
+			PuzzleGameF.Instance = null;
+		}
+		// The listeners must match those added in Awake one for one. Removal is done through a new
+		// delegate for the same method.
+		this.LeaveState(this.m_currState, true);
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "GameplayPanelReady", new Telmeno.ParamEventDelegate(this.EventGameplayPanelReady));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "GamePlayGo", new Telmeno.ParamEventDelegate(this.EventPuzzleStart));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "GamePlayRestart", new Telmeno.ParamEventDelegate(this.EventGamePlayRestart));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "RecyclePiece", new Telmeno.ParamEventDelegate(this.EventRecycleArrow));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "ArrowDrag", new Telmeno.ParamEventDelegate(this.EventArrowOnDrag));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "ArrowSelected", new Telmeno.ParamEventDelegate(this.EventArrowSelect));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "PlayerGetStar", new Telmeno.ParamEventDelegate(this.EventPlayerGetStar));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "EnemyDefeat", new Telmeno.ParamEventDelegate(this.EventEnemyDefeat));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "PlayerGetBonus", new Telmeno.ParamEventDelegate(this.EventPlayerGetBonus));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "EditorStartPlay", new Telmeno.ParamEventDelegate(this.EventEditorStartPlay));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "BackButtonPressed", new Telmeno.ParamEventDelegate(this.OnBackButtonPressed));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "GamePause", new Telmeno.ParamEventDelegate(this.EventGamePause));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "GameFastForward", new Telmeno.ParamEventDelegate(this.EventFastForward));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "PuzzleGameVictory", new Telmeno.ParamEventDelegate(this.EventPuzzleGameVictory));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "SkipVictoryAnim", new Telmeno.ParamEventDelegate(this.EventSkipVictoryAnim));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "ChallengePlayStart", new Telmeno.ParamEventDelegate(this.EventChallengePlayStart));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "ItemSkip", new Telmeno.ParamEventDelegate(this.EventItemSkip));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "ItemExtra", new Telmeno.ParamEventDelegate(this.EventItemExtra));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "ExtraArrowTutorialStart", new Telmeno.ParamEventDelegate(this.OnExtraArrowTutorialStart));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "StartExtraArrowTutorial", new Telmeno.ParamEventDelegate(this.EventStartExtraArrowTutorial));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "EnterWinState", new Telmeno.ParamEventDelegate(this.EventEnterWinState));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "WinUnlockChallenge", new Telmeno.ParamEventDelegate(this.EventWinUnlockChallenge));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "NextStageInfo", new Telmeno.ParamEventDelegate(this.EventNextStageInfo));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "Win-Map", new Telmeno.ParamEventDelegate(this.WinToMap));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "Win-Retry", new Telmeno.ParamEventDelegate(this.WinToRetry));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "Win-Next", new Telmeno.ParamEventDelegate(this.WinToNext));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "Win-Challenge", new Telmeno.ParamEventDelegate(this.WinToChallenge));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "FirstAwardConfirm", new Telmeno.ParamEventDelegate(this.EventFirstAwardConfirm));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "EnterLoseState", new Telmeno.ParamEventDelegate(this.EventEnterLoseState));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "LosePanelStart", new Telmeno.ParamEventDelegate(this.EventLosePanelStart));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "Lose-Retry", new Telmeno.ParamEventDelegate(this.LoseToRetry));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "Lose-Map", new Telmeno.ParamEventDelegate(this.LoseToMap));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "INeedHelp", new Telmeno.ParamEventDelegate(this.INeedHelp));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "OnPlayerLose", new Telmeno.ParamEventDelegate(this.EventOnPlayerLose));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "OnPlayerDead", new Telmeno.ParamEventDelegate(this.EventOnPlayerDead));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "CinmaticMode", new Telmeno.ParamEventDelegate(this.OnCinmaticMode));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "ExitCinmaticMode", new Telmeno.ParamEventDelegate(this.OnExitCinmaticMode));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "StartTutorial", new Telmeno.ParamEventDelegate(this.EventStartTutorial));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "TutorialHintStart", new Telmeno.ParamEventDelegate(this.EventTutorialHintStart));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "PhotoButtonPressed", new Telmeno.ParamEventDelegate(this.OnPhotoButtonPressed));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "LeavePhotoMode", new Telmeno.ParamEventDelegate(this.OnLeavePhotoMode));
+		Telmeno.EventManager.RemoveEventListener(base.gameObject, "PuzzleGameLocker", new Telmeno.ParamEventDelegate(this.EventPuzzleGameLocker));
+	}
+
+	private void Start()
+	{
+		// This only sends a broadcast. The startup order of Start matters. CheckRevertStageInfo
+		// must run before SetupMapData, because it sets m_isRevertStage and the extra arrow counts
+		// that SetupMapData and the state choice rely on.
+		Telmeno.EventManager.Broadcast("LoadPhotoFramePanel", base.gameObject, true);
+		if (GlobalValue.extraStageFlag) {
+			this.m_currStageName = GlobalValue.currExtraStage;
+		} else {
+			this.m_currStageName = UnityEngine.Application.loadedLevelName;
+		}
+		this.m_isEditPlay = (PuzzleEditor.Instance != null);
+		// Each stage entered is recorded as the map position.
+		SaveSlot.instance.SaveData(SaveSlot.savetype.MAP_POSITION, this.m_currStageName, null);
+		if (LevelInfoManager.instance != null && this.m_currStageName != "EditPlay") {
+			this.CheckRevertStageInfo();
+		}
+		this.GameSetup();
+		if (!GlobalValue.extraStageFlag) {
+			if (LevelInfoManager.instance != null) {
+				this.m_nextLevel = LevelInfoManager.instance.GetNextLevelName(this.m_currStageName);
+			}
+		} else {
+			// For an extra stage, the next level is the stage after this one in the saved chapter
+			// list. The last stage maps to "StageClear". If the current stage is not in the list,
+			// m_nextLevel stays empty.
+			System.Collections.ArrayList arrayList = SaveSlot.instance.GetData(SaveSlot.savetype.EXTRA_STAGES_IN_CHAPTER_LIST, GlobalValue.currExtraChapter, 0) as System.Collections.ArrayList;
+			for (int i = 0; i < arrayList.Count; i++) {
+				Dictionary<string, object> dictionary = arrayList [i] as Dictionary<string, object>;
+				if (GlobalValue.currExtraStage == System.Convert.ToString(dictionary ["stage_name"])) {
+					if (i == arrayList.Count - 1) {
+						this.m_nextLevel = "StageClear";
+					} else {
+						Dictionary<string, object> dictionary2 = arrayList [i + 1] as Dictionary<string, object>;
+						this.m_nextLevel = System.Convert.ToString(dictionary2 ["stage_name"]);
+					}
+				}
+			}
+		}
+		// Difficulty adds up the starting arrow stock. This runs before SetupMapData, so the
+		// element counts are added on top of it.
+		this.m_stageDifficulty += this.GetNumArrowHave();
+		this.SetupMapData();
+		// Test mode zeroes the stock. UseArrow then counts upward in test mode, so the numbers
+		// shown are the arrows used rather than the arrows left.
+		if (this.m_testMode) {
+			for (int j = 0; j < this.m_arrowAmount.Length; j++) {
+				this.m_arrowAmount [j] = 0;
+			}
+		}
+		this.SyncArrowUIAmount();
+		if (PuzzleHintManager.instance == null) {
+			base.gameObject.AddComponent<PuzzleHintManager>();
+		}
+		if (DebugMenu.isRelease) {
+			Telmeno.EventManager.Broadcast("SetLevelName", this, true, string.Empty);
+		} else {
+			// Non-release builds show the stage name together with its computed difficulty.
+			Telmeno.EventManager.Broadcast("SetLevelName", this, true, this.m_currStageName + "," + this.m_stageDifficulty);
+		}
+		this.m_mainCamera = GameObject.FindGameObjectWithTag("MainCamera");
+		if (!this.m_isEditPlay) {
+			// A state set by an event that arrived earlier, such as a cinematic or tutorial start,
+			// is left alone. Only the None state gets the default.
+			if (this.m_currState == PuzzleGameF.GameState.None) {
+				// A resumed challenge skips the start panel and goes straight to placing.
+				if (PuzzleGameF.m_challengeMode && !this.m_isRevertStage) {
+					this.SetState(PuzzleGameF.GameState.PrepareChallenge);
+				} else {
+					this.SetState(PuzzleGameF.GameState.Place);
+				}
+			}
+			if (MotionPlayer.instance != null) {
+				GameObject myGameObject = MotionPlayer.instance.gameObject;
+				if (myGameObject != null && AvatarItemManager.instance != null) {
+					AvatarStoreSystem.CostumeExchange(myGameObject);
+				}
+			}
+		} else {
+			this.SetState(PuzzleGameF.GameState.Edit);
+		}
+	}
+
+	private void CheckRevertStageInfo()
+	{
+		// A resumed session is one whose saved StageName matches this stage. The save returns "0"
+		// when the key is missing, which is why "0" is rejected.
+		string text = SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "StageName", 0).ToString();
+		if (text != "0" && !string.IsNullOrEmpty(text) && text == this.m_currStageName) {
+			this.m_isRevertStage = true;
+			MainMenuSystem.SetCurrentChapter();
+		}
+		// Extra arrows bought in the interrupted session are added back: one of each type per
+		// purchase, counted in UseArrowExtraCount.
+		if (this.m_isRevertStage && !GlobalValue.challengeFlag) {
+			int num = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "UseArrowExtraCount", 0).ToString());
+			for (int i = 0; i < this.m_arrowAmount.Length; i++) {
+				this.m_arrowAmount [i] += num;
+				Debug.Log("Revert m_arrowAmount[i]=" + this.m_arrowAmount [i]);
+			}
+		}
+		// The current stage and its mode flags are saved so that an interrupted session can be
+		// resumed. The record is deleted when play starts (EventPuzzleStart) and on Result.
+		SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, this.m_currStageName, "StageName");
+		SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, GlobalValue.challengeFlag.ToString(), "ChallengeFlag");
+		SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, GlobalValue.extraStageFlag.ToString(), "ExtraStageFlag");
+	}
+
+	private void GameSetup()
+	{
+		// When no UI scene exists yet, as when the stage is launched on its own, the UI is created
+		// here. Test mode and test challenge are honoured only in that case. Under the normal UI
+		// they are always turned off.
+		if (APUIGame.s_UIGame == null) {
+			if (this.m_UIGame != null) {
+				UnityEngine.Object.Instantiate(this.m_UIGame);
+			}
+			if (APUIGame.s_UIGame != null) {
+				APUIGame.s_UIGame.ForceStart("UIGame.Gameplay");
+			}
+		} else {
+			this.m_testMode = false;
+			this.m_testChallenge = false;
+		}
+		// The challenge flag is set here, before SetupMapData and SyncArrowUIAmount run, and both
+		// of them branch on it.
+		PuzzleGameF.m_challengeMode = (GlobalValue.challengeFlag || this.m_testChallenge);
+		if (PuzzleGameF.m_challengeMode) {
+			Telmeno.EventManager.Broadcast("UIGame.Challengeplay", this, true);
+			Telmeno.EventManager.Broadcast("SetScoreCoin", base.gameObject, true, "0");
+			Telmeno.EventManager.Broadcast("SetScoreBar", base.gameObject, true, "0");
+			Telmeno.EventManager.Broadcast("SetScorePercentage", base.gameObject, true, "0");
+			this.m_reachTrophyCopper = false;
+			this.m_reachTrophySilver = false;
+			this.m_reachTrophyGold = false;
+			// The first challenge ever played records the unlock locally and on the server, then
+			// shows the tutorial instead of the start panel. A resumed challenge skips the start
+			// panel.
+			if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "FirstChallenge2", 0)) == 0) {
+				SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, "FirstChallenge2");
+				ServerSessionMgr.UpdateChapterLock("FirstChallenge2", 1);
+				UnityEngine.Object.Instantiate(this.m_prefabChallengeTutorial);
+			} else if (!this.isRevertStage) {
+				Telmeno.EventManager.Broadcast("LoadChallengeStartPanel", base.gameObject, true, string.Empty);
+			} else {
+				Telmeno.EventManager.Broadcast("GiveArrow", base.gameObject, true, string.Empty);
+			}
+			// The trophy tiers must keep silver below gold. Swapped inspector values are exchanged
+			// here, before SetupMapData uses the ratios to compute the thresholds.
+			if (this.m_trophyRatioSilver >= this.m_trophyRatioGold) {
+				Debug.LogError("Silver trophy ratio is higher than gold !!");
+				float trophyRatioSilver = this.m_trophyRatioSilver;
+				this.m_trophyRatioSilver = this.m_trophyRatioGold;
+				this.m_trophyRatioGold = trophyRatioSilver;
+			}
+		} else {
+			Telmeno.EventManager.Broadcast("UIGame.Gameplay", this, true, string.Empty);
+			if (!GlobalValue.extraStageFlag) {
+				Telmeno.EventManager.Broadcast("LoadGameplayPanel", base.gameObject, true, string.Empty);
+                Telmeno.EventManager.Broadcast("HideGamePlay", base.gameObject, false, "Immediate");
+			}
+            else{
+				Telmeno.EventManager.Broadcast("LoadGameplayPanelExtra", base.gameObject, true, string.Empty);
+			}
+		}
+		// Every arrow button starts deselected.
+		int num = this.m_arrowAmount.Length;
+		for (int i = 0; i < num; i++) {
+			Telmeno.EventManager.Broadcast("ArrowOnSelect" + i, base.gameObject, false, string.Empty);
+		}
+		// Any fast-forward time scale left from a previous run is reset.
+		TimeManager.SetTimeScale("Game", 1f);
+	}
+
+	private void SetupMapData()
+	{
+		// SetupMapData runs once per component. The guard keeps a repeated call from reallocating
+		// the grids and re-adding the difficulty counts.
+		if (this.m_mapSetupComplete) {
+			return;
+		}
+		// The first index of every grid array is the x column (0 to m_mapWidth-1), and the second
+		// is the z row (0 to m_mapLength-1).
+		this.m_mapGround = new GridGround[this.m_mapWidth, this.m_mapLength];
+		this.m_mapElement = new GridElement[this.m_mapWidth, this.m_mapLength];
+		this.m_mapArrow = new GridArrow[this.m_mapWidth, this.m_mapLength];
+		this.m_mapSpecialArrow = new GridArrow[this.m_mapWidth, this.m_mapLength];
+		this.m_mapPickup = new GridPickup[this.m_mapWidth, this.m_mapLength];
+		for (int i = 0; i < this.m_mapWidth; i++) {
+			for (int j = 0; j < this.m_mapLength; j++) {
+				this.m_mapArrow [i, j] = new GridArrow();
+				this.m_mapSpecialArrow [i, j] = new GridArrow();
+				this.m_mapGround [i, j] = new GridGround();
+				this.m_mapElement [i, j] = new GridElement();
+				this.m_mapPickup [i, j] = new GridPickup();
+			}
+		}
+		// The hint strips are scaled by m_gridSize / 10, which suggests the strip mesh is 10 units
+		// per side at scale 1. With m_gridSize 15 and width 5, the horizontal strip gets x scale
+		// 7.5.
+		float num = this.m_gridSize / 10f;
+		this.m_dragHintHorizon.transform.localScale = new Vector3((float)this.m_mapWidth * num, 1f, num);
+		this.m_dragHintHorizon.renderer.enabled = false;
+		this.m_dragHintVertical.transform.localScale = new Vector3(num, 1f, (float)this.m_mapLength * num);
+		this.m_dragHintVertical.renderer.enabled = false;
+		// m_centerMap is the midpoint between the first and last cell centres. With a 5x5 board
+		// and m_gridSize 15 this is (30, 0, 30). The drag guide strips are placed through it.
+		this.m_centerMap = new Vector3((float)(this.m_mapWidth - 1) * this.m_gridSize / 2f, 0f, (float)(this.m_mapLength - 1) * this.m_gridSize / 2f);
+		Dictionary<int, iVector2> dictionary = new Dictionary<int, iVector2>();
+		GameObject[] array = GameObject.FindGameObjectsWithTag("PuzzleGround");
+		GameObject[] array2 = array;
+		for (int k = 0; k < array2.Length; k++) {
+			GameObject gameObject = array2 [k];
+			int num2 = (int)((gameObject.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num3 = (int)((gameObject.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (num2 >= 0 && num2 < this.m_mapWidth && num3 >= 0 && num3 < this.m_mapLength) {
+				GroundDefiner component = gameObject.GetComponent<GroundDefiner>();
+				if (component != null) {
+					this.m_mapGround [num2, num3].type = component.groundType;
+					// Each special ground kind announces itself once per tile through
+					// "AddElementTutorial", and most of them add to m_stageDifficulty. Dye water
+					// adds 5, the others 1, and holes add nothing.
+					switch (component.groundType) {
+					case GroundType.Portal:
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						{
+							// Portals pair up by m_portalGroup. The first tile of a group is
+							// stored. The second links both tiles to each other and removes the
+							// group entry, so every group must have exactly two tiles. A third
+							// tile in a group would start a new pair.
+							int portalGroup = gameObject.GetComponent<PuzzlePortal>().m_portalGroup;
+							if (dictionary.ContainsKey(portalGroup)) {
+								iVector2 coordinate;
+								if (dictionary.TryGetValue(portalGroup, out coordinate)) {
+									this.m_mapGround [num2, num3].portalTarget = coordinate;
+									this.m_mapGround [coordinate.x, coordinate.y].portalTarget = new iVector2(num2, num3);
+									dictionary.Remove(portalGroup);
+								}
+							} else {
+								dictionary.Add(portalGroup, new iVector2(num2, num3));
+							}
+						}
+						this.m_stageDifficulty++;
+						break;
+					case GroundType.JumpGear:
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						this.m_mapGround [num2, num3].specialId = this.RegisterArrowId();
+						this.m_stageDifficulty++;
+						break;
+					case GroundType.OnceGround:
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						this.m_stageDifficulty++;
+						break;
+					case GroundType.DyeWater:
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						this.m_stageDifficulty += 5;
+						break;
+					case GroundType.Hole:
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						break;
+					}
+					// Ground that blocks arrows also blocks pickups. Pickups can later be placed
+					// only on None or Block cells, so this marking decides where stars may go.
+					if (!component.blockArrow) {
+						this.m_mapArrow [num2, num3].type = ArrowType.Empty;
+						this.m_mapPickup [num2, num3].type = PickupType.None;
+					} else {
+						this.m_mapArrow [num2, num3].type = ArrowType.Blocked;
+						this.m_mapPickup [num2, num3].type = PickupType.Block;
+					}
+				} else {
+					this.m_mapGround [num2, num3].type = GroundType.Normal;
+					this.m_mapArrow [num2, num3].type = ArrowType.Empty;
+					this.m_mapPickup [num2, num3].type = PickupType.None;
+				}
+				this.m_mapGround [num2, num3].obj = gameObject;
+			}
+		}
+		// Entries left in the dictionary are portals with no partner, and their portalTarget stays
+		// unset.
+		if (dictionary.Count > 0) {
+			Debug.LogError("Portal count errors!");
+		}
+		GameObject[] array3 = GameObject.FindGameObjectsWithTag("PuzzleElement");
+		GameObject[] array4 = array3;
+		for (int l = 0; l < array4.Length; l++) {
+			GameObject gameObject2 = array4 [l];
+			int num4 = (int)((gameObject2.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num5 = (int)((gameObject2.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (num4 >= 0 && num4 < this.m_mapWidth && num5 >= 0 && num5 < this.m_mapLength) {
+				ElementDefiner component2 = gameObject2.GetComponent<ElementDefiner>();
+				if (component2 != null) {
+					this.m_mapElement [num4, num5].type = component2.elementType;
+					switch (component2.elementType) {
+					case ElementType.BounceWall:
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component2.elementType.ToString());
+						this.m_mapElement [num4, num5].specialId = this.RegisterArrowId();
+						this.m_stageDifficulty++;
+						break;
+					case ElementType.BrokenBox:
+					case ElementType.PushingBox:
+					case ElementType.NoisyBat:
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component2.elementType.ToString());
+						this.m_stageDifficulty++;
+						break;
+					}
+					// Elements only ever add a block. A non-blocking element leaves whatever the
+					// ground pass set for that cell.
+					if (component2.blockArrow) {
+						this.m_mapArrow [num4, num5].type = ArrowType.Blocked;
+						this.m_mapPickup [num4, num5].type = PickupType.Block;
+					}
+				} else {
+					this.m_mapElement [num4, num5].type = ElementType.None;
+				}
+				this.m_mapElement [num4, num5].obj = gameObject2;
+			}
+		}
+		// Every tag in m_blockerTag marks its cells as blocked for both arrows and pickups,
+		// whatever component the object has.
+		for (int m = 0; m < this.m_blockerTag.Length; m++) {
+			GameObject[] array5 = GameObject.FindGameObjectsWithTag(this.m_blockerTag [m]);
+			GameObject[] array6 = array5;
+			for (int n = 0; n < array6.Length; n++) {
+				GameObject gameObject3 = array6 [n];
+				int num6 = (int)((gameObject3.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+				int num7 = (int)((gameObject3.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+				if (num6 >= 0 && num6 < this.m_mapWidth && num7 >= 0 && num7 < this.m_mapLength) {
+					this.m_mapArrow [num6, num7].type = ArrowType.Blocked;
+					this.m_mapPickup [num6, num7].type = PickupType.Block;
+				}
+			}
+		}
+		// Star blockers exist only to mark cells. They are destroyed after marking, so they never
+		// appear in play. The destroy also happens for blockers outside the board.
+		GameObject[] array7 = GameObject.FindGameObjectsWithTag("StarBlocker");
+		GameObject[] array8 = array7;
+		for (int num8 = 0; num8 < array8.Length; num8++) {
+			GameObject gameObject4 = array8 [num8];
+			int num9 = (int)((gameObject4.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num10 = (int)((gameObject4.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (num9 >= 0 && num9 < this.m_mapWidth && num10 >= 0 && num10 < this.m_mapLength) {
+				this.m_mapPickup [num9, num10].type = PickupType.Block;
+			}
+			UnityEngine.Object.Destroy(gameObject4);
+		}
+		// Level-authored arrows get an id, so arrowID != -1 counts as occupied. They are flagged
+		// isDefault so that recycling and touch-lifting leave them alone. They add 1 difficulty
+		// each, even when their type is Blocked or Empty.
+		GameObject[] array9 = GameObject.FindGameObjectsWithTag("DefaultArrow");
+		GameObject[] array10 = array9;
+		for (int num11 = 0; num11 < array10.Length; num11++) {
+			GameObject gameObject5 = array10 [num11];
+			int num12 = (int)((gameObject5.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num13 = (int)((gameObject5.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (num12 >= 0 && num12 < this.m_mapWidth && num13 >= 0 && num13 < this.m_mapLength) {
+				this.m_mapArrow [num12, num13].arrowID = this.RegisterArrowId();
+				this.m_mapArrow [num12, num13].obj = gameObject5;
+				this.m_mapArrow [num12, num13].isDefault = true;
+				PuzzleArrow component3 = gameObject5.GetComponent<PuzzleArrow>();
+				if (component3.m_arrowType != ArrowType.Blocked && component3.m_arrowType != ArrowType.Empty) {
+					this.m_mapArrow [num12, num13].type = component3.m_arrowType;
+					this.m_mapArrow [num12, num13].isOnce = component3.m_onceArrow;
+					if (component3.m_onceArrow) {
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, "OnceArrow");
+					}
+				}
+				this.m_stageDifficulty++;
+			}
+		}
+		// This restores the arrows the player had placed before reloading the same stage, for
+		// example on retry. The restore applies only to normal mode, and never to "RandomScene".
+		// Each restored arrow still costs stock through UseArrow, without a UI sync, and is
+		// skipped when stock has run out.
+		if (PuzzleGameF.m_recorderStage != "RandomScene" && PuzzleGameF.m_recorderStage == this.m_currStageName && !PuzzleGameF.m_challengeMode && PuzzleGameF.m_arrowRecorder != null) {
+			for (int num14 = 0; num14 < this.m_mapWidth; num14++) {
+				for (int num15 = 0; num15 < this.m_mapLength; num15++) {
+					// Recorder cells use arrowID -1 for empty and any other value for occupied.
+					// The type check excludes negative enum values.
+					if (PuzzleGameF.m_arrowRecorder [num14, num15].arrowID != -1 && (int)PuzzleGameF.m_arrowRecorder [num14, num15].type >= 0) {
+						int num16 = (int)PuzzleGameF.m_arrowRecorder [num14, num15].type;
+						if (this.AbleUseArrow(num16)) {
+							this.UseArrow(num16, true, false);
+							Vector3 position = new Vector3((float)num14 * this.m_gridSize, 0f, (float)num15 * this.m_gridSize);
+							this.m_mapArrow [num14, num15].arrowID = this.RegisterArrowId();
+							this.m_mapArrow [num14, num15].obj = UnityEngine.Object.Instantiate(this.m_prefabArrow [num16], position, this.m_prefabArrow [num16].transform.rotation) as GameObject;
+							this.m_mapArrow [num14, num15].type = PuzzleGameF.m_arrowRecorder [num14, num15].type;
+							this.m_mapArrow [num14, num15].isOnce = PuzzleGameF.m_arrowRecorder [num14, num15].isOnce;
+							if (this.m_mapArrow [num14, num15].isOnce) {
+								this.m_mapArrow [num14, num15].obj.GetComponent<PuzzleArrow>().m_onceArrow = true;
+								Telmeno.EventManager.SendObjectEvent(this.m_mapArrow [num14, num15].obj, "SetArrowColor", base.gameObject, true, string.Empty);
+							}
+						}
+					}
+				}
+			}
+		} else {
+			// For a new stage, or in challenge mode, the recorder is reset to an empty grid sized
+			// to this board. This replaces any record from the previous stage.
+			PuzzleGameF.m_recorderStage = this.m_currStageName;
+			PuzzleGameF.m_arrowRecorder = new GridArrow[this.m_mapWidth, this.m_mapLength];
+			for (int num17 = 0; num17 < this.m_mapWidth; num17++) {
+				for (int num18 = 0; num18 < this.m_mapLength; num18++) {
+					PuzzleGameF.m_arrowRecorder [num17, num18] = new GridArrow();
+					PuzzleGameF.m_arrowRecorder [num17, num18].arrowID = -1;
+					PuzzleGameF.m_arrowRecorder [num17, num18].type = ArrowType.Empty;
+				}
+			}
+		}
+		// Pickups are read only after all blockers have been marked. In normal mode a pickup goes
+		// only onto a None or Block cell, and a second pickup on the same cell is destroyed.
+		GameObject[] array11 = GameObject.FindGameObjectsWithTag("Pickup");
+		if (!PuzzleGameF.m_challengeMode) {
+			GameObject[] array12 = array11;
+			for (int num19 = 0; num19 < array12.Length; num19++) {
+				GameObject gameObject6 = array12 [num19];
+				int num20 = (int)((gameObject6.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+				int num21 = (int)((gameObject6.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+				// Unlike the grid objects above, pickup positions are not bounds-checked. A pickup
+				// outside the board would index past the arrays.
+				if (this.m_mapPickup [num20, num21].type == PickupType.None || this.m_mapPickup [num20, num21].type == PickupType.Block) {
+					PickupDefiner component4 = gameObject6.GetComponent<PickupDefiner>();
+					if (component4 != null) {
+						if (component4.pickupType == PickupType.Star) {
+							this.m_starAmount++;
+						}
+						this.m_mapPickup [num20, num21].type = component4.pickupType;
+						this.m_mapPickup [num20, num21].obj = gameObject6;
+						// A pickup on a bounce wall is lifted to m_wallHeight so that it sits on
+						// top of the wall.
+						if (this.m_mapElement [num20, num21].type == ElementType.BounceWall) {
+							Vector3 position2 = gameObject6.transform.position;
+							position2.y = this.m_wallHeight;
+							gameObject6.transform.position = position2;
+							Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, "MushroomItem");
+						}
+					} else {
+						Debug.LogError("Undefined item! :" + gameObject6.name);
+					}
+				} else {
+					Debug.LogError(string.Format("Two Items in same grid! :{0} and {1}", gameObject6.name, this.m_mapPickup [num20, num21].obj));
+					UnityEngine.Object.Destroy(gameObject6);
+				}
+			}
+		} else {
+			// In challenge mode all authored stars are removed and replaced with random ones. The
+			// arrow stock becomes a single shared counter loaded from the save, with a default of
+			// 5. When resuming, extra pieces bought earlier in this run are added back on top.
+			this.m_challengeArrow = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.CHALLENGEPIECE, null, 5));
+			if (this.m_isRevertStage) {
+				int num22 = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "ChallengePiece", 0).ToString());
+				this.m_challengeArrow += num22;
+				Debug.Log("Revert m_challengeArrow=" + this.m_challengeArrow);
+			}
+			GameObject[] array13 = array11;
+			for (int num23 = 0; num23 < array13.Length; num23++) {
+				GameObject gameObject7 = array13 [num23];
+				PickupDefiner component5 = gameObject7.GetComponent<PickupDefiner>();
+				if (component5 == null || component5.pickupType == PickupType.Star) {
+					UnityEngine.Object.Destroy(gameObject7);
+				} else {
+					int num24 = (int)((gameObject7.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+					int num25 = (int)((gameObject7.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+					if (this.m_mapPickup [num24, num25].type == PickupType.None || this.m_mapPickup [num24, num25].type == PickupType.Block) {
+						this.m_mapPickup [num24, num25].type = component5.pickupType;
+						this.m_mapPickup [num24, num25].obj = gameObject7;
+						if (this.m_mapElement [num24, num25].type == ElementType.BounceWall) {
+							Vector3 position3 = gameObject7.transform.position;
+							position3.y = this.m_wallHeight;
+							gameObject7.transform.position = position3;
+						}
+					} else {
+						Debug.LogError("Two Items in same grid! :" + gameObject7.name);
+						UnityEngine.Object.Destroy(gameObject7);
+					}
+				}
+			}
+			// Candidate star cells are those whose pickup type is still None, so cells that are
+			// blocked or hold an item are excluded.
+			List<iVector2> list = new List<iVector2>();
+			for (int num26 = 0; num26 < this.m_mapWidth; num26++) {
+				for (int num27 = 0; num27 < this.m_mapLength; num27++) {
+					if (this.m_mapPickup [num26, num27].type == PickupType.None) {
+						list.Add(new iVector2(num26, num27));
+					}
+				}
+			}
+			// The star count is a truncated fraction of the free cells. For example, 20 free cells
+			// × 0.8 gives 16 stars. Each pick removes its cell from the list, so no cell gets two
+			// stars.
+			this.m_starAmount = (int)((float)list.Count * this.m_challengeStarRatio);
+			int num28 = 0;
+			while (num28 < this.m_starAmount) {
+				int index = UnityEngine.Random.Range(0, list.Count);
+				iVector2 iVector = list [index];
+				Vector3 position4 = new Vector3((float)iVector.x * this.m_gridSize, 0f, (float)iVector.y * this.m_gridSize);
+				this.m_mapPickup [iVector.x, iVector.y].type = PickupType.Star;
+				this.m_mapPickup [iVector.x, iVector.y].obj = (UnityEngine.Object.Instantiate(this.m_prefabChallengeStar, position4, this.m_prefabChallengeStar.transform.rotation) as GameObject);
+				list.RemoveAt(index);
+				num28++;
+			}
+			// The trophy thresholds are truncated fractions of the star count. With 16 stars and
+			// ratios 0.2 / 0.5 / 0.9, copper is 3, silver is 8 and gold is 14. With very few
+			// stars, copper can reach 0, which is awarded as soon as the check runs.
+			this.m_trophyCopperAmount = (int)((float)this.m_starAmount * this.m_trophyRatioCopper);
+			this.m_trophySilverAmount = (int)((float)this.m_starAmount * this.m_trophyRatioSilver);
+			this.m_trophyGoldAmount = (int)((float)this.m_starAmount * this.m_trophyRatioGold);
+			Telmeno.EventManager.Broadcast("SetReachGoldDistanceLabel", base.gameObject, true, this.m_trophyGoldAmount.ToString());
+			// The copper and silver bar marks are drawn relative to gold. With the example above,
+			// copper sits at 3/14 ≈ 0.21 and silver at 8/14 ≈ 0.57. If gold is 0, the float
+			// division gives Infinity or NaN rather than throwing.
+			float num29 = (float)this.m_trophyCopperAmount / (float)this.m_trophyGoldAmount;
+			Telmeno.EventManager.Broadcast("SetTrophyBarCopper", base.gameObject, true, string.Empty, new object[]{
+				num29
+			});
+			float num30 = (float)this.m_trophySilverAmount / (float)this.m_trophyGoldAmount;
+			Telmeno.EventManager.Broadcast("SetTrophyBarSilver", base.gameObject, true, string.Empty, new object[]{
+				num30
+			});
+		}
+		this.m_mapSetupComplete = true;
+	}
+
+	public void RegisterMotionObject(GameObject obj)
+	{
+		this.m_motionObjectList.Add(obj);
+	}
+
+	public void RemoveMotionObject(GameObject obj)
+	{
+		this.m_motionObjectList.Remove(obj);
+	}
+
+	/// <summary>
+	/// Ids start at 1 and only increase within one instance. -1 is reserved for empty cells, and 0
+	/// appears only as the recorder's occupied mark.
+	/// </summary>
+	private int RegisterArrowId()
+	{
+		this.m_arrowIdRegister++;
+		return this.m_arrowIdRegister;
+	}
+
+	/// <summary>
+	/// In challenge mode every type draws on m_challengeArrow, so the type index is ignored. In
+	/// normal mode the index must be within m_arrowAmount.
+	/// </summary>
+	private bool AbleUseArrow(int ArrowType)
+	{
+		if (PuzzleGameF.m_challengeMode) {
+			return this.m_challengeArrow > 0;
+		}
+		if (this.m_testMode) {
+			return true;
+		}
+		return this.m_arrowAmount [ArrowType] > 0;
+	}
+
+	/// <summary>
+	/// isPick true takes an arrow and false returns one. In test mode the direction is reversed, so
+	/// the count shows arrows in use. m_numArrowUsed always tracks placements net of returns.
+	/// </summary>
+	private void UseArrow(int ArrowType, bool isPick, bool doSync = true)
+	{
+		if (isPick) {
+			if (PuzzleGameF.m_challengeMode) {
+				this.m_challengeArrow--;
+			} else if (!this.m_testMode) {
+				this.m_arrowAmount [ArrowType] -= 1;
+			} else {
+				this.m_arrowAmount [ArrowType] += 1;
+			}
+			this.m_numArrowUsed++;
+		} else {
+			if (PuzzleGameF.m_challengeMode) {
+				this.m_challengeArrow++;
+			} else if (!this.m_testMode) {
+				this.m_arrowAmount [ArrowType] += 1;
+			} else {
+				this.m_arrowAmount [ArrowType] -= 1;
+			}
+			this.m_numArrowUsed--;
+		}
+		if (doSync) {
+			this.SyncArrowUIAmount();
+		}
+	}
+
+	/// <summary>
+	/// Selecting the arrow that is already selected deselects it. Passing -1 clears any selection
+	/// without selecting another. Every change turns the old button off before turning the new one
+	/// on.
+	/// </summary>
+	private void ClickSelectArrow(int arrowId)
+	{
+		if (this.m_currSelectArrow == arrowId && this.m_currSelectArrow != -1) {
+			Telmeno.EventManager.Broadcast("ArrowOnSelect" + this.m_currSelectArrow, base.gameObject, false, string.Empty);
+			this.m_currSelectArrow = -1;
+			return;
+		}
+		if (this.m_currSelectArrow != -1) {
+			Telmeno.EventManager.Broadcast("ArrowOnSelect" + this.m_currSelectArrow, base.gameObject, false, string.Empty);
+		}
+		if (arrowId != -1) {
+			Telmeno.EventManager.Broadcast("ArrowOnSelect" + arrowId, base.gameObject, true, string.Empty);
+			Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioArrow_Select", base.gameObject, true, string.Empty);
+		}
+		this.m_currSelectArrow = arrowId;
+	}
+
+	/// <summary>
+	/// In challenge mode every button shows the same shared counter and all buttons lock together.
+	/// In normal mode each type locks on its own when it reaches 0, except in test mode.
+	/// </summary>
+	private void SyncArrowUIAmount()
+	{
+		if (!PuzzleGameF.m_challengeMode) {
+			for (int i = 0; i < this.m_arrowAmount.Length; i++) {
+				Telmeno.EventManager.Broadcast("SetPieceText" + i, this, true, this.m_arrowAmount [i].ToString());
+				if (this.m_arrowAmount [i] <= 0 && !this.m_testMode) {
+					Telmeno.EventManager.Broadcast("ArrowChange" + i, base.gameObject, false, string.Empty);
+					Telmeno.EventManager.Broadcast("LockArrow" + i, base.gameObject, true, string.Empty);
+				} else {
+					Telmeno.EventManager.Broadcast("ArrowChange" + i, base.gameObject, true, string.Empty);
+					Telmeno.EventManager.Broadcast("LockArrow" + i, base.gameObject, false, string.Empty);
+				}
+			}
+		} else {
+			for (int j = 0; j < this.m_arrowAmount.Length; j++) {
+				Telmeno.EventManager.Broadcast("SetPieceText" + j, this, true, this.m_challengeArrow.ToString());
+			}
+			if (this.m_challengeArrow <= 0) {
+				for (int k = 0; k < this.m_arrowAmount.Length; k++) {
+					Telmeno.EventManager.Broadcast("ArrowChange" + k, base.gameObject, false, string.Empty);
+					Telmeno.EventManager.Broadcast("LockArrow" + k, base.gameObject, true, string.Empty);
+				}
+			} else {
+				for (int l = 0; l < this.m_arrowAmount.Length; l++) {
+					Telmeno.EventManager.Broadcast("ArrowChange" + l, base.gameObject, true, string.Empty);
+					Telmeno.EventManager.Broadcast("LockArrow" + l, base.gameObject, false, string.Empty);
+				}
+			}
+		}
+	}
+
+	private bool EventGameplayPanelReady(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+        // The help screenshot system is created once. needTakeHelpScreenShot is cleared so that
+        // the Place-state check in UpdateState does not create it a second time.
+        if (PhotoCameraSystem.instance == null)
+        {
+            this.needTakeHelpScreenShot = false;
+            UnityEngine.Object.Instantiate(this.m_prefabPhotoCameraSystem);
+            Telmeno.EventManager.Broadcast("ShotHelpScreen", base.gameObject, true, null, null, new Vector2(0.1f, 0.1f));
+        }
+        return true;
+   	}
+
+	private bool EventPuzzleStart(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// Deleting the resume record when play starts means a session closed after pressing Go is
+		// not resumed.
+		if (this.m_currState == PuzzleGameF.GameState.Place) {
+			this.SetState(PuzzleGameF.GameState.Run);
+		}
+		SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, null);
+		return true;
+	}
+
+	private bool EventGamePlayRestart(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (this.m_currState == PuzzleGameF.GameState.Run) {
+			this.SetState(PuzzleGameF.GameState.Lose);
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Recycling returns every player arrow to stock and clears the recorder, so a reload does not
+	/// restore those arrows. Outside Place it only re-syncs the UI. The "StartRecycle" parameter
+	/// marks calls that do not come from the trash button, so they are not logged.
+	/// </summary>
+	private bool EventRecycleArrow(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (this.m_currState == PuzzleGameF.GameState.Place) {
+			if (paramString != "StartRecycle") {
+				APAnalytics.LogLevelTrashButton(this.m_currStageName);
+			}
+			for (int i = 0; i < this.m_mapWidth; i++) {
+				for (int j = 0; j < this.m_mapLength; j++) {
+					if (this.m_mapArrow [i, j].arrowID != -1 && !this.m_mapArrow [i, j].isDefault) {
+						int arrowType = (int)this.m_mapArrow [i, j].type;
+						this.UseArrow(arrowType, false, true);
+						UnityEngine.Object.Destroy(this.m_mapArrow [i, j].obj);
+						this.m_mapArrow [i, j].type = ArrowType.Empty;
+						this.m_mapArrow [i, j].arrowID = -1;
+						if (!PuzzleGameF.m_challengeMode) {
+							PuzzleGameF.m_arrowRecorder [i, j].arrowID = -1;
+							PuzzleGameF.m_arrowRecorder [i, j].type = ArrowType.Empty;
+							PuzzleGameF.m_arrowRecorder [i, j].isOnce = false;
+						}
+					}
+				}
+			}
+		}
+		Telmeno.EventManager.Broadcast("OnArrowChanged", base.gameObject, true, string.Empty);
+		this.SyncArrowUIAmount();
+		return true;
+	}
+
+	private bool EventArrowOnDrag(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// paramString carries the arrow type index of the button that was dragged.
+		int num = int.Parse(paramString);
+		// A new drag starts only when none is active and stock remains. The arrow is used up at
+		// once and refunded by UpdateControl if the drop fails.
+		if (this.m_currDragArrow == -1 && this.AbleUseArrow(num)) {
+			// If touch 0 is missing or the ray misses the ground plane, the arrow spawns off-board
+			// at (-100, 0, -100).
+			Vector3 position = new Vector3(-100f, 0f, -100f);
+			DORTARENTouch dortaRenTouch;
+			if (DORTARENControl.touches.TryGetValue(0, out dortaRenTouch)) {
+				Plane plane = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
+				Ray ray = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
+				float d;
+				if (plane.Raycast(ray, out d)) {
+					position = ray.GetPoint(d);
+				}
+			} else {
+				MonoBehaviour.print("Touches[0] Not Found");
+			}
+			this.m_currDragObj = (UnityEngine.Object.Instantiate(this.m_prefabArrow [num], position, this.m_prefabArrow [num].transform.rotation) as GameObject);
+			this.m_currDragArrow = num;
+			this.m_currDragComp = this.m_currDragObj.GetComponent<PuzzleArrow>();
+			this.UseArrow(num, true, true);
+			// Dragging a type other than the selected one clears the selection, so the
+			// tap-to-place path does not fire afterwards.
+			if (num != this.m_currSelectArrow) {
+				this.ClickSelectArrow(-1);
+			}
+			this.m_currSetType = PuzzleGameF.SetPanelType.Drag_Set;
+		}
+		return true;
+	}
+
+	private bool EventArrowSelect(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		int arrowId = int.Parse(paramString);
+		this.ClickSelectArrow(arrowId);
+		return true;
+	}
+
+	/// <summary>
+	/// The sum covers every type, so it gives the arrows left in normal mode. In challenge mode
+	/// m_arrowAmount is not used, and the sum reflects its initial values.
+	/// </summary>
+	private int GetNumArrowHave()
+	{
+		int num = 0;
+		for (int i = 0; i < this.m_arrowAmount.Length; i++) {
+			num += this.m_arrowAmount [i];
+		}
+		return num;
+	}
+
+	private bool EventPlayerGetStar(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		this.m_starFound += 1f;
+		if (PuzzleGameF.m_challengeMode) {
+			Telmeno.EventManager.Broadcast("SetScoreCoin", base.gameObject, true, this.m_starFound.ToString());
+			// The score bar shows progress toward gold in whole percent, capped at 100. For
+			// example, 7 stars found against a gold amount of 14 gives 700 / 14 = 50. This integer
+			// division throws if the gold amount is 0.
+			int num = (int)(this.m_starFound * 100f) / this.m_trophyGoldAmount;
+			if (num > 100) {
+				num = 100;
+			}
+			Telmeno.EventManager.Broadcast("SetScoreBar", base.gameObject, true, num.ToString());
+			Telmeno.EventManager.Broadcast("SetScorePercentage", base.gameObject, true, num.ToString() + "%");
+			if (this.m_starFound >= (float)this.m_trophyGoldAmount) {
+				Telmeno.EventManager.Broadcast("SetReachGoldDistanceLabel", base.gameObject, true, string.Empty);
+			} else {
+				int num2 = this.m_trophyGoldAmount - (int)this.m_starFound;
+				Telmeno.EventManager.Broadcast("SetReachGoldDistanceLabel", base.gameObject, true, num2.ToString());
+			}
+			// Each trophy fires once per run. The thresholds rise from copper to gold, so one star
+			// can trigger several tiers at once.
+			if (this.m_starFound >= (float)this.m_trophyCopperAmount && !this.m_reachTrophyCopper) {
+				this.m_reachTrophyCopper = true;
+				Telmeno.EventManager.Broadcast("ReachCopperCup", base.gameObject, true, string.Empty);
+				Telmeno.EventManager.Broadcast("ReachTrophyScale", base.gameObject, true, string.Empty);
+			}
+			if (this.m_starFound >= (float)this.m_trophySilverAmount && !this.m_reachTrophySilver) {
+				this.m_reachTrophySilver = true;
+				Telmeno.EventManager.Broadcast("ReachSilverCup", base.gameObject, true, string.Empty);
+				Telmeno.EventManager.Broadcast("ReachTrophyScale", base.gameObject, true, string.Empty);
+			}
+			if (this.m_starFound >= (float)this.m_trophyGoldAmount && !this.m_reachTrophyGold) {
+				this.m_reachTrophyGold = true;
+				Telmeno.EventManager.Broadcast("ReachGoldCup", base.gameObject, true, string.Empty);
+				Telmeno.EventManager.Broadcast("ReachTrophyScale", base.gameObject, true, string.Empty);
+			}
+		}
+		return true;
+	}
+
+	private bool EventPlayerGetBonus(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// Consecutive bonuses in the same group stack by 0.5. A new group restarts at 1, so its
+		// first bonus shows x1.5 and the next x2.0.
+		int num = Convert.ToInt32(paramString);
+		if (num != this.m_bonusGroup) {
+			this.m_bonusGroup = num;
+			this.m_bonusMultiply = 1f;
+		}
+		this.m_bonusMultiply += 0.5f;
+		if (this.m_bonusMultiply > 1f) {
+			Telmeno.EventManager.Broadcast("SetBonusText", base.gameObject, true, string.Format("Bonus x{0:0.0}", this.m_bonusMultiply));
+		} else {
+			Telmeno.EventManager.Broadcast("SetBonusText", base.gameObject, true, string.Empty);
+		}
+		return true;
+	}
+
+	private bool EventEnemyDefeat(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		this.m_numEnemyDefeated++;
+		return true;
+	}
+
+	private bool EventEditorStartPlay(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		this.SetState(PuzzleGameF.GameState.Place);
+		return true;
+	}
+
+    private bool OnBackButtonPressed(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX) {
+        if (this.m_currState == PuzzleGameF.GameState.Place) {
+            DialogSystem.RequestDialog("DialogYesNo", ConversationTextMapping.GetText("LeaveStageBackKey"), "PageBack");
+        } else if (this.m_currState == PuzzleGameF.GameState.Cinematic) {
+            if (Telmeno.UISystem.GetObject("DialogConversationPanel") != null) {
+                Telmeno.EventManager.Broadcast("CloseDialogYesNo", base.gameObject, false, string.Empty);
+                Telmeno.EventManager.Broadcast("SkipConversation", base.gameObject, true, string.Empty);
+            }
+        } else if (this.m_currState == GameState.Photo) {
+            Telmeno.EventManager.Broadcast("LeavePhotoMode", base.gameObject, true, string.Empty);
+        } else if (this.m_currState == GameState.Victory) {
+            this.SetState(GameState.Result);
+        } else if (this.m_currState == GameState.Result) {
+            if (Telmeno.UISystem.GetObject("DialogPanel-GetCupFirst") != null) {
+                Telmeno.EventManager.Broadcast("CloseDialogOK", base.gameObject, true, string.Empty);
+                Telmeno.EventManager.Broadcast("FirstAwardConfirm", base.gameObject, true, string.Empty);
+            } else if(Telmeno.UISystem.GetObject("LeaveStoryPanel") != null){
+                Telmeno.EventManager.Broadcast("Win-Next", base.gameObject, false, string.Empty);
+                Telmeno.EventManager.Broadcast("DisableStorySkipButton", base.gameObject, true, string.Empty);
+            }else{
+                Telmeno.EventManager.Broadcast("ResultBackButton", base.gameObject, true, string.Empty);
+            }
+        } else if (this.m_currState == PuzzleGameF.GameState.Lose) {
+            Telmeno.EventManager.Broadcast("Lose-Map", base.gameObject, true, string.Empty);
+            Telmeno.EventManager.Broadcast("DestroyLosePanel", base.gameObject, true, string.Empty);
+        }
+        return true;
+    }
+
+	private bool EventGamePause(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		MonoBehaviour.print("GamePuaseBy:" + origSource.name + "||" + paramBool);
+		return true;
+	}
+
+	private bool EventFastForward(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// Fast-forward can only be turned on while running (m_bAbleSpeedUp). At any other time the
+		// request is forced off.
+		if (this.m_bAbleSpeedUp) {
+			this.m_bSpeedUp = paramBool;
+		} else {
+			this.m_bSpeedUp = false;
+		}
+		return true;
+	}
+
+	private bool EventItemSkip(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// The skip token marks the run so that HandleVictoryResult scores it as a zero-point
+		// clear.
+		this.m_isUseSkipToken = true;
+		GameObject gameObject = GameObject.FindGameObjectWithTag("Player");
+		// If no token entry matches the player's character, the default delay stays at 2 seconds
+		// and no victory is triggered.
+		float num = 2f;
+		GameObject originalObject = null;
+		SkipTokenObjectData[] mSkipTokenObjs = this.m_SkipTokenObjs;
+		for (int i = 0; i < mSkipTokenObjs.Length; i++) {
+			SkipTokenObjectData skipTokenObjectData = mSkipTokenObjs [i];
+			MotionPlayer component = gameObject.GetComponent<MotionPlayer>();
+			if (skipTokenObjectData.ownerName == component.m_myCharacterName) {
+				originalObject = skipTokenObjectData.tokenObj;
+				num = component.m_animClip.SkipToken.length;
+				break;
+			}
+		}
+		Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "Audio_ItemSkip", base.gameObject, true, string.Empty);
+		if (originalObject != null) {
+			this.m_skipToken = (UnityEngine.Object.Instantiate(originalObject, gameObject.transform.position, gameObject.transform.rotation) as GameObject);
+			this.m_skipToken.transform.parent = gameObject.transform;
+			Telmeno.EventManager.SendObjectEvent(gameObject, "UseSkipToken", base.gameObject, true, null);
+			// Victory and its skip both receive the token animation length as their delay, so
+			// Result follows once the animation has played.
+			Telmeno.EventManager.Broadcast("PuzzleGameVictory", base.gameObject, true, null, null, new Vector2(num, num));
+			Telmeno.EventManager.Broadcast("SkipVictoryAnim", base.gameObject, true, null, null, new Vector2(num, num));
+		}
+		return true;
+	}
+
+	private bool EventItemExtra(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// An extra-arrow purchase grants one of every type in normal mode, or 5 shared pieces in
+		// challenge mode. It also adds to the resume record, so CheckRevertStageInfo or
+		// SetupMapData can give the purchase back after an interruption.
+		if (!PuzzleGameF.m_challengeMode) {
+			for (int i = 0; i < this.m_arrowAmount.Length; i++) {
+				this.m_arrowAmount [i]++;
+			}
+			int num = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "UseArrowExtraCount", 0).ToString()) + 1;
+			SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, num, "UseArrowExtraCount");
+		} else {
+			this.m_challengeArrow += 5;
+			int num2 = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "ChallengePiece", 0).ToString()) + 5;
+			SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, num2, "ChallengePiece");
+		}
+		this.SyncArrowUIAmount();
+		return true;
+	}
+
+	private bool OnExtraArrowTutorialStart(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "ExtraArrowTutorial", 0)) == 0 && !PuzzleGameF.m_challengeMode) {
+			Telmeno.EventManager.Broadcast("OPStart_Dialog_1", base.gameObject, paramBool, paramString, paramEX);
+		}
+		return true;
+	}
+
+	private bool EventStartExtraArrowTutorial(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// The tutorial grant of 3 arrows happens only once. The UNLOCK flag is set before the
+		// grant, so a repeated event cannot grant it twice.
+		if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "ExtraArrowTutorial", 0)) == 0 && !PuzzleGameF.m_challengeMode) {
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, "ExtraArrowTutorial");
+			Telmeno.EventManager.Broadcast("AddArrows", base.gameObject, true, "3");
+			Telmeno.EventManager.Broadcast("SetTutorialItemExtraNum", base.gameObject, true, SaveSlot.instance.GetData(SaveSlot.savetype.ARROW_COUNT, null, 0).ToString());
+		} else {
+			Telmeno.EventManager.Broadcast("SetTutorialItemExtraNum", base.gameObject, true, SaveSlot.instance.GetData(SaveSlot.savetype.ARROW_COUNT, null, 0).ToString());
+		}
+		return true;
+	}
+
+	private bool EventPuzzleGameVictory(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// paramEX[0] must be a boxed float, the delay before Result. Without it, the previous
+		// m_victoryTaketime (5 s by default) is used.
+		if (paramEX != null) {
+			this.m_victoryTaketime = (float)paramEX [0];
+		}
+		this.SetState(PuzzleGameF.GameState.Victory);
+		return true;
+	}
+
+	private bool EventSkipVictoryAnim(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (this.m_currState == PuzzleGameF.GameState.Victory) {
+			this.SetState(PuzzleGameF.GameState.Result);
+		}
+		return true;
+	}
+
+	private bool EventChallengePlayStart(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (this.m_currState == PuzzleGameF.GameState.PrepareChallenge) {
+			this.SetState(PuzzleGameF.GameState.Place);
+		}
+		return true;
+	}
+
+	private void TryLoadLevel(string levelName, bool isLoseRetry = false)
+	{
+		// The energy cost depends on the mode and state: challenge cost; retry cost after a loss
+		// (2 for extra stages); a reduced cost once 3 stars are held; otherwise the full play cost
+		// (5 for extra stages). With no LevelInfoManager the cost is free.
+		int energy;
+		if (LevelInfoManager.instance == null) {
+			energy = 0;
+		} else if (GlobalValue.challengeFlag) {
+			energy = LevelInfoManager.instance.GetChallengeEnergy(levelName);
+		} else if (isLoseRetry) {
+			if (GlobalValue.extraStageFlag) {
+				energy = 2;
+			} else {
+				energy = LevelInfoManager.instance.GetRetryEnergy(levelName);
+			}
+		} else if (Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.STARFOUND, levelName, 0)) >= 3) {
+			if (GlobalValue.extraStageFlag) {
+				energy = 5;
+			} else {
+				energy = LevelInfoManager.instance.GetPlayEnergyMin(levelName);
+			}
+		} else {
+			if (GlobalValue.extraStageFlag) {
+				energy = 5;
+			} else {
+				energy = LevelInfoManager.instance.GetPlayEnergy(levelName);
+			}
+		}
+
+		// Energy is deducted only if the load is affordable. Players who have not yet seen the
+		// energy tutorial get a different no-energy panel.
+		if (EnergyManager.TrySubCurrEnergy(energy)) {
+			EnergyManager.SubCurrEnergy(energy);
+			Telmeno.EventManager.Broadcast("UIGame.StageLoading", this, true);
+			Telmeno.EventManager.Broadcast("UIGameLoadLevel", null, true, levelName);
+		} else if (Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "EnergyTutorial", 0)) == 0) {
+			Telmeno.EventManager.Broadcast("LoadNoLifeWithoutBook", null, true, string.Empty);
+			return;
+		} else {
+			Telmeno.EventManager.Broadcast("LoadNoLifePanel", null, true, string.Empty);
+		}
+	}
+
+	private bool EventEnterWinState(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (GlobalValue.extraStageFlag) {
+			Telmeno.EventManager.Broadcast("LoadExtraWinPanel", base.gameObject, true, string.Empty);
+		} else if (!PuzzleGameF.m_challengeMode) {
+			Telmeno.EventManager.Broadcast("LoadWinPanel", base.gameObject, true, string.Empty);
+		} else {
+			Telmeno.EventManager.Broadcast("LoadChallengeWinPanel", base.gameObject, true, string.Empty);
+		}
+		return true;
+	}
+
+	private bool EventEnterLoseState(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (GlobalValue.extraStageFlag) {
+			Telmeno.EventManager.Broadcast("LoadExtraLosePanel", base.gameObject, true, string.Empty);
+		} else {
+			Telmeno.EventManager.Broadcast("LoadLosePanel", base.gameObject, true, string.Empty);
+		}
+		return true;
+	}
+
+	private bool EventWinUnlockChallenge(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (paramString == "star") {
+			this.m_readyUnlockStar = true;
+		} else if (paramString == "share") {
+			this.m_readyUnlockShare = true;
+		}
+		// The unlock animation waits until both the star and share steps have reported. It also
+		// needs m_firstUnlockChallenge, which HandleVictoryResult sets when 3 stars are reached
+		// for the first time.
+		if (this.m_readyUnlockStar && this.m_readyUnlockShare && this.m_firstUnlockChallenge && LevelInfoManager.instance != null) {
+			Telmeno.EventManager.Broadcast("EnableUnlockChallengeAnim", base.gameObject, true, string.Empty);
+			int challengeEnergy = LevelInfoManager.instance.GetChallengeEnergy(this.m_currStageName);
+			Telmeno.EventManager.Broadcast("SetChallengeEnergy", base.gameObject, true, challengeEnergy.ToString());
+		}
+		return true;
+	}
+
+	private bool EventNextStageInfo(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (GlobalValue.editStageFlag) {
+			GlobalValue.editStageFlag = false;
+			Telmeno.EventManager.Broadcast("UIGameLoadLevel", null, true, "EditStage", null);
+			return true;
+		}
+		Telmeno.EventManager.Broadcast("DestroyWhiteMask", base.gameObject, true, string.Empty);
+		Telmeno.EventManager.Broadcast("DestroyWinPanel", base.gameObject, true, string.Empty);
+		if (LevelInfoManager.instance != null) {
+			if (this.m_nextLevel != "StageClear") {
+				Telmeno.EventManager.Broadcast("ActiveStageInfo", null, true, this.m_nextLevel);
+				Telmeno.EventManager.Broadcast("Ads-ShowInterstitial", null, true, null);
+			} else {
+				Telmeno.EventManager.Broadcast("LeaveStory", base.gameObject, true, string.Empty);
+			}
+		}
+		return true;
+	}
+
+	private bool WinToRetry(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		APAnalytics.LogLevelWinRetry(this.m_currStageName);
+		// A retry keeps the current mode by writing it back to the global flag before the scene
+		// reloads.
+		GlobalValue.challengeFlag = PuzzleGameF.m_challengeMode;
+		this.TryLoadLevel(UnityEngine.Application.loadedLevelName, false);
+		return true;
+	}
+
+	private bool WinToNext(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		APAnalytics.LogLevelWinNext(this.m_currStageName);
+		if (GlobalValue.editStageFlag) {
+			GlobalValue.editStageFlag = false;
+			Telmeno.EventManager.Broadcast("UIGameLoadLevel", null, true, "EditStage", null);
+		} else if (this.m_nextLevel == "StageClear") {
+			GlobalValue.goChapterFlag = true;
+			Telmeno.EventManager.Broadcast("GoMainMenu", this, true);
+			if (!GlobalValue.extraStageFlag) {
+                Debug.Log("askForReview begin");
+                Debug.Log("askForReview Android");
+                EtceteraAndroid.askForReview(1, 0, 1, ConversationTextManager.GetText("ReviewTitle", true), ConversationTextManager.GetText("ReviewMessage", true), false);
+                Debug.Log("askForReview end");
+                    }
+            } else {
+			if (!GlobalValue.extraStageFlag) {
+				Telmeno.EventManager.Broadcast("ActiveStageInfo", null, true, this.m_nextLevel);
+			} else {
+				Telmeno.EventManager.Broadcast("ActiveStageInfoExtra", null, true, this.m_nextLevel);
+			}
+			Telmeno.EventManager.Broadcast("Ads-ShowInterstitial", null, true);
+		}
+		return true;
+	}
+
+	private bool WinToChallenge(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		GlobalValue.challengeFlag = true;
+		this.TryLoadLevel(UnityEngine.Application.loadedLevelName, false);
+		return true;
+	}
+
+	private bool WinToMap(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (GlobalValue.editStageFlag) {
+			GlobalValue.editStageFlag = false;
+			Telmeno.EventManager.Broadcast("UIGameLoadLevel", null, true, "EditStage", null);
+			return true;
+		}
+		APAnalytics.LogLevelWinMap(this.m_currStageName);
+		// If this win unlocked the first stage of the next chapter, the story exit is played
+		// instead of going back to the map.
+		if (!this.m_isFirstEndChapter) {
+			GlobalValue.goMapFlag = true;
+			Telmeno.EventManager.Broadcast("GoMainMenu", this, true);
+		} else {
+			Telmeno.EventManager.Broadcast("LeaveStory", base.gameObject, true, string.Empty);
+		}
+		return true;
+	}
+
+	private bool EventLosePanelStart(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		Telmeno.EventManager.Broadcast("SetStageName", origSource, true, this.m_currStageName, paramEX);
+		// A loss still pays experience: the star score (3000 per star, or 2000 per star in
+		// challenge) is converted by GetEXP and halved by m_loseExpMultiply. For example, 2 normal
+		// stars make a score of 6000, and the loss pays half of GetEXP(6000).
+		int num = 0;
+		if (PuzzleGameF.m_challengeMode) {
+			num += (int)(this.m_starFound * 2000f);
+			Telmeno.EventManager.Broadcast("SetResultCoin", origSource, true, ((int)this.m_starFound).ToString());
+		} else {
+			num += (int)(this.m_starFound * 3000f);
+		}
+		Telmeno.EventManager.Broadcast("SetResultScore", origSource, true, num.ToString(), paramEX);
+		int num2 = Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.HIGH_SCORE, this.m_currStageName, 0));
+		Telmeno.EventManager.Broadcast("SetResultHighScore", this, false, num2.ToString());
+		int num3 = (int)((float)LevelManager.instance.GetEXP(num) * m_loseExpMultiply);
+		SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, num3, null);
+		int num4 = Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.EXP, this.m_currStageName, 0));
+		SaveSlot.instance.SaveData(SaveSlot.savetype.EXP, num4 + num3, this.m_currStageName);
+		Telmeno.EventManager.Broadcast("SetResultScoreToServer", this, true, null, new object[]{
+			0, 
+			0, 
+			num4 + num3, 
+			0
+		});
+		Telmeno.EventManager.Broadcast("SetResultExp", this, true, num3.ToString());
+		int num5 = 0;
+		if (!GlobalValue.extraStageFlag) {
+			if (LevelInfoManager.instance != null) {
+				if (PuzzleGameF.m_challengeMode) {
+					num5 = LevelInfoManager.instance.GetChallengeEnergy(this.m_currStageName);
+				} else {
+					num5 = LevelInfoManager.instance.GetRetryEnergy(this.m_currStageName);
+				}
+			}
+		} else {
+			num5 = 2;
+		}
+		Telmeno.EventManager.Broadcast("SetPlayEnergy", base.gameObject, true, num5.ToString());
+		return true;
+	}
+
+	private bool LoseToRetry(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// Only one stage is tracked. Retrying a different stage clears the dictionary and starts
+		// again at 1. More than 4 retries trigger the skip-token tutorial in UpdateState.
+		if (m_retryCountDict.ContainsKey(this.m_currStageName)) {
+			m_retryCountDict [this.m_currStageName]++;
+		} else {
+			m_retryCountDict.Clear();
+			m_retryCountDict.Add(this.m_currStageName, 1);
+		}
+		GlobalValue.challengeFlag = PuzzleGameF.m_challengeMode;
+		this.TryLoadLevel(UnityEngine.Application.loadedLevelName, true);
+		return true;
+	}
+
+	private bool LoseToMap(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (GlobalValue.editStageFlag) {
+			GlobalValue.editStageFlag = false;
+			Telmeno.EventManager.Broadcast("UIGameLoadLevel", null, true, "EditStage", null);
+			return true;
+		}
+		GlobalValue.goMapFlag = true;
+		Telmeno.EventManager.Broadcast("GoMainMenu", null, true, string.Empty);
+		return true;
+	}
+
+	private bool INeedHelp(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		APAnalytics.LogAskHelpPhoto(this.m_currStageName);
+		Texture2D getScreenShot = PhotoCameraSystem.instance.GetScreenShot;
+		FacebookConnect.SetPhoto(getScreenShot, true);
+		Telmeno.EventManager.Broadcast("LoadPhotoSharePanel", base.gameObject, true, string.Empty);
+		float aspectRatio = (float)Screen.width / (float)Screen.height;
+		Telmeno.EventManager.Broadcast("SetPhotoTexture", base.gameObject, true, string.Empty, new object[]{
+			getScreenShot,
+			aspectRatio
+		});
+		Telmeno.EventManager.Broadcast("SetPhotoShareTitle", base.gameObject, true, ConversationTextManager.GetText("PhotoShareHelpTitle", true));
+		Telmeno.EventManager.Broadcast("SetPhotoShareContent", base.gameObject, true, ConversationTextManager.GetText("PhotoHelpDefaultLine", true));
+		return true;
+	}
+
+	private bool EventOnPlayerLose(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		this.m_bAbleSpeedUp = false;
+		this.m_bSpeedUp = false;
+		TimeManager.SetTimeScale("Game", 1f);
+		return true;
+	}
+
+	private bool EventOnPlayerDead(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		this.SetState(PuzzleGameF.GameState.Lose);
+		return true;
+	}
+
+	private bool OnCinmaticMode(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (this.m_currState != PuzzleGameF.GameState.Cinematic) {
+			this.SetState(PuzzleGameF.GameState.Cinematic);
+		}
+		return true;
+	}
+
+	private bool OnExitCinmaticMode(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		// Leaving a cinematic goes back to placing, or to the challenge start panel in challenge
+		// mode.
+		if (!PuzzleGameF.m_challengeMode) {
+			this.SetState(PuzzleGameF.GameState.Place);
+		} else {
+			Telmeno.EventManager.Broadcast("LoadChallengeStartPanel", base.gameObject, true, string.Empty);
+			this.SetState(PuzzleGameF.GameState.PrepareChallenge);
+		}
+		PuzzleCamera.SetEnable(true);
+		return true;
+	}
+
+	private bool EventStartTutorial(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		this.m_tutorialID = paramString;
+		this.SetState(PuzzleGameF.GameState.Tutorial);
+		return true;
+	}
+
+	private bool EventTutorialHintStart(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		Telmeno.EventManager.Broadcast("NextConversationForWait", base.gameObject, true, string.Empty, null, new Vector2(0.2f, 0.2f));
+		Telmeno.EventManager.Broadcast("SpawnTutorialHint", base.gameObject, true, string.Empty);
+		this.SetState(PuzzleGameF.GameState.Place);
+		// The tutorial grant of 4 hints happens only once, guarded by the UNLOCK flag that is set
+		// first.
+		if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "HintTutorial", 0)) == 0) {
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, "HintTutorial");
+			Telmeno.EventManager.Broadcast("AddHints", base.gameObject, true, "4");
+			Telmeno.EventManager.Broadcast("SetTutorialItemHintNum", base.gameObject, true, SaveSlot.instance.GetData(SaveSlot.savetype.HINT_COUNT, null, 0).ToString());
+		} else {
+			Telmeno.EventManager.Broadcast("SetTutorialItemHintNum", base.gameObject, true, SaveSlot.instance.GetData(SaveSlot.savetype.HINT_COUNT, null, 0).ToString());
+		}
+		return true;
+	}
+
+	private bool OnPhotoButtonPressed(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (this.m_currState == PuzzleGameF.GameState.Place) {
+			this.SetState(PuzzleGameF.GameState.Photo);
+			APAnalytics.LogEntryPhotoMode(this.m_currStageName);
+		}
+		return true;
+	}
+
+	private bool OnLeavePhotoMode(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		this.SetState(PuzzleGameF.GameState.Place);
+		return true;
+	}
+
+	private bool EventPuzzleGameLocker(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		this.m_lockControl = paramBool;
+		return true;
+	}
+
+	private void UpdateSpeedUp()
+	{
+		if (this.m_bAbleSpeedUp && this.m_bSpeedUp) {
+			TimeManager.SetTimeScale("Game", this.m_speedUpMultiply);
+		} else {
+			TimeManager.SetTimeScale("Game", 1f);
+		}
+	}
+
+	private void UpdateControl()
+	{
+		// Input is dropped entirely while time is paused or a purchase is in progress, and also
+		// while the PuzzleGameLocker event has locked control.
+		if (TimeManager.IsPaused() || PurchaseManager.IsBuying()) {
+			return;
+		}
+		if (this.m_lockControl) {
+			return;
+		}
+		DORTARENTouch dortaRenTouch;
+
+		// Only touch 0 drives placement. Any other simultaneous touch is ignored.
+		if (DORTARENControl.touches.TryGetValue(0, out dortaRenTouch)) {
+			if (this.m_currDragArrow == -1 && !dortaRenTouch.locked && dortaRenTouch.phase == UnityEngine.TouchPhase.Began) {
+				Plane plane = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
+				Ray ray = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
+				float d;
+				if (plane.Raycast(ray, out d)) {
+					Vector3 point = ray.GetPoint(d);
+					// The board spans from -half a cell to (width - half) cells on each axis. Taps
+					// outside it are ignored entirely.
+					if (point.x > -this.m_gridSize / 2f && point.x < (float)this.m_mapWidth * this.m_gridSize - this.m_gridSize / 2f && point.z > -this.m_gridSize / 2f && point.z < (float)this.m_mapLength * this.m_gridSize - this.m_gridSize / 2f) {
+						// The grid index maps a world position to the nearest cell centre, because
+						// cell (i, j) is centred at (i * m_gridSize, j * m_gridSize). With
+						// m_gridSize 15, x = 22 gives (22 + 7.5) / 15 = 1.97, so column 1. The
+						// bounds test above keeps the result inside 0 to width-1.
+						int num = (int)((point.x + this.m_gridSize / 2f) / this.m_gridSize);
+						int num2 = (int)((point.z + this.m_gridSize / 2f) / this.m_gridSize);
+						// Touching a player-placed arrow lifts it back into a drag. The cell is
+						// cleared at once, and no arrow is refunded yet: the refund happens only
+						// if the drag ends off an empty cell. Default arrows (isDefault) can never
+						// be lifted.
+						if (this.m_mapArrow [num, num2].arrowID != -1 && !this.m_mapArrow [num, num2].isDefault) {
+							this.m_currDragArrow = (int)this.m_mapArrow [num, num2].type;
+							this.m_currDragObj = this.m_mapArrow [num, num2].obj;
+							this.m_currDragComp = this.m_currDragObj.GetComponent<PuzzleArrow>();
+							this.m_mapArrow [num, num2].arrowID = -1;
+							this.m_mapArrow [num, num2].obj = null;
+							this.m_mapArrow [num, num2].type = ArrowType.Empty;
+							if (!PuzzleGameF.m_challengeMode) {
+								PuzzleGameF.m_arrowRecorder [num, num2].arrowID = -1;
+								PuzzleGameF.m_arrowRecorder [num, num2].type = ArrowType.Empty;
+							}
+							this.ClickSelectArrow(-1);
+							// Cancel marks a drag that started by lifting a placed arrow. Only
+							// this kind logs a drag-cancel when it is dropped outside a valid
+							// cell.
+							this.m_currSetType = PuzzleGameF.SetPanelType.Cancel;
+							Telmeno.EventManager.Broadcast("OnArrowChanged", base.gameObject, true, string.Empty);
+						} else if (this.m_currSelectArrow != -1 && this.AbleUseArrow(this.m_currSelectArrow)) {
+							this.m_currDragObj = (UnityEngine.Object.Instantiate(this.m_prefabArrow [this.m_currSelectArrow], point, this.m_prefabArrow [this.m_currSelectArrow].transform.rotation) as GameObject);
+							this.m_currDragArrow = this.m_currSelectArrow;
+							this.m_currDragComp = this.m_currDragObj.GetComponent<PuzzleArrow>();
+							this.UseArrow(this.m_currSelectArrow, true, true);
+							this.m_currSetType = PuzzleGameF.SetPanelType.Click_Set;
+						} else if (num == this.m_immediateJumpPos.x && num2 == this.m_immediateJumpPos.y && this.AbleUseArrow(4) && dortaRenTouch.beginTime - this.m_immediateJumpTime < this.m_doubleClickSpace) {
+							int num3 = 4;
+							this.m_currDragObj = (UnityEngine.Object.Instantiate(this.m_prefabArrow [num3], point, this.m_prefabArrow [num3].transform.rotation) as GameObject);
+							this.m_currDragArrow = num3;
+							this.m_currDragComp = this.m_currDragObj.GetComponent<PuzzleArrow>();
+							this.UseArrow(num3, true, true);
+							this.m_currSetType = PuzzleGameF.SetPanelType.Drag_Set;
+						} else if (this.m_currState != PuzzleGameF.GameState.Tutorial || this.m_tutorialID == "Stage01-07") {
+							this.m_currDrawPlace.x = num;
+							this.m_currDrawPlace.y = num2;
+							// Only an empty cell arms the double-tap. Tapping an occupied cell
+							// leaves the previous jump position in place.
+							if (this.m_mapArrow [num, num2].type == ArrowType.Empty) {
+								this.m_immediateJumpPos.x = num;
+								this.m_immediateJumpPos.y = num2;
+								this.m_immediateJumpTime = dortaRenTouch.beginTime;
+							}
+							this.m_prevDrawType = ArrowType.Jump;
+						}
+					}
+				}
+			}
+			// This runs every frame while a drag is active, including the frame the drag began.
+			// That lets a Began touch position the new arrow right away.
+			if (this.m_currDragArrow != -1) {
+				Plane plane2 = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
+				Ray ray2 = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
+				Debug.DrawRay(ray2.origin, ray2.direction * 300f, Color.yellow);
+				float d2;
+				if (plane2.Raycast(ray2, out d2)) {
+					Vector3 point2 = ray2.GetPoint(d2);
+					if (point2.x > -this.m_gridSize / 2f && point2.x < (float)this.m_mapWidth * this.m_gridSize - this.m_gridSize / 2f && point2.z > -this.m_gridSize / 2f && point2.z < (float)this.m_mapLength * this.m_gridSize - this.m_gridSize / 2f) {
+						int num4 = (int)((point2.x + this.m_gridSize / 2f) / this.m_gridSize);
+						int num5 = (int)((point2.z + this.m_gridSize / 2f) / this.m_gridSize);
+						if (dortaRenTouch.phase == UnityEngine.TouchPhase.Began || dortaRenTouch.phase == UnityEngine.TouchPhase.Moved || dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
+							point2.y = 1f;
+							this.m_currDragObj.transform.position = point2;
+							// Hovering over an empty cell shows the row and column guide strips
+							// through that cell. Hovering over dye water turns the arrow into a
+							// once-arrow, and it stays dyed even if it is then dropped elsewhere.
+							// Any other cell tints the arrow as invalid.
+							if (this.m_mapArrow [num4, num5].type == ArrowType.Empty) {
+								Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "SetArrowColor", base.gameObject, true, string.Empty);
+								this.m_dragHintHorizon.renderer.enabled = true;
+								this.m_dragHintHorizon.transform.position = new Vector3(this.m_centerMap.x, 0.5f, (float)num5 * this.m_gridSize);
+								this.m_dragHintVertical.renderer.enabled = true;
+								this.m_dragHintVertical.transform.position = new Vector3((float)num4 * this.m_gridSize, 0.5f, this.m_centerMap.z);
+							} else if (this.m_mapGround [num4, num5].type == GroundType.DyeWater) {
+								// The dye is applied only once per dragged arrow, so the dye sound
+								// and pool event do not repeat while the finger lingers.
+								if (!this.m_currDragComp.m_onceArrow) {
+									this.m_currDragComp.m_onceArrow = true;
+									Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "OnArrowDyed", base.gameObject, true, string.Empty);
+									Telmeno.EventManager.SendObjectEvent(this.m_mapGround [num4, num5].obj, "OnDyeArrow", base.gameObject, true, string.Empty);
+									Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioTrap_DyePool", base.gameObject, true, string.Empty);
+								}
+								Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "SetArrowColor", base.gameObject, true, string.Empty);
+								this.m_dragHintHorizon.renderer.enabled = false;
+								this.m_dragHintVertical.renderer.enabled = false;
+							} else {
+								Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "SetArrowColor", base.gameObject, false, string.Empty);
+								this.m_dragHintHorizon.renderer.enabled = false;
+								this.m_dragHintVertical.renderer.enabled = false;
+							}
+						}
+						if (dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
+							// A drop onto an empty cell snaps the arrow to the cell centre at y 0
+							// and registers a new id. A drop anywhere else destroys the arrow and
+							// refunds it through UseArrow(..., false).
+							if (this.m_mapArrow [num4, num5].type == ArrowType.Empty) {
+								Vector3 vector = new Vector3((float)num4 * this.m_gridSize, 0f, (float)num5 * this.m_gridSize);
+								this.m_currDragObj.transform.position = vector;
+								this.m_mapArrow [num4, num5].arrowID = this.RegisterArrowId();
+								this.m_mapArrow [num4, num5].obj = this.m_currDragObj;
+								this.m_mapArrow [num4, num5].type = this.m_currDragComp.m_arrowType;
+								this.m_mapArrow [num4, num5].isOnce = this.m_currDragComp.m_onceArrow;
+								if (!PuzzleGameF.m_challengeMode) {
+									PuzzleGameF.m_arrowRecorder [num4, num5].arrowID = 0;
+									PuzzleGameF.m_arrowRecorder [num4, num5].type = this.m_currDragComp.m_arrowType;
+									PuzzleGameF.m_arrowRecorder [num4, num5].isOnce = this.m_currDragComp.m_onceArrow;
+								}
+								Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "ArrowOnPlace", base.gameObject, true, string.Empty);
+								Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioArrow_Placing", base.gameObject, true, string.Empty);
+								this.m_currDragObj = null;
+								this.m_currDragComp = null;
+								Telmeno.EventManager.Broadcast("OnArrowChanged", base.gameObject, true, string.Empty);
+								if (this.m_currSetType == PuzzleGameF.SetPanelType.Click_Set) {
+									APAnalytics.LogLevelControlClick(this.m_currStageName, vector);
+								} else if (this.m_currSetType == PuzzleGameF.SetPanelType.Drag_Set) {
+									APAnalytics.LogLevelControlDrag(this.m_currStageName, vector);
+								}
+								if (this.m_currState == PuzzleGameF.GameState.Tutorial && this.m_tutorialID == "Stage01-02A") {
+									Telmeno.EventManager.Broadcast("DestroyTutorial01-01", base.gameObject, true, string.Empty);
+									Telmeno.EventManager.Broadcast("NextConversationForWait", base.gameObject, true, string.Empty);
+								}
+							} else {
+								UnityEngine.Object.Destroy(this.m_currDragObj);
+								this.m_currDragObj = null;
+								this.m_currDragComp = null;
+								this.UseArrow(this.m_currDragArrow, false, true);
+								this.m_currDragArrow = -1;
+								Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioUI_Clean", base.gameObject, true, string.Empty);
+								if (this.m_currSetType == PuzzleGameF.SetPanelType.Cancel) {
+									APAnalytics.LogLevelControlDragCancel(this.m_currStageName);
+								}
+							}
+							this.m_dragHintHorizon.renderer.enabled = false;
+							this.m_dragHintVertical.renderer.enabled = false;
+							// Clearing the drag state here, after both outcomes, ends the drag.
+							// The next Began touch can then start a new one.
+							this.m_currDragArrow = -1;
+							this.ClickSelectArrow(-1);
+							this.m_currSetType = PuzzleGameF.SetPanelType.None;
+						}
+					} else {
+						// Off the board, the dragged arrow still follows the finger, shown as
+						// invalid. Releasing it there destroys and refunds it just as an invalid
+						// drop would.
+						if (dortaRenTouch.phase == UnityEngine.TouchPhase.Began || dortaRenTouch.phase == UnityEngine.TouchPhase.Moved) {
+							Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "SetArrowColor", base.gameObject, false, string.Empty);
+							this.m_currDragObj.transform.position = point2;
+						} else if (dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
+							UnityEngine.Object.Destroy(this.m_currDragObj);
+							this.m_currDragObj = null;
+							this.m_currDragComp = null;
+							this.UseArrow(this.m_currDragArrow, false, true);
+							this.m_currDragArrow = -1;
+							if (this.m_currSetType == PuzzleGameF.SetPanelType.Cancel) {
+								APAnalytics.LogLevelControlDragCancel(this.m_currStageName);
+								Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioUI_Clean", base.gameObject, true, string.Empty);
+							}
+							this.m_currSetType = PuzzleGameF.SetPanelType.None;
+						}
+						this.m_dragHintHorizon.renderer.enabled = false;
+						this.m_dragHintVertical.renderer.enabled = false;
+					}
+				}
+			} else if (this.m_currDrawPlace.x != -1 && this.m_currDrawPlace.y != -1) {
+				// A hint box is spawned once per cell the stroke enters. Comparing with
+				// m_prevDrawPlace keeps a finger that rests on one cell from spawning a box every
+				// frame.
+				if (this.m_currDrawPlace.x != this.m_prevDrawPlace.x || this.m_currDrawPlace.y != this.m_prevDrawPlace.y) {
+					Vector3 position = new Vector3((float)this.m_currDrawPlace.x * this.m_gridSize, 1f, (float)this.m_currDrawPlace.y * this.m_gridSize);
+					UnityEngine.Object.Instantiate(this.m_drawHintBox, position, this.m_drawHintBox.transform.rotation);
+					this.m_prevDrawPlace.x = this.m_currDrawPlace.x;
+					this.m_prevDrawPlace.y = this.m_currDrawPlace.y;
+				}
+				Plane plane3 = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
+				Ray ray3 = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
+				Debug.DrawRay(ray3.origin, ray3.direction * 300f, Color.yellow);
+				float d3;
+				if (plane3.Raycast(ray3, out d3)) {
+					Vector3 point3 = ray3.GetPoint(d3);
+					// Draw mode accepts points outside the board here, unlike the tap and drag
+					// paths, which check the bounds first. Leaving the board is what ends a drawn
+					// stroke.
+					int num6 = (int)((point3.x + this.m_gridSize / 2f) / this.m_gridSize);
+					// The cast to int truncates toward zero, so any point up to one cell left of
+					// the board would map to column 0. Decrementing here moves it to -1 instead.
+					// For example, with m_gridSize 15, x = -10 gives (-10 + 7.5) / 15 = -0.17,
+					// which truncates to 0 and becomes -1. That -1 then fails the bounds check
+					// further down and ends the stroke, rather than drawing into column 0.
+					if (point3.x < -this.m_gridSize / 2f) {
+						num6--;
+					}
+					int num7 = (int)((point3.z + this.m_gridSize / 2f) / this.m_gridSize);
+					// This is the same truncation correction as for the column, applied to the row
+					// along z.
+					if (point3.z < -this.m_gridSize / 2f) {
+						num7--;
+					}
+					if (dortaRenTouch.phase == UnityEngine.TouchPhase.Moved || dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
+						// The direction compares the cell now under the finger with the cell where
+						// the stroke currently is. Column changes win over row changes, so a
+						// diagonal move counts as Right or Left.
+						ArrowType arrowType = ArrowType.Empty;
+						if (num6 > this.m_currDrawPlace.x) {
+							arrowType = ArrowType.Right;
+						} else if (num6 < this.m_currDrawPlace.x) {
+							arrowType = ArrowType.Left;
+						} else if (num7 > this.m_currDrawPlace.y) {
+							arrowType = ArrowType.Up;
+						} else if (num7 < this.m_currDrawPlace.y) {
+							arrowType = ArrowType.Down;
+						}
+						bool flag = false;
+						// An arrow is laid only when the direction changes. A straight stroke
+						// across several cells therefore lays one arrow, at the cell where that
+						// direction began. m_prevDrawType starts as Jump at touch-down, so the
+						// first real direction always counts as a change.
+						if (arrowType != ArrowType.Empty && arrowType != this.m_prevDrawType) {
+							this.m_prevDrawType = arrowType;
+							// The arrow goes on m_prevDrawPlace, the cell the stroke is leaving,
+							// and points toward the cell being entered. Occupied cells are skipped
+							// silently, and no arrow is used for them.
+							if (this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].type == ArrowType.Empty && this.AbleUseArrow((int)arrowType)) {
+								Vector3 vector2 = new Vector3((float)this.m_prevDrawPlace.x * this.m_gridSize, 0f, (float)this.m_prevDrawPlace.y * this.m_gridSize);
+								GameObject gameObject = UnityEngine.Object.Instantiate(this.m_prefabArrow [(int)arrowType], vector2, this.m_prefabArrow [(int)arrowType].transform.rotation) as GameObject;
+								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].obj = gameObject;
+								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].arrowID = this.RegisterArrowId();
+								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].type = arrowType;
+								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].isOnce = false;
+								this.UseArrow((int)arrowType, true, true);
+								if (!PuzzleGameF.m_challengeMode) {
+									// In the recorder, arrowID 0 only means "a player arrow sits
+									// here". The replay in SetupMapData checks for anything other
+									// than -1 and registers a new id then.
+									PuzzleGameF.m_arrowRecorder [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].arrowID = 0;
+									PuzzleGameF.m_arrowRecorder [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].type = arrowType;
+									PuzzleGameF.m_arrowRecorder [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].isOnce = false;
+								}
+								Telmeno.EventManager.SendObjectEvent(gameObject, "ArrowOnPlace", base.gameObject, true, string.Empty);
+								Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioArrow_Placing", base.gameObject, true, string.Empty);
+								Telmeno.EventManager.Broadcast("OnArrowChanged", base.gameObject, true, string.Empty);
+								APAnalytics.LogLevelControlDraw(this.m_currStageName, vector2);
+								if (this.m_currState == PuzzleGameF.GameState.Tutorial && this.m_tutorialID == "Stage01-07") {
+									Telmeno.EventManager.Broadcast("DestroyTutorialDrawArrow", base.gameObject, true, string.Empty);
+									Telmeno.EventManager.Broadcast("NextConversationForWait", base.gameObject, true, string.Empty);
+								}
+							}
+						}
+						if (dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
+							flag = true;
+						}
+						// Ending the touch, or moving off the board, resets both the current and
+						// previous draw cells to -1. That stops the outer branch in UpdateControl
+						// until a new tap on an empty area starts another stroke.
+						if (num6 >= 0 && num6 < this.m_mapWidth && num7 >= 0 && num7 < this.m_mapLength && !flag) {
+							this.m_currDrawPlace.x = num6;
+							this.m_currDrawPlace.y = num7;
+						} else {
+							this.m_currDrawPlace.x = (this.m_currDrawPlace.y = -1);
+							this.m_prevDrawPlace.x = (this.m_prevDrawPlace.y = -1);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	private bool EventFirstAwardConfirm(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
+	{
+		if (LevelInfoManager.instance != null) {
+			// The first-trophy award is paid based on the new rank and the previous best.
+			// m_rankHigh is raised afterwards so that a repeat confirm pays nothing more.
+			MoneyMgr.Add(LevelInfoManager.instance.GetTrophyAward(this.m_currStageName, PuzzleGameF.m_currRank, this.m_rankHigh).ToString(), MoneyType.CHALLENGE, false);
+			this.m_rankHigh = PuzzleGameF.m_currRank;
+			SaveSlot.instance.SaveData(SaveSlot.savetype.CHALLENGE_GRADE, PuzzleGameF.m_currRank, this.m_currStageName);
+		}
+		return true;
+	}
+
+	private void HandleVictoryResult()
+	{
+		if (!GlobalValue.extraStageFlag) {
+			if (this.m_nextLevel == "StageClear") {
+				// A chapter's last stage unlocks the chapter's Stage 1 entry. Only the first such
+				// entry is checked, and m_isFirstEndChapter is set only if it was still locked.
+				string nextChapter = LevelInfoManager.instance.GetLevelInfo(this.m_currStageName).NextChapter;
+				ChapterInfo chapterInfo = LevelInfoManager.instance.GetChapterInfo(nextChapter);
+				using (List<LevelInfo>.Enumerator enumerator = chapterInfo.stageList.GetEnumerator()) {
+					while (enumerator.MoveNext()) {
+						LevelInfo current = enumerator.Current;
+						if (current.Stage != 1) {
+							continue;
+						}
+						if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, current.LevelName, 0)) == 0) {
+							SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, current.LevelName);
+							ServerSessionMgr.UpdateChapterLock(current.LevelName, 1);
+							SaveSlot.instance.SaveData(SaveSlot.savetype.PLAYER_POSITION, current.LevelName, null);
+							this.m_isFirstEndChapter = true;
+						}
+						break;
+					}
+				}
+			} else {
+				if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, this.m_nextLevel, 0)) == 0) {
+					SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, this.m_nextLevel);
+					ServerSessionMgr.UpdateChapterLock(this.m_nextLevel, 1);
+					SaveSlot.instance.SaveData(SaveSlot.savetype.PLAYER_POSITION, this.m_nextLevel, null);
+				}
+			}
+			if (LevelInfoManager.instance != null) {
+				LevelInfo levelInfo = LevelInfoManager.instance.GetLevelInfo(this.m_currStageName);
+				if (levelInfo != null) {
+					if (levelInfo.Chapter != levelInfo.NextChapter) {
+						SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, levelInfo.NextChapter);
+						ServerSessionMgr.UpdateChapterLock(levelInfo.NextChapter, 1);
+					}
+				}
+			}
+		}
+		Dictionary<string, object> dictionary = new Dictionary<string, object>();
+		int num = 0;
+		// Think time is summed over all Place periods of this attempt in the save, then deleted
+		// below. The next attempt therefore starts from 0.
+		float num2 = System.Convert.ToSingle(SaveSlot.instance.GetData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName, 0));
+		// A run cleared with the skip token scores 0 in every part, and clears the token flag and
+		// object.
+		if (this.m_isUseSkipToken) {
+			this.m_isUseSkipToken = false;
+			dictionary ["scoretype"] = "gamenormal_win";
+			dictionary ["clearscore"] = num;
+			dictionary ["starscore"] = 0;
+			dictionary ["thinktimescore"] = 0;
+			dictionary ["enemydefeatscore"] = 0;
+			dictionary ["usedpiecescore"] = 0;
+			if (this.m_skipToken != null) {
+				UnityEngine.Object.Destroy(this.m_skipToken);
+			}
+		} else {
+			// Normal score: 3000 for the clear + 3000 per star (2000 in challenge) + 30 per second
+			// under 100 s of think time + 1000 per enemy + 400 per arrow left, capped at 4000. For
+			// example: 3 stars, 40 s of thinking, 2 enemies and 12 arrows left give 3000 + 9000 +
+			// 1800 + 2000 + 4000 = 19800.
+			num = 3000;
+			dictionary ["scoretype"] = "gamenormal_win";
+			dictionary ["clearscore"] = num;
+			if (!PuzzleGameF.m_challengeMode) {
+				int num3 = (int)(this.m_starFound * 3000f);
+				num += num3;
+				dictionary ["starscore"] = num3;
+			} else {
+				int num4 = (int)(this.m_starFound * 2000f);
+				num += num4;
+				dictionary ["starscore"] = num4;
+			}
+			if (num2 < 100f) {
+				int num5 = (int)((100f - num2) * 30f);
+				num += num5;
+				dictionary ["thinktimescore"] = num5;
+			}
+			int num6 = this.m_numEnemyDefeated * 1000;
+			num += num6;
+			dictionary ["enemydefeatscore"] = num6;
+			int numArrowHave = this.GetNumArrowHave();
+			int num7 = numArrowHave * 400;
+			if (num7 > 4000) {
+				num7 = 4000;
+			}
+			num += num7;
+			dictionary ["usedpiecescore"] = num7;
+		}
+		if (num < 0) {
+			num = 0;
+		}
+		Telmeno.EventManager.Broadcast("SetResultScore", this, true, num.ToString(), new object[]{
+			dictionary
+		});
+		Telmeno.EventManager.Broadcast("SetClearTime", this, true, ((int)num2).ToString() + " sec.", null);
+		SaveSlot.instance.DelData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName);
+		if (PuzzleGameF.m_challengeMode) {
+			SaveSlot.instance.SaveData(SaveSlot.savetype.CHALLENGE_CLEAR, (object)1, this.m_currStageName);
+		}
+		int num8 = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.HIGH_SCORE, this.m_currStageName, 0));
+		Telmeno.EventManager.Broadcast("SetPrevHighScore", this, true, num8.ToString());
+		Telmeno.EventManager.Broadcast("SetLabelHighScore", base.gameObject, true, num8.ToString());
+		if (num > num8) {
+			SaveSlot.instance.SaveData(SaveSlot.savetype.HIGH_SCORE, (object)num, this.m_currStageName);
+			Telmeno.EventManager.Broadcast("SetResultHighScore", this, true, num.ToString());
+		} else {
+			Telmeno.EventManager.Broadcast("SetResultHighScore", this, false, num8.ToString());
+		}
+		Telmeno.EventManager.Broadcast("SetStageName", base.gameObject, true, this.m_currStageName);
+		int num9 = LevelManager.instance.GetEXP(num);
+		// The experience for this result is saved under TOTAL_HIGH_SCORE, and the per-stage EXP
+		// keeps a running sum.
+		SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, num9, null);
+		int num10 = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.EXP, this.m_currStageName, 0));
+		SaveSlot.instance.SaveData(SaveSlot.savetype.EXP, (object)(num10 + num9), this.m_currStageName);
+		Telmeno.EventManager.Broadcast("SetResultExp", this, true, num9.ToString());
+		this.m_rankHigh = 0;
+		if (!PuzzleGameF.m_challengeMode) {
+			this.m_rankHigh = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.STARFOUND, this.m_currStageName, 0));
+			if (this.m_starAmount > 0) {
+				// Normal rank is stars scaled to 3 and truncated. For example, 2 of 3 stars give
+				// 2, and 4 of 5 give 2.4, so 2. Only a new best is saved to STARFOUND.
+				PuzzleGameF.m_currRank = (int)(this.m_starFound * 3f / (float)this.m_starAmount);
+				if (PuzzleGameF.m_currRank > this.m_rankHigh) {
+					this.m_rankHigh = PuzzleGameF.m_currRank;
+					SaveSlot.instance.SaveData(SaveSlot.savetype.STARFOUND, (object)PuzzleGameF.m_currRank, this.m_currStageName);
+					// Reaching 3 stars for the first time unlocks challenge mode. The retry button
+					// is locked so that the unlock animation can play.
+					if (this.m_rankHigh >= 3 && !GlobalValue.extraStageFlag) {
+						this.m_firstUnlockChallenge = true;
+						Telmeno.EventManager.Broadcast("LockRetryButton", base.gameObject, true, string.Empty);
+					}
+					Telmeno.EventManager.Broadcast("UpdatePlayerTotalStar", base.gameObject, true, string.Empty);
+				}
+				for (int i = 1; i <= 3; i++) {
+					Telmeno.EventManager.Broadcast("ReachStar" + i, base.gameObject, i <= PuzzleGameF.m_currRank, string.Empty);
+				}
+			}
+			if (this.m_rankHigh >= 3 && !this.m_firstUnlockChallenge && !GlobalValue.extraStageFlag) {
+				Telmeno.EventManager.Broadcast("ShowChallengeButton", base.gameObject, true, string.Empty);
+				Telmeno.EventManager.Broadcast("ShowRetryButton", base.gameObject, false, string.Empty);
+			} else {
+				Telmeno.EventManager.Broadcast("ShowChallengeButton", base.gameObject, false, string.Empty);
+				Telmeno.EventManager.Broadcast("ShowRetryButton", base.gameObject, true, string.Empty);
+			}
+			Telmeno.EventManager.Broadcast("SetResultScoreToServer", this, true, null, new object[]{
+				num, 
+				this.m_rankHigh, 
+				num10 + num9, 
+				0
+			});
+		} else {
+			this.m_rankHigh = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.CHALLENGE_GRADE, this.m_currStageName, 0));
+			if (this.m_starAmount > 0) {
+				PuzzleGameF.m_currRank = 0;
+				// Challenge rank: 0 below copper, 1 from copper, 2 from silver, 3 from gold. The
+				// thresholds come from SetupMapData.
+				if (this.m_starFound < (float)this.m_trophyCopperAmount) {
+					PuzzleGameF.m_currRank = 0;
+				} else if (this.m_starFound < (float)this.m_trophySilverAmount) {
+					PuzzleGameF.m_currRank = 1;
+				} else if (this.m_starFound < (float)this.m_trophyGoldAmount) {
+					PuzzleGameF.m_currRank = 2;
+				} else {
+					PuzzleGameF.m_currRank = 3;
+				}
+				if (PuzzleGameF.m_currRank > this.m_rankHigh) {
+					Telmeno.EventManager.Broadcast("SetShowFirstTrophyAward", base.gameObject, true, string.Empty, new object[]{
+						PuzzleGameF.m_currRank, 
+						this.m_rankHigh
+					});
+				}
+				// Challenge currency is the stars found times the rank multiplier, truncated. For
+				// example, 10 stars at silver (×2) pay 20, and 5 at copper (×1.5) pay 7.
+				int num11 = (int)this.m_starFound;
+				if (PuzzleGameF.m_currRank == 1) {
+					num11 = (int)((float)num11 * PuzzleGameF.m_trophyMultiplyCopper);
+				} else if (PuzzleGameF.m_currRank == 2) {
+					num11 = (int)((float)num11 * PuzzleGameF.m_trophyMultiplySilver);
+				} else if (PuzzleGameF.m_currRank >= 3) {
+					num11 = (int)((float)num11 * PuzzleGameF.m_trophyMultiplyGold);
+				}
+				MoneyMgr.Add(num11.ToString(), MoneyType.CHALLENGE, false);
+				Telmeno.EventManager.Broadcast("SetResultCoin", base.gameObject, false, this.m_starFound.ToString());
+				Telmeno.EventManager.Broadcast("SetResultCoin", base.gameObject, true, num11.ToString());
+				if (PuzzleGameF.m_currRank > 0) {
+					Telmeno.EventManager.Broadcast("SetWinTrophyRank" + PuzzleGameF.m_currRank, base.gameObject, true, string.Empty);
+					Telmeno.EventManager.Broadcast("SetResultRank", base.gameObject, true, PuzzleGameF.m_currRank.ToString());
+				} else {
+					Telmeno.EventManager.Broadcast("SetWinTrophyRank1", base.gameObject, false, string.Empty);
+				}
+				Telmeno.EventManager.Broadcast("ShowChallengeButton", base.gameObject, false, string.Empty);
+				Telmeno.EventManager.Broadcast("ShowRetryButton", base.gameObject, true, string.Empty);
+			}
+			// The server is sent the better of the current and best rank. The saved grade is
+			// raised only in EventFirstAwardConfirm.
+			int num12 = (PuzzleGameF.m_currRank <= this.m_rankHigh) ? this.m_rankHigh : PuzzleGameF.m_currRank;
+			Telmeno.EventManager.Broadcast("SetResultScoreToServer", this, true, null, new object[]{
+				num, 
+				0, 
+				num10 + num9, 
+				num12
+			});
+		}
+		if (GlobalValue.extraStageFlag) {
+			int num13 = 5;
+			Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, num13.ToString());
+		} else if (this.m_rankHigh < 3 || PuzzleGameF.m_challengeMode) {
+			Telmeno.EventManager.Broadcast("DisableChallengeButton", base.gameObject, true, string.Empty);
+			if (LevelInfoManager.instance != null) {
+				if (PuzzleGameF.m_challengeMode) {
+					int challengeEnergy = LevelInfoManager.instance.GetChallengeEnergy(this.m_currStageName);
+					Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, challengeEnergy.ToString());
+				} else if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.STARFOUND, this.m_currStageName, 0)) >= 3) {
+					int playEnergyMin = LevelInfoManager.instance.GetPlayEnergyMin(this.m_currStageName);
+					Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, playEnergyMin.ToString());
+				} else {
+					int playEnergy = LevelInfoManager.instance.GetPlayEnergy(this.m_currStageName);
+					Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, playEnergy.ToString());
+				}
+			}
+		} else {
+			Telmeno.EventManager.Broadcast("DisableRetryButton", base.gameObject, true, string.Empty);
+			if (LevelInfoManager.instance != null) {
+				int playEnergy2 = LevelInfoManager.instance.GetPlayEnergy(this.m_currStageName);
+				Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, playEnergy2.ToString());
+				int challengeEnergy2 = LevelInfoManager.instance.GetChallengeEnergy(this.m_currStageName);
+				Telmeno.EventManager.Broadcast("SetChallengeEnergy", base.gameObject, true, challengeEnergy2.ToString());
+			}
+		}
+		APAnalytics.LogLevelComplete(this.m_currStageName, num, (int)this.m_starFound, (int)num2);
+		APAnalytics.LogLevelStartEnd(false, this.m_currStageName);
+	}
+
+	/// <summary>
+	/// LeaveState reads m_currState, so it must run before the assignment. Entering before the
+	/// assignment means a state change triggered inside EnterState is overwritten by this one.
+	/// </summary>
+	private void SetState(PuzzleGameF.GameState nextState)
+	{
+		this.LeaveState(nextState, false);
+		this.EnterState(nextState);
+		this.m_currState = nextState;
+		this.m_debugState = this.m_currState.ToString();
+		this.m_stateTimer = 0f;
+	}
+
+	private void LeaveState(PuzzleGameF.GameState nextState, bool isOnDestroy = false)
+	{
+		switch (this.m_currState) {
+		case PuzzleGameF.GameState.Cinematic:
+			Telmeno.EventManager.Broadcast("LockGameplayPanel", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("LockItemPanel", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("UISystemLocker", base.gameObject, false, string.Empty);
+			break;
+		case PuzzleGameF.GameState.Tutorial:
+			Telmeno.EventManager.Broadcast("TutorialLocker", base.gameObject, false, string.Empty);
+			break;
+		case PuzzleGameF.GameState.Place:
+			Telmeno.EventManager.Broadcast("ShowGameplayArrow", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("HideGamePlayItem", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("HideCameraButton", base.gameObject, false, string.Empty);
+			// Time spent placing is added to the saved clear time each time Place is left,
+			// including the pauses for cinematics, photo mode and tutorials.
+			if (!isOnDestroy) {
+				float num = System.Convert.ToSingle(SaveSlot.instance.GetData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName, 0));
+				num += this.m_thinkTime;
+				SaveSlot.instance.SaveData(SaveSlot.savetype.CLEAR_TIME, (object)num, this.m_currStageName);
+			}
+			break;
+		case PuzzleGameF.GameState.Run:
+			Telmeno.EventManager.Broadcast("HideGamePlay", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("DestroyResetHintPanel", base.gameObject, false, string.Empty);
+			break;
+		case PuzzleGameF.GameState.Victory:
+			Telmeno.EventManager.Broadcast("DestroyWinCameraPanel", base.gameObject, true, string.Empty);
+			break;
+		case PuzzleGameF.GameState.Photo:
+			Telmeno.EventManager.Broadcast("DestroyPhotoModePanel", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("Ads-ShowBanner", base.gameObject, true, string.Empty);
+			break;
+		default:
+			break;
+		}
+	}
+
+	private void EnterState(PuzzleGameF.GameState nextState)
+	{
+		switch (nextState) {
+		case PuzzleGameF.GameState.Cinematic:
+			Telmeno.EventManager.Broadcast("HideGamePlay", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("HideCameraButton", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("ShowGameplayArrow", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("HideGamePlayItem", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("LockGameplayPanel", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("LockItemPanel", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("UISystemLocker", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("ShowStartArrow", base.gameObject, false, string.Empty);
+			// Entering a cinematic or tutorial clears every player arrow through RecyclePiece.
+			Telmeno.EventManager.Broadcast("RecyclePiece", base.gameObject, true, string.Empty);
+			PuzzleGameF.m_hideOptionPanel = true;
+			break;
+		case PuzzleGameF.GameState.Tutorial:
+			Telmeno.EventManager.Broadcast("TutorialLocker", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("ShowStartArrow", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("RecyclePiece", base.gameObject, true, string.Empty);
+			PuzzleGameF.m_hideOptionPanel = true;
+			break;
+		case PuzzleGameF.GameState.PrepareChallenge:
+			this.SyncArrowUIAmount();
+			if (EXPInfoManager.instance != null) {
+				int totalScore = Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.TOTAL_HIGH_SCORE, null, 0));
+				int eXPLevel = EXPInfoManager.instance.GetEXPLevel(totalScore);
+				Telmeno.EventManager.Broadcast("SetLV", base.gameObject, true, eXPLevel.ToString());
+			}
+			Telmeno.EventManager.Broadcast("HideGamePlay", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("HideCameraButton", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("ShowGameplayArrow", base.gameObject, true, string.Empty);
+			break;
+		case PuzzleGameF.GameState.Place:
+			Telmeno.EventManager.Broadcast("HideGamePlay", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("HideCameraButton", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("HideGamePlayItem", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("ShowGameplayArrow", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("UISystemLocker", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("ChangePlayButton", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("ChangeResetButton", base.gameObject, true, string.Empty);
+			if (PuzzleGameF.m_challengeMode) {
+				Telmeno.EventManager.Broadcast("HideScoreBoard", base.gameObject, true, string.Empty);
+			}
+			// The skip button appears only on the stage saved as the player's position, which is
+			// the newest unlocked stage.
+			if (this.m_currStageName == (string)SaveSlot.instance.GetData(SaveSlot.savetype.PLAYER_POSITION,null,0))
+				Telmeno.EventManager.Broadcast("SetSkipButtonActivate", base.gameObject, true, string.Empty);
+			else
+				Telmeno.EventManager.Broadcast("SetSkipButtonActivate", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("MainMenuLocker", base.gameObject, false, string.Empty);
+			PuzzleGameF.m_hideOptionPanel = false;
+			break;
+		case PuzzleGameF.GameState.Run:
+			Telmeno.EventManager.Broadcast("ChangePlayButton", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("ChangeResetButton", base.gameObject, false, string.Empty);
+			this.m_bAbleSpeedUp = true;
+			// Only objects registered through RegisterMotionObject receive PuzzleStart.
+			foreach (GameObject current in this.m_motionObjectList) {
+				Telmeno.EventManager.SendObjectEvent(current, "PuzzleStart", base.gameObject, true, string.Empty);
+			}
+			PuzzleGameF.m_hideOptionPanel = false;
+			break;
+		case PuzzleGameF.GameState.Victory:
+			Telmeno.EventManager.Broadcast("LoadWinCameraPanel", base.gameObject, true, string.Empty);
+			// The fireworks start m_winFireworkTaketime (1.5 s) before the end of the victory
+			// delay, and never before 0. For example, a 5 s delay shows them at 3.5 s.
+			float num = Mathf.Max(0f, this.m_victoryTaketime - this.m_winFireworkTaketime);
+			Telmeno.EventManager.Broadcast("ShowWinFirework", base.gameObject, true, string.Empty, null, new Vector2(num, num));
+			PuzzleGameF.m_hideOptionPanel = true;
+			if (PuzzleGameF.m_challengeMode) {
+				Telmeno.EventManager.Broadcast("HideScoreBoard", base.gameObject, false, string.Empty);
+			}
+			this.m_bAbleSpeedUp = false;
+			this.m_bSpeedUp = false;
+			TimeManager.SetTimeScale("Game", 1f);
+			// Clearing the recorder stage after a win means a replay starts with an empty board
+			// rather than the winning arrows.
+			PuzzleGameF.m_recorderStage = string.Empty;
+			break;
+		case PuzzleGameF.GameState.Result:
+			Telmeno.EventManager.Broadcast("UIGame.Win", this, true);
+			this.HandleVictoryResult();
+			PuzzleGameF.m_hideOptionPanel = true;
+			// A finished stage has nothing to resume, so the record is removed.
+			SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, null);
+			break;
+		case PuzzleGameF.GameState.Lose:
+			Telmeno.EventManager.Broadcast("UIGame.Lose", base.gameObject, true, string.Empty);
+			PuzzleGameF.m_hideOptionPanel = true;
+			break;
+		case PuzzleGameF.GameState.Photo:
+			Telmeno.EventManager.Broadcast("HideGamePlay", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("HideGamePlayItem", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("ShowGameplayArrow", base.gameObject, false, string.Empty);
+			Telmeno.EventManager.Broadcast("LoadPhotoModePanel", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("EnterPhotoMode", base.gameObject, true, string.Empty);
+			Telmeno.EventManager.Broadcast("Ads-ShowBanner", base.gameObject, false, string.Empty);
+			break;
+		default:
+			break;
+		}
+	}
+
+	private void UpdateState()
+	{
+		this.m_stateTimer += Time.deltaTime;
+		switch (this.m_currState) {
+		case PuzzleGameF.GameState.Tutorial:
+			this.UpdateControl();
+			break;
+		case PuzzleGameF.GameState.Place:
+			this.UpdateControl();
+			this.m_thinkTime += Time.deltaTime;
+			// The hint highlight fires once per component after m_showUseHintTime (60 s) of
+			// placing, and only in normal mode.
+			if (this.m_thinkTime > this.m_showUseHintTime && !this.m_bUseHintShowed && !PuzzleGameF.m_challengeMode) {
+				Telmeno.EventManager.Broadcast("HighlightUseHint", base.gameObject, true, string.Empty);
+				this.m_bUseHintShowed = true;
+			}
+			// The skip-token tutorial fires once ever, on the newest stage, in normal mode. It
+			// needs either 300 s of think time or more than 4 retries.
+			if (SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "SkipTokenTutorial", 0).ToString() != "1" && !PuzzleGameF.m_challengeMode && m_currStageName == (string)SaveSlot.instance.GetData(SaveSlot.savetype.PLAYER_POSITION,null,0)) {
+				if (this.m_thinkTime > this.m_skipTokenTutorialTime || (PuzzleGameF.m_retryCountDict.ContainsKey(this.m_currStageName) && PuzzleGameF.m_retryCountDict [this.m_currStageName] > 4)) {
+					SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, "SkipTokenTutorial");
+					Telmeno.EventManager.Broadcast("StartSkipTutorial", base.gameObject, true, "TutorialPass01");
+					Telmeno.EventManager.Broadcast("AddSkipToken", base.gameObject, true, "2");
+				}
+			}
+			// In challenge mode the help screenshot waits until the loading and start panels are
+			// gone, so neither appears in the picture.
+			if (this.needTakeHelpScreenShot && PuzzleGameF.m_challengeMode && PhotoCameraSystem.instance == null && Telmeno.UISystem.GetObject("LoadingScreenPanel") == null && Telmeno.UISystem.GetObject("ChallengeStartPanel") == null) {
+				this.needTakeHelpScreenShot = false;
+				UnityEngine.Object.Instantiate(this.m_prefabPhotoCameraSystem);
+				Telmeno.EventManager.Broadcast("ShotHelpScreen", base.gameObject, true, null, null, new Vector2(0.1f, 0.1f));
+			}
+			break;
+		case PuzzleGameF.GameState.Run:
+			this.UpdateSpeedUp();
+			break;
+		case PuzzleGameF.GameState.Victory:
+			// Victory ends on its own after m_victoryTaketime. The SkipVictoryAnim event and the
+			// back button can end it earlier.
+			if (this.m_stateTimer >= this.m_victoryTaketime) {
+				this.SetState(PuzzleGameF.GameState.Result);
+			}
+			break;
+		default:
+			break;
+		}
+	}
+
+	private void Update()
+	{
+		this.UpdateState();
+	}
+
+	private GridSystemTypes.DIRECTION GetObjectDirection(GameObject obj)
+	{
+		// Facing is taken from the yaw, truncated to whole degrees and binned into 90° quarters
+		// centred on the axes: [315, 45) is NORTH, [45, 135) EAST, [135, 225) SOUTH, and [225,
+		// 315) WEST.
+		int num = (int)obj.transform.eulerAngles.y;
+		// The normalization maps a negative yaw into 0 to 360. For example, -90 becomes 270.
+		// Unity's eulerAngles normally return 0 to 360 already, so this path is rarely taken.
+		if (num < 0) {
+			num = 360 - -num % 360;
+		} else if (num > 360) {
+			num %= 360;
+		}
+		if (num < 45 || num >= 315) {
+			return GridSystemTypes.DIRECTION.NORTH;
+		}
+		if (num < 135) {
+			return GridSystemTypes.DIRECTION.EAST;
+		}
+		if (num < 225) {
+			return GridSystemTypes.DIRECTION.SOUTH;
+		}
+		return GridSystemTypes.DIRECTION.WEST;
+	}
+
+	public bool CreateLevelInfo()
+	{
+		// The level is exported as parallel lists. Each object adds one entry to Others, Dir,
+		// TileIndex, SpecialData and SlotStatus, so every branch must add to all five to keep the
+		// indexes aligned.
+		this.levelInfo = new ConstructLevelInfo();
+
+		this.levelInfo.GroundWidth = this.m_mapWidth;
+		this.levelInfo.GroundHeight = this.m_mapLength;
+		this.levelInfo.GameClass = "Game/GridPuzzle/PuzzleGameF";
+		this.levelInfo.Backgrounds = new ArrayList();
+		this.levelInfo.Dir = new ArrayList();
+		this.levelInfo.TileIndex = new ArrayList();
+		this.levelInfo.SpecialData = new ArrayList();
+		this.levelInfo.SlotStatus = new ArrayList();
+		this.levelInfo.ArrowAmount = new ArrayList();
+		this.levelInfo.Others = new ArrayList();
+
+		GameObject[] bgArray = GameObject.FindGameObjectsWithTag("Background");
+		Dictionary<string,object> data = null;
+		foreach (GameObject bgo in bgArray) {
+			data = new Dictionary<string, object>();
+			data ["assetName"] = this.GetAssetPathName(bgo);
+			data ["TX"] = bgo.transform.localPosition.x;
+			data ["TY"] = bgo.transform.localPosition.y;
+			data ["TZ"] = bgo.transform.localPosition.z;
+
+			data ["RX"] = bgo.transform.eulerAngles.x;
+			data ["RY"] = bgo.transform.eulerAngles.y;
+			data ["RZ"] = bgo.transform.eulerAngles.z;
+
+			data ["SX"] = bgo.transform.localScale.x;
+			data ["SY"] = bgo.transform.localScale.y;
+			data ["SZ"] = bgo.transform.localScale.z;
+
+			this.levelInfo.Backgrounds.Add(data);
+		}
+
+		bgArray = GameObject.FindGameObjectsWithTag("BackgroundControl");
+		foreach (GameObject bgo in bgArray) {
+			data = new Dictionary<string, object>();
+			data ["assetName"] = this.GetAssetPathName(bgo);
+			data ["TX"] = bgo.transform.localPosition.x;
+			data ["TY"] = bgo.transform.localPosition.y;
+			data ["TZ"] = bgo.transform.localPosition.z;
+
+			data ["RX"] = bgo.transform.eulerAngles.x;
+			data ["RY"] = bgo.transform.eulerAngles.y;
+			data ["RZ"] = bgo.transform.eulerAngles.z;
+
+			data ["SX"] = bgo.transform.localScale.x;
+			data ["SY"] = bgo.transform.localScale.y;
+			data ["SZ"] = bgo.transform.localScale.z;
+
+			this.levelInfo.Backgrounds.Add(data);
+		}
+
+		GameObject bgm = GameObject.FindGameObjectWithTag("BGM");
+		if (bgm != null) {
+			this.levelInfo.BGM = this.GetAssetPathName(bgm);
+		} else {
+			this.levelInfo.BGM = "BGM";
+		}
+
+		GameObject[] hintBoxes = GameObject.FindGameObjectsWithTag("Hintbox");
+		foreach (GameObject gameObject in hintBoxes) {
+			this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject));
+			int num9 = (int)((gameObject.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num10 = (int)((gameObject.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			this.levelInfo.Others.Add(this.GetAssetPathName(gameObject));
+			// TileIndex flattens (x, z) row by row: x + z * width. For example, (3, 2) on a
+			// width-5 board is 13.
+			this.levelInfo.TileIndex.Add(num9 + num10 * this.m_mapWidth);
+			this.levelInfo.SpecialData.Add(0);
+			this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+		}
+
+		GameObject mainCamera = GameObject.FindGameObjectWithTag("MainCamera");
+		if (mainCamera != null) {
+			this.levelInfo.MainCamera = this.GetAssetPathName(mainCamera);
+		}
+		GameObject[] playerArray = GameObject.FindGameObjectsWithTag("Player");
+		string text;
+		foreach (GameObject playerObj in playerArray) {
+			text = this.GetAssetPathName(playerObj);
+			// Players whose asset name comes back empty are not exported.
+			if (text != string.Empty) {
+				this.levelInfo.Dir.Add((int)this.GetObjectDirection(playerObj));
+				int num17 = (int)((playerObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+				int num18 = (int)((playerObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+				this.levelInfo.Others.Add(this.GetAssetPathName(playerObj));
+				this.levelInfo.TileIndex.Add(num17 + num18 * this.m_mapWidth);
+				this.levelInfo.SpecialData.Add(0);
+				this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+			}
+		}
+
+		GameObject[] array4 = GameObject.FindGameObjectsWithTag("Enemy");
+		GameObject[] array5 = array4;
+		for (int i = 0; i < array5.Length; i++) {
+			GameObject gameObject2 = array5 [i];
+			int num23 = (int)((gameObject2.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num24 = (int)((gameObject2.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			this.levelInfo.Others.Add(this.GetAssetPathName(gameObject2));
+			this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject2));
+			this.levelInfo.TileIndex.Add(num23 + num24 * this.m_mapWidth);
+			this.levelInfo.SpecialData.Add(0);
+			this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+		}
+
+		GameObject[] GameObjectPathWolf = GameObject.FindGameObjectsWithTag("PathWolf");
+		GameObject[] array5_2 = GameObjectPathWolf;
+		for (int i = 0; i < array5_2.Length; i++) {
+			GameObject gameObject2 = array5_2 [i];
+			MotionPathWolf mpw = gameObject2.GetComponent<MotionPathWolf>();
+			if (mpw != null) {
+				this.levelInfo.Others.Add(this.GetAssetPathName(gameObject2));
+				// Path wolves supply their own starting direction and tile. SpecialData holds the
+				// grid indexes of their path.
+				this.levelInfo.Dir.Add(mpw.GetOriginDirection());
+				this.levelInfo.TileIndex.Add(mpw.GetOriginIndex());
+
+				this.levelInfo.SpecialData.Add(mpw.GetPathVertextGridIndex());
+				this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+			}
+		}
+
+		GameObject[] array6 = GameObject.FindGameObjectsWithTag("PuzzleGround");
+		GameObject[] array7 = array6;
+		for (int i = 0; i < array7.Length; i++) {
+			GameObject gameObject3 = array7 [i];
+			int num26 = (int)((gameObject3.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num27 = (int)((gameObject3.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (num26 >= 0 && num26 < this.m_mapWidth && num27 >= 0 && num27 < this.m_mapLength) {
+				GroundDefiner component = gameObject3.GetComponent<GroundDefiner>();
+				if (component != null) {
+					this.levelInfo.Others.Add(this.GetAssetPathName(gameObject3));
+					this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject3));
+					this.levelInfo.TileIndex.Add(num26 + num27 * this.m_mapWidth);
+					if (component.groundType == GroundType.Portal) {
+						PuzzlePortal component2 = gameObject3.GetComponent<PuzzlePortal>();
+						if (component2 != null) {
+							// For portals SpecialData holds the group id, which a loader needs to
+							// rebuild the pairs.
+							this.levelInfo.SpecialData.Add(component2.m_portalGroup);
+						} else {
+							this.levelInfo.SpecialData.Add(0);
+						}
+					} else {
+						this.levelInfo.SpecialData.Add(0);
+					}
+					this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+				} else {
+					this.levelInfo.Others.Add(this.GetAssetPathName(gameObject3));
+					this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject3));
+					this.levelInfo.TileIndex.Add(num26 + num27 * this.m_mapWidth);
+					this.levelInfo.SpecialData.Add(0);
+					this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+				}
+			}
+		}
+
+		GameObject[] array8 = GameObject.FindGameObjectsWithTag("PuzzleElement");
+		GameObject[] array9 = array8;
+		for (int i = 0; i < array9.Length; i++) {
+			GameObject gameObject4 = array9 [i];
+			int num30 = (int)((gameObject4.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num31 = (int)((gameObject4.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (num30 >= 0 && num30 < this.m_mapWidth && num31 >= 0 && num31 < this.m_mapLength) {
+				ElementDefiner component3 = gameObject4.GetComponent<ElementDefiner>();
+				if (component3 != null) {
+					// Only these element kinds are exported. Other elements on the board are left
+					// out of the level data.
+					if (component3.elementType == ElementType.Goal || component3.elementType == ElementType.BrokenBox || component3.elementType == ElementType.PushingBox || component3.elementType == ElementType.BounceWall || component3.elementType == ElementType.NoisyBat) {
+						this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject4));
+						this.levelInfo.Others.Add(this.GetAssetPathName(gameObject4));
+						this.levelInfo.TileIndex.Add(num30 + num31 * this.m_mapWidth);
+						this.levelInfo.SpecialData.Add(0);
+						this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+					}
+				}
+			}
+		}
+
+		GameObject[] array10 = GameObject.FindGameObjectsWithTag("DefaultArrow");
+		GameObject[] array11 = array10;
+		for (int i = 0; i < array11.Length; i++) {
+			GameObject gameObject5 = array11 [i];
+			int num33 = (int)((gameObject5.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int num34 = (int)((gameObject5.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (num33 >= 0 && num33 < this.m_mapWidth && num34 >= 0 && num34 < this.m_mapLength) {
+				this.levelInfo.Others.Add(this.GetAssetPathName(gameObject5));
+				this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject5));
+				this.levelInfo.TileIndex.Add(num33 + num34 * this.m_mapWidth);
+				this.levelInfo.SpecialData.Add(0);
+				this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+			}
+		}
+
+		GameObject[] array12 = GameObject.FindGameObjectsWithTag("Pickup");
+		if (!PuzzleGameF.m_challengeMode) {
+			GameObject[] array13 = array12;
+			for (int i = 0; i < array13.Length; i++) {
+				GameObject gameObject6 = array13 [i];
+				int num36 = (int)((gameObject6.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+				int num37 = (int)((gameObject6.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+				PickupDefiner component4 = gameObject6.GetComponent<PickupDefiner>();
+				if (component4 != null) {
+					// Only stars and hammers are exported as pickups.
+					if (component4.pickupType == PickupType.Star || component4.pickupType == PickupType.Hammer) {
+						this.levelInfo.Others.Add(this.GetAssetPathName(gameObject6));
+						this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject6));
+						this.levelInfo.TileIndex.Add(num36 + num37 * this.m_mapWidth);
+						this.levelInfo.SpecialData.Add(0);
+						this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+					}
+				}
+			}
+		}
+
+		// Exactly five arrow counts are exported, matching the five arrow types of m_arrowAmount.
+		for (int i = 0; i < 5; i++) {
+			this.levelInfo.ArrowAmount.Add(this.m_arrowAmount [i]);
+		}
+
+		return true;
+	}
+
+	private string GetAssetPathName(GameObject go)
+	{
+		return string.Empty;
+	}
+
+	public bool WriteStageToCSV()
+	{
+		this.CreateLevelInfo();
+		this.levelInfo.SaveToCSV("ttt", true);
+		return true;
+	}
+
+	public bool UploadLevelToServer(string chapterName, string stageName, string stagePrice, string stageDifficulty)
+	{
+		this.CreateLevelInfo();
+		if (this.levelInfo != null) {
+			ServerSessionMgr.UploadLevelData(this.levelInfo, chapterName, stageName, stagePrice, stageDifficulty);
+			return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Values are assigned in list order starting at type 0. The list must not be longer than
+	/// m_arrowAmount.
+	/// </summary>
+	public void SetArrowAmount(ArrayList AA)
+	{
+		int num = 0;
+		foreach (object current in AA) {
+			this.m_arrowAmount [num] = int.Parse(current.ToString());
+			num++;
+		}
+	}
+
+	/// <summary>
+	/// The player is moved onto the last cell found holding an element of the given type; the inner
+	/// break leaves only the z loop. The TeleTo event carries that cell as (x, 0, z), or (0, 0, 0)
+	/// when no element matches.
+	/// </summary>
+	public void Teleport(ElementType type)
+	{
+		GameObject gameObject = GameObject.FindGameObjectWithTag("Player");
+		if (gameObject != null) {
+			GameObject gameObject2 = null;
+			int x = 0;
+			int z = 0;
+			for (int i = 0; i < this.m_mapWidth; i++) {
+				for (int j = 0; j < this.m_mapLength; j++) {
+					if (this.m_mapElement [i, j].type == type) {
+						gameObject2 = this.m_mapElement [i, j].obj;
+						x = i;
+						z = j;
+						break;
+					}
+				}
+			}
+			if (gameObject2 != null) {
+				gameObject.transform.position = gameObject2.transform.position;
+			}
+			Telmeno.EventManager.SendObjectEvent(gameObject, "TeleTo", base.gameObject, true, null, new object[]{
+				x, 
+				0, 
+				z
+			});
+		}
+	}
+
+	public enum GameState
+	{
+		/// <summary>
+		/// None is -1 so that no LeaveState branch runs on the first SetState, and so that Start
+		/// can tell a state has not been chosen yet.
+		/// </summary>
+		None = -1,
+		Cinematic,
+		Tutorial,
+		Place,
+		Run,
+		Victory,
+		Result,
+		Lose,
+		Edit,
+		PrepareChallenge,
+		Photo
+	}
+
+	/// <summary>
+	/// This records how the current drag began. It decides which analytics event is logged when the
+	/// drop succeeds or is cancelled.
+	/// </summary>
+	private enum SetPanelType
+	{
+		None,
+		Click_Set,
+		Drag_Set,
+		Cancel
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Sends m_sPid alone, as a string in slot 0.
+/// </summary>
+public class UChargeApple:UMessageBase
+{
+	public UChargeApple():base(910401)
+	{	
+	}
+	
+	public string m_sPid
+	{
+		get {return (string)this["0"];}	
+		set {this["0"] = value;}
+	}
+}
