@@ -1,0 +1,29 @@
+// Stand-in for UnityEngine's Debug: log lines go to standard output (warnings and errors marked),
+// the drawing helpers draw nothing.
+using System;
+
+namespace UnityEngine
+{
+	public sealed class Debug
+	{
+		public static bool isDebugBuild { get { return true; } }
+
+		public static void Log(object message) { Write("", message); }
+		public static void Log(object message, Object context) { Write("", message); }
+		public static void LogWarning(object message) { Write("Warning: ", message); }
+		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
+		public static void LogError(object message) { Write("Error: ", message); }
+		public static void LogError(object message, Object context) { Write("Error: ", message); }
+		public static void LogException(Exception exception) { Write("Exception: ", exception); }
+		public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
+
+		static void Write(string kind, object message) { Console.WriteLine(kind + (message == null ? "Null" : message.ToString())); }
+
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+	}
+}
