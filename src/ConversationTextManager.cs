@@ -29,8 +29,8 @@ public static class ConversationTextManager
 		}
 		
 		textGroup.Add(groupName, dict);
-		// Raised after every add, so OnTextLoaded must be assigned before any group is added.
-		OnTextLoaded();
+		// Raised after every add, for whoever listens.
+		if (OnTextLoaded != null) OnTextLoaded();
 	}
 	
 	public static void RemoveTextGroup(string groupName)

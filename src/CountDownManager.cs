@@ -177,8 +177,8 @@ public class CountDownManager : MonoBehaviour
         {
             if (FBMgr.instance != null)
             {
-                // Depends on the enum order: any state after LOGIN_SUCCEED counts.
-                if (FBMgr.instance.GetCurrState() > FBMgr.FacebookState.LOGIN_SUCCEED)
+                // Depends on the enum order: any state after LOGIN_FINISH counts.
+                if (FBMgr.instance.GetCurrState() > FBMgr.FB_State.LOGIN_FINISH)
                 {
                     if (this.workerGetFbReq != null && this.workerGetFbReq.DoWork())
                     {
@@ -278,7 +278,7 @@ public class CountDownManager : MonoBehaviour
     {
         if (ServerSessionMgr.GetCurrState() >= ServerSessionMgr.ServerSessionState.SERVERSESSION_SUCCEED)
         {
-            if (FBMgr.instance.GetCurrState() >= FBMgr.FacebookState.GET_FRIENDS_ID_SUCCEED)
+            if (FBMgr.instance.GetCurrState() >= FBMgr.FB_State.GET_FRIEND_PICTURE)
             {
                 // No request is sent for an empty friend list.
                 if ((FBMgr.instance.AllFriendsID != null) && (FBMgr.instance.AllFriendsID.Count > 0))

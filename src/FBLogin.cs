@@ -104,7 +104,7 @@ public class FBLogin : MonoBehaviour
             }
             else
             {
-                if (FBMgr.instance.GetCurrState() == FBMgr.FB_State.NONE)
+                if (FBMgr.instance.GetCurrState() == FBMgr.FB_State.IDLE)
                 {
                     // Initial FB
                     FBMgr.instance.SetNextState(FBMgr.FB_State.INIT);

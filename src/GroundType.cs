@@ -8,5 +8,7 @@ public enum GroundType
 	OnceGround,
 	JumpGear,
 	DyeWater,
-	Portal
+	Portal,
+	BounceStone,
+	RetractableGround
 }

@@ -421,6 +421,7 @@ public class HttpHandler : MonoBehaviour
 	{
 		Debug.Log("data: " + ContainerToString.getArrayContent(data));
 		
+		RemoveTimeoutCB(mode);
 		MessageDispatcher.instance.Dispatch (mode, data);
 	}
 	

@@ -27,7 +27,7 @@ public class MessageDispatcher
 		}
 	}
 
-	public static void AddEventListener( int mode , OnMessageDispatch callback )
+	public static void AddEventListener( long mode , OnMessageDispatch callback )
 	{
 		if(m_instance == null)
 			m_instance = new MessageDispatcher();
@@ -63,7 +63,7 @@ public class MessageDispatcher
 		}
 	}
 	
-	public static void RegisterClass( int mode , Type classType )
+	public static void RegisterClass( long mode , Type classType )
 	{
 		if(m_instance == null)
 			m_instance = new MessageDispatcher();

@@ -3,6 +3,7 @@ using UnityEngine;
 public class PuzzleGameD : MonoBehaviour {
 
 	public enum GameState {
+		Idle,
 		None,
 		Tutorial,
 		Cinmaitc,

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System;
 using System.Text;
 using System.Security.Cryptography;
+using BrimeviaLib;
 
 
 public class RPCService {

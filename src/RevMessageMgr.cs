@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using ThinkingSimple.Json;
 using Telmeno;
-using JSON;
+using JSON = fastJSON.JSON;
 
 /// <summary>
 /// Lists pending requests as rows spawned from SpawnObj, and ticks or clears all of their boxes

@@ -94,6 +94,11 @@ public class SaveSlot
     /// </summary>
     private string m_currslot = "OffLineSlot";
 
+    /// <summary>
+    /// The slot used before the server has given an account.
+    /// </summary>
+    public const string OffLineSlot = "OffLineSlot";
+
     private static SaveSlot m_instance = null;
     public static SaveSlot instance{
         get

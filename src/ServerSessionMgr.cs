@@ -29,11 +29,21 @@ public class ServerSessionMgr : ScriptableObject
         LOGIN,
         CHECK_FB_LOGIN,
         CHECK_VERSION,
+        CREATE_PLAYER,
+        USABLE,
         GET_PLAYER_INFO,
         GET_ALL_LEVEL_DATA,
         GET_FRIEND_LAST_LEVEL,
+        SERVERSESSION_SUCCEED,
         PLAYING,
     }
+    /// <summary>
+    /// CREATE_PLAYER, USABLE and SERVERSESSION_SUCCEED are never entered; they only mark points for
+    /// "&gt;=" gates: the first two are passed once the player info is being fetched (the login
+    /// has made the player), the last one only by PLAYING. eSessionState_Created is the first
+    /// state after a successful login.
+    /// </summary>
+    public const ServerSessionState eSessionState_Created = ServerSessionState.CHECK_VERSION;
     public enum ReqState
     {
         IDLE,
@@ -593,6 +603,12 @@ public class ServerSessionMgr : ScriptableObject
 
     public static IEnumerator CheckServer( string url )
     {
+        // The emulator stands in for the server, so there is nothing to probe.
+        if ( HttpHandler.instance != null && HttpHandler.instance.useEmulator )
+        {
+            m_bServerExist = true;
+            yield break;
+        }
         // The time query makes each request URL distinct so a cached reply is not reused.
         url = url + "?time=" + CommonFunc.getNowDateUtc();
         Debug.Log( "aa url: " + url ); 
@@ -811,6 +827,14 @@ public class ServerSessionMgr : ScriptableObject
                 EventManager.Broadcast("NoNetWorkConnection_dialog",sMessage);
                 break;
         }
+    }
+
+    /// <summary>
+    /// Internet and Server, with no dialog: the caller shows its own.
+    /// </summary>
+    public static bool CheckNetWork()
+    {
+        return CheckNetWork((int)NetWorkType.Internet | (int)NetWorkType.Server, true);
     }
 
     public static bool CheckNetWork(int check, bool bHide = false)

@@ -14,9 +14,9 @@ public class UIManager
     private const string ANCHOR_BOTTOM = "UI_Anchor_Bottom";
     
     /// <summary>
-    /// Created on first access. This is a plain class, so UIAnchor and the other scene references
-    /// must be assigned before the first screen loads, because loadUIGObj parents every prefab
-    /// under UIAnchor.
+    /// Created on first access. This is a plain class: init finds UIAnchor and the other scene
+    /// references by name, so the anchors must be in the scene by then, because loadUIGObj
+    /// parents every prefab under UIAnchor.
     /// </summary>
     public static UIManager instance
     {
@@ -78,7 +78,10 @@ public class UIManager
     /// </summary>
     public void init()
     {  
-        
+        UIAnchor = GameObject.Find(ANCHOR_CENTER);
+        UIAnchorTop = GameObject.Find(ANCHOR_TOP);
+        UIAnchorBottom = GameObject.Find(ANCHOR_BOTTOM);
+        UICam = NGUITools.FindInParents<Camera>(UIAnchor);
     }
 
 	/// <summary>

@@ -7,6 +7,7 @@ using System.Net;
 using System.Threading;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
+using BrimeviaLib;
 
 /// <summary>
 /// A blocking load reports through the complete/ioerror listeners. Async and WWW paths put results

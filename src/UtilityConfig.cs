@@ -10,13 +10,86 @@ public class UtilityConfig
     
     public static string DEMO_SERVER_IP = "game-demo.example:8080";
 	/// <summary>
-	/// Static initializers run in textual order, so DEMO_SERVER_IP must stay declared above this
-	/// line. If it were declared below, it would still be null here and the host would be left out
-	/// of the path.
+	/// The game server's address: the serverURL of the "DemoServer" entry of the server list
+	/// (ServerInfoList.xml, loaded by PreDownloadStage) once that is loaded, otherwise the path on
+	/// DEMO_SERVER_IP.
 	/// </summary>
-	public static string DEMO_SERVER_PATH = "http://" + DEMO_SERVER_IP + "/index.php";
+	public static string DEMO_SERVER_PATH
+	{
+		get
+		{
+			foreach (ServerInfo info in ServerInfoList.GetServerInfoList())
+			{
+				if (info.serverID == "DemoServer")
+					return info.serverURL;
+			}
+			return "http://" + DEMO_SERVER_IP + "/index.php";
+		}
+	}
     public static string DEV_SERVER_PATH = "http://127.0.0.1/index.php";
     public static string WEB_STREAM_ASSETS_PATH = "https://game-assets.example/StreamingAssets";
+
+    /// <summary>
+    /// Result codes in field 0 of the server's replies. 0 is success. 1 is a plain failure, 997
+    /// "no data" and 1001 "no such player", as in DLogin. 998 and 999 mean the server has lost the
+    /// session or its data; HttpHandler then starts the session again.
+    /// </summary>
+    public const int LOGIN_SUCCESS = 0;
+    public const int NETWORK_OS_ERROR = 998;
+    public const int NETWORK_DB_ERROR = 999;
+    public const int GET_PLAYER_INFO_SUCCESS = 0;
+    public const int NEW_PLAYER = 1001;
+    public const int SET_LEVEL_SUCCESS = 0;
+    public const int GET_ALL_FRIEND_LEVEL_OK = 0;
+    public const int FRIEND_LEVEL_NO_DATA = 997;
+    public const int PLAYER_NOT_FOUND = 1001;
+    public const int GET_LEVEL_RANK_SUCCESS = 0;
+    public const int GET_LEVEL_RANK_FAIL = 1;
+    public const int GET_LEVEL_RANK_NO_DATA = 997;
+    public const int LOG_EVENT_OK = 0;
+    public const int LOG_EVENT_FAIL = 1;
+    public const int UPDTAE_LEVEL_LIKE_RANK_OK = 0;
+    public const int UPDTAE_LEVEL_LIKE_RANK_FAIL = 1;
+    public const int GET_LEVEL_LIKE_RANK_OK = 0;
+    public const int GET_LEVEL_LIKE_RANK_FAIL = 1;
+    public const int UPDATE_SUCCESS = 0;
+    public const int CHEAT_DB_UPDATED = 0;
+    public const int CHEAT_DB_NO_UPDATE = 1;
+    /// <summary>
+    /// A DSystem reply with SYSTEM_POST carries a post to show; its index SYSTEM_VERSION_TOO_OLD
+    /// (DSystem.RETURN_VERSION_ERR) asks for a newer version. 1011 (new extra chapters) is
+    /// DSystem.RETURN_EXTRA_CHAPTER_UPDATE.
+    /// </summary>
+    public const int SYSTEM_OK = 0;
+    public const int SYSTEM_POST = 2;
+    public const int SYSTEM_VERSION_TOO_OLD = DSystem.RETURN_VERSION_ERR;
+    public const int GIFT_SYSTEM_OK = 0;
+    public const int GIFT_SYSTEM_FAIL = 1;
+    public const int GET_LEVEL_SUCCESS = 0;
+    public const int GET_LEVEL_FAIL = 997;
+    public const int NEW_LEVEL_ID_OK = 0;
+    public const int NEW_LEVEL_ID_FAIL = 1;
+    public const int GET_LEVEL_LIST_OK = 0;
+    public const int GET_LEVEL_LIST_NO_DATA = 997;
+    public const int UPDATE_EDIT_LEVEL_OK = 0;
+    public const int UPDATE_EDIT_LEVEL_FAIL = 1;
+    public const int GET_EDIT_LEVEL_LIST_DATA = 0;
+    public const int GET_EDIT_LEVEL_LIST_NO_DATA = 997;
+    public const int GET_EDIT_LEVEL_DATA = 0;
+    public const int GET_EDIT_LEVEL_NO_DATA = 997;
+    public const int LOG_SYNC_OK = 0;
+    public const int LOG_SYNC_FAIL = 1;
+    public const int GET_EXTRA_LEVEL_RANK_SUCCESS = 0;
+    public const int GET_EXTRA_LEVEL_RANK_FAIL = 1;
+    public const int GET_EXTRA_LEVEL_RANK_NO_DATA = 997;
+    public const int GET_AVATAR_SUCCESS = 0;
+    public const int GET_AVATAR_FAIL = 1;
+    public const int ANNOUNCEMENT_OK = 0;
+    /// <summary>
+    /// ServerSessionMgr.CheckNetWork masks (NetWorkType bits): both need only the internet.
+    /// </summary>
+    public const int FB_NETWORK_ERROR = (int)ServerSessionMgr.NetWorkType.Internet;
+    public const int NETWORK_CONNECTION_ERROR = (int)ServerSessionMgr.NetWorkType.Internet;
 	
     /// <summary>
     /// This is an instance field, filled from the static DEMO_SERVER_IP when the singleton is

@@ -339,6 +339,29 @@ namespace Telmeno
 			return (EventInfo)events[eventID];
 		}
 		
+		/// <summary>
+		/// Short form: sent at once, paramEX null.
+		/// </summary>
+		public static bool Broadcast(string eventID, 
+            UnityEngine.Object origSource = null, bool paramBool = true, string paramString = "")
+		{
+			return Broadcast(eventID, origSource, paramBool, paramString, null, Vector2.zero);
+		}
+		
+		/// <summary>
+		/// Sent at once. A single value that is not an object[] arrives as paramEX[0].
+		/// </summary>
+		public static bool Broadcast(string eventID, 
+            UnityEngine.Object origSource, bool paramBool, string paramString, params object[] paramEX)
+		{
+			return Broadcast(eventID, origSource, paramBool, paramString, paramEX, Vector2.zero);
+		}
+		
+		public static bool Broadcast(string eventID, string paramString)
+		{
+			return Broadcast(eventID, null, true, paramString, null, Vector2.zero);
+		}
+		
 		public static bool Broadcast(string eventID, 
             UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX, Vector2 delayTime)
 		{
@@ -372,6 +395,24 @@ namespace Telmeno
 				UnityEngine.Debug.LogWarning(origSource + " send null event");
 			}
 			return false;
+		}
+		
+		/// <summary>
+		/// Short form: sent at once, paramEX null.
+		/// </summary>
+		public static bool SendObjectEvent(UnityEngine.GameObject targetObj, string eventID, 
+            UnityEngine.Object origSource = null, bool paramBool = true, string paramString = "")
+		{
+			return SendObjectEvent(targetObj, eventID, origSource, paramBool, paramString, null, Vector2.zero);
+		}
+		
+		/// <summary>
+		/// Sent at once. A single value that is not an object[] arrives as paramEX[0].
+		/// </summary>
+		public static bool SendObjectEvent(UnityEngine.GameObject targetObj, string eventID, 
+            UnityEngine.Object origSource, bool paramBool, string paramString, params object[] paramEX)
+		{
+			return SendObjectEvent(targetObj, eventID, origSource, paramBool, paramString, paramEX, Vector2.zero);
 		}
 		
 		public static bool SendObjectEvent(UnityEngine.GameObject targetObj, string eventID, 

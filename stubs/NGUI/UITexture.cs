@@ -1,0 +1,13 @@
+// Stand-in for NGUI's UITexture: a widget that shows one texture, kept as given.
+using UnityEngine;
+
+public class UITexture : UIWidget
+{
+	[SerializeField] Texture mTexture;
+
+	public override Texture mainTexture
+	{
+		get { return mTexture; }
+		set { mTexture = value; }
+	}
+}
