@@ -896,6 +896,7 @@ public class GameNormal : PuzzleGameD
                     break;
                 }
 	        case GameState.Result:
+		        {
 				Telmeno.EventManager.Broadcast("UIGame.Win", this);
 		        if(m_nextLevel == "StageClear")
 		        {
@@ -1124,6 +1125,7 @@ public class GameNormal : PuzzleGameD
 				
 				PuzzleGameD.prevStageName = null;
 		        break;
+		        }
 
 		}
 

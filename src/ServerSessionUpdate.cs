@@ -138,7 +138,7 @@ public class ServerSessionUpdate : MonoBehaviour {
 		{
 			if (FBMgr.instance.CheckLogin())
 			{
-				FBMgr.instance.SendReq(FBUtil.FB_RequestType.ask_life);
+				FBMgr.instance.SendReq(FBUtil.FB_RequestType.ask_life, null);
 			}
 			else
 			{
@@ -154,7 +154,7 @@ public class ServerSessionUpdate : MonoBehaviour {
 		{
 			if (FBMgr.instance.CheckLogin())
 			{
-				FBMgr.instance.SendReq(FBUtil.FB_RequestType.ask_energy);
+				FBMgr.instance.SendReq(FBUtil.FB_RequestType.ask_energy, null);
 			}
 			else
 			{

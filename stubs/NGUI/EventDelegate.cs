@@ -8,7 +8,6 @@ public class EventDelegate
 	public delegate void Callback ();
 
 	Callback mCallback;
-	public bool oneShot = false;
 
 	public EventDelegate (Callback call) { mCallback = call; }
 
@@ -19,37 +18,21 @@ public class EventDelegate
 		return true;
 	}
 
-	/// <summary>Runs every delegate in the list; one-shot ones are removed once run.</summary>
+	/// <summary>Runs every delegate in the list, in order.</summary>
 	static public void Execute (List<EventDelegate> list)
 	{
 		if (list == null) return;
-		for (int i = 0; i < list.Count; )
-		{
-			EventDelegate del = list[i];
-			if (del != null)
-			{
-				del.Execute();
-				if (i >= list.Count) break;
-				if (list[i] != del) continue;
-				if (del.oneShot) { list.RemoveAt(i); continue; }
-			}
-			++i;
-		}
-	}
-
-	static public EventDelegate Add (List<EventDelegate> list, Callback callback)
-	{
-		return Add(list, callback, false);
+		foreach (EventDelegate del in list.ToArray())
+			if (del != null) del.Execute();
 	}
 
 	/// <summary>Adds the callback unless the list holds it already.</summary>
-	static public EventDelegate Add (List<EventDelegate> list, Callback callback, bool oneShot)
+	static public EventDelegate Add (List<EventDelegate> list, Callback callback)
 	{
 		if (list == null) return null;
 		foreach (EventDelegate del in list)
 			if (del != null && Equals(del.mCallback, callback)) return del;
 		EventDelegate ed = new EventDelegate(callback);
-		ed.oneShot = oneShot;
 		list.Add(ed);
 		return ed;
 	}

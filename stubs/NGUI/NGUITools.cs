@@ -73,7 +73,7 @@ static public class NGUITools
 		return null;
 	}
 
-	/// <summary>Gives the object a trigger box collider, replacing any other collider.</summary>
+	/// <summary>Gives the object a trigger box collider (replacing any other collider) sized to its widgets.</summary>
 	static public BoxCollider AddWidgetCollider (GameObject go)
 	{
 		if (go == null) return null;
@@ -85,6 +85,9 @@ static public class NGUITools
 			box = go.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 		}
+		Bounds b = NGUIMath.CalculateRelativeWidgetBounds(go.transform, go.transform);
+		box.center = b.center;
+		box.size = new Vector3(b.size.x, b.size.y, 0f);
 		return box;
 	}
 }
@@ -177,12 +180,13 @@ static public class RealTime
 	{
 		get
 		{
-			int frame = EngineLoop.FrameCount;
-			if (frame != mFrame)
+			int frame = Time.frameCount;
+			float t = Time.realtimeSinceStartup;
+			if (frame != mFrame || t != mTime)
 			{
-				float t = Time.realtimeSinceStartup;
-				// Frames not asked about share the real time that passed since the last one asked.
-				mDelta = (mFrame < 0 || frame < mFrame) ? 0f : Mathf.Clamp01((t - mTime) / (frame - mFrame));
+				// Frames not asked about share the real time that passed since the last one asked;
+				// a clock that went back (a restart) starts again from 0.
+				mDelta = (mFrame < 0 || frame <= mFrame || t < mTime) ? 0f : Mathf.Clamp01((t - mTime) / (frame - mFrame));
 				mFrame = frame;
 				mTime = t;
 			}

@@ -17,7 +17,6 @@ public class UIAnchor : MonoBehaviour
 		Center,
 	}
 
-	public Camera uiCamera = null;
 	public Side side = Side.Center;
 	public bool runOnlyOnce = true;
 	/// <summary>Offset as a share of the screen's width and height.</summary>

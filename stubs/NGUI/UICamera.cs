@@ -17,19 +17,14 @@ public class UICamera : MonoBehaviour
 	public class MouseOrTouch
 	{
 		public Vector2 pos;
-		public Vector2 lastPos;
 		public Vector2 delta;
 		public Vector2 totalDelta;
 		public Camera pressedCam;
-		public GameObject last;
 		public GameObject current;
 		public GameObject pressed;
 		public GameObject dragged;
 		public float clickTime = 0f;
 		public ClickNotification clickNotification = ClickNotification.Always;
-		public bool touchBegan = true;
-		public bool pressStarted = false;
-		public bool dragStarted = false;
 	}
 
 	/// <summary>Every UI camera, enabled or not.</summary>
@@ -42,13 +37,14 @@ public class UICamera : MonoBehaviour
 	static public RaycastHit lastHit;
 	static public Vector2 lastTouchPosition = Vector2.zero;
 	static public GameObject hoveredObject;
-	static public GameObject genericEventHandler;
 
 	/// <summary>A drag longer than this, in pixels, cancels a BasedOnDelta click.</summary>
 	public float touchClickThreshold = 40f;
 
 	static GameObject mSelected;
 	static bool mNotifying = false;
+	static GameObject mLastClick;
+	static float mLastClickTime;
 
 	public Camera cachedCamera { get { return GetComponent<Camera>(); } }
 
@@ -97,13 +93,14 @@ public class UICamera : MonoBehaviour
 	{
 		if (mNotifying) return;
 		mNotifying = true;
-		if (NGUITools.GetActive(go))
+		try
 		{
-			go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
-			if (genericEventHandler != null && genericEventHandler != go)
-				genericEventHandler.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+			if (NGUITools.GetActive(go)) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
 		}
-		mNotifying = false;
+		finally
+		{
+			mNotifying = false;
+		}
 	}
 
 	/// <summary>
@@ -121,10 +118,9 @@ public class UICamera : MonoBehaviour
 		if (cam != null && !cam.enabled) return;
 
 		MouseOrTouch touch = new MouseOrTouch();
-		touch.pos = touch.lastPos = Input.mousePosition;
-		touch.current = touch.last = touch.pressed = go;
+		touch.pos = Input.mousePosition;
+		touch.current = touch.pressed = go;
 		touch.pressedCam = cam != null ? cam.cachedCamera : null;
-		touch.pressStarted = true;
 		touch.clickTime = (mLastClick == go) ? mLastClickTime : -1000f;
 
 		current = cam;
@@ -139,12 +135,10 @@ public class UICamera : MonoBehaviour
 
 		foreach (Vector2 d in drags)
 		{
-			touch.lastPos = touch.pos;
 			touch.pos += d;
 			touch.delta = d;
 			touch.totalDelta += d;
 			touch.dragged = go;
-			touch.dragStarted = true;
 			lastTouchPosition = touch.pos;
 			if (touch.clickNotification == ClickNotification.BasedOnDelta &&
 				touch.totalDelta.magnitude > (cam != null ? cam.touchClickThreshold : 40f))
@@ -152,7 +146,6 @@ public class UICamera : MonoBehaviour
 			Notify(go, "OnDrag", d);
 		}
 
-		touch.touchBegan = false;
 		Notify(go, "OnPress", false);
 
 		if (touch.clickNotification != ClickNotification.None)
@@ -166,9 +159,6 @@ public class UICamera : MonoBehaviour
 		}
 		current = null;
 	}
-
-	static GameObject mLastClick;
-	static float mLastClickTime;
 
 	void Awake ()
 	{

@@ -3,24 +3,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-static class NGUILayout
-{
-	/// <summary>The children to place (active ones only when hideInactive), in the order asked for.</summary>
-	static public List<Transform> GetChildList (Transform trans, bool hideInactive, UIGrid.Sorting sorting)
-	{
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < trans.childCount; ++i)
-		{
-			Transform t = trans.GetChild(i);
-			if (t != null && (!hideInactive || NGUITools.GetActive(t.gameObject))) list.Add(t);
-		}
-		if (sorting == UIGrid.Sorting.Alphabetic) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-		else if (sorting == UIGrid.Sorting.Horizontal) list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
-		else if (sorting == UIGrid.Sorting.Vertical) list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
-		return list;
-	}
-}
-
 public class UIGrid : MonoBehaviour
 {
 	public enum Arrangement
@@ -49,6 +31,21 @@ public class UIGrid : MonoBehaviour
 
 	bool mStarted = false;
 
+	/// <summary>The children to place (active ones only when hideInactive), in the order asked for.</summary>
+	static internal List<Transform> GetChildList (Transform trans, bool hideInactive, Sorting sorting)
+	{
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < trans.childCount; ++i)
+		{
+			Transform t = trans.GetChild(i);
+			if (t != null && (!hideInactive || NGUITools.GetActive(t.gameObject))) list.Add(t);
+		}
+		if (sorting == Sorting.Alphabetic) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+		else if (sorting == Sorting.Horizontal) list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
+		else if (sorting == Sorting.Vertical) list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
+		return list;
+	}
+
 	void Start ()
 	{
 		mStarted = true;
@@ -75,7 +72,7 @@ public class UIGrid : MonoBehaviour
 			repositionNow = true;
 			return;
 		}
-		List<Transform> list = NGUILayout.GetChildList(transform, hideInactive, sorting);
+		List<Transform> list = UIGrid.GetChildList(transform, hideInactive, sorting);
 		int x = 0;
 		int y = 0;
 		foreach (Transform t in list)
@@ -147,7 +144,7 @@ public class UITable : MonoBehaviour
 			repositionNow = true;
 			return;
 		}
-		List<Transform> children = NGUILayout.GetChildList(transform, hideInactive, sorting);
+		List<Transform> children = UIGrid.GetChildList(transform, hideInactive, sorting);
 		int count = children.Count;
 		int cols = columns > 0 ? count / columns + 1 : 1;
 		int rows = columns > 0 ? columns : count;

@@ -15,6 +15,7 @@ public class UIRoot : MonoBehaviour
 	/// <summary>Every enabled root.</summary>
 	static public List<UIRoot> list = new List<UIRoot>();
 
+	/// <summary>FixedSize: the UI is laid out for manualHeight whatever the screen's height.</summary>
 	public Scaling scalingStyle = Scaling.FixedSize;
 	public int manualHeight = 720;
 	public int minimumHeight = 320;

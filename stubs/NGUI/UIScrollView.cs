@@ -16,15 +16,7 @@ public class UIScrollView : MonoBehaviour
 	/// <summary>Which corner of the content ResetPosition lines up with the panel's.</summary>
 	public UIWidget.Pivot contentPivot = UIWidget.Pivot.TopLeft;
 
-	public UIPanel panel
-	{
-		get
-		{
-			UIPanel p = GetComponent<UIPanel>();
-			if (p == null) p = gameObject.AddComponent<UIPanel>();
-			return p;
-		}
-	}
+	public UIPanel panel { get { return GetComponent<UIPanel>(); } }
 
 	public bool canMoveHorizontally { get { return movement == Movement.Horizontal || movement == Movement.Unrestricted; } }
 	public bool canMoveVertically { get { return movement == Movement.Vertical || movement == Movement.Unrestricted; } }

@@ -34,7 +34,6 @@ public abstract class UITweener : MonoBehaviour
 	public float delay = 0f;
 	public float duration = 1f;
 	public bool steeperCurves = false;
-	public int tweenGroup = 0;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 	public GameObject eventReceiver;
 	public string callWhenFinished;
@@ -58,8 +57,6 @@ public abstract class UITweener : MonoBehaviour
 			return mAmountPerDelta;
 		}
 	}
-
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
 
 	public Direction direction { get { return amountPerDelta < 0f ? Direction.Reverse : Direction.Forward; } }
 
@@ -173,14 +170,6 @@ public abstract class UITweener : MonoBehaviour
 		if (!forward) mAmountPerDelta = -mAmountPerDelta;
 		enabled = true;
 		Update();
-	}
-
-	/// <summary>Turns the tween round and plays it.</summary>
-	public void Toggle ()
-	{
-		if (mFactor > 0f) mAmountPerDelta = -amountPerDelta;
-		else mAmountPerDelta = Mathf.Abs(amountPerDelta);
-		enabled = true;
 	}
 
 	/// <summary>Back to the start of the current direction; the delay counts again.</summary>

@@ -71,8 +71,6 @@ public class UIWidget : MonoBehaviour
 		set { mHeight = Mathf.Max(2, value); }
 	}
 
-	public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
-
 	public int depth
 	{
 		get { return mDepth; }
@@ -81,12 +79,6 @@ public class UIWidget : MonoBehaviour
 
 	/// <summary>The panel it belongs to: the nearest one above it.</summary>
 	public UIPanel panel { get { return UIPanel.Find(transform); } }
-
-	public virtual Texture mainTexture
-	{
-		get { return null; }
-		set { }
-	}
 
 	public void SetDimensions (int w, int h)
 	{

@@ -52,7 +52,6 @@ namespace UnityEngine
 		}
 
 		public Vector4 GetColumn(int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }
-		public Vector4 GetRow(int i) { return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]); }
 
 		public static Matrix4x4 Scale(Vector3 v)
 		{
@@ -127,14 +126,6 @@ namespace UnityEngine
 		{
 			Vector4 r = this * new Vector4(v.x, v.y, v.z, 1f);
 			return new Vector3(r.x / r.w, r.y / r.w, r.z / r.w);
-		}
-
-		public Vector3 MultiplyPoint3x4(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z + m03,
-				m10 * v.x + m11 * v.y + m12 * v.z + m13,
-				m20 * v.x + m21 * v.y + m22 * v.z + m23);
 		}
 
 		public Vector3 MultiplyVector(Vector3 v)

@@ -38,9 +38,10 @@ namespace UnityEngine
 				float m02 = 2f * (x * z + w * y), m22 = 1f - 2f * (x * x + y * y);
 				float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z);
 				float m12 = 2f * (y * z - w * x);
-				float ex = (float)Math.Asin(Mathf.Clamp(-m12, -1f, 1f));
+				float cx = (float)Math.Sqrt(m10 * m10 + m11 * m11);
+				float ex = (float)Math.Atan2(-m12, cx);
 				float ey, ez;
-				if (Math.Abs(m12) < 0.99999f)
+				if (cx > 1E-04f)
 				{
 					ey = (float)Math.Atan2(m02, m22);
 					ez = (float)Math.Atan2(m10, m11);
@@ -129,31 +130,6 @@ namespace UnityEngine
 			t = Mathf.Clamp01(t);
 			if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
 			return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-		}
-
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float cos = Dot(a, b);
-			if (cos < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); cos = -cos; }
-			if (cos > 0.9995f) return Lerp(a, b, t);
-			float theta = (float)Math.Acos(cos);
-			float sin = (float)Math.Sin(theta);
-			float wa = (float)Math.Sin((1f - t) * theta) / sin, wb = (float)Math.Sin(t * theta) / sin;
-			return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-		}
-
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return dot > 0.999999f ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-		}
-
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			if (angle == 0f) return to;
-			return Slerp(from, to, Math.Min(1f, maxDegreesDelta / angle));
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b)

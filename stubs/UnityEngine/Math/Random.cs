@@ -13,6 +13,9 @@ namespace UnityEngine
 			set { s_Seed = value; s_Rng = new System.Random(value); }
 		}
 
+		/// <summary>Back to seed 0, as at start, so each run repeats.</summary>
+		internal static void Reset() { seed = 0; }
+
 		public static float value { get { return (float)(s_Rng.Next(0, 16777217) / 16777216.0); } }
 
 		public static float Range(float min, float max) { return min + (max - min) * value; }
@@ -23,25 +26,5 @@ namespace UnityEngine
 			if (min > max) return min - s_Rng.Next(min - max);
 			return min;
 		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				float angle = Range(0f, Mathf.PI * 2f), radius = Mathf.Sqrt(value);
-				return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
-			}
-		}
-
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				float z = Range(-1f, 1f), angle = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(1f - z * z);
-				return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
-			}
-		}
-
-		public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
 	}
 }

@@ -88,7 +88,7 @@ namespace UnityEngine
 	public class Animation : Behaviour, IEnumerable
 	{
 		readonly List<AnimationState> m_States = new List<AnimationState>();
-		readonly Queue<string> m_Queued = new Queue<string>();
+		readonly List<string> m_Queued = new List<string>();
 		float m_LastTime = float.NaN;
 		AnimationClip m_Clip;
 
@@ -105,7 +105,12 @@ namespace UnityEngine
 			if (dt <= 0f || !enabled || !gameObject.activeInHierarchy) return;
 			WrapMode mode = wrapMode == WrapMode.Default ? WrapMode.Once : wrapMode;
 			foreach (AnimationState state in m_States.ToArray()) state.Advance(dt, mode);
-			if (m_Queued.Count > 0 && !AnyPlaying()) Play(m_Queued.Dequeue());
+			if (m_Queued.Count > 0 && !AnyPlaying())
+			{
+				string next = m_Queued[0];
+				m_Queued.RemoveAt(0);
+				Play(next);
+			}
 		}
 
 		bool AnyPlaying()
@@ -171,6 +176,7 @@ namespace UnityEngine
 			return true;
 		}
 
+		/// <summary>Nothing is blended here, so the state plays at full weight at once.</summary>
 		public void CrossFade(string animation, float fadeLength)
 		{
 			Play(animation);
@@ -182,7 +188,7 @@ namespace UnityEngine
 			AnimationState state = this[animation];
 			if (state == null) return null;
 			if (queue == QueueMode.PlayNow || !AnyPlaying()) Play(animation);
-			else m_Queued.Enqueue(animation);
+			else m_Queued.Add(animation);
 			return state;
 		}
 

@@ -23,11 +23,14 @@ namespace UnityEngine
 
 		static float Now { get { return Time.realtimeSinceStartup; } }
 
+		// A disabled source, or one on an inactive object, does not play.
+		bool Live { get { return enabled && gameObject.activeInHierarchy; } }
+
 		public bool isPlaying
 		{
 			get
 			{
-				if (!enabled || !gameObject.activeInHierarchy) return false;
+				if (!Live) return false;
 				if (Now < m_OneShotEnd) return true;
 				if (!m_Playing || clip == null) return false;
 				if (!loop && Now - m_Start >= clip.length) m_Playing = false;
@@ -39,7 +42,7 @@ namespace UnityEngine
 
 		public void PlayDelayed(float delay)
 		{
-			m_Playing = clip != null;
+			m_Playing = clip != null && Live;
 			m_Start = Now + delay;
 		}
 
@@ -47,7 +50,7 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{
-			if (clip != null) m_OneShotEnd = Mathf.Max(m_OneShotEnd, Now + clip.length);
+			if (clip != null && Live) m_OneShotEnd = Mathf.Max(m_OneShotEnd, Now + clip.length);
 		}
 
 		public void Pause() { m_Playing = false; }

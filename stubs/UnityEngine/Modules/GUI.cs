@@ -58,6 +58,14 @@ namespace UnityEngine
 		public static Color backgroundColor = Color.white;
 		public static bool enabled = true;
 
+		/// <summary>Back to the default skin and colours.</summary>
+		internal static void Reset()
+		{
+			s_Skin = null;
+			color = backgroundColor = Color.white;
+			enabled = true;
+		}
+
 		public static bool Button(Rect position, string text) { return false; }
 		public static void Label(Rect position, string text, GUIStyle style) { }
 

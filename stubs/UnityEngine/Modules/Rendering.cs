@@ -84,6 +84,8 @@ namespace UnityEngine
 		Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
 		Dictionary<string, Matrix4x4> m_Matrices = new Dictionary<string, Matrix4x4>();
 
+		Material() : this((Shader)null) { }
+
 		public Material(Shader shader)
 		{
 			this.shader = shader;

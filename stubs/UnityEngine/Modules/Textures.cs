@@ -21,6 +21,9 @@ namespace UnityEngine
 		Color32[] m_Pixels;
 		TextureFormat m_Format;
 
+		// A blank placeholder texture.
+		Texture2D() : this(1, 1) { }
+
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)

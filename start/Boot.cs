@@ -1,0 +1,37 @@
+// The host's part of the boot scene, which is not among the scripts: it creates the objects the
+// boot scene holds and runs frames on the stand-in engine until the main menu is asked for.
+using System;
+using UnityEngine;
+
+public static class Boot
+{
+	public const int FrameLimit = 3000;
+
+	/// <summary>Creates the boot scene's objects and returns the StageEntry object.</summary>
+	public static GameObject CreateBootScene()
+	{
+		GameObject uiCamera = new GameObject("UICamera", typeof(Camera));
+		foreach (string anchor in new string[] { "UI_Anchor_Center", "UI_Anchor_Top", "UI_Anchor_Bottom" })
+			new GameObject(anchor).transform.parent = uiCamera.transform;
+
+		GameObject entry = new GameObject("StageEntry");
+		entry.SetActive(false);
+		StageEntry stageEntry = entry.AddComponent<StageEntry>();
+		stageEntry.CanShowLanguage = new SystemLanguage[0];
+		entry.AddComponent<HttpHandler>();
+		entry.AddComponent<InitMgr>();
+		entry.AddComponent<ServerSessionUpdate>();
+		entry.AddComponent<CountDownManager>();
+		entry.AddComponent<PurchaseManagerSwitch>();
+		entry.SetActive(true);
+
+		new GameObject("UIGame").AddComponent<APUIGame>();
+		return entry;
+	}
+
+	/// <summary>Runs frames until the main menu scene is loaded or the frame limit is reached.</summary>
+	public static bool RunToMainMenu(int frameLimit = FrameLimit)
+	{
+		return EngineLoop.RunUntil(() => Application.loadedLevelName == "MainMenu", frameLimit);
+	}
+}
