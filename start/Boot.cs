@@ -10,7 +10,9 @@ public static class Boot
 	/// <summary>Creates the boot scene's objects and returns the StageEntry object.</summary>
 	public static GameObject CreateBootScene()
 	{
-		GameObject uiCamera = new GameObject("UICamera", typeof(Camera));
+		GameObject uiRoot = new GameObject("UI Root", typeof(UIRoot));
+		GameObject uiCamera = new GameObject("Camera", typeof(Camera), typeof(UICamera));
+		uiCamera.transform.parent = uiRoot.transform;
 		foreach (string anchor in new string[] { "UI_Anchor_Center", "UI_Anchor_Top", "UI_Anchor_Bottom" })
 			new GameObject(anchor).transform.parent = uiCamera.transform;
 

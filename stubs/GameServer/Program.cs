@@ -109,7 +109,7 @@ namespace GameServer
 				session = new Session();
 				string id = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
 				sessions[id] = session;
-				context.Response.Headers.Add("Set-Cookie", CookieName + "=" + id + "; path=/");
+				context.Response.AppendCookie(new Cookie(CookieName, id, "/"));
 				reply = KeyExchangeStart(session, form.ContainsKey("encrypt") && form["encrypt"] == "true");
 			}
 			else if (form.ContainsKey("initkey") && form["initkey"] == "2")
@@ -142,7 +142,7 @@ namespace GameServer
 			output["keylen"] = KeyLength;
 			if (withEncrypt)
 			{
-				session.privateKey = System.Numerics.BigInteger.Parse(global::BigInteger.GenerateRandom(KeyLength - 1).ToString(), CultureInfo.InvariantCulture);
+				session.privateKey = Random(KeyLength - 1);
 				Dictionary<string, object> numbers = new Dictionary<string, object>();
 				numbers["y"] = System.Numerics.BigInteger.ModPow(generator, session.privateKey, prime).ToString(CultureInfo.InvariantCulture);
 				numbers["p"] = prime.ToString(CultureInfo.InvariantCulture);

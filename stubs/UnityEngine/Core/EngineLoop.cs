@@ -45,6 +45,8 @@ namespace UnityEngine
 			PlayerPrefs.Reset();
 			Resources.Reset();
 			WWW.Reset();
+			Random.Reset();
+			GUI.Reset();
 		}
 
 		/// <summary>
