@@ -3,7 +3,7 @@
 // replies as key="value"; lines) and answering every request through the game's ServiceEmulator, so
 // the reply logic is the game's own.
 //
-//   GameServer [port] [--json | --bson]      port 18080 and RPCOptions' type when not given
+//   GameServer [port] [--json | --bson]      port 8088 and RPCOptions' type when not given
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +17,7 @@ namespace GameServer
 {
 	public static class Program
 	{
-		public const int DefaultPort = 18080;
+		public const int DefaultPort = 8088;
 
 		public static int Main(string[] args)
 		{
