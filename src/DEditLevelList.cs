@@ -1,10 +1,9 @@
 using UnityEngine;
-using System.Collections;
-using System.Collections.Generic;
 using fastJSON;
 
 /// <summary>
-/// Reply to UEditLevelList, id 910712. Field 1 lists the ids of the uploaded edited levels.
+/// Reply to UEditLevelList, id 910712. Its result code tells whether any edited level is on the
+/// server; field 1 lists their ids.
 /// </summary>
 public class DEditLevelList:DMessageBase
 {
@@ -14,9 +13,5 @@ public class DEditLevelList:DMessageBase
 	public int m_iResult
 	{
 		get { return GetInt(0, data);}
-	}
-	public ArrayList m_Data
-	{
-		get { return GetArrayList(1, data);}
 	}
 }

@@ -131,6 +131,7 @@ public class HttpHandler : MonoBehaviour
 	private void Update(){
 		
 		if(m_bAsync) HttpMessageManager.Update(m_server);
+		if(useEmulator) ServiceEmulator.Update();
 		
 		if(bWaitingResonse)
 		{

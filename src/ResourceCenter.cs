@@ -241,7 +241,7 @@ public class ResourceCenter
 		}
 		else
 		{
-			TextAsset asset = Resources.Load(stripExtension(fileName)) as TextAsset;
+			TextAsset asset = Resources.Load(stripExtension(fileName), typeof(TextAsset)) as TextAsset;
 			if (asset != null)
 			{
 				text = asset.text;
@@ -286,7 +286,16 @@ public class ResourceCenter
 
 		if (text == null)
 		{
-			TextAsset asset = getResource(fileName, Path.GetExtension(fileName)) as TextAsset;
+			TextAsset asset = null;
+			AssetBundle bundle = null;
+			if (LoadingMode == eLOADINGMODE.ASSET_BUNDLE && bundleTable.TryGetValue(BUNDLE_ROOT + stripExtension(fileName), out bundle) && bundle != null)
+			{
+				asset = bundle.mainAsset as TextAsset;
+			}
+			else
+			{
+				asset = Resources.Load(stripExtension(fileName), typeof(TextAsset)) as TextAsset;
+			}
 			if (asset != null)
 			{
 				text = asset.text;

@@ -29,6 +29,9 @@ public class ServerSessionMgr : ScriptableObject
         LOGIN,
         CHECK_FB_LOGIN,
         CHECK_VERSION,
+        // CREATE_PLAYER, USABLE and SERVERSESSION_SUCCEED are never entered; they mark points for
+        // ">=" gates. The first two are passed once the player info is fetched (the login has made
+        // the player), the last one only by PLAYING.
         CREATE_PLAYER,
         USABLE,
         GET_PLAYER_INFO,
@@ -38,10 +41,7 @@ public class ServerSessionMgr : ScriptableObject
         PLAYING,
     }
     /// <summary>
-    /// CREATE_PLAYER, USABLE and SERVERSESSION_SUCCEED are never entered; they only mark points for
-    /// "&gt;=" gates: the first two are passed once the player info is being fetched (the login
-    /// has made the player), the last one only by PLAYING. eSessionState_Created is the first
-    /// state after a successful login.
+    /// The first state after a successful login: from here the server knows the player.
     /// </summary>
     public const ServerSessionState eSessionState_Created = ServerSessionState.CHECK_VERSION;
     public enum ReqState

@@ -11,7 +11,8 @@ using System.Linq;
 /// data list the matching D* class reads, result code first, built from the request and from what
 /// earlier requests stored. The store (players, their records, uploaded levels) is static, in
 /// memory, shared by every session and kept until the process ends; a session (an instance) only
-/// knows which player logged in on it. The game itself uses one session.
+/// knows which player logged in on it. The game itself uses one session, whose replies arrive, as a
+/// server's would, on a later frame: HttpHandler's Update hands them on.
 /// </summary>
 public class ServiceEmulator
 {
@@ -21,6 +22,7 @@ public class ServiceEmulator
 	private const string NO_FB_ID = "-1";
 
 	private static MsgCallback m_msgCallback = null;
+	private static Queue<KeyValuePair<int, ArrayList>> m_replies = new Queue<KeyValuePair<int, ArrayList>>();
 	private static ServiceEmulator m_local = new ServiceEmulator();
 
 	private static Dictionary<string, Player> s_players = new Dictionary<string, Player>();
@@ -96,21 +98,32 @@ public class ServiceEmulator
 	}
 
 	/// <summary>
-	/// Answers a request of the game's own session at once, through the callbacks.
+	/// Answers a request of the game's own session; the reply waits for the next Update.
 	/// </summary>
 	public static void receiveMsg(RPCRequest msg)
 	{
 		Dictionary<string, object> reply = m_local.handleMsg(msg.ToPack());
-		if (m_msgCallback == null)
-			return;
-		int mode = (int)reply["mode"];
-		ArrayList data = (ArrayList)reply["params"];
-		foreach (MsgCallback callback in m_msgCallback.GetInvocationList())
+		m_replies.Enqueue(new KeyValuePair<int, ArrayList>((int)reply["mode"], (ArrayList)reply["params"]));
+	}
+
+	/// <summary>
+	/// Hands the replies waiting to the callbacks, oldest first. A reply to a request sent from a
+	/// callback waits for the next Update.
+	/// </summary>
+	public static void Update()
+	{
+		for (int count = m_replies.Count; count > 0; count--)
 		{
-			UnityEngine.Object owner = callback.Target as UnityEngine.Object;
-			if (callback.Target is UnityEngine.Object && owner == null)
+			KeyValuePair<int, ArrayList> reply = m_replies.Dequeue();
+			if (m_msgCallback == null)
 				continue;
-			callback(mode, data);
+			foreach (MsgCallback callback in m_msgCallback.GetInvocationList())
+			{
+				UnityEngine.Object owner = callback.Target as UnityEngine.Object;
+				if (callback.Target is UnityEngine.Object && owner == null)
+					continue;
+				callback(reply.Key, reply.Value);
+			}
 		}
 	}
 

@@ -25,6 +25,8 @@ public static class Boot
 		entry.AddComponent<ServerSessionUpdate>();
 		entry.AddComponent<CountDownManager>();
 		entry.AddComponent<PurchaseManagerSwitch>();
+		entry.AddComponent<FacebookConnect>();
+		entry.AddComponent<DatabaseManager>();
 		entry.SetActive(true);
 
 		new GameObject("UIGame").AddComponent<APUIGame>();

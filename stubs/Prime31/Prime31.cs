@@ -8,18 +8,18 @@ namespace Prime31
 	public static class Utils
 	{
 		/// <summary>
-		/// A list is written one item a line, anything else through ToString.
+		/// A list is written as [item, item], one item a line, anything else through ToString.
 		/// </summary>
 		public static void logObject(object obj)
 		{
 			if (obj is IEnumerable && !(obj is string))
 			{
-				System.Text.StringBuilder text = new System.Text.StringBuilder();
+				System.Collections.Generic.List<string> items = new System.Collections.Generic.List<string>();
 				foreach (object item in (IEnumerable)obj)
 				{
-					text.AppendLine(item == null ? "null" : item.ToString());
+					items.Add(item == null ? "null" : item.ToString());
 				}
-				Debug.Log(text.ToString());
+				Debug.Log("[" + string.Join(",\n", items.ToArray()) + "]");
 			}
 			else
 			{
