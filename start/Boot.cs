@@ -7,8 +7,11 @@ public static class Boot
 {
 	public const int FrameLimit = 3000;
 
-	/// <summary>Creates the boot scene's objects and returns the StageEntry object.</summary>
-	public static GameObject CreateBootScene()
+	/// <summary>
+	/// Creates the boot scene's objects and returns the StageEntry object. Without the emulator the
+	/// game talks to the server named by the DemoServer entry of ServerInfoList.xml.
+	/// </summary>
+	public static GameObject CreateBootScene(bool useEmulator = true)
 	{
 		GameObject uiRoot = new GameObject("UI Root", typeof(UIRoot));
 		GameObject uiCamera = new GameObject("Camera", typeof(Camera), typeof(UICamera));
@@ -20,7 +23,7 @@ public static class Boot
 		entry.SetActive(false);
 		StageEntry stageEntry = entry.AddComponent<StageEntry>();
 		stageEntry.CanShowLanguage = new SystemLanguage[0];
-		entry.AddComponent<HttpHandler>();
+		entry.AddComponent<HttpHandler>().useEmulator = useEmulator;
 		entry.AddComponent<InitMgr>();
 		entry.AddComponent<ServerSessionUpdate>();
 		entry.AddComponent<CountDownManager>();

@@ -7,9 +7,10 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		string dataPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "game-start-data");
+		bool useServer = Array.IndexOf(args, "--server") >= 0;
+		string dataPath = Array.Find(args, a => !a.StartsWith("--")) ?? Path.Combine(Path.GetTempPath(), "game-start-data");
 		EngineLoop.Reset(dataPath);
-		Boot.CreateBootScene();
+		Boot.CreateBootScene(!useServer);
 		bool reached = Boot.RunToMainMenu();
 		Console.WriteLine(reached
 			? "Main menu asked for after " + EngineLoop.FrameCount + " frames."
