@@ -13,9 +13,13 @@ public static class EnergyManager
 	/// </summary>
 	private const int m_energyLimit = 5;
 
+	/// <summary>
+	/// A save that never held energy starts full, as HeartManager's first start and
+	/// GlobalValue.playerLife do.
+	/// </summary>
 	public static int GetCurrEnergy()
 	{
-		return Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.HEART_COUNT));
+		return Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.HEART_COUNT, null, m_energyLimit));
 	}
 
 	public static void SetCurrEnergy(int energy)

@@ -429,9 +429,6 @@ public class MotionPathWolf : MotionObject {
 				{
 					PlayEffect(obj, true);
 				}
-				// EnemyDefeat is broadcast twice here. Listeners that count defeats will see this
-				// death twice.
-				EventManager.Broadcast("EnemyDefeat", this.gameObject);
 				if (!m_isFallWater)
 				{
 					Telmeno.EventManager.SendObjectEvent(m_audioEventHandler, "AudioHitGround", this.gameObject);

@@ -1186,9 +1186,9 @@ public class PuzzleGameF : MonoBehaviour
 
 	private bool EventPuzzleGameVictory(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
 	{
-		// paramEX[0] must be a boxed float, the delay before Result. Without it, the previous
-		// m_victoryTaketime (5 s by default) is used.
-		if (paramEX != null) {
+		// A boxed float in paramEX[0] is the delay before Result. Without one (the goal's event
+		// relay passes itself there), the previous m_victoryTaketime (5 s by default) is used.
+		if (paramEX != null && paramEX [0] is float) {
 			this.m_victoryTaketime = (float)paramEX [0];
 		}
 		this.SetState(PuzzleGameF.GameState.Victory);

@@ -53,6 +53,11 @@ public class ResourceCenter
 	private bool bInit = false;
 
 	/// <summary>
+	/// Text files still being fetched from a server; isReady waits for them.
+	/// </summary>
+	private int loadingCount = 0;
+
+	/// <summary>
 	/// Package name to its resources, each as { path, extension }, in the order added.
 	/// </summary>
 	private Dictionary<string, List<string[]>> packageTable = new Dictionary<string, List<string[]>>();
@@ -79,9 +84,13 @@ public class ResourceCenter
 		bInit = true;
 	}
 
+	/// <summary>
+	/// True once init has run and no text file is still being fetched, so a list asked for from
+	/// the server has arrived.
+	/// </summary>
 	public bool isReady()
 	{
-		return bInit;
+		return bInit && loadingCount == 0;
 	}
 
 	/// <summary>
@@ -229,6 +238,7 @@ public class ResourceCenter
 
 		if (fileName.Contains("://"))
 		{
+			loadingCount++;
 			getLoader().StartCoroutine(downloadText(fileName, callback));
 			return;
 		}
@@ -259,6 +269,7 @@ public class ResourceCenter
 	{
 		WWW www = new WWW(url);
 		yield return www;
+		loadingCount--;
 
 		string text = null;
 		if (string.IsNullOrEmpty(www.error))

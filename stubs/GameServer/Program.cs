@@ -34,16 +34,36 @@ namespace GameServer
 				}
 			}
 
-			Server server = new Server(type);
+			Serve(Listen(port, type), new Server(type));
+			return 0;
+		}
+
+		public static HttpListener Listen(int port, string type)
+		{
 			HttpListener listener = new HttpListener();
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			listener.Start();
 			Console.WriteLine("GameServer: listening on http://127.0.0.1:" + port + "/index.php (" + type + ")");
+			return listener;
+		}
 
+		/// <summary>
+		/// Answers requests until the listener is stopped.
+		/// </summary>
+		public static void Serve(HttpListener listener, Server server)
+		{
 			// One request at a time, so the emulator's store is never used by two at once.
 			while (listener.IsListening)
 			{
-				HttpListenerContext context = listener.GetContext();
+				HttpListenerContext context;
+				try
+				{
+					context = listener.GetContext();
+				}
+				catch (Exception) when (!listener.IsListening)
+				{
+					return;
+				}
 				try
 				{
 					server.Handle(context);
@@ -58,7 +78,6 @@ namespace GameServer
 					context.Response.Close();
 				}
 			}
-			return 0;
 		}
 	}
 

@@ -1,35 +1,78 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
 using Telmeno;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
 	/// <summary>
-	/// Puzzle play on PuzzleGameF: an extra stage is built by ConstructStage from the shipped level
-	/// data (ExtraChapter01), with its prefabs set up as the stage prefabs hold them.
+	/// Keeps the last parameters (paramBool, paramString, paramEX) each listened event came with,
+	/// until disposed.
 	/// </summary>
-	public class PuzzleGameFTests : GameTest
+	internal sealed class PuzzleEventLog : IDisposable
 	{
-		GameObject[] m_arrowPrefabs;
+		readonly Dictionary<string, ParamEventDelegate> m_delegates = new Dictionary<string, ParamEventDelegate>();
+		readonly Dictionary<string, object[]> m_last = new Dictionary<string, object[]>();
 
-		public PuzzleGameFTests()
+		public PuzzleEventLog(params string[] eventIDs)
 		{
-			GlobalValue.challengeFlag = false;
-			GlobalValue.extraStageFlag = false;
-			GlobalValue.editStageFlag = false;
-			TimeManager.SetTimeScale("Game", 1f);
+			foreach (string id in eventIDs) {
+				ParamEventDelegate d = (eventID, source, paramBool, paramString, paramEX) => {
+					m_last[eventID] = new object[] { paramBool, paramString, paramEX };
+					return true;
+				};
+				EventManager.AddEventListener(null, id, d);
+				m_delegates[id] = d;
+			}
 		}
 
-		static GameObject Prefab(string path, string tag = "Untagged")
+		public bool Has(string eventID) { return m_last.ContainsKey(eventID); }
+
+		public bool Bool(string eventID) { return (bool)m_last[eventID][0]; }
+
+		public string String(string eventID) { return (string)m_last[eventID][1]; }
+
+		public object[] Ex(string eventID) { return (object[])m_last[eventID][2]; }
+
+		public void Dispose()
+		{
+			foreach (KeyValuePair<string, ParamEventDelegate> d in m_delegates)
+				EventManager.RemoveEventListener(null, d.Key, d.Value);
+		}
+	}
+
+	/// <summary>A puzzle stage's prefabs and scene objects, set up as the game's prefabs hold them, and a player's taps.</summary>
+	internal static class PuzzleScene
+	{
+		public static GameObject Prefab(string path, string tag = "Untagged")
 		{
 			GameObject go = (GameObject)Resources.Load("Prefabs/" + path);
 			go.tag = tag;
 			return go;
 		}
 
-		/// <summary>The prefabs the extra stage's level data names, as the game's prefabs hold them.</summary>
-		void AuthorStagePrefabs()
+		/// <summary>Every clip slot of a character's clip list filled, the clips held by its Animation.</summary>
+		public static T Clips<T>(Animation anim = null) where T : new()
+		{
+			T clips = new T();
+			foreach (FieldInfo f in typeof(T).GetFields()) {
+				AnimationClip clip = new AnimationClip { name = f.Name };
+				if (f.FieldType == typeof(AnimationClip))
+					f.SetValue(clips, clip);
+				else if (f.FieldType == typeof(AnimationClip[]))
+					f.SetValue(clips, new[] { clip });
+				if (anim != null)
+					anim.AddClip(clip, clip.name);
+			}
+			return clips;
+		}
+
+		/// <summary>The prefabs the extra stages' level data names.</summary>
+		public static void AuthorStagePrefabs()
 		{
 			Prefab("Puzzle/Ground_Normal", "PuzzleGround").AddComponent<GroundDefiner>().groundType = GroundType.Normal;
 			Prefab("Puzzle/Ground_Hole", "PuzzleGround").AddComponent<GroundDefiner>().groundType = GroundType.Hole;
@@ -42,32 +85,88 @@ namespace Game.Tests
 			relay.m_onlyObjectEvent = true;
 			relay.eventOnEvent = new EventArray { eventArray = new[] { new EventElement { eventID = "PuzzleGameVictory", eventTarget = new Object[0] } } };
 
-			MotionPlayer player = Prefab("Puzzle/Player_Gretel", "Player").AddComponent<MotionPlayer>();
+			GameObject gretel = Prefab("Puzzle/Player_Gretel", "Player");
+			MotionPlayer player = gretel.AddComponent<MotionPlayer>();
 			player.m_myCharacterName = "Gretel";
-			player.m_animClip = new MotionPlayer.MyAnimClip { Run = new[] { new AnimationClip() }, IdleAction = new[] { new AnimationClip() } };
+			player.m_animHandler = gretel.AddComponent<Animation>();
+			player.m_animClip = Clips<MotionPlayer.MyAnimClip>(player.m_animHandler);
 			player.m_effectList = new MotionPlayer.EffectList { StartArrow = Prefab("Effect/StartArrow") };
 
 			GameObject cam = Prefab("Puzzle/PuzzleCamera", "MainCamera");
 			cam.AddComponent<Camera>();
 			cam.AddComponent<PuzzleCamera>();
 
-			m_arrowPrefabs = new GameObject[5];
-			for (int i = 0; i < 5; i++) {
-				m_arrowPrefabs[i] = Prefab("Puzzle/Arrow" + i);
-				m_arrowPrefabs[i].AddComponent<PuzzleArrow>().m_arrowType = (ArrowType)i;
-			}
 			PuzzleGameF game = Prefab("Puzzle/PuzzleGameF", "PuzzleGame").AddComponent<PuzzleGameF>();
-			game.m_prefabArrow = m_arrowPrefabs;
+			game.m_prefabArrow = new GameObject[5];
+			for (int i = 0; i < 5; i++) {
+				game.m_prefabArrow[i] = Prefab("Puzzle/Arrow" + i);
+				game.m_prefabArrow[i].AddComponent<PuzzleArrow>().m_arrowType = (ArrowType)i;
+			}
 			game.m_blockerTag = new string[0];
 			game.m_dragHintHorizon = Prefab("Puzzle/DragHintHorizon");
 			game.m_dragHintHorizon.AddComponent<MeshRenderer>();
 			game.m_dragHintVertical = Prefab("Puzzle/DragHintVertical");
 			game.m_dragHintVertical.AddComponent<MeshRenderer>();
+			game.m_prefabChallengeStar = Prefab("Puzzle/ChallengeStar", "Pickup");
+			game.m_prefabChallengeStar.AddComponent<PickupDefiner>().pickupType = PickupType.Star;
+			game.m_prefabChallengeTutorial = Prefab("UI/ChallengeTutorial");
+			game.m_prefabPhotoCameraSystem = Prefab("UI/PhotoCameraSystem");
 		}
 
-		/// <summary>Loads the bundled extra chapter as the game does at start and builds one of its stages.</summary>
-		void BuildExtraStage(string stageName)
+		/// <summary>The stage scene's hit-ground effects, one per chapter.</summary>
+		public static void SceneEffects()
 		{
+			GameObject go = new GameObject("EffectChooser");
+			go.SetActive(false);
+			EffectChooser c = go.AddComponent<EffectChooser>();
+			c.m_hitGround = new EffectChooser.ChapterEffect[6];
+			for (int i = 0; i < 6; i++)
+				c.m_hitGround[i] = new EffectChooser.ChapterEffect { chapter = "Chapter0" + (i + 1) };
+			go.SetActive(true);
+		}
+
+		/// <summary>A finger put down on the ground point under the main camera and lifted the next frame.</summary>
+		public static void TapCell(int x, int z)
+		{
+			Vector3 screen = ScreenPoint(x, z);
+			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = screen });
+			EngineLoop.Frame();
+			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = screen });
+			EngineLoop.Run(3);
+		}
+
+		public static Vector3 ScreenPoint(int x, int z)
+		{
+			Camera cam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>();
+			return cam.WorldToScreenPoint(new Vector3(x * 15f, 0f, z * 15f));
+		}
+
+		/// <summary>An arrow button pressed, then a tap on the cell.</summary>
+		public static void PlaceArrow(ArrowType type, int x, int z)
+		{
+			EventManager.Broadcast("ArrowSelected", null, true, ((int)type).ToString());
+			TapCell(x, z);
+		}
+	}
+
+	/// <summary>
+	/// Puzzle play on PuzzleGameF. The stages are extra stages that ConstructStage builds from the
+	/// shipped level data (ExtraChapter01).
+	/// </summary>
+	public class PuzzleGameFTests : GameTest
+	{
+		public PuzzleGameFTests()
+		{
+			GlobalValue.challengeFlag = false;
+			GlobalValue.extraStageFlag = false;
+			GlobalValue.editStageFlag = false;
+			TimeManager.SetTimeScale("Game", 1f);
+		}
+
+		/// <summary>Loads the bundled extra chapter as the game does at start, and builds one of its stages.</summary>
+		static PuzzleGameF BuildExtraStage(string stageName)
+		{
+			PuzzleScene.AuthorStagePrefabs();
 			JsonHandler.instance.loadFile("ExtraChapter01", (name, data) => ServerSessionMgr.m_ExtraChapterJson = (ArrayList)data);
 			ServerSessionMgr.ParseExtraChapterData(new DLevelList { data = ServerSessionMgr.m_ExtraChapterJson }, false);
 			GlobalValue.extraStageFlag = true;
@@ -76,30 +175,17 @@ namespace Game.Tests
 			new GameObject("StageBuilder").AddComponent<ConstructStage>();
 			EventManager.Broadcast("ConstructSceneFromSaveSlot");
 			EngineLoop.Frame();
-		}
-
-		/// <summary>A tap at the centre of a cell, as DORTARENControl reads it: down one frame, up the next.</summary>
-		static void TapCell(int x, int z)
-		{
-			Camera cam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>();
-			Vector3 screen = cam.WorldToScreenPoint(new Vector3(x * 15f, 0f, z * 15f));
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = screen });
-			EngineLoop.Frame();
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = screen });
-			EngineLoop.Run(3);
+			return PuzzleGameF.Instance;
 		}
 
 		[Fact]
 		public void AnArrowPlacedOnTheGridTurnsThePlayerOntoTheGoalAndTheStageWins()
 		{
-			AuthorStagePrefabs();
-			BuildExtraStage("Extra01-01");
-			PuzzleGameF game = PuzzleGameF.Instance;
+			PuzzleGameF game = BuildExtraStage("Extra01-01");
 			Assert.Equal(PuzzleGameF.GameState.Place, game.currState);
 
-			// The player starts at (0,0) facing up and the goal is at (4,4): a right arrow at (0,4).
-			EventManager.Broadcast("ArrowSelected", null, true, ((int)ArrowType.Right).ToString());
-			TapCell(0, 4);
+			// The player starts at (0,0) facing up and the goal is at (4,4).
+			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
 			Assert.Equal(ArrowType.Right, game.m_mapArrow[0, 4].type);
 			Assert.Equal(1, game.m_arrowAmount[(int)ArrowType.Right]);
 
@@ -107,8 +193,135 @@ namespace Game.Tests
 			Assert.Equal(PuzzleGameF.GameState.Run, game.currState);
 			Assert.True(EngineLoop.RunUntil(() => game.currState == PuzzleGameF.GameState.Victory, 400));
 			iVector3 at = MotionPlayer.instance.GetPosGrid();
-			Assert.Equal(4, at.x);
+			Assert.Equal(new[] { 4, 4 }, new[] { at.x, at.z });
+		}
+
+		[Fact]
+		public void WithNoTurnThePlayerWalksOffTheBoardAndTheStageIsLost()
+		{
+			PuzzleScene.SceneEffects();
+			PuzzleGameF game = BuildExtraStage("Extra01-01");
+			using PuzzleEventLog heard = new PuzzleEventLog("UIGame.Lose", "RandomStageEnd");
+
+			EventManager.Broadcast("GamePlayGo");
+			Assert.True(EngineLoop.RunUntil(() => game.currState == PuzzleGameF.GameState.Lose, 400));
+			Assert.True(heard.Has("UIGame.Lose"));
+			Assert.True(heard.Has("RandomStageEnd"));
+		}
+
+		[Fact]
+		public void TheResultCountsStarsEachFallenEnemyOnceAndTheArrowsLeft()
+		{
+			PuzzleScene.SceneEffects();
+			// Extra01-02 has a hole at (2,2). A witch walks into it, a wolf patrols into it and a
+			// broomhound follows the player's column into it.
+			Make<MotionEnemy>("Witch", e => {
+				e.transform.position = new Vector3(30f, 0f, 0f);
+				e.m_animClip = PuzzleScene.Clips<MotionEnemy.MyAnimClip>();
+				e.m_effectList = new MotionEnemy.EffectList { StartArrow = PuzzleScene.Prefab("Effect/StartArrow") };
+			});
+			GameObject pathEnd = new GameObject("WolfPathVertex");
+			pathEnd.transform.position = new Vector3(30f, 0f, 15f);
+			Make<MotionPathWolf>("Wolf", w => {
+				w.transform.position = new Vector3(30f, 0f, 45f);
+				w.transform.eulerAngles = new Vector3(0f, 180f, 0f);
+				w.m_pathVertex = pathEnd;
+				w.m_animClip = PuzzleScene.Clips<MotionPathWolf.MyAnimClip>();
+				w.m_effectList = new MotionPathWolf.EffectList();
+			});
+			Make<MotionBroom>("Broomhound", b => {
+				b.transform.position = new Vector3(45f, 0f, 30f);
+				b.m_animClip = PuzzleScene.Clips<MotionBroom.MyAnimClip>();
+				b.m_effectList = new MotionBroom.EffectList { StartArrow = PuzzleScene.Prefab("Effect/StartArrow") };
+			});
+			PuzzleGameF game = BuildExtraStage("Extra01-02");
+			using PuzzleEventLog heard = new PuzzleEventLog("SetResultScore", "ReachStar1", "ReachStar2");
+
+			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
+			EventManager.Broadcast("GamePlayGo");
+			Assert.True(EngineLoop.RunUntil(() => game.currState == PuzzleGameF.GameState.Victory, 400));
+			EventManager.Broadcast("SkipVictoryAnim");
+			Assert.Equal(PuzzleGameF.GameState.Result, game.currState);
+
+			// One of the three stars (the one at (0,4)), three enemies, and 2+2+2+2+0 arrows less
+			// the one placed.
+			Dictionary<string, object> score = (Dictionary<string, object>)heard.Ex("SetResultScore")[0];
+			Assert.Equal(3000, score["starscore"]);
+			Assert.Equal(3000, score["enemydefeatscore"]);
+			Assert.Equal(7 * 400, score["usedpiecescore"]);
+			Assert.True(heard.Bool("ReachStar1"));
+			Assert.False(heard.Bool("ReachStar2"));
+		}
+
+		[Fact]
+		public void WithAFriendTheGoalCountsOnceSheFollowsThePlayer()
+		{
+			PuzzleGameF game = BuildExtraStage("Extra01-01");
+			// Red Riding Hood walks down column 0 toward the player and then follows her.
+			MotionFriend friend = Make<MotionFriend>("RedRidingHood", f => {
+				f.transform.position = new Vector3(0f, 0f, 45f);
+				f.transform.eulerAngles = new Vector3(0f, 180f, 0f);
+				f.m_animClip = PuzzleScene.Clips<MotionFriend.MyAnimClip>();
+				f.m_effectList = new MotionFriend.EffectList { StartArrow = PuzzleScene.Prefab("Effect/StartArrow") };
+			});
+			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
+
+			EventManager.Broadcast("GamePlayGo");
+			Assert.True(EngineLoop.RunUntil(() => game.currState == PuzzleGameF.GameState.Victory, 400));
+			iVector3 at = friend.GetPosGrid();
 			Assert.Equal(4, at.z);
+		}
+
+		[Fact]
+		public void ChallengeModeScattersStarsAndSharesOneArrowStock()
+		{
+			GlobalValue.challengeFlag = true;
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, "FirstChallenge2");
+			Make<MotionEnemy>("Witch", e => {
+				e.m_animClip = PuzzleScene.Clips<MotionEnemy.MyAnimClip>();
+				e.m_effectList = new MotionEnemy.EffectList();
+			});
+			using PuzzleEventLog heard = new PuzzleEventLog("LoadChallengeStartPanel", "SetReachGoldDistanceLabel", "SetPieceText0", "SetPieceText3");
+			PuzzleGameF game = BuildExtraStage("Extra01-01");
+			EngineLoop.Frame();
+
+			Assert.Equal(PuzzleGameF.GameState.PrepareChallenge, game.currState);
+			Assert.True(heard.Has("LoadChallengeStartPanel"));
+			Assert.Null(GameObject.Find("Witch"));
+			// The three authored stars give way to 80% of the 25 free cells; gold is 90% of those.
+			Assert.Equal(20, GameObject.FindGameObjectsWithTag("Pickup").Length);
+			Assert.Equal("18", heard.String("SetReachGoldDistanceLabel"));
+			Assert.Equal("5", heard.String("SetPieceText0"));
+
+			EventManager.Broadcast("ChallengePlayStart");
+			Assert.Equal(PuzzleGameF.GameState.Place, game.currState);
+			EngineLoop.Frame();
+			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
+			Assert.Equal(ArrowType.Right, game.m_mapArrow[0, 4].type);
+			Assert.Equal("4", heard.String("SetPieceText0"));
+			Assert.Equal("4", heard.String("SetPieceText3"));
+		}
+
+		[Fact]
+		public void AHintShowsTheAnswerUntilPlayStarts()
+		{
+			PuzzleHintBox box = Make<PuzzleHintBox>("HintBox", b => {
+				b.tag = "Hintbox";
+				b.gameObject.AddComponent<MeshRenderer>();
+			});
+			Make<PuzzleHintManager>("Hints");
+			EngineLoop.Run(5);
+			Assert.False(PuzzleHintManager.hintUsed);
+			Assert.Equal(0f, box.renderer.material.color.a);
+
+			EventManager.Broadcast("ItemHint");
+			EngineLoop.Run(10);
+			Assert.True(box.renderer.material.color.a > 0f);
+			Assert.Equal("True", SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "UseHint", 0));
+
+			EventManager.Broadcast("GamePlayGo");
+			EngineLoop.Run(5);
+			Assert.Equal(0f, box.renderer.material.color.a);
 		}
 	}
 }

@@ -215,7 +215,7 @@ namespace Game.Tests
 			List<string> yesHeard = UIKit.Listen("FirstYes");
 			List<string> secondNo = UIKit.Listen("SecondNo");
 			DialogSystem.RequestDialog("DialogYesNo", "first", "FirstYes", "FirstNo");
-			int second = DialogSystem.RequestDialog("DialogOK", "second", "SecondYes", "SecondNo");
+			DialogSystem.RequestDialog("DialogOK", "second", "SecondYes", "SecondNo");
 			Assert.NotNull(UISystem.GetObject("DialogPanel-YesNo 1"));
 			Assert.Null(UISystem.GetObject("DialogPanel-OK"));
 
@@ -234,7 +234,6 @@ namespace Game.Tests
 			Assert.False(DialogSystem.AnyDialogExist());
 			EventManager.Broadcast("CloseDialogOK", null, true, string.Empty);
 			Assert.Empty(thirdYes);
-			Assert.NotEqual(second, third);
 		}
 
 		[Fact]

@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine's Resources, TextAsset and AssetBundle. Resources.Load reads the folder
 // Resources next to the game assembly: a text file (.txt, .csv, .json, .xml, .bytes, ...) named by
 // its path without extension comes back as a TextAsset. Art or a prefab that isn't there comes
-// back as a blank placeholder of the asked type (a GameObject when no type is asked): a template
-// that is not in the scene, which Instantiate copies. A load gives the same object each time.
+// back as a blank placeholder of the asked type (a GameObject when no type is asked, an AudioClip
+// under Audio/, where the game keeps its sounds): a template that is not in the scene, which
+// Instantiate copies. A load gives the same object each time.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,7 +69,7 @@ namespace UnityEngine
 			else if (systemTypeInstance == typeof(TextAsset))
 				obj = null;
 			else
-				obj = Placeholder(systemTypeInstance, name);
+				obj = Placeholder(systemTypeInstance == typeof(Object) && path.StartsWith("Audio/", StringComparison.Ordinal) ? typeof(AudioClip) : systemTypeInstance, name);
 			if (obj != null) s_Loaded[key] = obj;
 			return obj;
 		}

@@ -1,0 +1,241 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using Telmeno;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class GameNormalTests : GameTest
+	{
+		const float Grid = 15f;
+		GameNormal m_game;
+		Camera m_camera;
+		Dictionary<string, object> m_scoreMemo;
+		readonly List<string> m_heard = new List<string>();
+
+		static AnimationClip Clip(string name)
+		{
+			AnimationClip clip = new AnimationClip();
+			clip.name = name;
+			return clip;
+		}
+
+		/// <summary>Every clip slot of the character's inspector filled.</summary>
+		static PuzzlePlayer.MyAnimClip Clips()
+		{
+			PuzzlePlayer.MyAnimClip clips = new PuzzlePlayer.MyAnimClip();
+			foreach (FieldInfo f in typeof(PuzzlePlayer.MyAnimClip).GetFields())
+			{
+				if (f.FieldType == typeof(AnimationClip)) f.SetValue(clips, Clip(f.Name));
+				else f.SetValue(clips, new[] { Clip(f.Name) });
+			}
+			return clips;
+		}
+
+		static GameObject Prefab(string name)
+		{
+			return (GameObject)Resources.Load(name);
+		}
+
+		static GameObject WithRenderer(string name)
+		{
+			GameObject go = new GameObject(name);
+			go.AddComponent<MeshRenderer>();
+			return go;
+		}
+
+		/// <summary>
+		/// The stage's scene: the camera over a 5 x 5 board of placing spots, the game with its arrow
+		/// prefabs and stock, and the relay that starts the characters when the puzzle starts.
+		/// </summary>
+		void MakeStage(params int[] stock)
+		{
+			GlobalValue.challengeFlag = false;
+			SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2);
+			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
+			Hashtable levels = new Hashtable();
+			levels["1"] = new LevelInfo { Chapter = "Chapter01", Stage = 1, LevelName = "Stage01-01", Enable = "TRUE", NextChapter = "Chapter01", NextStage = 2, NextLevelName = "Stage01-02" };
+			levels["2"] = new LevelInfo { Chapter = "Chapter01", Stage = 2, LevelName = "Stage01-02", Enable = "TRUE", NextChapter = "Chapter01", NextStage = 3 };
+			LevelInfoManager.instance = new LevelInfoManager { LevelInfoList = levels };
+			Application.LoadLevel("Stage01-01");
+			EngineLoop.Frame();
+
+			m_camera = new GameObject("Camera").AddComponent<Camera>();
+			m_camera.tag = "MainCamera";
+			m_camera.transform.position = new Vector3(2 * Grid, 100f, 2 * Grid);
+			m_camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+			for (int i = 0; i < 5; i++)
+				for (int j = 0; j < 5; j++)
+				{
+					GameObject spot = new GameObject("Floor");
+					spot.tag = "Floor";
+					spot.transform.position = new Vector3(i * Grid, 0f, j * Grid);
+				}
+
+			Transform[] arrows = new Transform[5];
+			for (int i = 0; i < arrows.Length; i++)
+			{
+				GameObject arrow = Prefab("Arrow" + i);
+				arrow.AddComponent<BoxCollider>().isTrigger = true;
+				arrow.AddComponent<MeshRenderer>();
+				arrow.AddComponent<PuzzleBox>().boxType = (PieceType)i;
+				arrows[i] = arrow.transform;
+			}
+			m_game = Make<GameNormal>("Game", g =>
+			{
+				g.tag = "DORTARENGame";
+				g.m_placingTag = new[] { "Floor" };
+				g.m_blockerTag = new string[0];
+				g.m_challengeBlockTag = new string[0];
+				g.m_placeSpotH = WithRenderer("PlaceSpotH");
+				g.m_placeSpotV = WithRenderer("PlaceSpotV");
+				g.m_drawHintBox = Prefab("DrawHintBox");
+				g.m_prefabBox = arrows;
+				g.m_numPieceCount = stock;
+			});
+			Make<EventToEvent>("StartRelay", r =>
+			{
+				r.m_eventID = "PuzzleStart";
+				r.eventOnEvent = new EventArray { eventArray = new[] { new EventElement { eventID = "StartMoveOn", eventTarget = new Object[0] } } };
+			});
+			EventManager.AddEventListener(m_game.gameObject, "SetResultScore", ResultScore);
+			foreach (string e in new[] { "OnArrowSet", "UIGame.Lose", "UIGameLoadLevel", "OnPlayerLose" })
+				EventManager.AddEventListener(m_game.gameObject, e, Heard);
+		}
+
+		bool ResultScore(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
+		{
+			m_scoreMemo = (Dictionary<string, object>)paramEX[0];
+			return true;
+		}
+
+		bool Heard(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
+		{
+			m_heard.Add(eventID + ":" + paramString);
+			return true;
+		}
+
+		PuzzlePlayer MakeCharacter(string name, string tag, Vector3 position)
+		{
+			return Make<PuzzlePlayer>(name, p =>
+			{
+				p.tag = tag;
+				p.transform.position = position;
+				p.gameObject.AddComponent<BoxCollider>();
+				p.gameObject.AddComponent<Rigidbody>();
+				p.gameObject.AddComponent<Animation>();
+				p.m_animClip = Clips();
+			});
+		}
+
+		GoalKeeper MakeGoalKeeper(Vector3 position)
+		{
+			return Make<GoalKeeper>("GoalKeeper", k =>
+			{
+				k.tag = "Enemy";
+				k.transform.position = position;
+				k.gameObject.AddComponent<BoxCollider>();
+				k.gameObject.AddComponent<Rigidbody>();
+				k.gameObject.AddComponent<ConstantForce>();
+				k.gameObject.AddComponent<Animation>();
+				k.m_effectStartArrow = Prefab("KeeperHintArrow");
+				k.m_effectRunObj = new GameObject("KeeperRunEffect");
+				k.m_effectRunObj.AddComponent<ParticleSystem>();
+				k.m_animIdle = Clip("Idle");
+				k.m_animMovingLeft = Clip("MoveLeft");
+				k.m_animMovingRight = Clip("MoveRight");
+				k.m_animCatch = Clip("Catch");
+				k.m_animFall = Clip("Fall");
+				k.m_animFallDead = Clip("FallDead");
+			});
+		}
+
+		DORTARENGoal MakeGoal(Vector3 position)
+		{
+			return Make<DORTARENGoal>("Goal", g =>
+			{
+				g.m_eventID = "AskName";
+				g.m_onlyObjectEvent = true;
+				g.transform.position = position;
+				g.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+				g.animTarget = g.gameObject;
+				g.goalAnimArray = new[] { new DORTARENGoal.GoalAnimInfo { charName = "Gretel", charAnim = Clip("GoalEat"), animEvent = "GoalEat" } };
+			});
+		}
+
+		/// <summary>A finger on the board cell; the touch input reads it, the game a frame later.</summary>
+		void Finger(TouchPhase phase, int x, int z)
+		{
+			Vector3 screen = m_camera.WorldToScreenPoint(new Vector3(x * Grid, 0f, z * Grid));
+			Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = new Vector2(screen.x, screen.y) });
+			EngineLoop.Run(2);
+		}
+
+		/// <summary>Picks the arrow on the panel, then taps the cell to set one there.</summary>
+		void SetArrow(int piece, int x, int z)
+		{
+			EventManager.Broadcast("ArrowSelected", null, true, piece.ToString());
+			Finger(TouchPhase.Began, x, z);
+			Finger(TouchPhase.Ended, x, z);
+			EngineLoop.Frame();
+		}
+
+		static PuzzleBox ArrowAt(int x, int z)
+		{
+			foreach (Object o in Object.FindObjectsOfType(typeof(PuzzleBox)))
+			{
+				PuzzleBox box = (PuzzleBox)o;
+				if (box.transform.position == new Vector3(x * Grid, 1f, z * Grid)) return box;
+			}
+			return null;
+		}
+
+		[Fact]
+		public void ClearedStageScoresTheDefeatedEnemiesAndUnlocksTheNextStage()
+		{
+			MakeStage(1, 1, 1, 2, 1);
+			PuzzlePlayer player = MakeCharacter("Gretel", "Player", Vector3.zero);
+			PuzzlePlayer witch = MakeCharacter("Witch", "Enemy", new Vector3(2 * Grid, 0f, 2 * Grid));
+			GoalKeeper keeper = MakeGoalKeeper(new Vector3(3 * Grid, 0f, 3 * Grid));
+			DORTARENGoal goal = MakeGoal(new Vector3(4 * Grid, 0f, 4 * Grid));
+			EngineLoop.Run(3);
+			Assert.Equal(PuzzleGameD.GameState.Place, m_game.GetCurrState());
+
+			EventManager.Broadcast("ArrowSelected", null, true, "3");
+			for (int k = 0; k < 6; k++) {
+				if (k == 0) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = (Vector2)m_camera.WorldToScreenPoint(new Vector3(0, 0f, 15)) });
+				if (k == 3) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = (Vector2)m_camera.WorldToScreenPoint(new Vector3(0, 0f, 15)) });
+				EngineLoop.Frame();
+				DORTARENTouch t; DORTARENControl.touches.TryGetValue(0, out t);
+				System.Console.WriteLine("sel " + typeof(PuzzleGameD).GetField("m_currSelectPiece", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(m_game) + " drag " + typeof(PuzzleGameD).GetField("m_currDragPiece", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(m_game)+ " paused " + TimeManager.IsPaused() + " buying " + PurchaseManager.IsBuying());
+				System.Console.WriteLine("frame " + k + " " + (t == null ? "none" : t.phase.ToString() + t.position) + " box " + (ArrowAt(0,1) != null) + " heard " + string.Join(",", m_heard) + " screen " + m_camera.WorldToScreenPoint(new Vector3(0, 0f, 15)));
+			}
+			Assert.NotNull(ArrowAt(0, 1));
+			Assert.Equal(1, m_game.m_numPieceCount[(int)PieceType.Right]);
+			Assert.Contains("OnArrowSet:", m_heard);
+
+			EventManager.Broadcast("GamePlayGo", null);
+			Assert.Equal(PuzzleGameD.GameState.Run, m_game.GetCurrState());
+
+			// The witch and the keeper fall off the board: below their death heights they die.
+			witch.transform.position = new Vector3(2 * Grid, -20f, 2 * Grid);
+			keeper.transform.position = new Vector3(3 * Grid, -20f, 3 * Grid);
+			EngineLoop.Run(60);
+			Assert.True(witch == null);
+			Assert.True(keeper == null);
+
+			goal.SendMessage("OnTriggerEnter", player.collider);
+			Assert.Equal(PuzzleGameD.GameState.End, m_game.GetCurrState());
+			Assert.Equal("VICTORY", player.m_debugState);
+			Assert.Equal("Stage01-02", ServerSessionMgr.m_sCurrentPlayLevel);
+
+			EventManager.Broadcast("GameStateEndFinished", null);
+			Assert.Equal(PuzzleGameD.GameState.Result, m_game.GetCurrState());
+			Assert.Equal(2000, m_scoreMemo["enemydefeatscore"]);
+			Assert.Equal(5 * 400, m_scoreMemo["usedpiecescore"]);
+			Assert.Equal(1, System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "Stage01-02", 0)));
+		}
+	}
+}

@@ -1,0 +1,76 @@
+using Telmeno;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class LanguageTests : GameTest
+	{
+		static StageEntry BootToTables(SystemLanguage device = SystemLanguage.English, SystemLanguage[] canShow = null, SystemLanguage fallback = SystemLanguage.English)
+		{
+			LoadedTables.Forget();
+			Application.systemLanguage = device;
+			StageEntry entry = Boot.CreateBootScene().GetComponent<StageEntry>();
+			entry.CanShowLanguage = canShow ?? new SystemLanguage[0];
+			entry.DefaultLanguage = fallback;
+			Assert.True(EngineLoop.RunUntil(LoadedTables.Loaded, 30));
+			return entry;
+		}
+
+		static UILabel MappedLabel(string textKey, string prefix = null)
+		{
+			GameObject go = new GameObject("Label");
+			go.SetActive(false);
+			UILabel label = go.AddComponent<UILabel>();
+			ConversationTextMapping mapping = go.AddComponent<ConversationTextMapping>();
+			mapping.textKey = textKey;
+			mapping.prefixText = prefix;
+			go.SetActive(true);
+			return label;
+		}
+
+		[Fact]
+		public void ChangeLanguageReloadsTheTextsOfAnotherLanguage()
+		{
+			BootToTables();
+			UILabel quit = MappedLabel("Quit");
+			EngineLoop.Frame();
+			Assert.Equal("Quit", quit.text);
+
+			// What the debug menu's language buttons do.
+			StageManager.instance.language = Language.FRENCH;
+			EventManager.Broadcast("ChangeLanguage", null, true, null);
+			EngineLoop.Frame();
+
+			Assert.Equal("Quitter", quit.text);
+			Assert.Equal("Français", ConversationTextManager.GetText("LanguageName"));
+			Assert.Equal("Réessayer", ConversationTextManager.GetText("Retry"));
+		}
+
+		[Fact]
+		public void BootTakesTheDeviceLanguageOnlyWhenItIsListed()
+		{
+			BootToTables(SystemLanguage.French, new SystemLanguage[] { SystemLanguage.French }, SystemLanguage.English);
+			Assert.Equal(Language.FRENCH, StageManager.instance.language);
+			Assert.Equal("Français", ConversationTextManager.GetText("LanguageName"));
+
+			EngineLoop.Reset(DataPath);
+			BootToTables(SystemLanguage.German, new SystemLanguage[] { SystemLanguage.French }, SystemLanguage.Spanish);
+			Assert.Equal(Language.SPANISH, StageManager.instance.language);
+			Assert.Equal("Español", ConversationTextManager.GetText("LanguageName"));
+		}
+
+		[Fact]
+		public void MappedTextResolvesReferencesOverridesAndMissingKeys()
+		{
+			BootToTables();
+			ConversationTextManager.SetOverrideText("UnlockStage", "$Hansel$ 01");
+			ConversationTextManager.SetOverrideText("Retry", "Again");
+
+			Assert.Equal("Clear Hansel 01 to unlock.", MappedLabel("QualificationStageText").text);
+			Assert.Equal("> Again", MappedLabel("Retry", "> ").text);
+			Assert.Equal("!NoSuchKey!", MappedLabel("NoSuchKey", "> ").text);
+			Assert.Equal("[FixMe[NoSuchKey]]", ConversationTextManager.GetText("NoSuchKey"));
+		}
+	}
+}

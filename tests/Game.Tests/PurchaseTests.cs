@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using Prime31;
+using Telmeno;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class PurchaseTests : GameTest
+	{
+		const string GoldItem = "gold_purchase_01";
+		const string GoldSku = "com.garrelin.ap.googleplay.gold_purchase_01";
+
+		readonly List<string> heard = new List<string>();
+
+		/// <summary>
+		/// Boots the start's scene to the main menu, with the store connected and the session
+		/// playing, and notes the purchase events from then on as "event:paramBool:paramString".
+		/// </summary>
+		void BootWithStore()
+		{
+			GoogleIAB.StandInReset();
+			FB.StandInReset();
+			PurchaseManager.BuyingFinished();
+			ServerSessionMgr.m_bResumePurchase = false;
+			SaveSlot.instance.ClearSlotData();
+			SaveSlot.instance.SetCurrSlot(SaveSlot.OffLineSlot);
+			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
+			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
+			Boot.CreateBootScene();
+			Assert.True(Boot.RunToMainMenu());
+			Assert.True(EngineLoop.RunUntil(() => PurchaseManagerSwitch.IsReady(), 30));
+			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
+
+			foreach (string id in new[] { "SetTicketID", "GooglePlayPurchaseFailed", "PurchaseSuccess", "PurchaseGoldSuccess", "UI_Buy", "RequestDialogOK" })
+			{
+				string name = id;
+				EventManager.AddEventListener(null, name, (e, o, b, s, p) => { heard.Add(name + ":" + b + ":" + s); return true; });
+			}
+		}
+
+		bool Heard(string prefix)
+		{
+			return heard.Exists(h => h.StartsWith(prefix));
+		}
+
+		[Fact]
+		public void GooglePurchaseComesBackUnpaid()
+		{
+			BootWithStore();
+
+			EventManager.Broadcast("StartPurchase", null, true, GoldItem);
+			Assert.True(PurchaseManager.IsBuying());
+			Assert.True(EngineLoop.RunUntil(() => !PurchaseManager.IsBuying(), 60));
+			EngineLoop.Run(5);
+
+			// The server gave a ticket, the store answered unpaid, and nothing was delivered.
+			Assert.True(Heard("SetTicketID:True:"));
+			Assert.True(Heard("GooglePlayPurchaseFailed"));
+			Assert.False(Heard("PurchaseGoldSuccess"));
+			Assert.False(Heard("UI_Buy"));
+			Assert.Empty(SaveSlot.instance.GetPurchaseRecords());
+			Assert.False(SaveSlot.instance.IsPaidUser());
+		}
+
+		[Fact]
+		public void PaidGooglePurchaseIsConsumedVerifiedAndDelivered()
+		{
+			BootWithStore();
+			GoogleIAB.StandInMarkPaid(GoldSku);
+
+			EventManager.Broadcast("StartPurchase", null, true, GoldItem);
+			Assert.True(EngineLoop.RunUntil(() => !PurchaseManager.IsBuying(), 60));
+			EngineLoop.Run(5);
+
+			Assert.Contains("PurchaseSuccess:True:", heard);
+			Assert.Contains("PurchaseGoldSuccess:False:" + GoldSku, heard);
+			Assert.True(Heard("UI_Buy"));
+			Dictionary<string, object> record = Assert.Single(SaveSlot.instance.GetPurchaseRecords()).Value as Dictionary<string, object>;
+			Assert.Equal(GoldSku, record["productID"]);
+			Assert.Equal("true", record["status"]);
+			Assert.Equal(1, SaveSlot.instance.SaveSlotGetInt(SaveSlot.savetype.UNLOCK, "IsPaidUser"));
+
+			// The store's purchase was consumed, so a second one is not paid again.
+			heard.Clear();
+			EventManager.Broadcast("StartPurchase", null, true, GoldItem);
+			Assert.True(EngineLoop.RunUntil(() => !PurchaseManager.IsBuying(), 60));
+			Assert.True(Heard("GooglePlayPurchaseFailed"));
+			Assert.False(Heard("PurchaseGoldSuccess"));
+		}
+
+		[Fact]
+		public void PurchaseAskedWhileServerIsAwayResumesAfterRetry()
+		{
+			BootWithStore();
+			ServerSessionMgr.SetNetworkErrorState();
+			EngineLoop.Frame();
+			Assert.Equal(ServerSessionMgr.ServerSessionState.NETWORK_ERROR, ServerSessionMgr.GetCurrState());
+
+			EventManager.Broadcast("StartPurchase", null, true, GoldItem);
+			Assert.False(PurchaseManager.IsBuying());
+			Assert.True(DialogSystem.AnyDialogExist());
+			EngineLoop.Run(5);
+			Assert.False(Heard("SetTicketID"));
+
+			// The retry dialog's yes logs in again and starts the purchase asked for.
+			EventManager.Broadcast("DialogYesNo-Yes", null);
+			Assert.True(EngineLoop.RunUntil(() => Heard("GooglePlayPurchaseFailed"), 300));
+			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
+			Assert.True(Heard("SetTicketID:True:"));
+			Assert.False(PurchaseManager.IsBuying());
+		}
+
+		[Fact]
+		public void PaidPurchaseCutOffBeforeVerifyingIsRestoredLater()
+		{
+			BootWithStore();
+			GoogleIAB.StandInMarkPaid(GoldSku);
+
+			EventManager.Broadcast("StartPurchase", null, true, GoldItem);
+			Assert.True(EngineLoop.RunUntil(() => Heard("SetTicketID"), 30));
+			ServerSessionMgr.SetNetworkErrorState();
+
+			// Nothing verifies the purchase, so it times out and its record waits unverified.
+			Assert.True(EngineLoop.RunUntil(() => !PurchaseManager.IsBuying(), 4000));
+			Assert.True(Heard("RequestDialogOK"));
+			Assert.False(Heard("PurchaseGoldSuccess"));
+			Dictionary<string, object> record = Assert.Single(SaveSlot.instance.GetPurchaseRecords()).Value as Dictionary<string, object>;
+			Assert.Equal("false", record["status"]);
+
+			// Back online, the main menu's check offers the restore and the restore verifies it.
+			ServerSessionMgr.SetErrorState();
+			Assert.True(EngineLoop.RunUntil(() => ServerSessionMgr.GetCurrState() == ServerSessionMgr.ServerSessionState.PLAYING, 300));
+			DialogSystem.RemoveAllDialog();
+			EventManager.Broadcast("CheckUnfinishedPurchasing", null, true);
+			EventManager.Broadcast("CloseDialogOK", null);
+			Assert.True(EngineLoop.RunUntil(() => Heard("PurchaseGoldSuccess"), 60));
+			Assert.Contains("PurchaseGoldSuccess:False:" + GoldSku, heard);
+			Assert.Equal("true", record["status"]);
+			Assert.False(PurchaseManager.IsBuying());
+		}
+	}
+}

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Facebook;
+using UnityEngine;
+using Xunit;
+using State = ServerSessionMgr.ServerSessionState;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The boot scene's part the server session needs, and the static state of a game just started.
+	/// </summary>
+	internal static class GameSession
+	{
+		/// <summary>Session idle, no account, the offline save slot, nobody on Facebook, no coin log open.</summary>
+		public static void Fresh()
+		{
+			ServerSessionMgr.SetCurrtState(State.IDEL);
+			ServerSessionMgr.SetNextState(State.IDEL);
+			ServerSessionMgr.ClearTempData();
+			ServerSessionMgr.m_sAccount = "-1";
+			ServerSessionMgr.m_bSetStateError = false;
+			ServerSessionMgr.m_bCheckVersion = false;
+			ServerSessionMgr.m_bIniting = false;
+			ServerSessionMgr.LeaderboardData.Clear();
+			SaveSlot.instance.SetCurrSlot(SaveSlot.OffLineSlot);
+			FB.StandInReset();
+			FBMgr.instance.SetCurrtState(FBMgr.FB_State.IDLE);
+			FBMgr.instance.SetNextState(FBMgr.FB_State.IDLE);
+			FBMgr.instance.ClearAllTempData();
+			DatabaseManager.db = null;
+		}
+
+		/// <summary>The managers the boot scene holds on StageEntry for the session.</summary>
+		public static GameObject Boot(bool useEmulator = true)
+		{
+			GameObject entry = new GameObject("StageEntry");
+			entry.SetActive(false);
+			entry.AddComponent<HttpHandler>().useEmulator = useEmulator;
+			entry.AddComponent<InitMgr>();
+			entry.AddComponent<ServerSessionUpdate>();
+			entry.AddComponent<FacebookConnect>();
+			entry.AddComponent<DatabaseManager>();
+			entry.SetActive(true);
+			// As StageEntry keeps its object through level loads.
+			UnityEngine.Object.DontDestroyOnLoad(entry);
+			return entry;
+		}
+
+		public static bool RunTo(State state, int maxFrames = 600)
+		{
+			return EngineLoop.RunUntil(() => ServerSessionMgr.GetCurrState() == state, maxFrames);
+		}
+
+		/// <summary>Runs frames until the state is reached, noting each state the session passes.</summary>
+		public static List<State> Trace(State state, int maxFrames = 600)
+		{
+			List<State> seen = new List<State>();
+			EngineLoop.RunUntil(() =>
+			{
+				State now = ServerSessionMgr.GetCurrState();
+				if (seen.Count == 0 || seen[seen.Count - 1] != now)
+					seen.Add(now);
+				return now == state;
+			}, maxFrames);
+			return seen;
+		}
+	}
+
+	/// <summary>The game server stand-in, run in this process on a free port of 127.0.0.1.</summary>
+	internal sealed class LocalGameServer : IDisposable
+	{
+		public readonly int Port;
+		private HttpListener listener;
+		private Thread thread;
+		private readonly ServerInfo demoServer;
+		private readonly string oldUrl;
+
+		public LocalGameServer()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Start();
+
+			// The client reads the DemoServer entry of the server list (pre-download's, when it ran).
+			demoServer = ServerInfoList.GetServerInfoList().Find(info => info.serverID == "DemoServer");
+			if (demoServer == null)
+			{
+				demoServer = new ServerInfo() { serverID = "DemoServer", serverName = "Game Server" };
+				ServerInfoList.AddTo(demoServer);
+			}
+			oldUrl = demoServer.serverURL;
+			demoServer.serverURL = "http://127.0.0.1:" + Port + "/index.php";
+		}
+
+		private void Start()
+		{
+			HttpListener started = GameServer.Program.Listen(Port, "json");
+			GameServer.Server server = new GameServer.Server("json");
+			listener = started;
+			thread = new Thread(() => GameServer.Program.Serve(started, server)) { IsBackground = true };
+			thread.Start();
+		}
+
+		/// <summary>The server goes down and comes back: every session it held is gone.</summary>
+		public void Restart()
+		{
+			Stop();
+			Start();
+		}
+
+		private void Stop()
+		{
+			listener.Stop();
+			listener.Close();
+			thread.Join();
+		}
+
+		public void Dispose()
+		{
+			Stop();
+			if (oldUrl != null)
+				demoServer.serverURL = oldUrl;
+		}
+	}
+
+	public class ServerSessionTests : GameTest
+	{
+		[Fact]
+		public void NewPlayerLogsInThroughTheEmulatorThenGetsPlayerInfoAndAllLevels()
+		{
+			GameSession.Fresh();
+			GameSession.Boot();
+
+			List<State> seen = GameSession.Trace(State.PLAYING);
+			Assert.Equal(new[] { State.IDEL, State.WAIT_INIT, State.CHECK_SERVER, State.INIT_SERVER, State.INIT, State.INIT_FINISH,
+				State.LOGIN, State.CHECK_VERSION, State.GET_PLAYER_INFO, State.GET_ALL_LEVEL_DATA, State.PLAYING }, seen);
+			string account = ServerSessionMgr.m_sAccount;
+			Assert.NotEqual("-1", account);
+			// The offline slot's data moves to the account the server made.
+			Assert.Equal(account, SaveSlot.instance.GetCurrSlot());
+			Assert.Equal("Init", ServerSessionMgr.m_sCurrentPlayLevel);
+			Assert.Empty(ServerSessionMgr.AllLevelData);
+
+			// A stage result goes to the server; after an error the session logs in again to the
+			// same account and gets the level back with its EXP.
+			Application.LoadLevel("Stage01-01");
+			EngineLoop.Frame();
+			Telmeno.EventManager.Broadcast("SetResultScoreToServer", null, true, string.Empty, new object[] { 1200, 3, 40, 1 });
+			EngineLoop.Run(3);
+			ServerSessionMgr.SetErrorState();
+			Assert.True(GameSession.RunTo(State.WAIT_INIT));
+			Assert.True(GameSession.RunTo(State.PLAYING));
+			Assert.Equal(account, ServerSessionMgr.m_sAccount);
+			Assert.Equal(40, ServerSessionMgr.m_iExp);
+			Assert.Equal("Stage01-01", ServerSessionMgr.m_sCurrentPlayLevel);
+			IDictionary<string, object> level = (IDictionary<string, object>)ServerSessionMgr.AllLevelData["Stage01-01"];
+			Assert.Equal(1200, Convert.ToInt32(level["score"]));
+			Assert.Equal(3, Convert.ToInt32(level["star"]));
+		}
+
+		[Fact]
+		public void LogsInOverHttpToTheGameServerWithTheKeyExchange()
+		{
+			using (LocalGameServer server = new LocalGameServer())
+			{
+				GameSession.Fresh();
+				GameSession.Boot(useEmulator: false);
+
+				Assert.True(GameSession.RunTo(State.PLAYING));
+				string account = ServerSessionMgr.m_sAccount;
+				Assert.NotEqual("-1", account);
+				Assert.Equal(account, SaveSlot.instance.GetCurrSlot());
+				Assert.Equal("Init", ServerSessionMgr.m_sCurrentPlayLevel);
+			}
+		}
+
+		[Fact]
+		public void AnErrorReplyPutsTheSessionInErrorAndItLogsInAgain()
+		{
+			using (LocalGameServer server = new LocalGameServer())
+			{
+				GameSession.Fresh();
+				GameSession.Boot(useEmulator: false);
+				Assert.True(GameSession.RunTo(State.PLAYING));
+				string account = ServerSessionMgr.m_sAccount;
+
+				// The server restarts and no longer knows the session: the next request is answered
+				// with an error code.
+				server.Restart();
+				Telmeno.EventManager.Broadcast("SetResultScoreToServer", null, true, string.Empty, new object[] { 500, 1, 10, 0 });
+				Assert.True(GameSession.RunTo(State.ERROR, 30));
+				Assert.True(GameSession.RunTo(State.WAIT_INIT, 5));
+				Assert.True(GameSession.RunTo(State.PLAYING));
+				Assert.Equal(account, ServerSessionMgr.m_sAccount);
+			}
+		}
+	}
+}
