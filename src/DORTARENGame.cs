@@ -409,6 +409,20 @@ public class DORTARENGame : MonoBehaviour {
 
 
     //-Event callback
+    void Awake() {
+        Telmeno.EventManager.AddEventListener(gameObject, "GameShowResult", EventGameShowResult);
+    }
+
+    void OnDestroy() {
+        Telmeno.EventManager.RemoveEventListener(gameObject, "GameShowResult", EventGameShowResult);
+    }
+
+    // The goal broadcasts GameShowResult when the player reaches it.
+    bool EventGameShowResult(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX) {
+        ShowResult();
+        return true;
+    }
+
     void PlayerDead() {
         SetState(GameState.PLAYER_DEAD);
     }

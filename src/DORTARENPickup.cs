@@ -64,6 +64,7 @@ public class DORTARENPickup : MonoBehaviour
 		if( other.CompareTag("Player") )
 		{
 			m_AttachTarget = other.gameObject;
+			m_AttachTarget.SendMessage("OnPickup", m_pickupType, SendMessageOptions.DontRequireReceiver);
 			if( childParticle != null )
 			{
 				childParticle.renderer.enabled = false;

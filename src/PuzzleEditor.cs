@@ -576,6 +576,11 @@ public class PuzzleEditor : MonoBehaviour
 		string saveData = string.Empty;
 		saveData += (char)m_mapWidth;
 		saveData += (char)m_mapLength;
+		// Arrow counts as SaveMapToFile writes them, for LoadMapFromFile reads them back.
+		for(int i = 0; i < 5; ++i)
+		{
+			saveData += (char)(m_arrowCount[i] + 1);
+		}
 		for(int chX = 0; chX < m_mapWidth; chX++)
 		{
 			for(int chZ = 0; chZ < m_mapLength; chZ++)

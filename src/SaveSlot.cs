@@ -971,7 +971,7 @@ public class SaveSlot
         CopyString(savetype.FARM_MAP, fromSlot, toSlot);
         CopyInt(savetype.TOTAL_HIGH_SCORE, fromSlot, toSlot);
         CopyString(savetype.HISTORY_HIGH_SCORE, fromSlot, toSlot);
-        CopyInt(savetype.ENTERED_STORY, fromSlot, toSlot);
+        CopyString(savetype.ENTERED_STORY, fromSlot, toSlot);
         CopyInt(savetype.LEVEL, fromSlot, toSlot);
         CopyString(savetype.PLAYER_POSITION, fromSlot, toSlot);
         CopyString(savetype.UNLOCK_CHAPTER_FBIDs, fromSlot, toSlot);
@@ -994,7 +994,7 @@ public class SaveSlot
         CopyString(savetype.EXTRA_CHAPTER_SETTING_LIST, fromSlot, toSlot);
         CopyString(savetype.EXTRA_STAGE_LIST, fromSlot, toSlot);
         CopyString(savetype.EXTRA_STAGES_IN_CHAPTER_LIST, fromSlot, toSlot);
-        CopyString(savetype.SKIPTOKEN_COUNT, fromSlot, toSlot);
+        CopyInt(savetype.SKIPTOKEN_COUNT, fromSlot, toSlot);
         CopyString(savetype.DISPOSABLE_ANNOUNCEMENT, fromSlot, toSlot);
         CopyString(savetype.MAP_POSITION, fromSlot, toSlot);
 

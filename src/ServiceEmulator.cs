@@ -238,6 +238,11 @@ public class ServiceEmulator
 				{
 					return Reply(UtilityConfig.SYSTEM_POST, Post(UtilityConfig.SYSTEM_VERSION_TOO_OLD));
 				}
+				int current = CurrentPost();
+				if (current >= 0)
+				{
+					return Reply(UtilityConfig.SYSTEM_POST, Post(current));
+				}
 				return Reply(UtilityConfig.SYSTEM_OK, new Dictionary<string, object>());
 			case "checklanguage":
 				Player player = CurrentPlayer();
@@ -274,13 +279,39 @@ public class ServiceEmulator
 		data["ButtonID"] = post != null ? Text(post.ButtonID) : string.Empty;
 		data["ExtraEvent"] = (post != null && post.ExtraEvent != null) ? Copy(post.ExtraEvent) : new ArrayList();
 		data["Dialog"] = post != null ? Text(post.Dialog) : string.Empty;
-		data["Command"] = post != null ? Text(post.Command) : string.Empty;
+		// The client runs the command as a SaveSlot JSON command when the post is confirmed; a post
+		// without one carries the empty command.
+		data["Command"] = (post != null && !string.IsNullOrEmpty(post.Command)) ? post.Command : "{}";
 		data["NumHints"] = post != null ? post.NumHints : 0;
 		data["NumArrows"] = post != null ? post.NumArrows : 0;
 		data["NumChapterUnlock"] = post != null ? post.NumChapterUnlock : 0;
 		data["NumCoins"] = post != null ? post.NumCoins : 0;
 		data["NextCheck"] = post != null ? Text(post.NextCheck) : string.Empty;
 		return data;
+	}
+
+	/// <summary>
+	/// The post of the post table whose StartTime has come and whose StopTime has not ("yyyy-MM-dd
+	/// HH:mm:ss"), the lowest index first; -1 when there is none.
+	/// </summary>
+	private static int CurrentPost()
+	{
+		if (ServerPostManager.instance == null || ServerPostManager.instance.ServerPostList == null)
+			return -1;
+		DateTime now = DateTime.Now;
+		int current = -1;
+		foreach (DictionaryEntry entry in ServerPostManager.instance.ServerPostList)
+		{
+			ServerPost post = entry.Value as ServerPost;
+			DateTime start, stop;
+			if (post == null || !DateTime.TryParseExact(Text(post.StartTime), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out start)
+				|| !DateTime.TryParseExact(Text(post.StopTime), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out stop))
+				continue;
+			int index = Convert.ToInt32(entry.Key, CultureInfo.InvariantCulture);
+			if (start <= now && now < stop && (current < 0 || index < current))
+				current = index;
+		}
+		return current;
 	}
 
 	/// <summary>

@@ -159,21 +159,26 @@ namespace Game.Tests
 	}
 
 	/// <summary>
-	/// Hears one broadcast event while alive and stops listening when disposed, so nothing is left
-	/// behind in the game's static event table for the next test.
+	/// Hears one event while alive, broadcast or (given a target) sent to that object, and stops
+	/// listening when disposed, so nothing is left behind in the game's static event tables.
 	/// </summary>
 	sealed class HeardEvents : IDisposable
 	{
 		readonly string m_eventID;
+		readonly GameObject m_target;
 		public readonly List<bool> Bools = new List<bool>();
 		public readonly List<string> Strings = new List<string>();
 		public readonly List<object[]> Extras = new List<object[]>();
 		public readonly List<UnityEngine.Object> Sources = new List<UnityEngine.Object>();
 
-		public HeardEvents(string eventID)
+		public HeardEvents(string eventID, GameObject target = null)
 		{
 			m_eventID = eventID;
-			EventManager.AddEventListener(null, m_eventID, OnEvent);
+			m_target = target;
+			if (target != null)
+				EventManager.AddObjectEventListener(target, m_eventID, OnEvent);
+			else
+				EventManager.AddEventListener(null, m_eventID, OnEvent);
 		}
 
 		bool OnEvent(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
@@ -187,7 +192,10 @@ namespace Game.Tests
 
 		public void Dispose()
 		{
-			EventManager.RemoveEventListener(null, m_eventID, OnEvent);
+			if (m_target != null)
+				EventManager.RemoveObjectEventListener(m_target, m_eventID, OnEvent);
+			else
+				EventManager.RemoveEventListener(null, m_eventID, OnEvent);
 		}
 	}
 }

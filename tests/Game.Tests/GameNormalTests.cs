@@ -50,13 +50,16 @@ namespace Game.Tests
 		/// The stage's scene: the camera over a 5 x 5 board of placing spots, the game with its arrow
 		/// prefabs and stock, and the relay that starts the characters when the puzzle starts.
 		/// </summary>
-		void MakeStage(params int[] stock)
+		void MakeStage(params int[] stock) { MakeStage(false, stock); }
+
+		/// <summary>Unless keepArrows, the trash is pressed first, so the board starts empty whatever an earlier play of the level left.</summary>
+		void MakeStage(bool keepArrows, params int[] stock)
 		{
 			GlobalValue.challengeFlag = false;
 			SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2);
 			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
 			Hashtable levels = new Hashtable();
-			levels["1"] = new LevelInfo { Chapter = "Chapter01", Stage = 1, LevelName = "Stage01-01", Enable = "TRUE", NextChapter = "Chapter01", NextStage = 2, NextLevelName = "Stage01-02" };
+			levels["1"] = new LevelInfo { Chapter = "Chapter01", Stage = 1, LevelName = "Stage01-01", Enable = "TRUE", RetryEnergy = 1, NextChapter = "Chapter01", NextStage = 2, NextLevelName = "Stage01-02" };
 			levels["2"] = new LevelInfo { Chapter = "Chapter01", Stage = 2, LevelName = "Stage01-02", Enable = "TRUE", NextChapter = "Chapter01", NextStage = 3 };
 			LevelInfoManager.instance = new LevelInfoManager { LevelInfoList = levels };
 			Application.LoadLevel("Stage01-01");
@@ -80,7 +83,10 @@ namespace Game.Tests
 				GameObject arrow = Prefab("Arrow" + i);
 				arrow.AddComponent<BoxCollider>().isTrigger = true;
 				arrow.AddComponent<MeshRenderer>();
-				arrow.AddComponent<PuzzleBox>().boxType = (PieceType)i;
+				PuzzleBox box = arrow.AddComponent<PuzzleBox>();
+				box.boxType = (PieceType)i;
+				box.m_effectPlaceArrow = box.m_effectPlaceJump = Prefab("ArrowPlaceEffect");
+				box.m_effectTriggeredArrow = box.m_effectTriggeredGreenArrow = box.m_effectTriggeredJump = Prefab("ArrowTriggerEffect");
 				arrows[i] = arrow.transform;
 			}
 			m_game = Make<GameNormal>("Game", g =>
@@ -103,6 +109,9 @@ namespace Game.Tests
 			EventManager.AddEventListener(m_game.gameObject, "SetResultScore", ResultScore);
 			foreach (string e in new[] { "OnArrowSet", "UIGame.Lose", "UIGameLoadLevel", "OnPlayerLose" })
 				EventManager.AddEventListener(m_game.gameObject, e, Heard);
+			EngineLoop.Run(2);
+			if (!keepArrows)
+				EventManager.Broadcast("RecyclePiece", null, true, "StartRecycle");
 		}
 
 		bool ResultScore(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
@@ -125,8 +134,14 @@ namespace Game.Tests
 				p.transform.position = position;
 				p.gameObject.AddComponent<BoxCollider>();
 				p.gameObject.AddComponent<Rigidbody>();
-				p.gameObject.AddComponent<Animation>();
 				p.m_animClip = Clips();
+				Animation anim = p.gameObject.AddComponent<Animation>();
+				foreach (FieldInfo f in typeof(PuzzlePlayer.MyAnimClip).GetFields())
+				{
+					object clip = f.GetValue(p.m_animClip);
+					foreach (AnimationClip c in clip as AnimationClip[] ?? new[] { (AnimationClip)clip })
+						anim.AddClip(c, c.name);
+				}
 			});
 		}
 
@@ -203,15 +218,7 @@ namespace Game.Tests
 			EngineLoop.Run(3);
 			Assert.Equal(PuzzleGameD.GameState.Place, m_game.GetCurrState());
 
-			EventManager.Broadcast("ArrowSelected", null, true, "3");
-			for (int k = 0; k < 6; k++) {
-				if (k == 0) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = (Vector2)m_camera.WorldToScreenPoint(new Vector3(0, 0f, 15)) });
-				if (k == 3) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = (Vector2)m_camera.WorldToScreenPoint(new Vector3(0, 0f, 15)) });
-				EngineLoop.Frame();
-				DORTARENTouch t; DORTARENControl.touches.TryGetValue(0, out t);
-				System.Console.WriteLine("sel " + typeof(PuzzleGameD).GetField("m_currSelectPiece", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(m_game) + " drag " + typeof(PuzzleGameD).GetField("m_currDragPiece", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(m_game)+ " paused " + TimeManager.IsPaused() + " buying " + PurchaseManager.IsBuying());
-				System.Console.WriteLine("frame " + k + " " + (t == null ? "none" : t.phase.ToString() + t.position) + " box " + (ArrowAt(0,1) != null) + " heard " + string.Join(",", m_heard) + " screen " + m_camera.WorldToScreenPoint(new Vector3(0, 0f, 15)));
-			}
+			SetArrow((int)PieceType.Right, 0, 1);
 			Assert.NotNull(ArrowAt(0, 1));
 			Assert.Equal(1, m_game.m_numPieceCount[(int)PieceType.Right]);
 			Assert.Contains("OnArrowSet:", m_heard);
@@ -236,6 +243,84 @@ namespace Game.Tests
 			Assert.Equal(2000, m_scoreMemo["enemydefeatscore"]);
 			Assert.Equal(5 * 400, m_scoreMemo["usedpiecescore"]);
 			Assert.Equal(1, System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "Stage01-02", 0)));
+		}
+	
+		[Fact]
+		public void DrawnStrokeLaysAnArrowWhereItStartsAndAtEachTurnFromStock()
+		{
+			MakeStage(1, 1, 1, 2, 1);
+			EngineLoop.Frame();
+
+			// Right from (1,1) over (2,1) to (3,1), then up to (3,2), on free cells.
+			Finger(TouchPhase.Began, 1, 1);
+			Finger(TouchPhase.Moved, 2, 1);
+			Finger(TouchPhase.Moved, 3, 1);
+			Finger(TouchPhase.Moved, 3, 2);
+			Finger(TouchPhase.Ended, 3, 2);
+			Assert.Equal(PieceType.Right, ArrowAt(1, 1).boxType);
+			Assert.Null(ArrowAt(2, 1));
+			Assert.Equal(PieceType.Up, ArrowAt(3, 1).boxType);
+			Assert.Null(ArrowAt(3, 2));
+			Assert.Equal(new[] { 0, 1, 1, 1, 1 }, m_game.m_numPieceCount);
+
+			// With no up arrow left, a turn up places nothing.
+			Finger(TouchPhase.Began, 0, 3);
+			Finger(TouchPhase.Moved, 0, 4);
+			Finger(TouchPhase.Ended, 0, 4);
+			Assert.Null(ArrowAt(0, 3));
+			Assert.Equal(new[] { 0, 1, 1, 1, 1 }, m_game.m_numPieceCount);
+		}
+
+		[Fact]
+		public void ArrowDroppedOffTheBoardGoesBackToStockAndOneTouchedOnTheRunTurnsThePlayer()
+		{
+			MakeStage(1, 1, 1, 2, 1);
+			PuzzlePlayer player = MakeCharacter("Gretel", "Player", Vector3.zero);
+			EngineLoop.Run(2);
+
+			// Dragged off the panel, carried over the board and let go past its edge.
+			Finger(TouchPhase.Began, 1, 1);
+			EventManager.Broadcast("ArrowDrag", null, true, ((int)PieceType.Left).ToString());
+			Assert.Equal(0, m_game.m_numPieceCount[(int)PieceType.Left]);
+			Finger(TouchPhase.Moved, 7, 1);
+			Finger(TouchPhase.Ended, 7, 1);
+			EngineLoop.Frame();
+			Assert.Empty(Object.FindObjectsOfType(typeof(PuzzleBox)));
+			Assert.Equal(1, m_game.m_numPieceCount[(int)PieceType.Left]);
+
+			SetArrow((int)PieceType.Right, 0, 1);
+			EventManager.Broadcast("GamePlayGo", null);
+			Assert.Equal("RUN", player.m_debugState);
+			ArrowAt(0, 1).SendMessage("OnTriggerEnter", player.collider);
+			EngineLoop.Frame();
+			Assert.True(player.transform.position.x > 0f);
+			Assert.Equal(0f, player.transform.position.z);
+		}
+
+		[Fact]
+		public void PlayerFallingOffLosesAndRetryReloadsTheStageWithItsArrows()
+		{
+			MakeStage(1, 1, 1, 2, 1);
+			EnergyManager.SetCurrEnergy(5);
+			PuzzlePlayer player = MakeCharacter("Gretel", "Player", Vector3.zero);
+			EngineLoop.Run(2);
+			SetArrow((int)PieceType.Right, 2, 2);
+			EventManager.Broadcast("GamePlayGo", null);
+
+			player.transform.position = new Vector3(0f, -20f, 0f);
+			EngineLoop.Run(60);
+			Assert.Equal(PuzzleGameD.GameState.Lose, m_game.GetCurrState());
+			Assert.Contains("OnPlayerLose:", m_heard);
+			Assert.Contains("UIGame.Lose:", m_heard);
+
+			EventManager.Broadcast("Lose-Retry", null);
+			Assert.Contains("UIGameLoadLevel:Stage01-01", m_heard);
+			Assert.Equal(4, EnergyManager.GetCurrEnergy());
+
+			// The game's UI loads the stage again: the arrow set before is back, taken from stock.
+			MakeStage(true, 1, 1, 1, 2, 1);
+			Assert.Equal(PieceType.Right, ArrowAt(2, 2).boxType);
+			Assert.Equal(1, m_game.m_numPieceCount[(int)PieceType.Right]);
 		}
 	}
 }

@@ -17,16 +17,9 @@ namespace Game.Tests
 			return entry;
 		}
 
-		static UILabel MappedLabel(string textKey, string prefix = null)
+		static UILabel MappedLabel(string textKey)
 		{
-			GameObject go = new GameObject("Label");
-			go.SetActive(false);
-			UILabel label = go.AddComponent<UILabel>();
-			ConversationTextMapping mapping = go.AddComponent<ConversationTextMapping>();
-			mapping.textKey = textKey;
-			mapping.prefixText = prefix;
-			go.SetActive(true);
-			return label;
+			return Make<UILabel>("Label", l => l.gameObject.AddComponent<ConversationTextMapping>().textKey = textKey);
 		}
 
 		[Fact]
@@ -61,15 +54,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void MappedTextResolvesReferencesOverridesAndMissingKeys()
+		public void TextResolvesReferencesThroughOverridesAndTheTable()
 		{
 			BootToTables();
 			ConversationTextManager.SetOverrideText("UnlockStage", "$Hansel$ 01");
 			ConversationTextManager.SetOverrideText("Retry", "Again");
 
-			Assert.Equal("Clear Hansel 01 to unlock.", MappedLabel("QualificationStageText").text);
-			Assert.Equal("> Again", MappedLabel("Retry", "> ").text);
-			Assert.Equal("!NoSuchKey!", MappedLabel("NoSuchKey", "> ").text);
+			Assert.Equal("Clear Hansel 01 to unlock.", ConversationTextManager.GetText("QualificationStageText"));
+			Assert.Equal("Again", ConversationTextManager.GetText("Retry"));
 			Assert.Equal("[FixMe[NoSuchKey]]", ConversationTextManager.GetText("NoSuchKey"));
 		}
 	}

@@ -67,11 +67,12 @@ namespace Game.Tests
 			EngineLoop.Run(3);
 		}
 
+		/// <summary>Where the items of that name stand on the board (the editor's preview is below it).</summary>
 		static List<Vector3> EditorItemsAt(string name)
 		{
 			List<Vector3> at = new List<Vector3>();
 			foreach (GameObject go in GameObject.FindGameObjectsWithTag("EditorItem"))
-				if (go.name == name + "(Clone)") at.Add(go.transform.position);
+				if (go.name == name + "(Clone)" && go.transform.position.y == 0f) at.Add(go.transform.position);
 			return at;
 		}
 
@@ -143,8 +144,8 @@ namespace Game.Tests
 			EngineLoop.Run(3);
 
 			// Changed after the upload: ground on (2,2) and a third arrow.
-			Drag(2, 2);
 			EventManager.Broadcast("EditorItemLayer");
+			Drag(2, 2);
 			EventManager.Broadcast("ArrowCountAdd", null, true, "3");
 			Assert.Equal(6, EditorItemsAt("Ground").Count);
 			Assert.Equal("3", heard.String("SetPieceText3"));

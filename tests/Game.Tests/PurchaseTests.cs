@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Prime31;
 using Telmeno;
 using UnityEngine;
@@ -20,6 +21,9 @@ namespace Game.Tests
 		/// </summary>
 		void BootWithStore()
 		{
+			// A new run starts with no server message handlers: the earlier tests' session
+			// handlers stay in the game's process-wide dispatcher, which has no reset of its own.
+			typeof(MessageDispatcher).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			GoogleIAB.StandInReset();
 			FB.StandInReset();
 			PurchaseManager.BuyingFinished();
@@ -132,7 +136,6 @@ namespace Game.Tests
 			// Back online, the main menu's check offers the restore and the restore verifies it.
 			ServerSessionMgr.SetErrorState();
 			Assert.True(EngineLoop.RunUntil(() => ServerSessionMgr.GetCurrState() == ServerSessionMgr.ServerSessionState.PLAYING, 300));
-			DialogSystem.RemoveAllDialog();
 			EventManager.Broadcast("CheckUnfinishedPurchasing", null, true);
 			EventManager.Broadcast("CloseDialogOK", null);
 			Assert.True(EngineLoop.RunUntil(() => Heard("PurchaseGoldSuccess"), 60));

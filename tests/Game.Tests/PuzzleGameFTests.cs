@@ -48,10 +48,10 @@ namespace Game.Tests
 	/// <summary>A puzzle stage's prefabs and scene objects, set up as the game's prefabs hold them, and a player's taps.</summary>
 	internal static class PuzzleScene
 	{
-		public static GameObject Prefab(string path, string tag = "Untagged")
+		public static GameObject Prefab(string path, string tag = null)
 		{
 			GameObject go = (GameObject)Resources.Load("Prefabs/" + path);
-			go.tag = tag;
+			if (tag != null) go.tag = tag;
 			return go;
 		}
 

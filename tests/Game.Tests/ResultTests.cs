@@ -64,16 +64,102 @@ namespace Game.Tests
 			Assert.InRange(int.Parse(Last(curr).Split(':')[1]), 1000, 1500);
 			Assert.Empty(exp.FindAll(e => e != "False:"));
 			Assert.Equal(new[] { "False:+1000" }, clearBonus);
-			Assert.Equal(new[] { "False:+1500" }, arrowBonus);
 
 			Assert.True(EngineLoop.RunUntil(() => finish.Count > 0, 120));
 			Assert.Equal("False:2500", Last(curr));
 			Assert.Single(newHigh);
+			Assert.Equal(new[] { "False:+1500" }, arrowBonus);
 			Assert.Equal("False:+1250", Last(exp));
 			Assert.Single(addExp);
 
 			EventManager.Broadcast("ResultBackButton");
 			Assert.Single(toMap);
+		}
+
+		[Fact]
+		public void ChallengeWinShowsTheTrophyCoinsAndWaitsForTheFirstTrophyAward()
+		{
+			MenuScene.BootToMainMenu();
+			Application.LoadLevel("Stage01-02");
+			EngineLoop.Frame();
+			GlobalValue.challengeFlag = true;
+			List<string> multiply = UIKit.Listen("SetCoinMultiplyLabel");
+			List<string> coinLabel = UIKit.Listen("SetLabelCoin");
+			List<string> award = UIKit.Listen("SetFirstAwardLabel");
+			List<string> amount = UIKit.Listen("SetTrophyAmount2");
+			List<string> coinAnim = UIKit.Listen("SetGetCoinAnim");
+			List<string> finish = UIKit.Listen("WinUnlockChallenge");
+			ResultPanel();
+			SendWin(3000, 1000, 3000, 1500);
+			// Silver (rank 2) reached for the first time in challenge mode, from no trophy: 10 stars pay 20.
+			EventManager.Broadcast("SetShowFirstTrophyAward", null, true, string.Empty, new object[] { 2, 0 });
+			EventManager.Broadcast("SetResultCoin", null, false, "10");
+			EventManager.Broadcast("SetResultCoin", null, true, "20");
+			EventManager.Broadcast("SetResultRank", null, true, "2");
+
+			Assert.True(EngineLoop.RunUntil(() => award.Count > 0, 200));
+			Assert.Equal(new[] { "True:x2.0" }, multiply);
+			Assert.Equal("True:20", Last(coinLabel));
+			Assert.Equal(new[] { "True:+30" }, award);
+			Assert.Single(amount);
+			Assert.Equal(new[] { "True:20" }, coinAnim);
+
+			EngineLoop.Run(90);
+			Assert.Empty(finish);
+			EventManager.Broadcast("FirstAwardConfirm");
+			Assert.True(EngineLoop.RunUntil(() => finish.Count > 0, 90));
+			Assert.Equal("True:30", Last(coinAnim));
+		}
+
+		[Fact]
+		public void ExtraChapterRewardComesOnceAllItsStagesHaveThreeStarsAfterTheLevelUpMessage()
+		{
+			MenuScene.BootToMainMenu();
+			GlobalValue.extraStageFlag = true;
+			GlobalValue.currExtraChapter = "Extra01";
+			GlobalValue.currExtraStage = "Extra01-05";
+			foreach (string stage in new[] { "Extra01-01", "Extra01-02", "Extra01-03", "Extra01-04", "Extra01-05" })
+				SaveSlot.instance.SaveData(SaveSlot.savetype.STARFOUND, stage == "Extra01-03" ? 2 : 3, stage);
+			SaveSlot.instance.SaveData(SaveSlot.savetype.LEVEL, 3);
+			List<string> rewardPanel = UIKit.Listen("LoadExtraRewardPanel");
+			List<string> rewardAmount = UIKit.Listen("SetRewardAmount");
+			List<string> lvUp = UIKit.Listen("ShowLvUpMsg");
+			List<string> finish = UIKit.Listen("WinUnlockChallenge");
+
+			// One stage still under three stars: no reward.
+			ResultState panel = ResultPanel();
+			SendWin(2000, 1000, 2000, 1000);
+			Assert.True(EngineLoop.RunUntil(() => finish.Count == 1, 200));
+			Assert.Empty(rewardPanel);
+			Object.Destroy(panel.gameObject);
+
+			// All at three stars, and the player went up a level on the way.
+			SaveSlot.instance.SaveData(SaveSlot.savetype.STARFOUND, 3, "Extra01-03");
+			panel = ResultPanel();
+			SendWin(2000, 1000, 2000, 1000);
+			EventManager.Broadcast("OpenLevelUpMsg");
+			Assert.True(EngineLoop.RunUntil(() => lvUp.Count > 0, 200));
+			Assert.Equal(new[] { "True:Level_Up_Msg" }, lvUp);
+			Assert.Equal("$LevelUp_3$", ConversationTextManager.GetOverrideText("LevelTrans"));
+			EngineLoop.Run(30);
+			Assert.Empty(rewardPanel);
+			EventManager.Broadcast("LevelUpConfirm");
+			EngineLoop.Run(2);
+			Assert.Single(rewardPanel);
+			Assert.Equal(new[] { "True:x500" }, rewardAmount);
+			Assert.Equal("500", MoneyMgr.Get());
+			EngineLoop.Run(30);
+			Assert.Single(finish);
+			EventManager.Broadcast("ExtraRewardConfirm");
+			Assert.True(EngineLoop.RunUntil(() => finish.Count == 2, 10));
+			Object.Destroy(panel.gameObject);
+
+			// Replaying the chapter gives it no second time.
+			ResultPanel();
+			SendWin(2000, 1000, 2000, 1000);
+			Assert.True(EngineLoop.RunUntil(() => finish.Count == 3, 200));
+			Assert.Single(rewardPanel);
+			Assert.Equal("500", MoneyMgr.Get());
 		}
 	}
 }
