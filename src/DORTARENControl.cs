@@ -5,12 +5,14 @@ using UnityEngine;
 /// The touch input every game mode reads: touches holds the fingers on screen, keyed by
 /// fingerId. A finger is Began on the frame it is first seen and stays Ended for one frame after
 /// it lifts, then leaves touches. With no touch on screen the mouse buttons stand in as fingers
-/// 0 to 2. The first use makes a hidden object that refreshes touches once a frame.
+/// 0 to 2. A finger a handler removes from touches stays out until it lifts. The first use makes
+/// a hidden object that refreshes touches once a frame.
 /// </summary>
 public class DORTARENControl : MonoBehaviour
 {
 	private static DORTARENControl s_instance = null;
 	private static Dictionary<int, DORTARENTouch> s_touches = new Dictionary<int, DORTARENTouch>();
+	private static List<int> s_held = new List<int>();
 
 	public static Dictionary<int, DORTARENTouch> touches
 	{
@@ -41,6 +43,7 @@ public class DORTARENControl : MonoBehaviour
 	{
 		// Fingers left from an object that is gone are stale.
 		s_touches.Clear();
+		s_held.Clear();
 	}
 
 	void Update()
@@ -83,6 +86,7 @@ public class DORTARENControl : MonoBehaviour
 		}
 		foreach (int fingerId in gone)
 			s_touches.Remove(fingerId);
+		s_held = seen;
 	}
 
 	/// <summary>
@@ -95,6 +99,8 @@ public class DORTARENControl : MonoBehaviour
 		bool isNew = !s_touches.TryGetValue(fingerId, out touch);
 		if (isNew)
 		{
+			if (phase != TouchPhase.Began && s_held.Contains(fingerId))
+				return;
 			touch = new DORTARENTouch();
 			touch.fingerId = fingerId;
 			s_touches[fingerId] = touch;

@@ -1186,8 +1186,8 @@ public class PuzzleGameF : MonoBehaviour
 
 	private bool EventPuzzleGameVictory(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
 	{
-		// A boxed float in paramEX[0] is the delay before Result. Without one (the goal's event
-		// relay passes itself there), the previous m_victoryTaketime (5 s by default) is used.
+		// A boxed float in paramEX[0] is the delay before Result. Otherwise (a Telmeno relay puts
+		// itself there), the previous m_victoryTaketime (5 s by default) is used.
 		if (paramEX != null && paramEX [0] is float) {
 			this.m_victoryTaketime = (float)paramEX [0];
 		}

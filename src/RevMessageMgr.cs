@@ -54,7 +54,7 @@ public class RevMessageMgr : MonoBehaviour {
 						fbmsginfo objInfo = tObj.GetComponentInChildren<fbmsginfo>();
 						if (objInfo) {
 							objInfo.toggle.value = true;
-							objInfo.m_bDel = true;
+							objInfo.m_bDel = false;
 						}
 					}
 				}
@@ -65,7 +65,7 @@ public class RevMessageMgr : MonoBehaviour {
 						fbmsginfo objInfo = tObj.GetComponentInChildren<fbmsginfo>();
 						if (objInfo) {
 							objInfo.toggle.value = false;
-							objInfo.m_bDel = false;
+							objInfo.m_bDel = true;
 						}
 					}
 				}

@@ -1075,12 +1075,12 @@ public class ServerSessionUpdate : MonoBehaviour {
 			DExtraRank response = msg as DExtraRank;
 			switch(response.m_iResult) {
 				case UtilityConfig.GET_EXTRA_LEVEL_RANK_SUCCESS:
-					Telmeno.EventManager.Broadcast("GetExtraStageScoreFromServer", this, true, string.Empty, new object[]{response.GetStageLevel});
+					Telmeno.EventManager.Broadcast("GetFriendListResponse", this, true, string.Empty, new object[]{response.GetStageLevel});
 					break;
 				case UtilityConfig.GET_EXTRA_LEVEL_RANK_FAIL:
 				case UtilityConfig.GET_EXTRA_LEVEL_RANK_NO_DATA:
 					DebugMenu.AddDebugMessage("DLevelRankResponse Fail !!");
-					Telmeno.EventManager.Broadcast("ShowNoDataIn3Slots", gameObject, true);
+					Telmeno.EventManager.Broadcast("ShowNoDataInExtraStage", gameObject, true);
 					break;
 			}
 		} else

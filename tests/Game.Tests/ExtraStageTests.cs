@@ -155,5 +155,45 @@ namespace Game.Tests
 			Assert.Single(complete);
 			Assert.True(DialogSystem.AnyDialogExist());
 		}
+
+		[Fact]
+		public void NoStageStartsDuringTheTutorialWithoutFiveEnergyOrUnderADialogAndABoughtStageCostsNoMoreCoins()
+		{
+			MenuScene.BootToMainMenu();
+			EnergyManager.SetCurrEnergy(4);
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "Extra01-02");
+			MoneyMgr.Add("500");
+			List<string> info = UIKit.Listen("LoadStageInfoExtra");
+			List<string> noLife = UIKit.Listen("LoadNoLifeWithoutBook");
+			List<string> loads = UIKit.Listen("UIGameLoadLevel");
+			StageButtonExtra button = ExtraStageButton("Extra01-02");
+			EngineLoop.Frame();
+			Assert.True(button.m_buttonUnlock.activeSelf);
+			EventManager.Broadcast("OnExtraChapterEnter", null, true, "Extra01");
+
+			// The first download of the list started the tutorial, which takes the buttons until it ends.
+			UICamera.Click(button.gameObject);
+			Assert.Empty(info);
+			EventManager.Broadcast("ExtraStageTutorialEnd");
+			UICamera.Click(button.gameObject);
+			Assert.Single(info);
+
+			EventManager.Broadcast("StageInfoExtra-Buy");
+			Assert.Equal("500", MoneyMgr.Get());
+
+			EventManager.Broadcast("StageInfoExtra-Play", null, true, string.Empty);
+			Assert.Single(noLife);
+			Assert.Equal(4, EnergyManager.GetCurrEnergy());
+
+			EnergyManager.SetCurrEnergy(5);
+			DialogSystem.RequestDialog("DialogOK", "note", string.Empty, string.Empty);
+			EventManager.Broadcast("StageInfoExtra-Play", null, true, string.Empty);
+			Assert.Empty(loads);
+			EventManager.Broadcast("CloseDialogOK");
+			EventManager.Broadcast("StageInfoExtra-Play", null, true, string.Empty);
+			Assert.Equal(new[] { "True:ConstructScene" }, loads);
+			Assert.Equal("Extra01-02", GlobalValue.currExtraStage);
+			Assert.Equal(0, EnergyManager.GetCurrEnergy());
+		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using Telmeno;
 using UnityEngine;
@@ -77,6 +78,101 @@ namespace Game.Tests
 			Assert.Equal(new object[] { "2001", "2002", "1001" }, FBMgr.instance.AllFriendsID.ToArray());
 			Assert.NotNull(FBMgr.instance.m_spicture);
 			Assert.Single(heard, "GetFbDataFinish:");
+		}
+	
+		const string EnergyGift = "{\"reqtype\":\"energy\",\"lettertype\":\"1\",\"unlockkey\":\"\"}";
+		const string EnergyAsk = "{\"reqtype\":\"ask_energy\",\"lettertype\":\"1\",\"unlockkey\":\"\"}";
+
+		/// <summary>
+		/// Ann is logged in and has mail from Bob (energy) and Cat (asking for energy), fetched into
+		/// the save slot; the mail panel lists one row per mail. Returns the rows, Bob's first.
+		/// </summary>
+		List<fbmsginfo> OpenMailWithTwoRequests()
+		{
+			Fresh();
+			FB.StandInLogIn("1001", "Ann", ("2001", "Bob"), ("2002", "Cat"));
+			FB.StandInReceiveRequest("2001", "MailBoxGetEnergy", EnergyGift);
+			FB.StandInReceiveRequest("2002", "MailBoxGetRequestEnergy", EnergyAsk);
+			new GameObject("StageEntry").AddComponent<FacebookConnect>();
+			Listen("RecoverPlayerEnergy", "SetMailNumLabel");
+			EngineLoop.Frame();
+
+			FBMgr.instance.GetReq();
+			EngineLoop.Run(3);
+			Assert.Equal(2, SaveSlot.instance.GetTotalReqCount());
+
+			// The mail panel as its prefab holds it: a grid with the row template in it.
+			EventManager.Broadcast("OpenFBMsgPanel", null);
+			RevMessageMgr panel = Make<RevMessageMgr>("FBMsgPanel", m =>
+			{
+				GameObject grid = new GameObject("Grid", typeof(UIGrid));
+				grid.transform.parent = m.transform;
+				m.SpawnObj = new GameObject("MailRow", typeof(UIToggle), typeof(fbmsginfo));
+				m.SpawnObj.transform.parent = grid.transform;
+				new GameObject("Text", typeof(UILabel)).transform.parent = m.SpawnObj.transform;
+			});
+			EngineLoop.Run(2);
+
+			List<fbmsginfo> rows = new List<fbmsginfo>(panel.GetComponentsInChildren<fbmsginfo>());
+			rows.Sort((a, b) => string.CompareOrdinal(a.m_fromFBId, b.m_fromFBId));
+			Assert.Equal(new[] { "2001", "2002" }, rows.ConvertAll(r => r.m_fromFBId).ToArray());
+			return rows;
+		}
+
+		[Fact]
+		public void TickedMailIsAcceptedEachByItsKind()
+		{
+			List<fbmsginfo> rows = OpenMailWithTwoRequests();
+
+			UICamera.Click(rows[0].gameObject);
+			UICamera.Click(rows[1].gameObject);
+			EventManager.Broadcast("FacebookMgrAccept", null);
+			EngineLoop.Run(3);
+
+			// Bob's energy is taken, Cat gets energy back, and both mails are gone.
+			Assert.Single(heard, "RecoverPlayerEnergy:");
+			Dictionary<string, object> sent = Assert.Single(FB.StandInSentRequests);
+			Assert.Equal(new[] { "2002" }, (string[])sent["to"]);
+			Assert.Contains("\"reqtype\":\"energy\"", (string)sent["data"]);
+			Assert.Equal(0, SaveSlot.instance.GetTotalReqCount());
+			Assert.Equal("SetMailNumLabel:0", heard[heard.Count - 1]);
+		}
+
+		[Fact]
+		public void MailUntickedAfterTickingAllIsLeftOut()
+		{
+			List<fbmsginfo> rows = OpenMailWithTwoRequests();
+
+			EventManager.Broadcast("FBMsgCheckAll", null);
+			Assert.True(rows[0].toggle.value && rows[1].toggle.value);
+			UICamera.Click(rows[1].gameObject);
+			EventManager.Broadcast("FacebookMgrAccept", null);
+			EngineLoop.Run(3);
+
+			Assert.Single(heard, "RecoverPlayerEnergy:");
+			Assert.Empty(FB.StandInSentRequests);
+			Assert.Equal("2002_ask_energy", Assert.Single(SaveSlot.instance.GetFBreqs()).Key);
+		}
+	
+		[Fact]
+		public void ChapterShowsTheFriendsWhoGaveItsKeysAndUnlocksOnTheThird()
+		{
+			Fresh();
+			MainMenuSystem.m_currLookChapter = 1;
+			ArrayList keys = new ArrayList { "2001", "2002" };
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK_CHAPTER_FBIDs, keys, "Chapter_02");
+			Listen("SetFriendHead01", "SetFriendHead02", "SetFriendHead03", "UnlockChapterFromPostProcessing");
+
+			new GameObject("Chapter", typeof(ChapterUnlockManager));
+			EngineLoop.Frame();
+			Assert.Equal(new[] { "SetFriendHead01:2001", "SetFriendHead02:2002" }, heard.ToArray());
+
+			heard.Clear();
+			keys.Add("2003");
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK_CHAPTER_FBIDs, keys, "Chapter_02");
+			new GameObject("Chapter", typeof(ChapterUnlockManager));
+			EngineLoop.Frame();
+			Assert.Equal(new[] { "SetFriendHead01:2001", "SetFriendHead02:2002", "UnlockChapterFromPostProcessing:" }, heard.ToArray());
 		}
 	}
 }

@@ -167,6 +167,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AStageIsExportedAsOneLevelRow()
+		{
+			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
+			string file = UtilityConfig.instance.csvDataPathLocal + "ttt.csv";
+			try {
+				Assert.True(game.WriteStageToCSV());
+				string[] lines = File.ReadAllLines(file);
+				string[] row = lines[lines.Length - 1].Split(',');
+
+				// Width, height, backgrounds, BGM, camera, Dir, game class, TileIndex, SpecialData,
+				// SlotStatus, ArrowAmount, Others: one entry per piece in each list, every cell of
+				// the board among the tiles, and the stage's arrows.
+				Assert.Equal(12, row.Length);
+				Assert.Equal(new[] { "5", "5" }, new[] { row[0], row[1] });
+				Assert.Equal("Game/GridPuzzle/PuzzleGameF", row[6]);
+				string[] tiles = row[7].Split(';');
+				Assert.Equal(tiles.Length, row[5].Split(';').Length);
+				Assert.Equal(tiles.Length, row[8].Split(';').Length);
+				Assert.Equal(tiles.Length, row[9].Split(';').Length);
+				for (int i = 0; i < 25; i++)
+					Assert.Contains(i.ToString(), tiles);
+				Assert.Equal("2;2;2;2;1", row[10]);
+			} finally {
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void TheTileEditorSavesTheMapItsPlayTestReads()
 		{
 			// A map saved earlier: 3x3, floor on (0,0) and the player start on (2,1).

@@ -266,5 +266,45 @@ namespace Game.Tests
 			Assert.Equal("3", buttons[2].GetComponentInChildren<UILabel>().text);
 			Assert.Equal(new Vector3(200f, 0f, 0f), buttons[2].transform.position);
 		}
+
+		/// <summary>Leaves the main menu for a stage and comes back as the stage's win buttons do.</summary>
+		static MainMenuSystem BackFromStage(string stage, out GameObject[] books)
+		{
+			Application.LoadLevel(stage);
+			EngineLoop.Frame();
+			EventManager.Broadcast("GoMainMenu");
+			Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "MainMenu", 10));
+			MainMenuSystem menu = MenuScene.Menu(out books);
+			EngineLoop.Frame();
+			return menu;
+		}
+
+		[Fact]
+		public void BackFromAStageTheMenuReopensTheChapterMapOrAfterTheLastStageMovesToTheNextBook()
+		{
+			MenuScene.BootToMainMenu();
+			EnergyManager.SetCurrEnergy(5);
+			List<string> map = UIKit.Listen("LoadMapChapter_01Panel");
+			List<string> chapters = UIKit.Listen("UIGame.ChapterSelect");
+			List<string> title = UIKit.Listen("UIGame.MainMenu");
+			GameObject[] books;
+			MenuScene.Menu(out books);
+			EngineLoop.Frame();
+			Assert.Single(title);
+
+			MainMenuSystem menu = BackFromStage("Stage01-02", out books);
+			Assert.Single(map);
+			Assert.Single(title);
+			Assert.Equal(books[0].GetComponent<BookChapterInit>().m_cameraNear.transform.position, menu.m_mainCamera.position);
+
+			// "Next" after a chapter's last stage goes to chapter select on the following book.
+			GlobalValue.goChapterFlag = true;
+			menu = BackFromStage("Stage01-05", out books);
+			Assert.Single(map);
+			Assert.Single(chapters);
+			Assert.Equal("Chapter_02", MainMenuSystem.CurrChapterName());
+			Assert.Equal(new Vector3(5f, 10f, -10f), menu.m_mainCamera.position);
+			Assert.False(GlobalValue.goMapFlag);
+		}
 	}
 }

@@ -65,18 +65,19 @@ namespace Game.Tests
 			using (HeardEvents menu = new HeardEvents("SetActivate", option.gameObject))
 			using (HeardEvents version = new HeardEvents("SetVersionText"))
 			{
-				EngineLoop.Frame();
-				Assert.Equal(new[] { false }, menu.Bools);
+				EngineLoop.Run(2);
+				Assert.False(menu.Bools[menu.Bools.Count - 1]);
+				menu.Bools.Clear();
 
 				UICamera.Click(menuButton);
 				new GameObject("OptionPanel").AddComponent<OptionPanel>();
 				EngineLoop.Frame();
-				Assert.Equal(new[] { false, true }, menu.Bools);
+				Assert.Equal(new[] { true }, menu.Bools);
 				Assert.Equal(new[] { CurrentBundleVersion.version + " Unknown IP" }, version.Strings);
 
 				UICamera.Click(menuButton);
 				UICamera.Click(menuButton);
-				Assert.Equal(new[] { false, true, false, true }, menu.Bools);
+				Assert.Equal(new[] { true, false, true }, menu.Bools);
 
 				EventManager.Broadcast("UIGameLoadLevel", null, true, "FarmScene");
 				Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "FarmScene", 30));

@@ -113,6 +113,23 @@ namespace Game.Tests
 			game.m_prefabPhotoCameraSystem = Prefab("UI/PhotoCameraSystem");
 		}
 
+		/// <summary>Loads the bundled extra chapter as the game does at start, and builds one of its stages.</summary>
+		public static PuzzleGameF BuildExtraStage(string stageName)
+		{
+			AuthorStagePrefabs();
+			// A stage entered afresh: nothing left over to resume.
+			SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2);
+			JsonHandler.instance.loadFile("ExtraChapter01", (name, data) => ServerSessionMgr.m_ExtraChapterJson = (ArrayList)data);
+			ServerSessionMgr.ParseExtraChapterData(new DLevelList { data = ServerSessionMgr.m_ExtraChapterJson }, false);
+			GlobalValue.extraStageFlag = true;
+			GlobalValue.currExtraChapter = "Extra01";
+			GlobalValue.currExtraStage = stageName;
+			new GameObject("StageBuilder").AddComponent<ConstructStage>();
+			EventManager.Broadcast("ConstructSceneFromSaveSlot");
+			EngineLoop.Frame();
+			return PuzzleGameF.Instance;
+		}
+
 		/// <summary>The stage scene's hit-ground effects, one per chapter.</summary>
 		public static void SceneEffects()
 		{
@@ -163,25 +180,10 @@ namespace Game.Tests
 			TimeManager.SetTimeScale("Game", 1f);
 		}
 
-		/// <summary>Loads the bundled extra chapter as the game does at start, and builds one of its stages.</summary>
-		static PuzzleGameF BuildExtraStage(string stageName)
-		{
-			PuzzleScene.AuthorStagePrefabs();
-			JsonHandler.instance.loadFile("ExtraChapter01", (name, data) => ServerSessionMgr.m_ExtraChapterJson = (ArrayList)data);
-			ServerSessionMgr.ParseExtraChapterData(new DLevelList { data = ServerSessionMgr.m_ExtraChapterJson }, false);
-			GlobalValue.extraStageFlag = true;
-			GlobalValue.currExtraChapter = "Extra01";
-			GlobalValue.currExtraStage = stageName;
-			new GameObject("StageBuilder").AddComponent<ConstructStage>();
-			EventManager.Broadcast("ConstructSceneFromSaveSlot");
-			EngineLoop.Frame();
-			return PuzzleGameF.Instance;
-		}
-
 		[Fact]
 		public void AnArrowPlacedOnTheGridTurnsThePlayerOntoTheGoalAndTheStageWins()
 		{
-			PuzzleGameF game = BuildExtraStage("Extra01-01");
+			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
 			Assert.Equal(PuzzleGameF.GameState.Place, game.currState);
 
 			// The player starts at (0,0) facing up and the goal is at (4,4).
@@ -200,7 +202,7 @@ namespace Game.Tests
 		public void WithNoTurnThePlayerWalksOffTheBoardAndTheStageIsLost()
 		{
 			PuzzleScene.SceneEffects();
-			PuzzleGameF game = BuildExtraStage("Extra01-01");
+			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
 			using PuzzleEventLog heard = new PuzzleEventLog("UIGame.Lose", "RandomStageEnd");
 
 			EventManager.Broadcast("GamePlayGo");
@@ -234,7 +236,7 @@ namespace Game.Tests
 				b.m_animClip = PuzzleScene.Clips<MotionBroom.MyAnimClip>();
 				b.m_effectList = new MotionBroom.EffectList { StartArrow = PuzzleScene.Prefab("Effect/StartArrow") };
 			});
-			PuzzleGameF game = BuildExtraStage("Extra01-02");
+			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-02");
 			using PuzzleEventLog heard = new PuzzleEventLog("SetResultScore", "ReachStar1", "ReachStar2");
 
 			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
@@ -256,7 +258,7 @@ namespace Game.Tests
 		[Fact]
 		public void WithAFriendTheGoalCountsOnceSheFollowsThePlayer()
 		{
-			PuzzleGameF game = BuildExtraStage("Extra01-01");
+			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
 			// Red Riding Hood walks down column 0 toward the player and then follows her.
 			MotionFriend friend = Make<MotionFriend>("RedRidingHood", f => {
 				f.transform.position = new Vector3(0f, 0f, 45f);
@@ -282,7 +284,7 @@ namespace Game.Tests
 				e.m_effectList = new MotionEnemy.EffectList();
 			});
 			using PuzzleEventLog heard = new PuzzleEventLog("LoadChallengeStartPanel", "SetReachGoldDistanceLabel", "SetPieceText0", "SetPieceText3");
-			PuzzleGameF game = BuildExtraStage("Extra01-01");
+			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
 			EngineLoop.Frame();
 
 			Assert.Equal(PuzzleGameF.GameState.PrepareChallenge, game.currState);

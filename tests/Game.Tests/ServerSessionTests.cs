@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Facebook;
 using UnityEngine;
@@ -32,6 +33,9 @@ namespace Game.Tests
 			FBMgr.instance.SetNextState(FBMgr.FB_State.IDLE);
 			FBMgr.instance.ClearAllTempData();
 			DatabaseManager.db = null;
+			// The dispatcher is a plain static that outlives the engine reset, and would still hold
+			// the reply handlers of the sessions of earlier tests; a game just started has none.
+			typeof(MessageDispatcher).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		/// <summary>The managers the boot scene holds on StageEntry for the session.</summary>
@@ -41,8 +45,10 @@ namespace Game.Tests
 			entry.SetActive(false);
 			entry.AddComponent<HttpHandler>().useEmulator = useEmulator;
 			entry.AddComponent<InitMgr>();
-			entry.AddComponent<ServerSessionUpdate>();
+			// Facebook's state moves before the session reads it: the session's friend-level step
+			// ends only once Facebook has left GET_FRIEND_PICTURE in the same frame.
 			entry.AddComponent<FacebookConnect>();
+			entry.AddComponent<ServerSessionUpdate>();
 			entry.AddComponent<DatabaseManager>();
 			entry.SetActive(true);
 			// As StageEntry keeps its object through level loads.
