@@ -25,10 +25,12 @@ public static class Boot
 		stageEntry.CanShowLanguage = new SystemLanguage[0];
 		entry.AddComponent<HttpHandler>().useEmulator = useEmulator;
 		entry.AddComponent<InitMgr>();
+		// FacebookConnect updates before ServerSessionUpdate, which reads the Facebook state it
+		// moves on: a friend-level reply must find it past GET_FRIEND_PICTURE in the same frame.
+		entry.AddComponent<FacebookConnect>();
 		entry.AddComponent<ServerSessionUpdate>();
 		entry.AddComponent<CountDownManager>();
 		entry.AddComponent<PurchaseManagerSwitch>();
-		entry.AddComponent<FacebookConnect>();
 		entry.AddComponent<DatabaseManager>();
 		entry.SetActive(true);
 

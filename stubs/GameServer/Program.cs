@@ -60,7 +60,12 @@ namespace GameServer
 				{
 					context = listener.GetContext();
 				}
-				catch (Exception) when (!listener.IsListening)
+				catch (HttpListenerException)
+				{
+					// Stopped while waiting.
+					return;
+				}
+				catch (ObjectDisposedException)
 				{
 					return;
 				}

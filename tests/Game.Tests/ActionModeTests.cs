@@ -142,7 +142,7 @@ namespace Game.Tests
 			EngineLoop.Run(10);
 			AssertVelocity(Vector3.zero);
 		}
-	
+
 		[Fact]
 		public void TapJumpsAndASwipeInTheAirDashesOncePerJump()
 		{
@@ -181,6 +181,7 @@ namespace Game.Tests
 			EngineLoop.Run(20);
 			Assert.Equal(new Vector3(30f, 0f, 0f), m_player.transform.position);
 			Assert.Equal(DORTARENGame.GameState.PLAYING, DORTARENGame.currState);
+			Assert.True(m_camera.transform.position.x > 0f);
 
 			m_player.transform.position = new Vector3(30f, -5f, 0f);
 			EngineLoop.Frame();
@@ -200,15 +201,16 @@ namespace Game.Tests
 		{
 			MakeLevel(playTime: 2f);
 			ReadyGo();
-			EngineLoop.Run(9);
+			Swipe(80f, 0f);
+			EngineLoop.Run(3);
 			Assert.Equal("1.7", m_game.uiTimerObj.guiText.text);
 
 			Assert.True(EngineLoop.RunUntil(() => DORTARENGame.currState == DORTARENGame.GameState.TIME_UP, 90));
 			Assert.Equal(0f, Time.timeScale);
 			Assert.Equal("0.0", m_game.uiTimerObj.guiText.text);
 			Assert.True(m_game.m_timeUpTexture.guiTexture.enabled);
-			Swipe(80f, 0f);
-			AssertVelocity(Vector3.zero);
+			Swipe(0f, 80f);
+			AssertVelocity(new Vector3(5f, 0f, 0f));
 
 			Assert.True(EngineLoop.RunUntil(() => m_game == null, 300));
 			Assert.Equal(1f, Time.timeScale);
@@ -364,7 +366,8 @@ namespace Game.Tests
 			Swipe(80f, 0f);
 			AssertVelocity(Vector3.zero);
 
-			EngineLoop.Run(100);
+			// After the delay the board shows the lines, counts the total up and brings Next back.
+			Assert.True(EngineLoop.RunUntil(() => board.UINext.transform.position == Vector3.zero, 400));
 			Assert.Equal("1 x 20", board.scoreNut.guiText.text);
 			Assert.Equal("1 x 80", board.scoreScrew.guiText.text);
 			Assert.Equal("3 x 100", board.scoreLife.guiText.text);

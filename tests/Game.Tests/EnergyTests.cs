@@ -15,6 +15,10 @@ namespace Game.Tests
 	{
 		public EnergyTests()
 		{
+			// The coin log CountDownManager sends opens in this test's own data folder.
+			DatabaseManager.db = null;
+			// The save slot keeps its tables in memory from test to test.
+			SaveSlot.instance.ClearSlotData();
 			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
 			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
 		}

@@ -78,8 +78,10 @@ namespace Game.Tests
 			Assert.Equal(new object[] { "2001", "2002", "1001" }, FBMgr.instance.AllFriendsID.ToArray());
 			Assert.NotNull(FBMgr.instance.m_spicture);
 			Assert.Single(heard, "GetFbDataFinish:");
+			Assert.True(Boot.RunToMainMenu());
+			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
 		}
-	
+
 		const string EnergyGift = "{\"reqtype\":\"energy\",\"lettertype\":\"1\",\"unlockkey\":\"\"}";
 		const string EnergyAsk = "{\"reqtype\":\"ask_energy\",\"lettertype\":\"1\",\"unlockkey\":\"\"}";
 
@@ -153,7 +155,7 @@ namespace Game.Tests
 			Assert.Empty(FB.StandInSentRequests);
 			Assert.Equal("2002_ask_energy", Assert.Single(SaveSlot.instance.GetFBreqs()).Key);
 		}
-	
+
 		[Fact]
 		public void ChapterShowsTheFriendsWhoGaveItsKeysAndUnlocksOnTheThird()
 		{
@@ -173,6 +175,33 @@ namespace Game.Tests
 			new GameObject("Chapter", typeof(ChapterUnlockManager));
 			EngineLoop.Frame();
 			Assert.Equal(new[] { "SetFriendHead01:2001", "SetFriendHead02:2002", "UnlockChapterFromPostProcessing:" }, heard.ToArray());
+		}
+
+		[Fact]
+		public void LoginFromTheGameFailsWhileCancelledAndThenFetchesFriends()
+		{
+			Fresh();
+			Listen("FacebookLogin_dialog", "ShowAllFriendPicture", "GetFbDataFinish");
+			Boot.CreateBootScene();
+			new GameObject("FBLogin", typeof(FBLogin));
+			Assert.True(Boot.RunToMainMenu());
+			Assert.Equal(FBState.LOGIN, FBMgr.instance.GetCurrState());
+
+			// Nobody signs in: the sign-in comes back cancelled and the error is shown.
+			EventManager.Broadcast("LoginToFB", null);
+			EngineLoop.Run(3);
+			Assert.Single(heard, h => h.StartsWith("FacebookLogin_dialog:"));
+			Assert.Equal(FBState.LOGIN, FBMgr.instance.GetCurrState());
+
+			FB.StandInLogIn("1001", "Ann", ("2001", "Bob"));
+			EventManager.Broadcast("LoginToFB", null);
+			Assert.True(EngineLoop.RunUntil(() => FBMgr.instance.GetCurrState() == FBState.PLAYING, 600));
+			EngineLoop.Run(5);
+			Assert.Equal("Bob", FBMgr.instance.GetFriendName("2001"));
+			Assert.Contains("ShowAllFriendPicture:", heard);
+			Assert.Contains("GetFbDataFinish:", heard);
+			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
+			Assert.Equal(ServerSessionMgr.m_sAccount, SaveSlot.instance.GetCurrSlot());
 		}
 	}
 }

@@ -20,6 +20,8 @@ namespace Game.Tests
 
 		public FarmTests()
 		{
+			// The save slot keeps its tables in memory from test to test.
+			SaveSlot.instance.ClearSlotData();
 			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
 			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
 			MainMenuSystem.m_isEnergyTutorial = false;

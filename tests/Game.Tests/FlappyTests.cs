@@ -83,7 +83,7 @@ namespace Game.Tests
 			Assert.True(m_game == null);
 			Assert.Equal("Flappy", Application.loadedLevelName);
 		}
-	
+
 		[Fact]
 		public void WallsThatScrollOffComeBackAheadKeepingTheirSpacingAndHeight()
 		{

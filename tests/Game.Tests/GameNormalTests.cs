@@ -22,18 +22,6 @@ namespace Game.Tests
 			return clip;
 		}
 
-		/// <summary>Every clip slot of the character's inspector filled.</summary>
-		static PuzzlePlayer.MyAnimClip Clips()
-		{
-			PuzzlePlayer.MyAnimClip clips = new PuzzlePlayer.MyAnimClip();
-			foreach (FieldInfo f in typeof(PuzzlePlayer.MyAnimClip).GetFields())
-			{
-				if (f.FieldType == typeof(AnimationClip)) f.SetValue(clips, Clip(f.Name));
-				else f.SetValue(clips, new[] { Clip(f.Name) });
-			}
-			return clips;
-		}
-
 		static GameObject Prefab(string name)
 		{
 			return (GameObject)Resources.Load(name);
@@ -48,12 +36,11 @@ namespace Game.Tests
 
 		/// <summary>
 		/// The stage's scene: the camera over a 5 x 5 board of placing spots, the game with its arrow
-		/// prefabs and stock, and the relay that starts the characters when the puzzle starts.
+		/// prefabs and stock (up, down, left 1, right 2, jump 1), and the relay that starts the
+		/// characters when the puzzle starts. Unless keepArrows, the trash is pressed first, so the
+		/// board starts empty whatever an earlier play of the level left.
 		/// </summary>
-		void MakeStage(params int[] stock) { MakeStage(false, stock); }
-
-		/// <summary>Unless keepArrows, the trash is pressed first, so the board starts empty whatever an earlier play of the level left.</summary>
-		void MakeStage(bool keepArrows, params int[] stock)
+		void MakeStage(bool keepArrows = false)
 		{
 			GlobalValue.challengeFlag = false;
 			SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2);
@@ -99,7 +86,7 @@ namespace Game.Tests
 				g.m_placeSpotV = WithRenderer("PlaceSpotV");
 				g.m_drawHintBox = Prefab("DrawHintBox");
 				g.m_prefabBox = arrows;
-				g.m_numPieceCount = stock;
+				g.m_numPieceCount = new[] { 1, 1, 1, 2, 1 };
 			});
 			Make<EventToEvent>("StartRelay", r =>
 			{
@@ -134,13 +121,14 @@ namespace Game.Tests
 				p.transform.position = position;
 				p.gameObject.AddComponent<BoxCollider>();
 				p.gameObject.AddComponent<Rigidbody>();
-				p.m_animClip = Clips();
+				// Every clip slot of the inspector filled, each clip on the model.
+				p.m_animClip = new PuzzlePlayer.MyAnimClip();
 				Animation anim = p.gameObject.AddComponent<Animation>();
 				foreach (FieldInfo f in typeof(PuzzlePlayer.MyAnimClip).GetFields())
 				{
-					object clip = f.GetValue(p.m_animClip);
-					foreach (AnimationClip c in clip as AnimationClip[] ?? new[] { (AnimationClip)clip })
-						anim.AddClip(c, c.name);
+					AnimationClip clip = Clip(f.Name);
+					anim.AddClip(clip, clip.name);
+					f.SetValue(p.m_animClip, f.FieldType == typeof(AnimationClip) ? (object)clip : new[] { clip });
 				}
 			});
 		}
@@ -210,7 +198,7 @@ namespace Game.Tests
 		[Fact]
 		public void ClearedStageScoresTheDefeatedEnemiesAndUnlocksTheNextStage()
 		{
-			MakeStage(1, 1, 1, 2, 1);
+			MakeStage();
 			PuzzlePlayer player = MakeCharacter("Gretel", "Player", Vector3.zero);
 			PuzzlePlayer witch = MakeCharacter("Witch", "Enemy", new Vector3(2 * Grid, 0f, 2 * Grid));
 			GoalKeeper keeper = MakeGoalKeeper(new Vector3(3 * Grid, 0f, 3 * Grid));
@@ -244,12 +232,11 @@ namespace Game.Tests
 			Assert.Equal(5 * 400, m_scoreMemo["usedpiecescore"]);
 			Assert.Equal(1, System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "Stage01-02", 0)));
 		}
-	
+
 		[Fact]
 		public void DrawnStrokeLaysAnArrowWhereItStartsAndAtEachTurnFromStock()
 		{
-			MakeStage(1, 1, 1, 2, 1);
-			EngineLoop.Frame();
+			MakeStage();
 
 			// Right from (1,1) over (2,1) to (3,1), then up to (3,2), on free cells.
 			Finger(TouchPhase.Began, 1, 1);
@@ -274,7 +261,7 @@ namespace Game.Tests
 		[Fact]
 		public void ArrowDroppedOffTheBoardGoesBackToStockAndOneTouchedOnTheRunTurnsThePlayer()
 		{
-			MakeStage(1, 1, 1, 2, 1);
+			MakeStage();
 			PuzzlePlayer player = MakeCharacter("Gretel", "Player", Vector3.zero);
 			EngineLoop.Run(2);
 
@@ -300,7 +287,7 @@ namespace Game.Tests
 		[Fact]
 		public void PlayerFallingOffLosesAndRetryReloadsTheStageWithItsArrows()
 		{
-			MakeStage(1, 1, 1, 2, 1);
+			MakeStage();
 			EnergyManager.SetCurrEnergy(5);
 			PuzzlePlayer player = MakeCharacter("Gretel", "Player", Vector3.zero);
 			EngineLoop.Run(2);
@@ -318,9 +305,33 @@ namespace Game.Tests
 			Assert.Equal(4, EnergyManager.GetCurrEnergy());
 
 			// The game's UI loads the stage again: the arrow set before is back, taken from stock.
-			MakeStage(true, 1, 1, 1, 2, 1);
+			MakeStage(true);
 			Assert.Equal(PieceType.Right, ArrowAt(2, 2).boxType);
 			Assert.Equal(1, m_game.m_numPieceCount[(int)PieceType.Right]);
+		}
+
+		[Fact]
+		public void WitchCatchingGretelLosesTheStage()
+		{
+			MakeStage();
+			PuzzlePlayer player = MakeCharacter("Gretel", "Player", Vector3.zero);
+			PuzzlePlayer witch = MakeCharacter("Witch", "Enemy", new Vector3(Grid, 0f, 0f));
+			EnemyAtkCollider claws = Make<EnemyAtkCollider>("Claws", c =>
+			{
+				c.transform.parent = witch.transform;
+				c.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			});
+			EngineLoop.Run(2);
+			EventManager.Broadcast("GamePlayGo", null);
+
+			claws.SendMessage("OnTriggerEnter", player.collider);
+			Assert.Equal("CATCH", witch.m_debugState);
+			Assert.Equal("CATCH", player.m_debugState);
+			Assert.Contains("OnPlayerLose:", m_heard);
+			EngineLoop.Run(10);
+			Assert.Equal("LOSE", player.m_debugState);
+			Assert.Equal("CATCH", witch.m_debugState);
+			Assert.Equal(PuzzleGameD.GameState.Lose, m_game.GetCurrState());
 		}
 	}
 }

@@ -11,20 +11,19 @@ namespace Game.Tests
 		/// <summary>Boots the game to the main menu: tables loaded, save slot and server session up.</summary>
 		public static void BootToMainMenu()
 		{
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
+			GameSession.Fresh();
 			GlobalValue.extraStageFlag = GlobalValue.challengeFlag = false;
 			GlobalValue.noLifeGoFarmFlag = GlobalValue.goChapterFlag = GlobalValue.goMapFlag = false;
 			GlobalValue.currExtraChapter = GlobalValue.currExtraStage = string.Empty;
 			APUIGame.SetCurrChapter(string.Empty);
 			MainMenuSystem.m_isEnergyTutorial = MainMenuSystem.m_isAvatarTutorial = MainMenuSystem.m_isExtraStageTutorial = false;
-			// A fresh player: the slot's records and the coin log of an earlier game are gone.
-			SaveSlot.instance.SetCurrSlot(SaveSlot.OffLineSlot);
+			// A fresh player: the slot's records of an earlier game are gone.
 			SaveSlot.instance.ClearSlotData();
-			DatabaseManager.db = null;
 			Boot.CreateBootScene();
 			Assert.True(Boot.RunToMainMenu());
 			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
+			// APUIGame sees the load done on its next half-second check and announces the menu.
+			EngineLoop.Run(16);
 		}
 
 		static Transform Cam(string name, Vector3 pos)
@@ -305,6 +304,52 @@ namespace Game.Tests
 			Assert.Equal("Chapter_02", MainMenuSystem.CurrChapterName());
 			Assert.Equal(new Vector3(5f, 10f, -10f), menu.m_mainCamera.position);
 			Assert.False(GlobalValue.goMapFlag);
+		}
+
+		[Fact]
+		public void BackStepsOutOneScreenAtATimeAndLeavesTheMapOnlyOnceItHasFaded()
+		{
+			MenuScene.BootToMainMenu();
+			EnergyManager.SetCurrEnergy(5);
+			List<string> title = UIKit.Listen("UIGame.MainMenu");
+			List<string> chapters = UIKit.Listen("UIGame.ChapterSelect");
+			List<string> energyBook = UIKit.Listen("UIGame.EnergyBook");
+			List<string> mapFade = UIKit.Listen("FadeoutMapPanel");
+			List<string> quit = UIKit.Listen("DialogQuitGame");
+			GameObject[] books;
+			MainMenuSystem menu = MenuScene.Menu(out books);
+			EngineLoop.Frame();
+			EventManager.Broadcast("GoChapterScreen");
+			EngineLoop.Run(20);
+			EventManager.Broadcast("JumpIntoBookEnd");
+			EngineLoop.Run(45);
+
+			// From the map, Back waits for the map panel's fade before the book closes.
+			Assert.True(EventManager.Broadcast("PageBack"));
+			Assert.Single(mapFade);
+			EngineLoop.Run(40);
+			Assert.Single(chapters);
+			EventManager.Broadcast("MapEndFade");
+			Assert.Equal(-1f, books[0].GetComponent<Animation>()["BookOpen"].speed);
+			Assert.True(EngineLoop.RunUntil(() => chapters.Count == 2, 40));
+
+			// The energy book's system lives while its screen is shown.
+			EventManager.Broadcast("GoEnergyBook");
+			Assert.True(EngineLoop.RunUntil(() => energyBook.Count == 1, 20));
+			Assert.NotNull(GameObject.Find("EnergyBookSystem(Clone)"));
+			EventManager.Broadcast("PageBack");
+			Assert.True(EngineLoop.RunUntil(() => chapters.Count == 3, 20));
+			EngineLoop.Frame();
+			Assert.Null(GameObject.Find("EnergyBookSystem(Clone)"));
+
+			// Locked, Back is not taken; then chapter select goes back to the title, which asks to quit.
+			EventManager.Broadcast("MainMenuLocker", menu.gameObject, true);
+			Assert.False(EventManager.Broadcast("PageBack"));
+			EventManager.Broadcast("MainMenuLocker", menu.gameObject, false);
+			EventManager.Broadcast("PageBack");
+			Assert.True(EngineLoop.RunUntil(() => title.Count == 2, 20));
+			EventManager.Broadcast("PageBack");
+			Assert.Single(quit);
 		}
 	}
 }

@@ -26,6 +26,9 @@ namespace Game.Tests
 			typeof(MessageDispatcher).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			GoogleIAB.StandInReset();
 			FB.StandInReset();
+			FBMgr.instance.SetCurrtState(FBMgr.FB_State.IDLE);
+			FBMgr.instance.SetNextState(FBMgr.FB_State.IDLE);
+			FBMgr.instance.isInited = false;
 			PurchaseManager.BuyingFinished();
 			ServerSessionMgr.m_bResumePurchase = false;
 			SaveSlot.instance.ClearSlotData();

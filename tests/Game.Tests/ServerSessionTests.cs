@@ -179,6 +179,7 @@ namespace Game.Tests
 				GameSession.Boot(useEmulator: false);
 
 				Assert.True(GameSession.RunTo(State.PLAYING));
+				Assert.Equal("http://127.0.0.1:" + server.Port + "/index.php", HttpHandler.instance.URL);
 				string account = ServerSessionMgr.m_sAccount;
 				Assert.NotEqual("-1", account);
 				Assert.Equal(account, SaveSlot.instance.GetCurrSlot());

@@ -1,0 +1,257 @@
+using System;
+using Telmeno;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The avatar store: outfits tried on the character, unlocked, bought with coins through MoneyMgr
+	/// and worn, with CostumeExchange dressing the model from the costume prefabs and HatSystem
+	/// keeping each wearer's hat.
+	/// </summary>
+	public class AvatarStoreTests : GameTest
+	{
+		UIScrollView m_scrollView;
+		GameObject m_panel;
+		GameObject m_character;
+
+		public AvatarStoreTests()
+		{
+			// The save slot keeps its tables in memory from test to test.
+			SaveSlot.instance.ClearSlotData();
+			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
+			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
+			CostumeExchange.gretelUpperNumber = 0;
+			CostumeExchange.gretelUnderNumber = 0;
+			// The coin log opens in this test's own data folder.
+			DatabaseManager.db = null;
+			Boot.CreateBootScene();
+			Assert.True(Boot.RunToMainMenu());
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "AvatarStoreSystemTutorial");
+		}
+
+		static GameObject Asset(string path)
+		{
+			return (GameObject)Resources.Load(path);
+		}
+
+		static GameObject Part(GameObject parent, string path, string mesh = null)
+		{
+			GameObject part = Asset(path);
+			part.transform.parent = parent.transform;
+			if (mesh != null)
+			{
+				part.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = mesh };
+				part.AddComponent<MeshRenderer>();
+			}
+			return part;
+		}
+
+		/// <summary>A costume prefab under Prefabs/Avatar/Gretel: the parts it dresses, each with its mesh.</summary>
+		static void Costume(string name, params string[] parts)
+		{
+			GameObject costume = Asset("Prefabs/Avatar/Gretel/" + name);
+			foreach (string part in parts)
+				Part(costume, "Prefabs/Avatar/Gretel/" + name + "/" + part, name + part);
+		}
+
+		static GameObject Icon(string path, params string[] sprites)
+		{
+			GameObject icon = Asset(path);
+			foreach (string sprite in sprites)
+				Part(icon, path + "/" + sprite).AddComponent<UISprite>();
+			icon.AddComponent<NGUIToEvent>().eventOnNGUI = new EventArray
+			{
+				eventArray = new[] { new EventElement { eventID = "OnAvatarOutfitClick", eventTarget = new UnityEngine.Object[0] } }
+			};
+			icon.AddComponent<UICenterOnClick>();
+			return icon;
+		}
+
+		static GameObject Button(string name, string eventID)
+		{
+			return Make<NGUIToEvent>(name, b => b.eventOnNGUI = new EventArray
+			{
+				eventArray = new[] { new EventElement { eventID = eventID, eventTarget = new UnityEngine.Object[0] } }
+			}).gameObject;
+		}
+
+		/// <summary>The avatar panel as its prefab holds it, with the store model of Gretel.</summary>
+		AvatarStoreSystem Store()
+		{
+			Costume("Default", "Cap", "Body", "HandR", "HandL");
+			Costume("Witch", "Helmet", "Body", "HandR", "HandL");
+			Costume("Knight", "Helmet", "Mask", "Body");
+			Costume("Star", "Cap", "Body");
+
+			GameObject model = Asset("Prefabs/Avatar/GretelStore");
+			CostumeExchange cx = model.AddComponent<CostumeExchange>();
+			cx.playerName = "Gretel";
+			cx.playerCap = Part(model, "Prefabs/Avatar/GretelStore/Cap", "Model");
+			cx.playerHelmet = Part(model, "Prefabs/Avatar/GretelStore/Helmet", "Model");
+			cx.playerMask = Part(model, "Prefabs/Avatar/GretelStore/Mask", "Model");
+			cx.playerHead = Part(model, "Prefabs/Avatar/GretelStore/Head");
+			cx.playerHead.AddComponent<SkinnedMeshRenderer>();
+			cx.playerBody = Part(model, "Prefabs/Avatar/GretelStore/Body");
+			cx.playerBody.AddComponent<SkinnedMeshRenderer>();
+			cx.playerHandR = Part(model, "Prefabs/Avatar/GretelStore/HandR", "Model");
+			cx.playerHandL = Part(model, "Prefabs/Avatar/GretelStore/HandL", "Model");
+			cx.playerEyes = new[] { Part(model, "Prefabs/Avatar/GretelStore/Eyes") };
+			cx.costumeUpperPrefab = new GameObject[0];
+			cx.costumeUnderPrefab = new GameObject[0];
+			cx.Costumes = new[]
+			{
+				new CostumeState { costumeName = "Default", hasEyes = true },
+				new CostumeState { costumeName = "Witch", hasEyes = false },
+				new CostumeState { costumeName = "Knight", hasEyes = false },
+				new CostumeState { costumeName = "Star", hasEyes = true },
+			};
+
+			m_panel = new GameObject("AvatarPanel");
+			GameObject list = new GameObject("OutfitList", typeof(UIPanel), typeof(UIScrollView), typeof(UICenterOnChild));
+			list.transform.parent = m_panel.transform;
+			m_scrollView = list.GetComponent<UIScrollView>();
+			UICenterOnChild center = list.GetComponent<UICenterOnChild>();
+			// The list reports the icon it comes to rest on.
+			center.onFinished = () => EventManager.Broadcast("AvatarItemMoveCentered", null, true, center.centeredObject.name);
+
+			AvatarStoreSystem store = Make<AvatarStoreSystem>("AvatarStoreSystem", s =>
+			{
+				s.m_characterData = new[] { new CharacterData { characterName = "Gretel", prefabObj = model } };
+				s.GretelSuit = Icon("Prefabs/AvatarIcon/GretelSuit", "head", "body", "Using");
+				s.GretelHat = Icon("Prefabs/AvatarIcon/GretelHat", "icon", "Using");
+				s.GretelClothes = Icon("Prefabs/AvatarIcon/GretelClothes", "icon", "Using");
+				s.AvatarTutorial = Asset("Prefabs/Tutorial/AvatarTutorial");
+			});
+			EngineLoop.Frame();
+			EventManager.Broadcast("AvatarPanelInit", m_panel, true, string.Empty);
+			EventManager.Broadcast("AvatarPanelReady", m_panel, true, string.Empty);
+			EngineLoop.Run(60);
+			m_character = GameObject.Find("GretelStore(Clone)");
+			return store;
+		}
+
+		GameObject OutfitIcon(string id)
+		{
+			return m_scrollView.transform.Find(id).gameObject;
+		}
+
+		string Worn(string part)
+		{
+			GameObject model = m_character.transform.Find(part).gameObject;
+			if (!model.activeSelf)
+				return null;
+			SkinnedMeshRenderer skinned = model.GetComponent<SkinnedMeshRenderer>();
+			return skinned != null ? skinned.sharedMesh.name : model.GetComponent<MeshFilter>().sharedMesh.name;
+		}
+
+		static object Costume(string key)
+		{
+			return SaveSlot.instance.GetData(SaveSlot.savetype.CHARACTER_COSTUME, "Gretel" + key, 0);
+		}
+
+		[Fact]
+		public void ASuitIsTriedOnUnlockedBoughtWithCoinsAndWorn()
+		{
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "Chapter_02Lock");
+			MoneyMgr.Add("1000", MoneyType.SYSTEM);
+			GameObject buy = Button("BuyButton", "OnBuyAvatarButtonClick");
+			GameObject select = Button("SelectButton", "OnSelectAvatarButtonClick");
+			using (HeardEvents cost = new HeardEvents("SetAvatarCoinCost"))
+			using (HeardEvents showBuy = new HeardEvents(AvatarStoreSystem.EVENT_SHOW_BUTTON_BUY))
+			{
+				Store();
+				Assert.Equal("DefaultCap", Worn("Cap"));
+				Assert.Equal("1Default", Costume("Suits_SelectID"));
+
+				UICamera.Click(OutfitIcon("1Witch"));
+				EngineLoop.Run(60);
+				Assert.Equal("WitchHelmet", Worn("Helmet"));
+				Assert.Null(Worn("Cap"));
+				Assert.Equal("WitchBody", Worn("Body"));
+				// Stage01-05 is cleared (chapter 2 is open), so the suit unlocks and shows its price.
+				Assert.Equal(1, Costume("1Witch_Unlocked"));
+				Assert.Equal(new[] { "800" }, cost.Strings);
+				Assert.True(showBuy.Bools[showBuy.Bools.Count - 1]);
+			}
+
+			UICamera.Click(buy);
+			EventManager.Broadcast("DialogYesNo-Yes", null, true, string.Empty);
+			Assert.Equal("200", MoneyMgr.Get());
+			Assert.Equal(0, SaveSlot.instance.GetData(SaveSlot.savetype.AVATAR_ITEM, "1011", -1));
+			Assert.Equal("1011|1012", AvatarStoreSystem.GetPurchasedItemID());
+
+			UICamera.Click(select);
+			Assert.Equal("1Witch", Costume("Suits_SelectID"));
+			Assert.Equal("1011", Costume("Hat_SelectID"));
+			Assert.Equal(1, SaveSlot.instance.GetData(SaveSlot.savetype.AVATAR_ITEM, "1012", -1));
+			Assert.Equal(0, SaveSlot.instance.GetData(SaveSlot.savetype.AVATAR_ITEM, "1002", -1));
+
+			// After a restart the stage's player is dressed from the save.
+			CostumeExchange.gretelUpperNumber = 0;
+			CostumeExchange.gretelUnderNumber = 0;
+			GameObject player = (GameObject)UnityEngine.Object.Instantiate(Asset("Prefabs/Avatar/GretelStore"));
+			Assert.Equal("DefaultCap", player.transform.Find("Cap").GetComponent<MeshFilter>().sharedMesh.name);
+			player.AddComponent<MotionPlayer>().m_myCharacterName = "Gretel";
+			AvatarStoreSystem.CostumeExchange(player);
+			Assert.Equal("WitchHelmet", player.transform.Find("Helmet").GetComponent<MeshFilter>().sharedMesh.name);
+		}
+
+		[Fact]
+		public void OutfitsShortOfCoinsOrStarsCannotBeBought()
+		{
+			MoneyMgr.Add("300", MoneyType.SYSTEM);
+			GameObject buy = Button("BuyButton", "OnBuyAvatarButtonClick");
+			Store();
+			using (HeardEvents buyEnabled = new HeardEvents("SetBuyAvatarButtonDisable"))
+			using (HeardEvents stars = new HeardEvents("SetAvatarUnlockStarNum"))
+			using (HeardEvents needUnlock = new HeardEvents(AvatarStoreSystem.EVENT_SHOW_BUTTON_NEED_UNLOCK))
+			{
+				// The knight suit asks for 15 stars.
+				UICamera.Click(OutfitIcon("1Knight"));
+				EngineLoop.Run(60);
+				Assert.True(needUnlock.Bools[needUnlock.Bools.Count - 1]);
+				Assert.Equal("0/15", stars.Strings[stars.Strings.Count - 1]);
+				Assert.Equal(0, Costume("1Knight_Unlocked"));
+
+				// The witch hat alone: unlocked by hand, 400 coins asked, 300 held.
+				EventManager.Broadcast("OnAvatarPartsClick", null, true, "1");
+				EngineLoop.Run(60);
+				SaveSlot.instance.SaveData(SaveSlot.savetype.CHARACTER_COSTUME, 2, "Gretel1011_Unlocked");
+				UICamera.Click(OutfitIcon("1011"));
+				EngineLoop.Run(60);
+				Assert.False(buyEnabled.Bools[buyEnabled.Bools.Count - 1]);
+			}
+
+			UICamera.Click(buy);
+			Assert.False(DialogSystem.AnyDialogExist());
+			Assert.Equal("300", MoneyMgr.Get());
+			Assert.Equal(-1, SaveSlot.instance.GetData(SaveSlot.savetype.AVATAR_ITEM, "1011", -1));
+		}
+
+		[Fact]
+		public void HatSystemRestoresEachWearersHat()
+		{
+			GameObject[] hats = { Asset("Prefabs/Hat/Hat0"), Asset("Prefabs/Hat/Hat1") };
+			hats[1].transform.position = new Vector3(0f, 2f, 0f);
+			HatSystem gretel = Make<HatSystem>("Gretel", h => { h.m_hatPrefab = hats; h.m_wearerName = "Gretel"; });
+			EngineLoop.Frame();
+			Assert.Equal(0, gretel.transform.childCount);
+
+			EventManager.SendObjectEvent(gretel.gameObject, "ChangeAvatarHat", null, true, "1");
+			EngineLoop.Frame();
+			Assert.Equal(1, gretel.transform.childCount);
+			Assert.Equal(new Vector3(0f, 2f, 0f), gretel.transform.GetChild(0).localPosition);
+
+			// Another scene: Gretel comes back wearing hat 1, Hansel has none.
+			UnityEngine.Object.Destroy(gretel.gameObject);
+			EngineLoop.Frame();
+			gretel = Make<HatSystem>("Gretel", h => { h.m_hatPrefab = hats; h.m_wearerName = "Gretel"; });
+			HatSystem hansel = Make<HatSystem>("Hansel", h => { h.m_hatPrefab = hats; h.m_wearerName = "Hansel"; });
+			EngineLoop.Frame();
+			Assert.Equal("Hat1(Clone)", gretel.transform.GetChild(0).name);
+			Assert.Equal(0, hansel.transform.childCount);
+		}
+	}
+}
