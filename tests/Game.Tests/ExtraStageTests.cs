@@ -150,6 +150,7 @@ namespace Game.Tests
 
 			// Asked again, the server has nothing newer: the loading panel closes with the update note.
 			int closed = loadingClosed.Count;
+			Assert.False(DialogSystem.AnyDialogExist());
 			EventManager.Broadcast("ExtraDownloadBegin");
 			Assert.True(EngineLoop.RunUntil(() => loadingClosed.Count > closed, 10));
 			Assert.Single(complete);

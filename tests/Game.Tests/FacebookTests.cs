@@ -181,7 +181,7 @@ namespace Game.Tests
 		public void LoginFromTheGameFailsWhileCancelledAndThenFetchesFriends()
 		{
 			Fresh();
-			Listen("FacebookLogin_dialog", "ShowAllFriendPicture", "GetFbDataFinish");
+			Listen("FacebookLogin_dialog", "GetFbDataFinish");
 			Boot.CreateBootScene();
 			new GameObject("FBLogin", typeof(FBLogin));
 			Assert.True(Boot.RunToMainMenu());
@@ -190,16 +190,17 @@ namespace Game.Tests
 			// Nobody signs in: the sign-in comes back cancelled and the error is shown.
 			EventManager.Broadcast("LoginToFB", null);
 			EngineLoop.Run(3);
-			Assert.Single(heard, h => h.StartsWith("FacebookLogin_dialog:"));
+			Assert.Equal(new[] { "FacebookLogin_dialog:" + ConversationTextManager.GetText("FacebookError") }, heard.ToArray());
 			Assert.Equal(FBState.LOGIN, FBMgr.instance.GetCurrState());
 
+			// Once signed in, the connection fetches the friends and the session logs in again
+			// with the Facebook id, ending in the account's slot.
 			FB.StandInLogIn("1001", "Ann", ("2001", "Bob"));
 			EventManager.Broadcast("LoginToFB", null);
 			Assert.True(EngineLoop.RunUntil(() => FBMgr.instance.GetCurrState() == FBState.PLAYING, 600));
 			EngineLoop.Run(5);
 			Assert.Equal("Bob", FBMgr.instance.GetFriendName("2001"));
-			Assert.Contains("ShowAllFriendPicture:", heard);
-			Assert.Contains("GetFbDataFinish:", heard);
+			Assert.Equal(new[] { "FacebookLogin_dialog", "GetFbDataFinish" }, heard.ConvertAll(h => h.Split(':')[0]).ToArray());
 			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
 			Assert.Equal(ServerSessionMgr.m_sAccount, SaveSlot.instance.GetCurrSlot());
 		}
