@@ -201,6 +201,7 @@ namespace Game.Tests
 		[Fact]
 		public void OutfitsShortOfCoinsOrStarsCannotBeBought()
 		{
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "Chapter_02Lock");
 			MoneyMgr.Add("300", MoneyType.SYSTEM);
 			GameObject buy = Button("BuyButton", "OnBuyAvatarButtonClick");
 			Store();
@@ -215,12 +216,12 @@ namespace Game.Tests
 				Assert.Equal("0/15", stars.Strings[stars.Strings.Count - 1]);
 				Assert.Equal(0, Costume("1Knight_Unlocked"));
 
-				// The witch hat alone: unlocked by hand, 400 coins asked, 300 held.
+				// The witch hat alone: unlocked with chapter 2, 400 coins asked, 300 held.
 				EventManager.Broadcast("OnAvatarPartsClick", null, true, "1");
 				EngineLoop.Run(60);
-				SaveSlot.instance.SaveData(SaveSlot.savetype.CHARACTER_COSTUME, 2, "Gretel1011_Unlocked");
 				UICamera.Click(OutfitIcon("1011"));
 				EngineLoop.Run(60);
+				Assert.Equal(2, Costume("1011_Unlocked"));
 				Assert.False(buyEnabled.Bools[buyEnabled.Bools.Count - 1]);
 			}
 

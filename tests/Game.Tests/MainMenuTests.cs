@@ -57,26 +57,21 @@ namespace Game.Tests
 		{
 			AnimationClip open = new AnimationClip { name = "BookOpen" };
 			books = new GameObject[] { Book("Chapter_01", open), Book("Chapter_02", open, locker), new GameObject("ComingSoon") };
-			GameObject[] b = books;
-			Transform main = Cam("Main Camera", new Vector3(0, 10, -10));
 			GameObject go = new GameObject("MainMenuSystem");
 			go.SetActive(false);
 			MainMenuSystem menu = go.AddComponent<MainMenuSystem>();
-			{
-				MainMenuSystem m = menu;
-				m.m_mainCamera = main;
-				m.m_avatarCamera = Cam("PIPAvatarCamera", Vector3.zero);
-				m.m_cameraTitleScreen = Cam("TitleCam", new Vector3(0, 20, -20));
-				m.m_cameraChapterSelect = Cam("ChapterCam", new Vector3(0, 10, -10));
-				m.m_cameraMapSelect = Cam("MapCam", new Vector3(0, 4, -4));
-				m.m_cameraEnergyBook = Cam("EnergyCam", new Vector3(0, 30, -5));
-				m.m_systemEnergyBook = UIKit.Prefab("Prefabs/MainMenu/EnergyBookSystem");
-				m.m_systemAvatarStore = UIKit.Prefab("Prefabs/MainMenu/AvatarStoreSystem");
-				m.m_animBookOpen = open;
-				m.m_camTransCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-				m.m_chapterBook = b;
-				m.m_chapterDragCollider = new GameObject("DragPlane").AddComponent<BoxCollider>();
-			}
+			menu.m_mainCamera = Cam("Main Camera", new Vector3(0, 10, -10));
+			menu.m_avatarCamera = Cam("PIPAvatarCamera", Vector3.zero);
+			menu.m_cameraTitleScreen = Cam("TitleCam", new Vector3(0, 20, -20));
+			menu.m_cameraChapterSelect = Cam("ChapterCam", new Vector3(0, 10, -10));
+			menu.m_cameraMapSelect = Cam("MapCam", new Vector3(0, 4, -4));
+			menu.m_cameraEnergyBook = Cam("EnergyCam", new Vector3(0, 30, -5));
+			menu.m_systemEnergyBook = UIKit.Prefab("Prefabs/MainMenu/EnergyBookSystem");
+			menu.m_systemAvatarStore = UIKit.Prefab("Prefabs/MainMenu/AvatarStoreSystem");
+			menu.m_animBookOpen = open;
+			menu.m_camTransCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+			menu.m_chapterBook = books;
+			menu.m_chapterDragCollider = new GameObject("DragPlane").AddComponent<BoxCollider>();
 			go.SetActive(true);
 			foreach (GameObject book in books)
 				book.SetActive(true);
