@@ -232,6 +232,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASuitWithAPieceOwnedCostsOnlyTheMissingPieces()
+		{
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "Chapter_02Lock");
+			MoneyMgr.Add("1000", MoneyType.SYSTEM);
+			GameObject buy = Button("BuyButton", "OnBuyAvatarButtonClick");
+			Store();
+
+			EventManager.Broadcast("OnAvatarPartsClick", null, true, "1");
+			EngineLoop.Run(60);
+			UICamera.Click(OutfitIcon("1011"));
+			EngineLoop.Run(60);
+			UICamera.Click(buy);
+			EventManager.Broadcast("DialogYesNo-Yes", null, true, string.Empty);
+			Assert.Equal("600", MoneyMgr.Get());
+
+			using (HeardEvents cost = new HeardEvents("SetAvatarCoinCost"))
+			using (HeardEvents buyEnabled = new HeardEvents("SetBuyAvatarButtonDisable"))
+			{
+				EventManager.Broadcast("OnAvatarPartsClick", null, true, "0");
+				EngineLoop.Run(60);
+				UICamera.Click(OutfitIcon("1Witch"));
+				EngineLoop.Run(60);
+				// The suit's 800 drops to the clothes' 400 once the hat is owned, within the 600 held.
+				Assert.Equal("400", cost.Strings[cost.Strings.Count - 1]);
+				Assert.True(buyEnabled.Bools[buyEnabled.Bools.Count - 1]);
+			}
+		}
+
+		[Fact]
 		public void HatSystemRestoresEachWearersHat()
 		{
 			GameObject[] hats = { Asset("Prefabs/Hat/Hat0"), Asset("Prefabs/Hat/Hat1") };

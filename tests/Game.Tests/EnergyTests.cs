@@ -52,13 +52,13 @@ namespace Game.Tests
 				Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "Stage01-01", 30));
 				Assert.True(hearts == null);
 
-				// Two hearts short of another start: refused, nothing spent.
+				// One short of another start: refused, nothing spent.
 				EventManager.Broadcast("StageInfo-Play", null, false, string.Empty);
 				Assert.Single(noLife.Strings);
 				Assert.Equal(2, EnergyManager.GetCurrEnergy());
 			}
 
-			// The player comes back an hour and a bit later.
+			// The player comes back 3700 s after the heart clock last started.
 			DateTime playedAt = SavedHeartTimer();
 			SaveSlot.instance.SaveData(SaveSlot.savetype.HEART_TIMER, playedAt.AddSeconds(-3700).ToString());
 			using (HeardEvents clock = new HeardEvents("SetHeartTimer"))

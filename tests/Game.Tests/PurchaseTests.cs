@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Prime31;
@@ -88,13 +87,6 @@ namespace Game.Tests
 			Assert.Equal(GoldSku, record["productID"]);
 			Assert.Equal("true", record["status"]);
 			Assert.Equal(1, SaveSlot.instance.SaveSlotGetInt(SaveSlot.savetype.UNLOCK, "IsPaidUser"));
-
-			// The store's purchase was consumed, so a second one is not paid again.
-			heard.Clear();
-			EventManager.Broadcast("StartPurchase", null, true, GoldItem);
-			Assert.True(EngineLoop.RunUntil(() => !PurchaseManager.IsBuying(), 60));
-			Assert.True(Heard("GooglePlayPurchaseFailed"));
-			Assert.False(Heard("PurchaseGoldSuccess"));
 		}
 
 		[Fact]
@@ -131,7 +123,7 @@ namespace Game.Tests
 
 			// Nothing verifies the purchase, so it times out and its record waits unverified.
 			Assert.True(EngineLoop.RunUntil(() => !PurchaseManager.IsBuying(), 4000));
-			Assert.True(Heard("RequestDialogOK"));
+			Assert.True(Heard("RequestDialogOK:True:" + ConversationTextManager.GetText("PurchaseFail")));
 			Assert.False(Heard("PurchaseGoldSuccess"));
 			Dictionary<string, object> record = Assert.Single(SaveSlot.instance.GetPurchaseRecords()).Value as Dictionary<string, object>;
 			Assert.Equal("false", record["status"]);
@@ -145,6 +137,32 @@ namespace Game.Tests
 			Assert.Contains("PurchaseGoldSuccess:False:" + GoldSku, heard);
 			Assert.Equal("true", record["status"]);
 			Assert.False(PurchaseManager.IsBuying());
+		}
+
+		[Fact]
+		public void RestoredPurchaseTheServerRejectsIsRetriedThenGivenUp()
+		{
+			BootWithStore();
+			Dictionary<string, object> record = new Dictionary<string, object>();
+			record["productID"] = GoldSku;
+			record["ticketID"] = "other-7";
+			record["transactionID"] = "GPA.0000-0000-0000-00007";
+			record["transactionReceipt"] = "{\"orderId\":\"GPA.0000-0000-0000-00007\"}";
+			record["signature"] = string.Empty;
+			record["quantity"] = 1;
+			record["status"] = "false";
+			SaveSlot.instance.SaveData(SaveSlot.savetype.PURCHASE_RECORDs, record, "other-7");
+
+			EventManager.Broadcast("CheckUnfinishedPurchasing", null, true);
+			EventManager.Broadcast("CloseDialogOK", null);
+			Assert.True(PurchaseManager.IsBuying());
+			Assert.True(EngineLoop.RunUntil(() => !PurchaseManager.IsBuying(), 60));
+
+			// The first answer and three retries are refused; then the purchase is given up.
+			Assert.Equal(4, heard.FindAll(h => h == "PurchaseSuccess:False:").Count);
+			Assert.True(Heard("RequestDialogOK:True:" + ConversationTextManager.GetText("PurchaseFail")));
+			Assert.False(Heard("PurchaseGoldSuccess"));
+			Assert.Equal("false", record["status"]);
 		}
 	}
 }

@@ -15,6 +15,13 @@ namespace Game.Tests
 			TimeManager.SetTimeScale("Game", 1f);
 		}
 
+		public override void Dispose()
+		{
+			// EventToMoveCamera turns the puzzle camera off for good; later tests start with it on.
+			PuzzleCamera.SetEnable(true);
+			base.Dispose();
+		}
+
 		[Fact]
 		public void PauseStopsTheGameCameraMoveWhileUIFloatersRunOn()
 		{
