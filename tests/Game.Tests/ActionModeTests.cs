@@ -39,13 +39,17 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The level's scene: the game with its HUD, the player tagged Player with its clips and
-		/// counters, and the camera following it.
+		/// The level's scene: the ground, the game with its HUD, the player tagged Player with its
+		/// clips and counters, and the camera following it.
 		/// </summary>
 		void MakeLevel(int lives = 3, float playTime = 120f)
 		{
 			Application.LoadLevel("Demo1");
 			EngineLoop.Frame();
+			GameObject ground = new GameObject("Ground");
+			ground.layer = LayerMask.NameToLayer("Ground");
+			ground.transform.position = new Vector3(0f, -0.5f, 0f);
+			ground.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
 			m_game = Make<DORTARENGame>("Game", g =>
 			{
 				g.tag = "DORTARENGame";
@@ -151,6 +155,8 @@ namespace Game.Tests
 			Finger(TouchPhase.Began, 400f, 300f);
 			Finger(TouchPhase.Ended, 400f, 300f);
 			AssertVelocity(new Vector3(0f, 4f, 0f));
+			// The jump's rise, which the body's velocity would make, takes her off the ground.
+			m_player.transform.position = new Vector3(0f, 2f, 0f);
 
 			// In the air a swipe dashes that way at dash speed, then she steers at run speed.
 			Swipe(80f, 0f);
@@ -161,6 +167,15 @@ namespace Game.Tests
 			// The dash is spent until she lands: another swipe only turns her.
 			Swipe(0f, 80f);
 			AssertVelocity(new Vector3(0f, 0f, 5f));
+
+			// Landed, she has it again for the next jump.
+			m_player.transform.position = Vector3.zero;
+			EngineLoop.Run(10);
+			Finger(TouchPhase.Began, 400f, 300f);
+			Finger(TouchPhase.Ended, 400f, 300f);
+			m_player.transform.position = new Vector3(0f, 2f, 0f);
+			Swipe(-80f, 0f);
+			AssertVelocity(new Vector3(-2f, 0f, 0f));
 		}
 
 		[Fact]

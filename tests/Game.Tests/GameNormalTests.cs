@@ -35,10 +35,10 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The stage's scene: the camera over a 5 x 5 board of placing spots, the game with its arrow
-		/// prefabs and stock (up, down, left 1, right 2, jump 1), and the relay that starts the
-		/// characters when the puzzle starts. Unless keepArrows, the trash is pressed first, so the
-		/// board starts empty whatever an earlier play of the level left.
+		/// The stage's scene: the camera over a 5 x 5 board of floor tiles on the ground layer, the
+		/// game with its arrow prefabs and stock (up, down, left 1, right 2, jump 1), and the relay
+		/// that starts the characters when the puzzle starts. Unless keepArrows, the trash is pressed
+		/// first, so the board starts empty whatever an earlier play of the level left.
 		/// </summary>
 		void MakeStage(bool keepArrows = false)
 		{
@@ -61,7 +61,12 @@ namespace Game.Tests
 				{
 					GameObject spot = new GameObject("Floor");
 					spot.tag = "Floor";
+					spot.layer = LayerMask.NameToLayer("Ground");
 					spot.transform.position = new Vector3(i * Grid, 0f, j * Grid);
+					// The floor tile's collider, its top at the characters' feet.
+					BoxCollider tile = spot.AddComponent<BoxCollider>();
+					tile.center = new Vector3(0f, -0.5f, 0f);
+					tile.size = new Vector3(Grid, 1f, Grid);
 				}
 
 			Transform[] arrows = new Transform[5];
@@ -202,24 +207,24 @@ namespace Game.Tests
 			PuzzlePlayer player = MakeCharacter("Gretel", "Player", Vector3.zero);
 			PuzzlePlayer witch = MakeCharacter("Witch", "Enemy", new Vector3(2 * Grid, 0f, 2 * Grid));
 			GoalKeeper keeper = MakeGoalKeeper(new Vector3(3 * Grid, 0f, 3 * Grid));
-			DORTARENGoal goal = MakeGoal(new Vector3(4 * Grid, 0f, 4 * Grid));
+			DORTARENGoal goal = MakeGoal(new Vector3(0f, 0f, 4 * Grid));
 			EngineLoop.Run(3);
 			Assert.Equal(PuzzleGameD.GameState.Place, m_game.GetCurrState());
 
-			SetArrow((int)PieceType.Right, 0, 1);
-			Assert.NotNull(ArrowAt(0, 1));
+			SetArrow((int)PieceType.Right, 2, 1);
+			Assert.NotNull(ArrowAt(2, 1));
 			Assert.Equal(1, m_game.m_numPieceCount[(int)PieceType.Right]);
 			Assert.Contains("OnArrowSet:", m_heard);
 
 			EventManager.Broadcast("GamePlayGo", null);
 			Assert.Equal(PuzzleGameD.GameState.Run, m_game.GetCurrState());
 
-			// The witch and the keeper fall off the board: below their death heights they die.
+			// Gretel runs up her column on the floor tiles to the goal, while the witch and the
+			// keeper, knocked off the board, fall below their death heights and die.
 			witch.transform.position = new Vector3(2 * Grid, -20f, 2 * Grid);
 			keeper.transform.position = new Vector3(3 * Grid, -20f, 3 * Grid);
-			EngineLoop.Run(60);
-			Assert.True(witch == null);
-			Assert.True(keeper == null);
+			Assert.True(EngineLoop.RunUntil(() => witch == null && keeper == null && player.transform.position.z >= 4 * Grid, 60));
+			Assert.Equal("RUN", player.m_debugState);
 
 			goal.SendMessage("OnTriggerEnter", player.collider);
 			Assert.Equal(PuzzleGameD.GameState.End, m_game.GetCurrState());
@@ -275,13 +280,15 @@ namespace Game.Tests
 			Assert.Empty(Object.FindObjectsOfType(typeof(PuzzleBox)));
 			Assert.Equal(1, m_game.m_numPieceCount[(int)PieceType.Left]);
 
+			// She runs up onto the arrow's tile, which turns her right along that row.
 			SetArrow((int)PieceType.Right, 0, 1);
 			EventManager.Broadcast("GamePlayGo", null);
-			Assert.Equal("RUN", player.m_debugState);
+			Assert.True(EngineLoop.RunUntil(() => player.transform.position.z >= Grid, 20));
 			ArrowAt(0, 1).SendMessage("OnTriggerEnter", player.collider);
-			EngineLoop.Frame();
+			EngineLoop.Run(5);
+			Assert.Equal("RUN", player.m_debugState);
 			Assert.True(player.transform.position.x > 0f);
-			Assert.Equal(0f, player.transform.position.z);
+			Assert.Equal(Grid, player.transform.position.z);
 		}
 
 		[Fact]
@@ -294,7 +301,10 @@ namespace Game.Tests
 			SetArrow((int)PieceType.Right, 2, 2);
 			EventManager.Broadcast("GamePlayGo", null);
 
-			player.transform.position = new Vector3(0f, -20f, 0f);
+			// She runs up past the board's last tile and falls; the drop itself is the physics'.
+			Assert.True(EngineLoop.RunUntil(() => player.m_debugState == "FALL", 90));
+			Assert.True(player.transform.position.z > 4.5f * Grid);
+			player.transform.position = new Vector3(0f, -20f, player.transform.position.z);
 			EngineLoop.Run(60);
 			Assert.Equal(PuzzleGameD.GameState.Lose, m_game.GetCurrState());
 			Assert.Contains("OnPlayerLose:", m_heard);

@@ -71,7 +71,10 @@ namespace Game.Tests
 			menu.m_animBookOpen = open;
 			menu.m_camTransCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 			menu.m_chapterBook = books;
-			menu.m_chapterDragCollider = new GameObject("DragPlane").AddComponent<BoxCollider>();
+			// The drag plane: a thin board across the books' row, facing the chapter camera.
+			BoxCollider drag = new GameObject("DragPlane").AddComponent<BoxCollider>();
+			drag.size = new Vector3(100f, 100f, 0.1f);
+			menu.m_chapterDragCollider = drag;
 			go.SetActive(true);
 			foreach (GameObject book in books)
 				book.SetActive(true);
@@ -110,7 +113,7 @@ namespace Game.Tests
 			List<string> map = UIKit.Listen("LoadMapChapter_01Panel");
 			GameObject[] books;
 			MainMenuSystem menu = MenuScene.Menu(out books);
-			ObjectEventRecorder book1 = books[0].AddComponent<ObjectEventRecorder>().Listen("ShowPlayerOnBook");
+			ObjectEventRecorder book1 = books[0].AddComponent<ObjectEventRecorder>().Listen("ShowPlayerOnBook", "PlayJumpBookAnim");
 			ObjectEventRecorder book2 = books[1].AddComponent<ObjectEventRecorder>().Listen("SetBookDark");
 
 			EngineLoop.Frame();
@@ -128,8 +131,16 @@ namespace Game.Tests
 			Assert.Single(chapters);
 			Assert.Equal(menu.m_cameraChapterSelect.position, menu.m_mainCamera.position);
 
-			// The jump-in animation of the open book ends: the camera goes in over two legs and the
-			// chapter's map panel is asked for.
+			// A tap on the open book in focus, in the middle of the screen, plays its jump-in.
+			Vector2 middle = new Vector2(Screen.width / 2f, Screen.height / 2f);
+			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = middle });
+			EngineLoop.Run(2);
+			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = middle });
+			EngineLoop.Run(2);
+			Assert.Contains("PlayJumpBookAnim:True", book1.heard);
+
+			// The book's jump-in animation ends: the camera goes in over two legs and the chapter's
+			// map panel is asked for.
 			EventManager.Broadcast("JumpIntoBookEnd", books[0], true, string.Empty);
 			EngineLoop.Run(30);
 			Assert.Empty(map);
