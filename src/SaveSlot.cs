@@ -941,9 +941,10 @@ public class SaveSlot
 
     private void CopyInt(savetype type, string fromslot, string toslot)
     {
-        // The copy helpers bypass the slot-prefix helpers and the init check. A missing source key
-        // reads as 0 or "" and is still written, so the target slot then reports HasKey true for
-        // it.
+        // The copy helpers bypass the slot-prefix helpers and the init check. A missing source int
+        // is not written, so the target reads its default (a new account starts with full energy);
+        // a missing string reads as "" and is still written, so the target then has the key.
+        if (!PlayerPrefs.HasKey(fromslot + type.ToString())) return;
         int valueInt = PlayerPrefs.GetInt(fromslot + type.ToString());
         PlayerPrefs.SetInt(toslot + type.ToString(), valueInt);
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
@@ -55,10 +54,6 @@ namespace Game.Tests
 			public void Dispose() { m_Listener.Close(); }
 		}
 
-		static readonly FieldInfo s_StageEntryInstance = typeof(StageEntry).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
-		readonly string m_SettingPath = UtilityConfig.instance.GAME_SETTING_PATH;
-		readonly string m_FileServerPath = UtilityConfig.instance.FILE_SERVER_PATH;
-
 		static readonly string[] s_Tables =
 		{
 			"DataStructList", "AvatarItemManager", "AvatarSuitManager", "LevelInfoManager", "EXPInfoManager",
@@ -88,9 +83,6 @@ namespace Game.Tests
 			// A build that reads its server list and its tables from the file server.
 			UtilityConfig.instance.GAME_SETTING_PATH = server.Url;
 			ResourceCenter.instance.LoadingMode = ResourceCenter.eLOADINGMODE.ASSET_BUNDLE;
-			ResourceCenter.instance.FileVersionTable.Clear();
-			LoadedTables.Forget();
-			s_StageEntryInstance.SetValue(null, null);
 			Boot.CreateBootScene().GetComponent<StageEntry>().m_GetLocalServerInfo = false;
 
 			Assert.True(EngineLoop.RunUntil(() => LoadedTables.Loaded() && LevelInfoManager.instance != null, 60));
@@ -123,16 +115,6 @@ namespace Game.Tests
 			Assert.Same(downloaded, manager.Get("Audio/Theme"));
 			Assert.Equal(new[] { "Audio/Missing" }, failed);
 			Assert.Null(manager.Get("Audio/Missing"));
-		}
-
-		public override void Dispose()
-		{
-			base.Dispose();
-			s_StageEntryInstance.SetValue(null, null);
-			UtilityConfig.instance.GAME_SETTING_PATH = m_SettingPath;
-			UtilityConfig.instance.FILE_SERVER_PATH = m_FileServerPath;
-			ResourceCenter.instance.LoadingMode = ResourceCenter.eLOADINGMODE.ASSET_DATABASE;
-			ResourceCenter.instance.FileVersionTable.Clear();
 		}
 	}
 }

@@ -18,14 +18,6 @@ namespace Game.Tests
 
 		public AvatarStoreTests()
 		{
-			// The save slot keeps its tables in memory from test to test.
-			SaveSlot.instance.ClearSlotData();
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
-			CostumeExchange.gretelUpperNumber = 0;
-			CostumeExchange.gretelUnderNumber = 0;
-			// The coin log opens in this test's own data folder.
-			DatabaseManager.db = null;
 			Boot.CreateBootScene();
 			Assert.True(Boot.RunToMainMenu());
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "AvatarStoreSystemTutorial");

@@ -8,8 +8,6 @@ namespace Game.Tests
 		[Fact]
 		public void StartBootsThroughLoginToTheMainMenu()
 		{
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
 			Boot.CreateBootScene();
 
 			Assert.True(Boot.RunToMainMenu());

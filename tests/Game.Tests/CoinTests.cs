@@ -20,7 +20,6 @@ namespace Game.Tests
 		[Fact]
 		public void CoinChangesAreLoggedInSQLiteAndTheServerMarksThemSynced()
 		{
-			GameSession.Fresh();
 			GameObject entry = GameSession.Boot();
 			Assert.True(GameSession.RunTo(State.PLAYING));
 			string account = ServerSessionMgr.m_sAccount;

@@ -7,30 +7,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The tables InitStage fills are static; a test forgets them so it sees its own boot load them.</summary>
+	/// <summary>The tables InitStage fills.</summary>
 	static class LoadedTables
 	{
-		public static void Forget()
-		{
-			AvatarItemManager.instance = null;
-			AvatarSuitManager.instance = null;
-			LevelInfoManager.instance = null;
-			EXPInfoManager.instance = null;
-			LevelUnlockInfoManager.instance = null;
-			LoadingTipsManager.instance = null;
-			FarmUnlockInfoManager.instance = null;
-			PlantUnlockInfoManager.instance = null;
-			ScoreSectionInfoManager.instance = null;
-			ShopItemTableManager.instance = null;
-			ServerPostManager.instance = null;
-			RandomLevelInfoManager.instance = null;
-			DialogList.instance = null;
-			ChapterListMgr.instance = null;
-			ServerSessionMgr.m_ExtraChapterJson = null;
-			ConversationTextManager.ClearTextGroup();
-			ConversationTextManager.ClearOverrideText();
-		}
-
 		/// <summary>InitStage loads the CSV tables, then the JSON ones, in one go; ChapterList comes last but one.</summary>
 		public static bool Loaded()
 		{
@@ -41,12 +20,9 @@ namespace Game.Tests
 
 	public class DataTableTests : GameTest
 	{
-		readonly ZipLoader m_SettingFile = ZipLoaderManager.instance.settingFile;
-
 		[Fact]
 		public void StageEntryLoadsEveryTableThroughPreDownloadAndInit()
 		{
-			LoadedTables.Forget();
 			Boot.CreateBootScene();
 
 			EngineLoop.Frame();
@@ -87,7 +63,6 @@ namespace Game.Tests
 			using (StreamWriter writer = new StreamWriter(zip.CreateEntry("LevelInfoManager.csv").Open()))
 				writer.Write(string.Join("\n", File.ReadAllLines(shipped).Where(line => !line.StartsWith("#"))));
 			ZipLoaderManager.instance.settingFile = new ZipLoader(zipPath);
-			LoadedTables.Forget();
 
 			Boot.CreateBootScene();
 			Assert.True(EngineLoop.RunUntil(LoadedTables.Loaded, 30));
@@ -96,12 +71,6 @@ namespace Game.Tests
 			Assert.Null(LevelInfoManager.instance);
 			Assert.NotNull(EXPInfoManager.instance);
 			Assert.False(InitStage.IsAllFinished());
-		}
-
-		public override void Dispose()
-		{
-			ZipLoaderManager.instance.settingFile = m_SettingFile;
-			base.Dispose();
 		}
 	}
 }

@@ -18,8 +18,6 @@ namespace Game.Tests
 		[Fact]
 		public void BackspaceOpensTheMenuPausingAndHidingThePuzzleAndAgainClosesIt()
 		{
-			DebugMenu.isRelease = false;
-			DebugMenu.isShow = false;
 			GameObject drag = new GameObject("DragCollider");
 			GameObject puzzle = new GameObject("PuzzleGameF");
 			Make<DebugMenu>("DebugMenu");
@@ -52,38 +50,28 @@ namespace Game.Tests
 		[Fact]
 		public void ReleaseModeRemovesTheMenuAndDropsDebugMessages()
 		{
-			DebugMenu.isRelease = false;
-			DebugMenu.m_debugMessage = string.Empty;
 			DebugMenu.AddDebugMessage("GoMainMenu By:Button");
 			Assert.Equal("GoMainMenu By:Button\n", DebugMenu.m_debugMessage);
 			Assert.NotNull(Make<DebugMenu>("DebugMenu"));
 
 			DebugMenu.isRelease = true;
-			try
-			{
-				DebugMenu.AddDebugMessage("dropped");
-				Assert.Equal("GoMainMenu By:Button\n", DebugMenu.m_debugMessage);
-				DebugMenu menu = Make<DebugMenu>("ReleaseDebugMenu");
-				EngineLoop.Frame();
-				Assert.True(menu == null);
-				Assert.NotNull(GameObject.Find("ReleaseDebugMenu"));
+			DebugMenu.AddDebugMessage("dropped");
+			Assert.Equal("GoMainMenu By:Button\n", DebugMenu.m_debugMessage);
+			DebugMenu menu = Make<DebugMenu>("ReleaseDebugMenu");
+			EngineLoop.Frame();
+			Assert.True(menu == null);
+			Assert.NotNull(GameObject.Find("ReleaseDebugMenu"));
 
-				GUIText fpsText = new GameObject("FPS").AddComponent<GUIText>();
-				HUDFPS fps = fpsText.gameObject.AddComponent<HUDFPS>();
-				EngineLoop.Frame();
-				Assert.False(fps.enabled);
-				Assert.False(fpsText.enabled);
-			}
-			finally
-			{
-				DebugMenu.isRelease = false;
-			}
+			GUIText fpsText = new GameObject("FPS").AddComponent<GUIText>();
+			HUDFPS fps = fpsText.gameObject.AddComponent<HUDFPS>();
+			EngineLoop.Frame();
+			Assert.False(fps.enabled);
+			Assert.False(fpsText.enabled);
 		}
 
 		[Fact]
 		public void FrameRateReadoutShowsTheAverageEveryInterval()
 		{
-			DebugMenu.isRelease = false;
 			GUIText text = new GameObject("FPS").AddComponent<GUIText>();
 			text.gameObject.AddComponent<HUDFPS>().updateInterval = 0.5f;
 			EngineLoop.Run(10);

@@ -13,16 +13,6 @@ namespace Game.Tests
 	/// </summary>
 	public class EnergyTests : GameTest
 	{
-		public EnergyTests()
-		{
-			// The coin log CountDownManager sends opens in this test's own data folder.
-			DatabaseManager.db = null;
-			// The save slot keeps its tables in memory from test to test.
-			SaveSlot.instance.ClearSlotData();
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
-		}
-
 		static GameObject BootToMainMenu()
 		{
 			GameObject entry = Boot.CreateBootScene();
@@ -158,7 +148,6 @@ namespace Game.Tests
 			EngineLoop.Run(300);
 			Assert.Equal(3, calls.Count);
 			Assert.False(TimerManager.instance.checkEventExist(forever));
-			TimeManager.Unpause("DebugMenu");
 		}
 	}
 

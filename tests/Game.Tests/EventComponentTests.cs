@@ -72,7 +72,6 @@ namespace Game.Tests
 		[Fact]
 		public void EventToDestroyRemovesItsTargetsAndItselfButSinksPooledPanels()
 		{
-			UIKit.EmptyRecyclePool();
 			GameObject pooledPrefab = UIKit.Prefab("Prefabs/UI/ShopPanel");
 			pooledPrefab.AddComponent<QuickPanel>().m_eventID = "DestroyShopPanel";
 			GameObject pooled = RecyclePool.GetItem(pooledPrefab);

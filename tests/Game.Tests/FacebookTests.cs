@@ -11,26 +11,6 @@ namespace Game.Tests
 	{
 		readonly List<string> heard = new List<string>();
 
-		/// <summary>Nobody on Facebook, FBMgr as a new start has it, the session idle.</summary>
-		static void Fresh()
-		{
-			FB.StandInReset();
-			FBMgr.instance.SetCurrtState(FBState.IDLE);
-			FBMgr.instance.SetNextState(FBState.IDLE);
-			FBMgr.instance.isInited = false;
-			FBMgr.instance.isInitFail = false;
-			FBMgr.instance.m_sFbName = string.Empty;
-			FBMgr.instance.ClearAllTempData();
-			FBMgr.instance.dellist.Clear();
-			FacebookConnect.bGetPic = false;
-			GlobalValue.facebookLoginFlag = false;
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.m_FriendLevelData = null;
-			SaveSlot.instance.ClearSlotData();
-			SaveSlot.instance.SetCurrSlot(SaveSlot.OffLineSlot);
-		}
-
 		void Listen(params string[] ids)
 		{
 			foreach (string id in ids)
@@ -43,7 +23,6 @@ namespace Game.Tests
 		[Fact]
 		public void InitReachesInitedWithNobodyLoggedIn()
 		{
-			Fresh();
 			Listen("GetFbDataFinish");
 			Boot.CreateBootScene();
 
@@ -63,7 +42,6 @@ namespace Game.Tests
 		[Fact]
 		public void LoggedInUserGetsProfileAndFriendsAtBoot()
 		{
-			Fresh();
 			FB.StandInLogIn("1001", "Ann", ("2001", "Bob"), ("2002", "Cat"));
 			Listen("GetFbDataFinish");
 			Boot.CreateBootScene();
@@ -91,7 +69,6 @@ namespace Game.Tests
 		/// </summary>
 		List<fbmsginfo> OpenMailWithTwoRequests()
 		{
-			Fresh();
 			FB.StandInLogIn("1001", "Ann", ("2001", "Bob"), ("2002", "Cat"));
 			FB.StandInReceiveRequest("2001", "MailBoxGetEnergy", EnergyGift);
 			FB.StandInReceiveRequest("2002", "MailBoxGetRequestEnergy", EnergyAsk);
@@ -159,7 +136,6 @@ namespace Game.Tests
 		[Fact]
 		public void ChapterShowsTheFriendsWhoGaveItsKeysAndUnlocksOnTheThird()
 		{
-			Fresh();
 			MainMenuSystem.m_currLookChapter = 1;
 			ArrayList keys = new ArrayList { "2001", "2002" };
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK_CHAPTER_FBIDs, keys, "Chapter_02");
@@ -180,7 +156,6 @@ namespace Game.Tests
 		[Fact]
 		public void LoginFromTheGameFailsWhileCancelledAndThenFetchesFriends()
 		{
-			Fresh();
 			Listen("FacebookLogin_dialog", "GetFbDataFinish");
 			Boot.CreateBootScene();
 			new GameObject("FBLogin", typeof(FBLogin));

@@ -20,13 +20,6 @@ namespace Game.Tests
 
 		public FarmTests()
 		{
-			// The save slot keeps its tables in memory from test to test.
-			SaveSlot.instance.ClearSlotData();
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
-			MainMenuSystem.m_isEnergyTutorial = false;
-			GlobalValue.growSpeedMultiply = 1f;
-			TimeManager.SetTimeScale("Game", 1f);
 			Boot.CreateBootScene();
 			Assert.True(Boot.RunToMainMenu());
 			// Level 6: farm cells 1 to 4 are open, that is (0,0), (1,0), (0,1) and (1,1).

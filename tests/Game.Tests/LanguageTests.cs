@@ -8,7 +8,6 @@ namespace Game.Tests
 	{
 		static StageEntry BootToTables(SystemLanguage device = SystemLanguage.English, SystemLanguage[] canShow = null, SystemLanguage fallback = SystemLanguage.English)
 		{
-			LoadedTables.Forget();
 			Application.systemLanguage = device;
 			StageEntry entry = Boot.CreateBootScene().GetComponent<StageEntry>();
 			entry.CanShowLanguage = canShow ?? new SystemLanguage[0];
@@ -47,7 +46,7 @@ namespace Game.Tests
 			Assert.Equal(Language.FRENCH, StageManager.instance.language);
 			Assert.Equal("Français", ConversationTextManager.GetText("LanguageName"));
 
-			EngineLoop.Reset(DataPath);
+			RestartGame();
 			BootToTables(SystemLanguage.German, new SystemLanguage[] { SystemLanguage.French }, SystemLanguage.Spanish);
 			Assert.Equal(Language.SPANISH, StageManager.instance.language);
 			Assert.Equal("Español", ConversationTextManager.GetText("LanguageName"));

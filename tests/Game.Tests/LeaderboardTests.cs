@@ -21,7 +21,6 @@ namespace Game.Tests
 		/// <summary>Logs in with Facebook and these friends, then plays the stage for the score.</summary>
 		private static void PlayWithFriends(string level, int score, params string[] friends)
 		{
-			GameSession.Fresh();
 			List<(string id, string name)> list = new List<(string id, string name)>();
 			foreach (string friend in friends)
 				list.Add((friend, friend.Substring(3)));
@@ -42,7 +41,6 @@ namespace Game.Tests
 		[Fact]
 		public void StageLeaderboardRanksMeWithTheFriendsWhoPlayedIt()
 		{
-			GlobalValue.extraStageFlag = false;
 			OtherPlayerScores("fb-ann", "Stage01-02", 900);
 			OtherPlayerScores("fb-bob", "Stage01-02", 1500);
 			OtherPlayerScores("fb-cyd", "Stage01-01", 5000);
@@ -107,7 +105,6 @@ namespace Game.Tests
 		[Fact]
 		public void ALikeGoesToTheServerForTheStagePlayed()
 		{
-			GameSession.Fresh();
 			GameSession.Boot();
 			Assert.True(GameSession.RunTo(State.PLAYING));
 			string level = "Stage01-01";

@@ -13,15 +13,6 @@ namespace Game.Tests
 	/// </summary>
 	public class LevelEditorTests : GameTest
 	{
-		public LevelEditorTests()
-		{
-			GlobalValue.challengeFlag = false;
-			GlobalValue.extraStageFlag = false;
-			GlobalValue.editStageFlag = false;
-			TimeManager.SetTimeScale("Game", 1f);
-			DebugMenu.isShow = false;
-		}
-
 		static EditorPrefabDefiner.EditorPrefab Item(string name, string inGame, bool unique)
 		{
 			return new EditorPrefabDefiner.EditorPrefab {

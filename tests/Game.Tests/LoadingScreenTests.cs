@@ -54,7 +54,6 @@ namespace Game.Tests
 		[Fact]
 		public void LevelLoadWaitsForTheLoadScreenToReachLoadingAndThenClosesIt()
 		{
-			UIKit.EmptyRecyclePool();
 			GameObject uiRoot = new GameObject("UI Root");
 			Object.DontDestroyOnLoad(uiRoot);
 			EventToUISpawner spawner = Make<EventToUISpawner>("LoadScreenSpawner", s =>

@@ -11,14 +11,6 @@ namespace Game.Tests
 		/// <summary>Boots the game to the main menu: tables loaded, save slot and server session up.</summary>
 		public static void BootToMainMenu()
 		{
-			GameSession.Fresh();
-			GlobalValue.extraStageFlag = GlobalValue.challengeFlag = false;
-			GlobalValue.noLifeGoFarmFlag = GlobalValue.goChapterFlag = GlobalValue.goMapFlag = false;
-			GlobalValue.currExtraChapter = GlobalValue.currExtraStage = string.Empty;
-			APUIGame.SetCurrChapter(string.Empty);
-			MainMenuSystem.m_isEnergyTutorial = MainMenuSystem.m_isAvatarTutorial = MainMenuSystem.m_isExtraStageTutorial = false;
-			// A fresh player: the slot's records of an earlier game are gone.
-			SaveSlot.instance.ClearSlotData();
 			Boot.CreateBootScene();
 			Assert.True(Boot.RunToMainMenu());
 			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
@@ -207,7 +199,6 @@ namespace Game.Tests
 		public void ChapterSelectOpensOnlyAVisibleBookAndItsMapListsAButtonPerStage()
 		{
 			MenuScene.BootToMainMenu();
-			UIKit.EmptyRecyclePool();
 			List<string> notUnlocked = UIKit.Listen("OpenConversation");
 			GameObject book1 = new GameObject("Chapter_01");
 			GameObject book2 = new GameObject("Chapter_02");

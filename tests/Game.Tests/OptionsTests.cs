@@ -10,20 +10,6 @@ namespace Game.Tests
 	/// </summary>
 	public class OptionsTests : GameTest
 	{
-		public OptionsTests()
-		{
-			// The save slot keeps its tables in memory from test to test.
-			SaveSlot.instance.ClearSlotData();
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
-			MainMenuSystem.m_isEnergyTutorial = false;
-			MainMenuSystem.m_isAvatarTutorial = false;
-			MainMenuSystem.m_isExtraStageTutorial = false;
-			PuzzleGameF.m_hideOptionPanel = false;
-			MasterAudio.PlaylistsMuted = false;
-			MasterAudio.MixerMuted = false;
-		}
-
 		static GameObject Button(string name, string eventID)
 		{
 			NGUIToEvent button = Make<NGUIToEvent>(name, b => b.eventOnNGUI = new EventArray

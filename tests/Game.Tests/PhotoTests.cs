@@ -13,12 +13,6 @@ namespace Game.Tests
 		Camera m_photoCamera;
 		Camera m_far;
 
-		public PhotoTests()
-		{
-			PhotoCameraSystem.DisableScreenShot = false;
-			TimeManager.SetTimeScale("Game", 1f);
-		}
-
 		static Camera TaggedCamera(string name, string tag)
 		{
 			Camera cam = new GameObject(name, typeof(Camera)).GetComponent<Camera>();

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Prime31;
 using Telmeno;
 using UnityEngine;
@@ -20,20 +19,6 @@ namespace Game.Tests
 		/// </summary>
 		void BootWithStore()
 		{
-			// A new run starts with no server message handlers: the earlier tests' session
-			// handlers stay in the game's process-wide dispatcher, which has no reset of its own.
-			typeof(MessageDispatcher).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			GoogleIAB.StandInReset();
-			FB.StandInReset();
-			FBMgr.instance.SetCurrtState(FBMgr.FB_State.IDLE);
-			FBMgr.instance.SetNextState(FBMgr.FB_State.IDLE);
-			FBMgr.instance.isInited = false;
-			PurchaseManager.BuyingFinished();
-			ServerSessionMgr.m_bResumePurchase = false;
-			SaveSlot.instance.ClearSlotData();
-			SaveSlot.instance.SetCurrSlot(SaveSlot.OffLineSlot);
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
 			Boot.CreateBootScene();
 			Assert.True(Boot.RunToMainMenu());
 			Assert.True(EngineLoop.RunUntil(() => PurchaseManagerSwitch.IsReady(), 30));

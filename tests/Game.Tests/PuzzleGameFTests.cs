@@ -172,14 +172,6 @@ namespace Game.Tests
 	/// </summary>
 	public class PuzzleGameFTests : GameTest
 	{
-		public PuzzleGameFTests()
-		{
-			GlobalValue.challengeFlag = false;
-			GlobalValue.extraStageFlag = false;
-			GlobalValue.editStageFlag = false;
-			TimeManager.SetTimeScale("Game", 1f);
-		}
-
 		[Fact]
 		public void AnArrowPlacedOnTheGridTurnsThePlayerOntoTheGoalAndTheStageWins()
 		{

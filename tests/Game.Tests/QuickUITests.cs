@@ -41,50 +41,42 @@ namespace Game.Tests
 		public void PanelSlidesInLockedThenSlidesOutAndGoes()
 		{
 			RecyclePool.useRecyclePool = false;
-			try
-			{
-				Make<EventToUISpawner>("ShopSpawner", s => { s.m_eventID = "LoadShopPanel"; s.prefab = PanelPrefab("ShopPanel", "DestroyShopPanel"); });
-				List<string> arrived = UIKit.Listen("ShopPanelIn");
-				List<string> buy = UIKit.Listen("BuyButtonPressed");
+			Make<EventToUISpawner>("ShopSpawner", s => { s.m_eventID = "LoadShopPanel"; s.prefab = PanelPrefab("ShopPanel", "DestroyShopPanel"); });
+			List<string> arrived = UIKit.Listen("ShopPanelIn");
+			List<string> buy = UIKit.Listen("BuyButtonPressed");
 
-				EventManager.Broadcast("LoadShopPanel", null, true, string.Empty);
-				GameObject panel = UISystem.GetObject("ShopPanel");
-				UIAnchor bar = Bar(panel);
-				GameObject buyButton = bar.transform.Find("BuyButton").gameObject;
-				Assert.NotNull(GameObject.Find("UI_In"));
-				Assert.Equal(20f - 200f * Screen.height / 720f, bar.pixelOffset.x, 2);
+			EventManager.Broadcast("LoadShopPanel", null, true, string.Empty);
+			GameObject panel = UISystem.GetObject("ShopPanel");
+			UIAnchor bar = Bar(panel);
+			GameObject buyButton = bar.transform.Find("BuyButton").gameObject;
+			Assert.NotNull(GameObject.Find("UI_In"));
+			Assert.Equal(20f - 200f * Screen.height / 720f, bar.pixelOffset.x, 2);
 
-				UICamera.Click(buyButton);
-				Assert.Empty(buy);
-				EngineLoop.Run(6);
-				Assert.InRange(bar.pixelOffset.x, 20f - 200f * Screen.height / 720f + 1f, 19f);
-				Assert.Empty(arrived);
-				Assert.True(EngineLoop.RunUntil(() => arrived.Count > 0, 20));
-				Assert.Equal(20f, bar.pixelOffset.x, 2);
-				EngineLoop.Run(3);
-				Assert.Single(arrived);
-				UICamera.Click(buyButton);
-				Assert.Single(buy);
+			UICamera.Click(buyButton);
+			Assert.Empty(buy);
+			EngineLoop.Run(6);
+			Assert.InRange(bar.pixelOffset.x, 20f - 200f * Screen.height / 720f + 1f, 19f);
+			Assert.Empty(arrived);
+			Assert.True(EngineLoop.RunUntil(() => arrived.Count > 0, 20));
+			Assert.Equal(20f, bar.pixelOffset.x, 2);
+			EngineLoop.Run(3);
+			Assert.Single(arrived);
+			UICamera.Click(buyButton);
+			Assert.Single(buy);
 
-				Assert.Null(GameObject.Find("UI_Out"));
-				EventManager.Broadcast("DestroyShopPanel", null, true, string.Empty);
-				Assert.NotNull(GameObject.Find("UI_Out"));
-				Assert.True(UILocker.IsLock(buyButton));
-				EngineLoop.Run(6);
-				Assert.True(bar.pixelOffset.x < 20f);
-				Assert.True(EngineLoop.RunUntil(() => panel == null, 20));
-				Assert.Null(UISystem.GetObject("ShopPanel"));
-			}
-			finally
-			{
-				RecyclePool.useRecyclePool = true;
-			}
+			Assert.Null(GameObject.Find("UI_Out"));
+			EventManager.Broadcast("DestroyShopPanel", null, true, string.Empty);
+			Assert.NotNull(GameObject.Find("UI_Out"));
+			Assert.True(UILocker.IsLock(buyButton));
+			EngineLoop.Run(6);
+			Assert.True(bar.pixelOffset.x < 20f);
+			Assert.True(EngineLoop.RunUntil(() => panel == null, 20));
+			Assert.Null(UISystem.GetObject("ShopPanel"));
 		}
 
 		[Fact]
 		public void ClosedPanelSinksIntoThePoolAndRisesAgainOnTheNextLoad()
 		{
-			UIKit.EmptyRecyclePool();
 			GameObject prefab = PanelPrefab("ShopPanel", "DestroyShopPanel");
 			GameObject title = UIKit.Child(prefab, "Title");
 			title.AddComponent<StartToEvent>().eventOnStart = UIKit.Events(UIKit.Element("ShopOpened"));
@@ -125,37 +117,28 @@ namespace Game.Tests
 		[Fact]
 		public void PoolKeepsOnlyItsSizeDroppingTheOldestSunkPanels()
 		{
-			UIKit.EmptyRecyclePool();
-			int size = RecyclePool.PoolSize;
-			try
+			RecyclePool.PoolSize = 2;
+			List<GameObject> panels = new List<GameObject>();
+			foreach (string name in new[] { "APanel", "BPanel", "CPanel" })
 			{
-				RecyclePool.PoolSize = 2;
-				List<GameObject> panels = new List<GameObject>();
-				foreach (string name in new[] { "APanel", "BPanel", "CPanel" })
-				{
-					GameObject item = RecyclePool.GetItem(PanelPrefab(name, "Destroy" + name));
-					RecyclePool.RecycleItem(item);
-					panels.Add(item);
-					EngineLoop.Run(3);
-				}
-				EngineLoop.Frame();
-				Assert.True(panels[0] == null);
-				Assert.False(RecyclePool.IsRecycleItem("APanel"));
-				Assert.True(RecyclePool.InRecyclePool("BPanel"));
-				Assert.True(RecyclePool.InRecyclePool("CPanel"));
+				GameObject item = RecyclePool.GetItem(PanelPrefab(name, "Destroy" + name));
+				RecyclePool.RecycleItem(item);
+				panels.Add(item);
+				EngineLoop.Run(3);
+			}
+			EngineLoop.Frame();
+			Assert.True(panels[0] == null);
+			Assert.False(RecyclePool.IsRecycleItem("APanel"));
+			Assert.True(RecyclePool.InRecyclePool("BPanel"));
+			Assert.True(RecyclePool.InRecyclePool("CPanel"));
 
-				// A panel in use is never destroyed by the trim, it only leaves the pool.
-				GameObject b = RecyclePool.GetItem(PanelPrefab("BPanel", "DestroyBPanel"));
-				Assert.Same(panels[1], b);
-				RecyclePool.PoolSize = 1;
-				EngineLoop.Frame();
-				Assert.True(b != null);
-				Assert.False(RecyclePool.IsRecycleItem("BPanel"));
-			}
-			finally
-			{
-				RecyclePool.PoolSize = size;
-			}
+			// A panel in use is never destroyed by the trim, it only leaves the pool.
+			GameObject b = RecyclePool.GetItem(PanelPrefab("BPanel", "DestroyBPanel"));
+			Assert.Same(panels[1], b);
+			RecyclePool.PoolSize = 1;
+			EngineLoop.Frame();
+			Assert.True(b != null);
+			Assert.False(RecyclePool.IsRecycleItem("BPanel"));
 		}
 
 		[Fact]
@@ -194,19 +177,11 @@ namespace Game.Tests
 			RecyclePool.useRecyclePool = false;
 			AnimationCurve fast = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 1f));
 			Make<QuickCurve>("Curves", c => { c.curveName = "MoveInX"; c.curve = fast; });
-			try
-			{
-				Assert.Same(fast, QuickCurve.GetCurve("MoveInX"));
-				GameObject panel = Object.Instantiate(PanelPrefab("ShopPanel", "DestroyShopPanel")) as GameObject;
-				EngineLoop.Run(8);
-				Assert.Equal(20f, Bar(panel).pixelOffset.x, 2);
-				Assert.NotSame(fast, QuickCurve.GetCurve("MoveOutX"));
-			}
-			finally
-			{
-				QuickCurve.AddCurve("MoveInX", QuickCurve.GetCurve("NoSuchCurve"));
-				RecyclePool.useRecyclePool = true;
-			}
+			Assert.Same(fast, QuickCurve.GetCurve("MoveInX"));
+			GameObject panel = Object.Instantiate(PanelPrefab("ShopPanel", "DestroyShopPanel")) as GameObject;
+			EngineLoop.Run(8);
+			Assert.Equal(20f, Bar(panel).pixelOffset.x, 2);
+			Assert.NotSame(fast, QuickCurve.GetCurve("MoveOutX"));
 		}
 
 		[Fact]

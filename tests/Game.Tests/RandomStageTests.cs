@@ -12,12 +12,6 @@ namespace Game.Tests
 	/// </summary>
 	public class RandomStageTests : GameTest
 	{
-		public RandomStageTests()
-		{
-			GlobalValue.challengeFlag = false;
-			GlobalValue.extraStageFlag = false;
-		}
-
 		/// <summary>The random stage table as InitStage loads it.</summary>
 		static void LoadRandomLevelTable()
 		{

@@ -9,12 +9,9 @@ namespace Game.Tests
 {
 	public class SaveSlotTests : GameTest
 	{
-		/// <summary>The one save slot, emptied and switched to this slot of the test's own prefs.</summary>
+		/// <summary>The one save slot, switched to this slot of the test's own prefs.</summary>
 		static SaveSlot Slot(string name)
 		{
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
-			ServerSessionMgr.SetNextState(ServerSessionMgr.ServerSessionState.IDEL);
-			SaveSlot.instance.ClearSlotData();
 			SaveSlot.instance.SetCurrSlot(name);
 			return SaveSlot.instance;
 		}
@@ -107,26 +104,18 @@ namespace Game.Tests
 			SaveSlot slot = Slot("10001");
 			FBMgr.instance.m_FbReqLimit = 1;
 			FBMgr.instance.m_GiftReqLimit = 1;
-			try
-			{
-				slot.RunJsonCmd(Mail("101", "2", "2014-01-01 10:00:00"));
-				slot.RunJsonCmd(Mail("102", "2", "2014-01-02 10:00:00"));
-				slot.RunJsonCmd(Mail("201", "1", "2014-01-03 10:00:00"));
-				slot.RunJsonCmd(Mail("202", "1", "2014-01-04 10:00:00"));
+			slot.RunJsonCmd(Mail("101", "2", "2014-01-01 10:00:00"));
+			slot.RunJsonCmd(Mail("102", "2", "2014-01-02 10:00:00"));
+			slot.RunJsonCmd(Mail("201", "1", "2014-01-03 10:00:00"));
+			slot.RunJsonCmd(Mail("202", "1", "2014-01-04 10:00:00"));
 
-				Assert.Equal(new[] { "102", "201" }, new List<string>(slot.GetFBreqs().Keys).ToArray());
-				Assert.Equal(1, slot.GetGiftReqCount());
-				Assert.Equal(1, slot.GetFBReqCount());
+			Assert.Equal(new[] { "102", "201" }, new List<string>(slot.GetFBreqs().Keys).ToArray());
+			Assert.Equal(1, slot.GetGiftReqCount());
+			Assert.Equal(1, slot.GetFBReqCount());
 
-				// A request already kept is saved over even at the limit.
-				slot.RunJsonCmd(Mail("201", "1", "2014-01-05 10:00:00"));
-				Assert.Equal("2014-01-05 10:00:00", ((Dictionary<string, object>)slot.GetFBreqs()["201"])["created_time"]);
-			}
-			finally
-			{
-				FBMgr.instance.m_FbReqLimit = 50;
-				FBMgr.instance.m_GiftReqLimit = 50;
-			}
+			// A request already kept is saved over even at the limit.
+			slot.RunJsonCmd(Mail("201", "1", "2014-01-05 10:00:00"));
+			Assert.Equal("2014-01-05 10:00:00", ((Dictionary<string, object>)slot.GetFBreqs()["201"])["created_time"]);
 		}
 
 		static string Mail(string key, string letterType, string created)

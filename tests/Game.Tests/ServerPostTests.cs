@@ -19,9 +19,6 @@ namespace Game.Tests
 		[Fact]
 		public void TheCurrentPostComesWithTheVersionCheckAndItsOkChecksForGifts()
 		{
-			GameSession.Fresh();
-			ServerPostPanel.SetPostInfo(null);
-			CountDownManager.isShowVersionUpdate = true;
 			List<string> panelAsked = Heard("ServerPostPanel");
 			List<string> title = Heard("SetServerPostTitle");
 			List<string> content = Heard("SetServerPostContent");

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
-using Facebook;
 using UnityEngine;
 using Xunit;
 using State = ServerSessionMgr.ServerSessionState;
@@ -16,28 +14,6 @@ namespace Game.Tests
 	/// </summary>
 	internal static class GameSession
 	{
-		/// <summary>Session idle, no account, the offline save slot, nobody on Facebook, no coin log open.</summary>
-		public static void Fresh()
-		{
-			ServerSessionMgr.SetCurrtState(State.IDEL);
-			ServerSessionMgr.SetNextState(State.IDEL);
-			ServerSessionMgr.ClearTempData();
-			ServerSessionMgr.m_sAccount = "-1";
-			ServerSessionMgr.m_bSetStateError = false;
-			ServerSessionMgr.m_bCheckVersion = false;
-			ServerSessionMgr.m_bIniting = false;
-			ServerSessionMgr.LeaderboardData.Clear();
-			SaveSlot.instance.SetCurrSlot(SaveSlot.OffLineSlot);
-			FB.StandInReset();
-			FBMgr.instance.SetCurrtState(FBMgr.FB_State.IDLE);
-			FBMgr.instance.SetNextState(FBMgr.FB_State.IDLE);
-			FBMgr.instance.ClearAllTempData();
-			DatabaseManager.db = null;
-			// The dispatcher is a plain static that outlives the engine reset, and would still hold
-			// the reply handlers of the sessions of earlier tests; a game just started has none.
-			typeof(MessageDispatcher).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		}
-
 		/// <summary>The managers the boot scene holds on StageEntry for the session.</summary>
 		public static GameObject Boot(bool useEmulator = true)
 		{
@@ -140,7 +116,6 @@ namespace Game.Tests
 		[Fact]
 		public void NewPlayerLogsInThroughTheEmulatorThenGetsPlayerInfoAndAllLevels()
 		{
-			GameSession.Fresh();
 			GameSession.Boot();
 
 			List<State> seen = GameSession.Trace(State.PLAYING);
@@ -175,7 +150,6 @@ namespace Game.Tests
 		{
 			using (LocalGameServer server = new LocalGameServer())
 			{
-				GameSession.Fresh();
 				GameSession.Boot(useEmulator: false);
 
 				Assert.True(GameSession.RunTo(State.PLAYING));
@@ -192,7 +166,6 @@ namespace Game.Tests
 		{
 			using (LocalGameServer server = new LocalGameServer())
 			{
-				GameSession.Fresh();
 				GameSession.Boot(useEmulator: false);
 				Assert.True(GameSession.RunTo(State.PLAYING));
 				string account = ServerSessionMgr.m_sAccount;

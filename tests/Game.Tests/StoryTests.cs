@@ -10,7 +10,6 @@ namespace Game.Tests
 		/// <summary>The story page of the game scene: background, book page and skip button.</summary>
 		static StoryManager StoryScene()
 		{
-			UIKit.EmptyRecyclePool();
 			UIKit.LoadTexts();
 			LevelInfoManager.instance = (LevelInfoManager)UIKit.Csv("LevelInfoManager");
 			new GameObject("backgroundSprite").AddComponent<UITexture>();

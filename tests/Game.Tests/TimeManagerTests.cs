@@ -10,18 +10,6 @@ namespace Game.Tests
 	/// </summary>
 	public class TimeManagerTests : GameTest
 	{
-		public TimeManagerTests()
-		{
-			TimeManager.SetTimeScale("Game", 1f);
-		}
-
-		public override void Dispose()
-		{
-			// EventToMoveCamera turns the puzzle camera off for good; later tests start with it on.
-			PuzzleCamera.SetEnable(true);
-			base.Dispose();
-		}
-
 		[Fact]
 		public void PauseStopsTheGameCameraMoveWhileUIFloatersRunOn()
 		{

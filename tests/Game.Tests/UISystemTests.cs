@@ -67,21 +67,9 @@ namespace Game.Tests
 		/// <summary>The English text table and the dialog list, as InitStage leaves them.</summary>
 		public static void LoadTexts()
 		{
-			ConversationTextManager.ClearTextGroup();
-			ConversationTextManager.ClearOverrideText();
 			ConversationTextManager.AddTextGroup("Global", Json("ConversationTextManager_ENG"));
-			if (DialogList.instance == null)
-			{
-				DialogList.instance = new DialogList();
-				DialogList.instance.m_DialogList = Json("DialogList");
-			}
-		}
-
-		/// <summary>An empty pool, as at the start of the game.</summary>
-		public static void EmptyRecyclePool()
-		{
-			RecyclePool.useRecyclePool = false;
-			RecyclePool.useRecyclePool = true;
+			DialogList.instance = new DialogList();
+			DialogList.instance.m_DialogList = Json("DialogList");
 		}
 	}
 
@@ -116,7 +104,6 @@ namespace Game.Tests
 		[Fact]
 		public void LoadPanelEventMakesAPanelUISystemFindsAndItsDestroyEventRemovesIt()
 		{
-			UIKit.EmptyRecyclePool();
 			GameObject prefab = UIKit.Prefab("Prefabs/UI/StageInfoPanel");
 			EventToDestroy closer = prefab.AddComponent<EventToDestroy>();
 			closer.m_eventID = "DestroyStageInfoPanel";
@@ -145,7 +132,6 @@ namespace Game.Tests
 		[Fact]
 		public void SpawnedBlockerLocksTheNamedUIWhileItLives()
 		{
-			UIKit.EmptyRecyclePool();
 			GameObject menuPrefab = UIKit.Prefab("Prefabs/UI/MainMenuPanel");
 			UIKit.Child(menuPrefab, "PlayButton").AddComponent<BoxCollider>();
 			GameObject popupPrefab = UIKit.Prefab("Prefabs/UI/OptionPanel");
