@@ -65,6 +65,8 @@ public class PreDownloadStage :BasicStage{
 		foreach( ServerInfo info in list ){
 			// Only the "FileServer" entry sets the paths. The bundle path becomes its URL plus
 			// "AssetBundles/". Every other entry goes to ServerInfoList.
+			if( info.serverID == "DemoServer" )
+				UtilityConfig.DEMO_SERVER_PATH = info.serverURL;
 			if( info.serverID == "FileServer" )
 			{
 				UtilityConfig.instance.FILE_SERVER_PATH = info.serverURL;

@@ -10,22 +10,11 @@ public class UtilityConfig
     
     public static string DEMO_SERVER_IP = "game-demo.example:8080";
 	/// <summary>
-	/// The game server's address: the serverURL of the "DemoServer" entry of the server list
-	/// (ServerInfoList.xml, loaded by PreDownloadStage) once that is loaded, otherwise the path on
-	/// DEMO_SERVER_IP.
+	/// Static initializers run in textual order, so DEMO_SERVER_IP must stay declared above this
+	/// line. If it were declared below, it would still be null here and the host would be left out
+	/// of the path. PreDownloadStage replaces it with the "DemoServer" entry of the server list.
 	/// </summary>
-	public static string DEMO_SERVER_PATH
-	{
-		get
-		{
-			foreach (ServerInfo info in ServerInfoList.GetServerInfoList())
-			{
-				if (info.serverID == "DemoServer")
-					return info.serverURL;
-			}
-			return "http://" + DEMO_SERVER_IP + "/index.php";
-		}
-	}
+	public static string DEMO_SERVER_PATH = "http://" + DEMO_SERVER_IP + "/index.php";
     public static string DEV_SERVER_PATH = "http://127.0.0.1/index.php";
     public static string WEB_STREAM_ASSETS_PATH = "https://game-assets.example/StreamingAssets";
 

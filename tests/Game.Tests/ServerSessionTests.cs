@@ -58,8 +58,6 @@ namespace Game.Tests
 		public readonly int Port;
 		private HttpListener listener;
 		private Thread thread;
-		private readonly ServerInfo demoServer;
-		private readonly string oldUrl;
 
 		public LocalGameServer()
 		{
@@ -69,15 +67,8 @@ namespace Game.Tests
 			probe.Stop();
 			Start();
 
-			// The client reads the DemoServer entry of the server list (pre-download's, when it ran).
-			demoServer = ServerInfoList.GetServerInfoList().Find(info => info.serverID == "DemoServer");
-			if (demoServer == null)
-			{
-				demoServer = new ServerInfo() { serverID = "DemoServer", serverName = "Game Server" };
-				ServerInfoList.AddTo(demoServer);
-			}
-			oldUrl = demoServer.serverURL;
-			demoServer.serverURL = "http://127.0.0.1:" + Port + "/index.php";
+			// Pre-download takes the address from the DemoServer entry of the server list.
+			UtilityConfig.DEMO_SERVER_PATH = "http://127.0.0.1:" + Port + "/index.php";
 		}
 
 		private void Start()
@@ -106,8 +97,6 @@ namespace Game.Tests
 		public void Dispose()
 		{
 			Stop();
-			if (oldUrl != null)
-				demoServer.serverURL = oldUrl;
 		}
 	}
 
