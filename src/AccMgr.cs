@@ -13,8 +13,6 @@ public class AccMgr : MonoBehaviour
 {
 	private static AccMgr m_instance = null;
 
-	private bool m_bSyncData = false;
-
 	public static AccMgr instance
 	{
 		get
@@ -53,8 +51,7 @@ public class AccMgr : MonoBehaviour
 	/// </summary>
 	public void SetSyncData(bool sync)
 	{
-		m_bSyncData = sync;
-		if (!m_bSyncData)
+		if (!sync)
 			return;
 
 		foreach (KeyValuePair<string, object> level in ServerSessionMgr.AllLevelData)

@@ -6,11 +6,5 @@ using UnityEngine;
 /// </summary>
 public static class DebugMenuIsRelease
 {
-	private static bool m_isRelease = !Debug.isDebugBuild;
-
-	public static bool isRelease
-	{
-		get { return m_isRelease; }
-		set { m_isRelease = value; }
-	}
+	public static bool isRelease = !Debug.isDebugBuild;
 }

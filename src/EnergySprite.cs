@@ -7,7 +7,8 @@ using Telmeno;
 public static class EnergySprite
 {
 	/// <summary>
-	/// Sends the stored amount to the sprite's label as "SetEnergySpriteText".
+	/// Sends the stored amount to the sprite's label as "SetEnergySpriteText", the way
+	/// MoneyMgr.UpdateMoney sends the coins to theirs.
 	/// </summary>
 	public static void UpdateEnergySpriteText()
 	{

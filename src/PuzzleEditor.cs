@@ -576,7 +576,7 @@ public class PuzzleEditor : MonoBehaviour
 		string saveData = string.Empty;
 		saveData += (char)m_mapWidth;
 		saveData += (char)m_mapLength;
-		// Arrow counts as SaveMapToFile writes them, for LoadMapFromFile reads them back.
+		// Arrow counts as SaveMapToFile writes them, so LoadMapFromFile reads them back.
 		for(int i = 0; i < 5; ++i)
 		{
 			saveData += (char)(m_arrowCount[i] + 1);

@@ -30,8 +30,8 @@ public class ServerSessionMgr : ScriptableObject
         CHECK_FB_LOGIN,
         CHECK_VERSION,
         // CREATE_PLAYER, USABLE and SERVERSESSION_SUCCEED are never entered; they mark points for
-        // ">=" gates. The first two are passed once the player info is fetched (the login has made
-        // the player), the last one only by PLAYING.
+        // ">=" gates. The first two are passed from GET_PLAYER_INFO on (the login has made the
+        // player), the last one only by PLAYING.
         CREATE_PLAYER,
         USABLE,
         GET_PLAYER_INFO,

@@ -41,20 +41,12 @@ public class ServiceEmulator
 	{
 		public string account;
 		public string fbId = NO_FB_ID;
-		public string platform;
-		public string language;
-		public List<string> machineIds = new List<string>();
 		public string currentLevel = "Init";
 		public Dictionary<string, object> avatar = new Dictionary<string, object>();
 		public Dictionary<string, LevelRecord> levels = new Dictionary<string, LevelRecord>();
 		public Dictionary<string, object> unlocks = new Dictionary<string, object>();
 		public Dictionary<string, int> likes = new Dictionary<string, int>();
 		public Dictionary<string, Ticket> tickets = new Dictionary<string, Ticket>();
-		public ArrayList notifications = new ArrayList();
-		public ArrayList coinLog = new ArrayList();
-		public ArrayList eventLog = new ArrayList();
-		public ArrayList clickLog = new ArrayList();
-		public string purchaseRecords;
 	}
 
 	private class LevelRecord
@@ -196,18 +188,15 @@ public class ServiceEmulator
 				IDictionary purchase = Param(param, 1) as IDictionary;
 				return CheckTicket(player, ParamString(param, 0), (purchase != null && purchase.Count > 0) ? fastJSON.JSON.Instance.ToJSON(purchase) : null);
 			case MessageMode.UIAP_SYNC:
-				player.purchaseRecords = ParamString(param, 0);
 				return Reply(UtilityConfig.UPDATE_SUCCESS);
 			case MessageMode.USEND_NOTIFICATIONS:			return SendNotification(param);
 			case MessageMode.UCHEAT:						return Cheat(player, param);
 			case MessageMode.ULOG_EVENT:
-				player.eventLog.Add(param);
 				return Reply(UtilityConfig.LOG_EVENT_OK);
-			case MessageMode.ULOG_SYNC:						return LogSync(player, param);
+			case MessageMode.ULOG_SYNC:						return LogSync(param);
 			case MessageMode.ULOG_CLICK:
 				// The click funnel ("Init", "Click-Play", ...) is the player's current level until
 				// a stage is played.
-				player.clickLog.Add(ParamString(param, 0));
 				player.currentLevel = ParamString(param, 0);
 				return Reply(0);
 		}
@@ -245,9 +234,6 @@ public class ServiceEmulator
 				}
 				return Reply(UtilityConfig.SYSTEM_OK, new Dictionary<string, object>());
 			case "checklanguage":
-				Player player = CurrentPlayer();
-				if (player != null)
-					player.language = ParamString(param, 1);
 				return Reply(UtilityConfig.SYSTEM_OK, new Dictionary<string, object>());
 			case "checkextrachapter":
 				IDictionary versions = Param(param, 1) as IDictionary;
@@ -354,7 +340,6 @@ public class ServiceEmulator
 	/// </summary>
 	private ArrayList Login(ArrayList param)
 	{
-		string machineId = ParamString(param, 0);
 		string fbId = ParamString(param, 1);
 		string slot = ParamString(param, 2);
 
@@ -386,9 +371,6 @@ public class ServiceEmulator
 
 		if (withFb)
 			player.fbId = fbId;
-		if (!string.IsNullOrEmpty(machineId) && !player.machineIds.Contains(machineId))
-			player.machineIds.Add(machineId);
-		player.platform = ParamString(param, 3);
 		m_sAccount = player.account;
 
 		Dictionary<string, object> data = new Dictionary<string, object>();
@@ -535,27 +517,23 @@ public class ServiceEmulator
 	}
 
 	/// <summary>
-	/// [from FB id, to FB id, request id]: kept with the receiving player.
+	/// [from FB id, to FB id, request id]: the receiver must be a player of this server.
 	/// </summary>
 	private ArrayList SendNotification(ArrayList param)
 	{
-		Player receiver = FindByFbId(Text(ParamString(param, 1)));
-		if (receiver == null)
+		if (FindByFbId(Text(ParamString(param, 1))) == null)
 			return Reply(DSendNotifications.RETURN_ACC_NOTFOUND);
-		receiver.notifications.Add(param);
 		return Reply(DSendNotifications.RETURN_LOGIN_SUCCESS);
 	}
 
 	/// <summary>
-	/// [platform, table, rows]: the rows join the player's copy of the table.
+	/// [platform, table, rows]: the reply names the table whose rows were taken.
 	/// </summary>
-	private ArrayList LogSync(Player player, ArrayList param)
+	private ArrayList LogSync(ArrayList param)
 	{
 		string table = ParamString(param, 1);
-		ArrayList rows = Param(param, 2) as ArrayList;
-		if (string.IsNullOrEmpty(table) || rows == null)
+		if (string.IsNullOrEmpty(table) || !(Param(param, 2) is ArrayList))
 			return Reply(UtilityConfig.LOG_SYNC_FAIL, Text(table));
-		player.coinLog.AddRange(rows);
 		return Reply(UtilityConfig.LOG_SYNC_OK, table);
 	}
 	#endregion

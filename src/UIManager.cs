@@ -81,7 +81,6 @@ public class UIManager
         UIAnchor = GameObject.Find(ANCHOR_CENTER);
         UIAnchorTop = GameObject.Find(ANCHOR_TOP);
         UIAnchorBottom = GameObject.Find(ANCHOR_BOTTOM);
-        UICam = NGUITools.FindInParents<Camera>(UIAnchor);
     }
 
 	/// <summary>

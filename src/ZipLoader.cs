@@ -14,11 +14,6 @@ public class ZipLoader
 		m_zipPath = zipPath;
 	}
 
-	public string zipPath
-	{
-		get { return m_zipPath; }
-	}
-
 	/// <summary>
 	/// Returns null when the archive or the entry is missing.
 	/// </summary>

@@ -120,19 +120,8 @@ public static class DialogSystem
 		if (!s_panelNames.TryGetValue(req.dialogName, out panelName))
 			panelName = req.dialogName;
 
-		GameObject parent = UIManager.instance.UIAnchor;
 		GameObject prefab = Resources.Load(UtilityConfig.instance.getPrefabsDialogPath() + panelName) as GameObject;
-		if (prefab != null)
-		{
-			req.panel = EventToUISpawner.SpawnUI(prefab, parent, panelName);
-		}
-		else
-		{
-			req.panel = new GameObject(panelName);
-			if (parent != null)
-				req.panel.transform.parent = parent.transform;
-			UISystem.RegisterObject(req.panel, panelName);
-		}
+		req.panel = EventToUISpawner.SpawnUI(prefab, UIManager.instance.UIAnchor, panelName);
 		req.shown = true;
 
 		foreach (UILabel label in req.panel.GetComponentsInChildren<UILabel>(true))

@@ -1,13 +1,14 @@
 // Stand-in for the Facebook SDK for Unity (FB, FBResult, FacebookDelegate, InitDelegate,
 // HideUnityDelegate, FbDebug, Facebook.HttpMethod): a sign-in service that reaches no network.
 // FB.Init succeeds and nobody is logged in. Only the stand-in's own FB.StandInLogIn logs a user in,
-// with the friends it is given; until then Login comes back cancelled and the Graph calls, requests
+// with the friends it is given; until then Login answers not logged in and the Graph calls, requests
 // and feed posts come back with an error. Once a user is logged in, FB.API, FB.AppRequest and FB.Feed
 // answer from that user, the friends and the requests held here, in the JSON shapes the Graph API
 // gives. As in the SDK, every callback arrives on a later frame, never inside the call.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Facebook.MiniJSON;
 
@@ -61,18 +62,12 @@ public static class FB
 	private static List<KeyValuePair<string, string>> friends = new List<KeyValuePair<string, string>>();
 	private static List<Dictionary<string, object>> inbox = new List<Dictionary<string, object>>();
 	private static long nextId = 1;
+	private static PluginCallbacks callbacks;
 
 	/// <summary>
-	/// Requests sent through AppRequest, oldest first: "request", "from", "to" (string[]),
-	/// "message", "data", "title".
+	/// Requests sent through AppRequest, oldest first: "to" (string[]), "message", "data".
 	/// </summary>
 	public static readonly List<Dictionary<string, object>> StandInSentRequests = new List<Dictionary<string, object>>();
-
-	/// <summary>
-	/// Posts made through Feed and "me/photos", oldest first: "id", "kind" ("feed" or "photo") and,
-	/// for a feed, "to", "link", "linkName", "linkCaption", "linkDescription", "picture".
-	/// </summary>
-	public static readonly List<Dictionary<string, object>> StandInPosts = new List<Dictionary<string, object>>();
 
 	/// <summary>
 	/// No app settings ship with the game, so the app id is empty.
@@ -100,7 +95,7 @@ public static class FB
 		Debug.Log("FB.Init");
 		if (onInitComplete != null)
 		{
-			FacebookCallbacks.Post(delegate { onInitComplete(); });
+			callbacks = PluginCallbacks.Post(callbacks, "FacebookCallbacks", delegate { onInitComplete(); });
 		}
 	}
 
@@ -112,18 +107,12 @@ public static class FB
 	}
 
 	/// <summary>
-	/// Nobody can sign in through the dialog: the answer is the logged-in user, or cancelled.
+	/// Nobody can sign in through the dialog: the answer is whether a user is logged in.
 	/// </summary>
 	public static void Login(string scope = "", FacebookDelegate callback = null)
 	{
 		Dictionary<string, object> answer = new Dictionary<string, object>();
 		answer["is_logged_in"] = IsLoggedIn;
-		answer["user_id"] = UserId;
-		answer["access_token"] = IsLoggedIn ? "token-" + userId : string.Empty;
-		if (!IsLoggedIn)
-		{
-			answer["cancelled"] = true;
-		}
 		Answer(callback, new FBResult(Json.Serialize(answer)));
 	}
 
@@ -136,9 +125,9 @@ public static class FB
 	}
 
 	/// <summary>
-	/// Answers "me" (fields id, name, friends.limit(n)), "me/friends", "me/picture" (a blank
-	/// picture of the asked width and height), "me/apprequests", a friend's id, DELETE of a request
-	/// id, and POST "me/photos". A leading "/" and a version such as "v2.1/" are ignored.
+	/// Answers "me", "me/picture" (a blank picture of the asked width and height), "me/apprequests",
+	/// DELETE of a request id, and POST "me/photos". A leading "/" and a version such as "v2.1/" are
+	/// ignored.
 	/// </summary>
 	public static void API(string query, Facebook.HttpMethod method, FacebookDelegate callback = null, WWWForm formData = null)
 	{
@@ -176,16 +165,12 @@ public static class FB
 		}
 		else if (method == Facebook.HttpMethod.POST)
 		{
-			result = path == "me/photos" ? PostPhoto() : Failure("Unsupported post request.");
+			result = path == "me/photos" ? Posted(NewId()) : Failure("Unsupported post request.");
 		}
 		else if (path == "me")
 		{
 			string fields;
-			result = new FBResult(Json.Serialize(Profile(userId, userName, args.TryGetValue("fields", out fields) ? fields : "id,name")));
-		}
-		else if (path == "me/friends")
-		{
-			result = new FBResult(Json.Serialize(Friends(int.MaxValue)));
+			result = new FBResult(Json.Serialize(Profile(args.TryGetValue("fields", out fields) ? fields : string.Empty)));
 		}
 		else if (path == "me/picture")
 		{
@@ -196,11 +181,6 @@ public static class FB
 			Dictionary<string, object> answer = new Dictionary<string, object>();
 			answer["data"] = new List<object>(inbox.ToArray());
 			result = new FBResult(Json.Serialize(answer));
-		}
-		else if (FriendName(path) != null)
-		{
-			string fields;
-			result = new FBResult(Json.Serialize(Profile(path, FriendName(path), args.TryGetValue("fields", out fields) ? fields : "id,name")));
 		}
 		else
 		{
@@ -246,17 +226,13 @@ public static class FB
 		}
 		else
 		{
-			string requestId = NewId();
 			Dictionary<string, object> sent = new Dictionary<string, object>();
-			sent["request"] = requestId;
-			sent["from"] = userId;
 			sent["to"] = recipients.ToArray();
 			sent["message"] = message;
 			sent["data"] = data;
-			sent["title"] = title;
 			StandInSentRequests.Add(sent);
 
-			answer["request"] = requestId;
+			answer["request"] = NewId();
 			answer["to"] = recipients;
 		}
 		Answer(callback, new FBResult(Json.Serialize(answer)));
@@ -270,20 +246,7 @@ public static class FB
 			return;
 		}
 
-		Dictionary<string, object> post = new Dictionary<string, object>();
-		post["id"] = userId + "_" + NewId();
-		post["kind"] = "feed";
-		post["to"] = toId;
-		post["link"] = link;
-		post["linkName"] = linkName;
-		post["linkCaption"] = linkCaption;
-		post["linkDescription"] = linkDescription;
-		post["picture"] = picture;
-		StandInPosts.Add(post);
-
-		Dictionary<string, object> answer = new Dictionary<string, object>();
-		answer["id"] = post["id"];
-		Answer(callback, new FBResult(Json.Serialize(answer)));
+		Answer(callback, Posted(userId + "_" + NewId()));
 	}
 
 	/// <summary>
@@ -309,15 +272,10 @@ public static class FB
 	{
 		Dictionary<string, object> from = new Dictionary<string, object>();
 		from["id"] = fromId;
-		from["name"] = FriendName(fromId) ?? string.Empty;
-		Dictionary<string, object> me = new Dictionary<string, object>();
-		me["id"] = UserId;
-		me["name"] = userName ?? string.Empty;
 
 		Dictionary<string, object> request = new Dictionary<string, object>();
 		request["id"] = NewId() + "_" + UserId;
 		request["from"] = from;
-		request["to"] = me;
 		request["message"] = message;
 		request["data"] = data ?? string.Empty;
 		request["created_time"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "+0000";
@@ -326,15 +284,16 @@ public static class FB
 	}
 
 	/// <summary>
-	/// The stand-in's own: back to the start, nobody logged in, nothing sent or posted, no callback
-	/// waiting.
+	/// The stand-in's own: back to the start, nobody logged in, nothing sent, no callback waiting.
 	/// </summary>
 	public static void StandInReset()
 	{
 		Logout();
 		StandInSentRequests.Clear();
-		StandInPosts.Clear();
-		FacebookCallbacks.Clear();
+		if (callbacks != null)
+		{
+			callbacks.Clear();
+		}
 		nextId = 1;
 	}
 
@@ -342,8 +301,18 @@ public static class FB
 	{
 		if (callback != null)
 		{
-			FacebookCallbacks.Post(delegate { callback(result); });
+			callbacks = PluginCallbacks.Post(callbacks, "FacebookCallbacks", delegate { callback(result); });
 		}
+	}
+
+	/// <summary>
+	/// The answer to a post: its id.
+	/// </summary>
+	private static FBResult Posted(string id)
+	{
+		Dictionary<string, object> answer = new Dictionary<string, object>();
+		answer["id"] = id;
+		return new FBResult(Json.Serialize(answer));
 	}
 
 	private static FBResult Failure(string message)
@@ -372,107 +341,35 @@ public static class FB
 		return fallback;
 	}
 
-	private static string FriendName(string id)
-	{
-		foreach (KeyValuePair<string, string> friend in friends)
-		{
-			if (friend.Key == id)
-			{
-				return friend.Value;
-			}
-		}
-		return null;
-	}
-
 	/// <summary>
-	/// The user has no gender or birthday to give, so those fields are left out.
+	/// The user's id and name and, when the fields ask for friends (as "friends.limit(n)..."), the
+	/// first n friends with their ids and names. The user has no gender or birthday to give.
 	/// </summary>
-	private static Dictionary<string, object> Profile(string id, string name, string fields)
+	private static Dictionary<string, object> Profile(string fields)
 	{
 		Dictionary<string, object> profile = new Dictionary<string, object>();
-		foreach (string field in SplitFields(fields))
+		profile["id"] = userId;
+		profile["name"] = userName;
+		Match asked = Regex.Match(fields, @"friends(\.limit\((\d+)\))?");
+		if (asked.Success)
 		{
-			if (field == "id")
+			int limit = asked.Groups[2].Success ? int.Parse(asked.Groups[2].Value, CultureInfo.InvariantCulture) : int.MaxValue;
+			List<object> list = new List<object>();
+			foreach (KeyValuePair<string, string> friend in friends)
 			{
-				profile["id"] = id;
-			}
-			else if (field == "name")
-			{
-				profile["name"] = name;
-			}
-			else if (field.StartsWith("friends") && id == userId)
-			{
-				int limit = int.MaxValue;
-				int open = field.IndexOf(".limit(");
-				if (open >= 0)
+				if (list.Count < limit)
 				{
-					int start = open + ".limit(".Length;
-					int.TryParse(field.Substring(start, field.IndexOf(')', start) - start), out limit);
+					Dictionary<string, object> entry = new Dictionary<string, object>();
+					entry["id"] = friend.Key;
+					entry["name"] = friend.Value;
+					list.Add(entry);
 				}
-				profile["friends"] = Friends(limit);
 			}
-		}
-		if (!profile.ContainsKey("id"))
-		{
-			profile["id"] = id;
+			Dictionary<string, object> data = new Dictionary<string, object>();
+			data["data"] = list;
+			profile["friends"] = data;
 		}
 		return profile;
-	}
-
-	private static Dictionary<string, object> Friends(int limit)
-	{
-		List<object> list = new List<object>();
-		foreach (KeyValuePair<string, string> friend in friends)
-		{
-			if (list.Count >= limit)
-			{
-				break;
-			}
-			Dictionary<string, object> picture = new Dictionary<string, object>();
-			picture["is_silhouette"] = true;
-			Dictionary<string, object> pictureData = new Dictionary<string, object>();
-			pictureData["data"] = picture;
-
-			Dictionary<string, object> entry = new Dictionary<string, object>();
-			entry["name"] = friend.Value;
-			entry["id"] = friend.Key;
-			entry["picture"] = pictureData;
-			list.Add(entry);
-		}
-		Dictionary<string, object> answer = new Dictionary<string, object>();
-		answer["data"] = list;
-		return answer;
-	}
-
-	/// <summary>
-	/// Splits "id,name,friends.limit(200).fields(name,id)" at the commas outside parentheses.
-	/// </summary>
-	private static List<string> SplitFields(string fields)
-	{
-		List<string> list = new List<string>();
-		int depth = 0;
-		int start = 0;
-		for (int i = 0; i <= fields.Length; i++)
-		{
-			if (i == fields.Length || (fields[i] == ',' && depth == 0))
-			{
-				string field = fields.Substring(start, i - start).Trim();
-				if (field.Length > 0)
-				{
-					list.Add(field);
-				}
-				start = i + 1;
-			}
-			else if (fields[i] == '(')
-			{
-				depth++;
-			}
-			else if (fields[i] == ')')
-			{
-				depth--;
-			}
-		}
-		return list;
 	}
 
 	private static FBResult DeleteRequest(string id)
@@ -486,53 +383,5 @@ public static class FB
 			}
 		}
 		return Failure("Unsupported delete request.");
-	}
-
-	private static FBResult PostPhoto()
-	{
-		Dictionary<string, object> post = new Dictionary<string, object>();
-		post["id"] = NewId();
-		post["kind"] = "photo";
-		StandInPosts.Add(post);
-
-		Dictionary<string, object> answer = new Dictionary<string, object>();
-		answer["id"] = post["id"];
-		answer["post_id"] = userId + "_" + post["id"];
-		return new FBResult(Json.Serialize(answer));
-	}
-}
-
-/// <summary>
-/// Delivers the SDK's callbacks on the next frame from a hidden object, as the SDK's own plug-in
-/// object does. The object is made on first use and kept across scene loads.
-/// </summary>
-internal class FacebookCallbacks : MonoBehaviour
-{
-	private static FacebookCallbacks instance;
-	private static readonly Queue<Action> pending = new Queue<Action>();
-
-	internal static void Post(Action callback)
-	{
-		pending.Enqueue(callback);
-		if (instance == null)
-		{
-			GameObject host = new GameObject("FacebookCallbacks");
-			DontDestroyOnLoad(host);
-			instance = host.AddComponent<FacebookCallbacks>();
-		}
-	}
-
-	internal static void Clear()
-	{
-		pending.Clear();
-	}
-
-	void Update()
-	{
-		// Callbacks posted while these run wait for the next frame.
-		for (int count = pending.Count; count > 0 && pending.Count > 0; count--)
-		{
-			pending.Dequeue()();
-		}
 	}
 }

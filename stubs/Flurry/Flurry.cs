@@ -1,18 +1,11 @@
-// Stand-in for the Flurry analytics plug-in: it keeps the session state, the user id and the events
-// logged, writes each event to the log, and sends nothing anywhere.
+// Stand-in for the Flurry analytics plug-in: it writes each event to the log (and, with logging on,
+// the session's start and end) and sends nothing anywhere.
 using System.Collections.Generic;
 using UnityEngine;
 
 public static class Flurry
 {
 	private static bool logEnabled = false;
-	private static bool sessionOpen = false;
-	private static string userId = string.Empty;
-
-	/// <summary>
-	/// The stand-in's own: every event logged, oldest first, as {name, parameters}.
-	/// </summary>
-	public static readonly List<KeyValuePair<string, Dictionary<string, string>>> StandInEvents = new List<KeyValuePair<string, Dictionary<string, string>>>();
 
 	public static void setLogEnabled(bool enable)
 	{
@@ -25,12 +18,10 @@ public static class Flurry
 
 	public static void setUserId(string userId)
 	{
-		Flurry.userId = userId;
 	}
 
 	public static void startSession()
 	{
-		sessionOpen = true;
 		if (logEnabled)
 		{
 			Debug.Log("Flurry: session started");
@@ -39,20 +30,16 @@ public static class Flurry
 
 	public static void endSession()
 	{
-		if (sessionOpen && logEnabled)
+		if (logEnabled)
 		{
 			Debug.Log("Flurry: session ended");
 		}
-		sessionOpen = false;
 	}
 
 	public static void logEvent(string eventName, Dictionary<string, string> parameters)
 	{
-		Dictionary<string, string> copy = parameters == null ? new Dictionary<string, string>() : new Dictionary<string, string>(parameters);
-		StandInEvents.Add(new KeyValuePair<string, Dictionary<string, string>>(eventName, copy));
-
 		System.Text.StringBuilder text = new System.Text.StringBuilder("Flurry event: " + eventName);
-		foreach (KeyValuePair<string, string> pair in copy)
+		foreach (KeyValuePair<string, string> pair in parameters)
 		{
 			text.Append(" " + pair.Key + "=" + pair.Value);
 		}

@@ -186,10 +186,8 @@ namespace GameServer
 		{
 			if (clientNumber == null || session.privateKey.IsZero)
 				return Error("no client number");
-			global::BigInteger shared = global::BigInteger.Parse(clientNumber).ModPow(
-				global::BigInteger.Parse(session.privateKey.ToString(CultureInfo.InvariantCulture)),
-				global::BigInteger.Parse(prime.ToString(CultureInfo.InvariantCulture)));
-			byte[] sharedKey = shared.GetBytes();
+			System.Numerics.BigInteger client = System.Numerics.BigInteger.Parse(clientNumber, CultureInfo.InvariantCulture);
+			byte[] sharedKey = System.Numerics.BigInteger.ModPow(client, session.privateKey, prime).ToByteArray(true, true);
 			byte[] key = new byte[16];
 			for (int i = 1; i <= Math.Min(sharedKey.Length, 16); i++)
 			{
@@ -364,7 +362,7 @@ namespace GameServer
 			}
 			for (int round = 0; round < 32; round++)
 			{
-				System.Numerics.BigInteger a = 2 + (Random(n.GetBitLength() > 2 ? (int)n.GetBitLength() - 1 : 2) % (n - 3));
+				System.Numerics.BigInteger a = 2 + Random((int)n.GetBitLength() - 1) % (n - 3);
 				System.Numerics.BigInteger x = System.Numerics.BigInteger.ModPow(a, d, n);
 				if (x == 1 || x == n - 1)
 					continue;

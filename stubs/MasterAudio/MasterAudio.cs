@@ -34,7 +34,6 @@ public class MasterAudio : MonoBehaviour
 		variation.audio.Play();
 
 		PlaySoundResult result = new PlaySoundResult();
-		result.SoundPlayed = true;
 		result.ActingVariation = variation;
 		return result;
 	}
@@ -79,7 +78,6 @@ public class MasterAudio : MonoBehaviour
 
 public class PlaySoundResult
 {
-	public bool SoundPlayed;
 	public SoundGroupVariation ActingVariation;
 }
 

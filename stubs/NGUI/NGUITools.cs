@@ -1,35 +1,23 @@
 // Stand-in for NGUI's NGUITools, NGUIMath, NGUIText and RealTime: the helpers the game calls,
 // working on the stand-in engine's objects. Nothing is drawn and no sound is played.
-using System.Collections.Generic;
 using UnityEngine;
 
 static public class NGUITools
 {
-	/// <summary>Adds a new empty child object under the parent.</summary>
-	static public GameObject AddChild (GameObject parent)
-	{
-		GameObject go = new GameObject();
-		Attach(parent, go);
-		return go;
-	}
-
 	/// <summary>Instantiates the prefab under the parent, at the parent's origin and layer.</summary>
 	static public GameObject AddChild (GameObject parent, GameObject prefab)
 	{
 		GameObject go = Object.Instantiate(prefab) as GameObject;
-		if (go != null) Attach(parent, go);
+		if (go != null && parent != null)
+		{
+			Transform t = go.transform;
+			t.parent = parent.transform;
+			t.localPosition = Vector3.zero;
+			t.localRotation = Quaternion.identity;
+			t.localScale = Vector3.one;
+			go.layer = parent.layer;
+		}
 		return go;
-	}
-
-	static void Attach (GameObject parent, GameObject go)
-	{
-		if (parent == null) return;
-		Transform t = go.transform;
-		t.parent = parent.transform;
-		t.localPosition = Vector3.zero;
-		t.localRotation = Quaternion.identity;
-		t.localScale = Vector3.one;
-		go.layer = parent.layer;
 	}
 
 	static public void SetActive (GameObject go, bool state)
@@ -166,31 +154,9 @@ static public class NGUIText
 }
 
 /// <summary>
-/// Time that ignores Time.timeScale: realtimeSinceStartup, and the real time a frame took.
+/// Time that ignores Time.timeScale: the real time a frame takes, one step of the stand-in engine.
 /// </summary>
 static public class RealTime
 {
-	static int mFrame = -1;
-	static float mTime;
-	static float mDelta;
-
-	static public float time { get { return Time.realtimeSinceStartup; } }
-
-	static public float deltaTime
-	{
-		get
-		{
-			int frame = Time.frameCount;
-			float t = Time.realtimeSinceStartup;
-			if (frame != mFrame || t != mTime)
-			{
-				// Frames not asked about share the real time that passed since the last one asked;
-				// a clock that went back (a restart) starts again from 0.
-				mDelta = (mFrame < 0 || frame <= mFrame || t < mTime) ? 0f : Mathf.Clamp01((t - mTime) / (frame - mFrame));
-				mFrame = frame;
-				mTime = t;
-			}
-			return mDelta;
-		}
-	}
+	static public float deltaTime { get { return Mathf.Clamp01(EngineLoop.Step); } }
 }

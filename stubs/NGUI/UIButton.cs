@@ -1,9 +1,9 @@
-// Stand-in for NGUI's UIButtonColor, UIButton and UIButtonScale: on the NGUI messages their object
-// receives they tint or scale the tween target, and UIButton runs its onClick list when clicked.
-using System.Collections.Generic;
+// Stand-in for NGUI's UIButton and UIButtonScale: on being pressed they tint or scale the tween
+// target, and turning UIButton off tints it in disabledColor. No hover is raised here, so the hover
+// settings are only kept.
 using UnityEngine;
 
-public class UIButtonColor : MonoBehaviour
+public class UIButton : MonoBehaviour
 {
 	/// <summary>The object whose widget is tinted; this object if not set.</summary>
 	public GameObject tweenTarget;
@@ -12,8 +12,8 @@ public class UIButtonColor : MonoBehaviour
 	public Color disabledColor = Color.grey;
 	public float duration = 0.2f;
 
-	protected Color mColor;
-	protected bool mInitDone = false;
+	Color mColor;
+	bool mInitDone = false;
 
 	/// <summary>The colour at rest: the target widget's colour when first looked at.</summary>
 	public Color defaultColor
@@ -30,75 +30,8 @@ public class UIButtonColor : MonoBehaviour
 		}
 	}
 
-	public virtual bool isEnabled
-	{
-		get { return enabled; }
-		set { enabled = value; }
-	}
-
-	protected virtual void OnInit ()
-	{
-		mInitDone = true;
-		if (tweenTarget == null) tweenTarget = gameObject;
-		UIWidget widget = tweenTarget.GetComponent<UIWidget>();
-		mColor = widget != null ? widget.color : Color.white;
-	}
-
-	/// <summary>Back to the resting colour at once when turned off.</summary>
-	protected virtual void OnDisable ()
-	{
-		if (mInitDone && tweenTarget != null)
-		{
-			TweenColor tc = tweenTarget.GetComponent<TweenColor>();
-			if (tc != null)
-			{
-				tc.value = mColor;
-				tc.enabled = false;
-			}
-		}
-	}
-
-	protected virtual void OnHover (bool isOver)
-	{
-		if (isEnabled)
-		{
-			if (!mInitDone) OnInit();
-			if (tweenTarget != null) TweenColor.Begin(tweenTarget, duration, isOver ? hover : defaultColor);
-		}
-	}
-
-	protected virtual void OnPress (bool isPressed)
-	{
-		if (isEnabled && UICamera.currentTouch != null)
-		{
-			if (!mInitDone) OnInit();
-			if (tweenTarget != null) TweenColor.Begin(tweenTarget, duration, isPressed ? pressed : defaultColor);
-		}
-	}
-
-	protected void UpdateColor (bool shouldBeEnabled, bool immediate)
-	{
-		if (!mInitDone) OnInit();
-		if (tweenTarget == null) return;
-		Color c = shouldBeEnabled ? defaultColor : disabledColor;
-		TweenColor tc = TweenColor.Begin(tweenTarget, 0.15f, c);
-		if (tc != null && immediate)
-		{
-			tc.value = c;
-			tc.enabled = false;
-		}
-	}
-}
-
-public class UIButton : UIButtonColor
-{
-	/// <summary>The button whose onClick is running.</summary>
-	static public UIButton current;
-
-	public List<EventDelegate> onClick = new List<EventDelegate>();
-
 	/// <summary>Takes touches: enabled, with its collider (if it has one) enabled.</summary>
-	public override bool isEnabled
+	public bool isEnabled
 	{
 		get
 		{
@@ -111,17 +44,39 @@ public class UIButton : UIButtonColor
 			Collider col = GetComponent<Collider>();
 			if (col != null) col.enabled = value;
 			else enabled = value;
-			UpdateColor(value, false);
+			if (!mInitDone) OnInit();
+			if (tweenTarget != null) TweenColor.Begin(tweenTarget, 0.15f, value ? defaultColor : disabledColor);
 		}
 	}
 
-	protected virtual void OnClick ()
+	void OnInit ()
 	{
-		if (current == null && isEnabled)
+		mInitDone = true;
+		if (tweenTarget == null) tweenTarget = gameObject;
+		UIWidget widget = tweenTarget.GetComponent<UIWidget>();
+		mColor = widget != null ? widget.color : Color.white;
+	}
+
+	/// <summary>Back to the resting colour at once when turned off.</summary>
+	void OnDisable ()
+	{
+		if (mInitDone && tweenTarget != null)
 		{
-			current = this;
-			EventDelegate.Execute(onClick);
-			current = null;
+			TweenColor tc = tweenTarget.GetComponent<TweenColor>();
+			if (tc != null)
+			{
+				tc.value = mColor;
+				tc.enabled = false;
+			}
+		}
+	}
+
+	void OnPress (bool isPressed)
+	{
+		if (isEnabled && UICamera.currentTouch != null)
+		{
+			if (!mInitDone) OnInit();
+			if (tweenTarget != null) TweenColor.Begin(tweenTarget, duration, isPressed ? pressed : defaultColor);
 		}
 	}
 }
@@ -166,15 +121,6 @@ public class UIButtonScale : MonoBehaviour
 		{
 			if (!mStarted) Start();
 			TweenScale.Begin(tweenTarget.gameObject, duration, isPressed ? Scale(mScale, pressed) : mScale);
-		}
-	}
-
-	void OnHover (bool isOver)
-	{
-		if (enabled)
-		{
-			if (!mStarted) Start();
-			TweenScale.Begin(tweenTarget.gameObject, duration, isOver ? Scale(mScale, hover) : mScale);
 		}
 	}
 

@@ -1,11 +1,10 @@
-// Stand-in for NGUI's UIPanel: the container of widgets, with its alpha, depth and clip region.
+// Stand-in for NGUI's UIPanel: the container of widgets, with its alpha and clip region.
 // Nothing is drawn or clipped; the region is kept for the scroll views that move within it.
 using UnityEngine;
 
 public class UIPanel : MonoBehaviour
 {
 	[SerializeField] float mAlpha = 1f;
-	[SerializeField] int mDepth = 0;
 	[SerializeField] Vector4 mClipRange;
 	[SerializeField] Vector2 mClipOffset;
 
@@ -13,12 +12,6 @@ public class UIPanel : MonoBehaviour
 	{
 		get { return mAlpha; }
 		set { mAlpha = Mathf.Clamp01(value); }
-	}
-
-	public int depth
-	{
-		get { return mDepth; }
-		set { mDepth = value; }
 	}
 
 	/// <summary>The clip area: centre (x, y) and size (z, w) in the panel's space; a zero size means none.</summary>

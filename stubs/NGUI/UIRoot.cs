@@ -5,36 +5,16 @@ using UnityEngine;
 
 public class UIRoot : MonoBehaviour
 {
-	public enum Scaling
-	{
-		PixelPerfect,
-		FixedSize,
-		FixedSizeOnMobiles,
-	}
-
 	/// <summary>Every enabled root.</summary>
 	static public List<UIRoot> list = new List<UIRoot>();
 
-	/// <summary>FixedSize: the UI is laid out for manualHeight whatever the screen's height.</summary>
-	public Scaling scalingStyle = Scaling.FixedSize;
+	/// <summary>The UI is laid out for this height whatever the screen's height.</summary>
 	public int manualHeight = 720;
-	public int minimumHeight = 320;
-	public int maximumHeight = 1536;
 
-	/// <summary>The UI's height in its own units: manualHeight when fixed, else the screen's, clamped.</summary>
+	/// <summary>The UI's height in its own units.</summary>
 	public int activeHeight
 	{
-		get
-		{
-			if (scalingStyle == Scaling.FixedSize) return manualHeight;
-#if UNITY_IPHONE || UNITY_ANDROID
-			if (scalingStyle == Scaling.FixedSizeOnMobiles) return manualHeight;
-#endif
-			int height = Mathf.Max(2, Screen.height);
-			if (height < minimumHeight) return minimumHeight;
-			if (height > maximumHeight) return maximumHeight;
-			return height;
-		}
+		get { return manualHeight; }
 	}
 
 	void OnEnable ()

@@ -66,8 +66,6 @@ public class SpringPanel : MonoBehaviour
 {
 	public delegate void OnFinished ();
 
-	static public SpringPanel current;
-
 	public Vector3 target = Vector3.zero;
 	public float strength = 10f;
 	public OnFinished onFinished;
@@ -97,12 +95,7 @@ public class SpringPanel : MonoBehaviour
 			p.clipOffset = cr;
 		}
 
-		if (trigger && onFinished != null)
-		{
-			current = this;
-			onFinished();
-			current = null;
-		}
+		if (trigger && onFinished != null) onFinished();
 	}
 
 	static public SpringPanel Begin (GameObject go, Vector3 pos, float strength)

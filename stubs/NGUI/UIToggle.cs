@@ -1,15 +1,10 @@
-// Stand-in for NGUI's UIToggle, UIProgressBar and UISlider: controls that keep a value and run
-// their onChange list when it changes.
+// Stand-in for NGUI's UIToggle and UISlider: controls that keep a value; the toggle runs its
+// onChange list when its value changes.
 using System.Collections.Generic;
 using UnityEngine;
 
 public class UIToggle : MonoBehaviour
 {
-	/// <summary>The toggle whose onChange is running.</summary>
-	static public UIToggle current;
-
-	/// <summary>Shown (alpha 1) while on, hidden (alpha 0) while off.</summary>
-	public UIWidget activeSprite;
 	public bool startsActive = false;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
@@ -44,43 +39,18 @@ public class UIToggle : MonoBehaviour
 	{
 		if (mIsActive == state) return;
 		mIsActive = state;
-		if (activeSprite != null) activeSprite.alpha = state ? 1f : 0f;
-		if (current == null)
-		{
-			current = this;
-			EventDelegate.Execute(onChange);
-			current = null;
-		}
+		EventDelegate.Execute(onChange);
 	}
 }
 
-public class UIProgressBar : MonoBehaviour
+public class UISlider : MonoBehaviour
 {
-	/// <summary>The bar whose onChange is running.</summary>
-	static public UIProgressBar current;
+	[SerializeField] float mValue = 1f;
 
-	public List<EventDelegate> onChange = new List<EventDelegate>();
-
-	[SerializeField] protected float mValue = 1f;
-
-	/// <summary>0..1; setting a new value runs onChange.</summary>
+	/// <summary>0..1.</summary>
 	public float value
 	{
 		get { return mValue; }
-		set
-		{
-			float before = mValue;
-			mValue = Mathf.Clamp01(value);
-			if (before != mValue && current == null)
-			{
-				current = this;
-				EventDelegate.Execute(onChange);
-				current = null;
-			}
-		}
+		set { mValue = Mathf.Clamp01(value); }
 	}
-}
-
-public class UISlider : UIProgressBar
-{
 }

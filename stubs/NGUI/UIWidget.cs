@@ -85,7 +85,4 @@ public class UIWidget : MonoBehaviour
 		width = w;
 		height = h;
 	}
-
-	/// <summary>Sizes the widget to its content; a plain widget has none.</summary>
-	public virtual void MakePixelPerfect () { }
 }

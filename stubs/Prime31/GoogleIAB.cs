@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using UnityEngine;
 
 namespace Prime31
 {
@@ -49,6 +48,7 @@ namespace Prime31
 		private static long nextOrder = 1;
 		private static readonly List<string> paidProducts = new List<string>();
 		private static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
+		private static PluginCallbacks callbacks;
 
 		/// <summary>
 		/// The key would check purchase signatures; no purchase here is signed.
@@ -56,14 +56,14 @@ namespace Prime31
 		public static void init(string publicKey)
 		{
 			billingReady = true;
-			GoogleIABManager.Post(delegate { GoogleIABManager.RaiseBillingSupported(); });
+			Post(delegate { GoogleIABManager.RaiseBillingSupported(); });
 		}
 
 		public static void queryInventory(string[] skus)
 		{
 			if (!billingReady)
 			{
-				GoogleIABManager.Post(delegate { GoogleIABManager.RaiseQueryInventoryFailed("Billing service is not set up"); });
+				Post(delegate { GoogleIABManager.RaiseQueryInventoryFailed("Billing service is not set up"); });
 				return;
 			}
 			List<GooglePurchase> purchases = new List<GooglePurchase>(owned);
@@ -75,7 +75,7 @@ namespace Prime31
 				info.price = string.Empty;
 				skuInfos.Add(info);
 			}
-			GoogleIABManager.Post(delegate { GoogleIABManager.RaiseQueryInventorySucceeded(purchases, skuInfos); });
+			Post(delegate { GoogleIABManager.RaiseQueryInventorySucceeded(purchases, skuInfos); });
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace Prime31
 		{
 			if (!billingReady || !paidProducts.Remove(sku))
 			{
-				GoogleIABManager.Post(delegate { GoogleIABManager.RaisePurchaseFailed("User canceled. (response: -1005:User cancelled)"); });
+				Post(delegate { GoogleIABManager.RaisePurchaseFailed("User canceled. (response: -1005:User cancelled)"); });
 				return;
 			}
 
@@ -104,7 +104,7 @@ namespace Prime31
 			purchase.originalJson = System.Text.Json.JsonSerializer.Serialize(data);
 			owned.Add(purchase);
 
-			GoogleIABManager.Post(delegate
+			Post(delegate
 			{
 				GoogleIABManager.RaisePurchaseCompleteAwaitingVerification(purchase.originalJson, purchase.signature);
 				GoogleIABManager.RaisePurchaseSucceeded(purchase);
@@ -116,11 +116,11 @@ namespace Prime31
 			GooglePurchase purchase = owned.Find(delegate(GooglePurchase p) { return p.productId == sku; });
 			if (purchase == null)
 			{
-				GoogleIABManager.Post(delegate { GoogleIABManager.RaiseConsumePurchaseFailed("Item not owned: " + sku); });
+				Post(delegate { GoogleIABManager.RaiseConsumePurchaseFailed("Item not owned: " + sku); });
 				return;
 			}
 			owned.Remove(purchase);
-			GoogleIABManager.Post(delegate { GoogleIABManager.RaiseConsumePurchaseSucceeded(purchase); });
+			Post(delegate { GoogleIABManager.RaiseConsumePurchaseSucceeded(purchase); });
 		}
 
 		/// <summary>
@@ -141,15 +141,22 @@ namespace Prime31
 			nextOrder = 1;
 			paidProducts.Clear();
 			owned.Clear();
-			GoogleIABManager.Clear();
+			if (callbacks != null)
+			{
+				callbacks.Clear();
+			}
+		}
+
+		private static void Post(Action raise)
+		{
+			callbacks = PluginCallbacks.Post(callbacks, "GoogleIABManager", raise);
 		}
 	}
 
 	/// <summary>
-	/// Raises the plug-in's events from a hidden object, on the frame after the call, as the
-	/// plug-in's manager object does. The object is made on first use and kept across scene loads.
+	/// The plug-in's events; GoogleIAB raises them on the frame after the call.
 	/// </summary>
-	public class GoogleIABManager : MonoBehaviour
+	public static class GoogleIABManager
 	{
 		public static event Action billingSupportedEvent;
 		public static event Action<string> billingNotSupportedEvent;
@@ -160,25 +167,6 @@ namespace Prime31
 		public static event Action<string> purchaseFailedEvent;
 		public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
 		public static event Action<string> consumePurchaseFailedEvent;
-
-		private static GoogleIABManager instance;
-		private static readonly Queue<Action> pending = new Queue<Action>();
-
-		internal static void Post(Action raise)
-		{
-			pending.Enqueue(raise);
-			if (instance == null)
-			{
-				GameObject host = new GameObject("GoogleIABManager");
-				DontDestroyOnLoad(host);
-				instance = host.AddComponent<GoogleIABManager>();
-			}
-		}
-
-		internal static void Clear()
-		{
-			pending.Clear();
-		}
 
 		internal static void RaiseBillingSupported()
 		{
@@ -218,15 +206,6 @@ namespace Prime31
 		internal static void RaiseConsumePurchaseFailed(string error)
 		{
 			if (consumePurchaseFailedEvent != null) consumePurchaseFailedEvent(error);
-		}
-
-		void Update()
-		{
-			// Events posted while these run wait for the next frame.
-			for (int count = pending.Count; count > 0 && pending.Count > 0; count--)
-			{
-				pending.Dequeue()();
-			}
 		}
 	}
 }

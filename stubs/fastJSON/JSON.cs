@@ -1,22 +1,23 @@
 // Stand-in for fastJSON (the older API with JSON.Instance and JSONParamters). It parses and writes
 // JSON for real through System.Text.Json and gives back the types its callers cast to: objects as
 // Dictionary<string, object>, arrays as ArrayList, whole numbers as long, other numbers as double,
-// strings, bools and null.
+// strings, bools and null. The MiniJSON stand-in reads and writes through it, the BSON one reads
+// through it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Text.Encodings.Web;
+using System.Text.Json;
 
 namespace fastJSON
 {
 	public class JSONParamters
 	{
 		/// <summary>
-		/// When false, dictionary entries and object members whose value is null are left out.
+		/// When false, dictionary entries whose value is null are left out.
 		/// </summary>
 		public bool SerializeNullValues = true;
 	}
@@ -34,99 +35,100 @@ namespace fastJSON
 		/// </summary>
 		public object Parse(string json)
 		{
-			System.Text.Json.JsonDocumentOptions options = new System.Text.Json.JsonDocumentOptions();
-			options.AllowTrailingCommas = true;
-			using (System.Text.Json.JsonDocument doc = System.Text.Json.JsonDocument.Parse(json, options))
-			{
-				return ToObject(doc.RootElement);
-			}
+			return Read(json, false);
 		}
 
 		public string ToJSON(object obj)
 		{
-			return ToJSON(obj, new JSONParamters());
+			return Write(obj, true);
+		}
+
+		public string ToJSON(object obj, JSONParamters param)
+		{
+			return Write(obj, param.SerializeNullValues);
 		}
 
 		/// <summary>
-		/// Writes dictionaries as objects (keys through ToString), other enumerables as arrays, enums
-		/// by name, DateTime as "yyyy-MM-dd HH:mm:ss", byte[] as base64, and any other class or
-		/// struct as an object of its public fields and its public read-write properties.
+		/// Parses the text, trailing commas allowed, giving arrays as List&lt;object&gt; when
+		/// genericLists, else as ArrayList. Throws JsonException on malformed text.
 		/// </summary>
-		public string ToJSON(object obj, JSONParamters param)
+		internal static object Read(string json, bool genericLists)
+		{
+			JsonDocumentOptions options = new JsonDocumentOptions();
+			options.AllowTrailingCommas = true;
+			using (JsonDocument doc = JsonDocument.Parse(json, options))
+			{
+				return ToObject(doc.RootElement, genericLists);
+			}
+		}
+
+		/// <summary>
+		/// Writes dictionaries as objects (keys through ToString), other enumerables as arrays, and
+		/// any value that is not a string, bool or number (a char, an enum) as its ToString().
+		/// </summary>
+		internal static string Write(object obj, bool nullValues)
 		{
 			using (MemoryStream stream = new MemoryStream())
 			{
-				System.Text.Json.JsonWriterOptions options = new System.Text.Json.JsonWriterOptions();
+				JsonWriterOptions options = new JsonWriterOptions();
 				options.Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping;
-				using (System.Text.Json.Utf8JsonWriter writer = new System.Text.Json.Utf8JsonWriter(stream, options))
+				using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, options))
 				{
-					WriteValue(writer, obj, param);
+					WriteValue(writer, obj, nullValues);
 				}
 				return Encoding.UTF8.GetString(stream.ToArray());
 			}
 		}
 
-		static object ToObject(System.Text.Json.JsonElement element)
+		static object ToObject(JsonElement element, bool genericLists)
 		{
 			switch (element.ValueKind)
 			{
-				case System.Text.Json.JsonValueKind.Object:
+				case JsonValueKind.Object:
 					Dictionary<string, object> dict = new Dictionary<string, object>();
-					foreach (System.Text.Json.JsonProperty property in element.EnumerateObject())
+					foreach (JsonProperty property in element.EnumerateObject())
 					{
-						dict[property.Name] = ToObject(property.Value);
+						dict[property.Name] = ToObject(property.Value, genericLists);
 					}
 					return dict;
-				case System.Text.Json.JsonValueKind.Array:
-					ArrayList list = new ArrayList();
-					foreach (System.Text.Json.JsonElement item in element.EnumerateArray())
+				case JsonValueKind.Array:
+					IList list = genericLists ? new List<object>() : new ArrayList();
+					foreach (JsonElement item in element.EnumerateArray())
 					{
-						list.Add(ToObject(item));
+						list.Add(ToObject(item, genericLists));
 					}
 					return list;
-				case System.Text.Json.JsonValueKind.String:
+				case JsonValueKind.String:
 					return element.GetString();
-				case System.Text.Json.JsonValueKind.Number:
+				case JsonValueKind.Number:
 					long whole;
 					if (element.TryGetInt64(out whole))
 					{
 						return whole;
 					}
 					return element.GetDouble();
-				case System.Text.Json.JsonValueKind.True:
+				case JsonValueKind.True:
 					return true;
-				case System.Text.Json.JsonValueKind.False:
+				case JsonValueKind.False:
 					return false;
 				default:
 					return null;
 			}
 		}
 
-		static void WriteValue(System.Text.Json.Utf8JsonWriter writer, object value, JSONParamters param)
+		static void WriteValue(Utf8JsonWriter writer, object value, bool nullValues)
 		{
-			if (value == null || value is DBNull)
+			if (value == null)
 			{
 				writer.WriteNullValue();
 			}
-			else if (value is string || value is char || value is Guid)
+			else if (value is string)
 			{
-				writer.WriteStringValue(value.ToString());
+				writer.WriteStringValue((string)value);
 			}
 			else if (value is bool)
 			{
 				writer.WriteBooleanValue((bool)value);
-			}
-			else if (value is Enum)
-			{
-				writer.WriteStringValue(value.ToString());
-			}
-			else if (value is DateTime)
-			{
-				writer.WriteStringValue(((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
-			}
-			else if (value is byte[])
-			{
-				writer.WriteStringValue(Convert.ToBase64String((byte[])value));
 			}
 			else if (value is float || value is double)
 			{
@@ -161,12 +163,12 @@ namespace fastJSON
 				writer.WriteStartObject();
 				foreach (DictionaryEntry entry in (IDictionary)value)
 				{
-					if (entry.Value == null && !param.SerializeNullValues)
+					if (entry.Value == null && !nullValues)
 					{
 						continue;
 					}
 					writer.WritePropertyName(entry.Key.ToString());
-					WriteValue(writer, entry.Value, param);
+					WriteValue(writer, entry.Value, nullValues);
 				}
 				writer.WriteEndObject();
 			}
@@ -175,42 +177,14 @@ namespace fastJSON
 				writer.WriteStartArray();
 				foreach (object item in (IEnumerable)value)
 				{
-					WriteValue(writer, item, param);
+					WriteValue(writer, item, nullValues);
 				}
 				writer.WriteEndArray();
 			}
 			else
 			{
-				WriteMembers(writer, value, param);
+				writer.WriteStringValue(value.ToString());
 			}
-		}
-
-		static void WriteMembers(System.Text.Json.Utf8JsonWriter writer, object value, JSONParamters param)
-		{
-			writer.WriteStartObject();
-			Type type = value.GetType();
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
-			{
-				WriteMember(writer, field.Name, field.GetValue(value), param);
-			}
-			foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
-			{
-				if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
-				{
-					WriteMember(writer, property.Name, property.GetValue(value, null), param);
-				}
-			}
-			writer.WriteEndObject();
-		}
-
-		static void WriteMember(System.Text.Json.Utf8JsonWriter writer, string name, object member, JSONParamters param)
-		{
-			if (member == null && !param.SerializeNullValues)
-			{
-				return;
-			}
-			writer.WritePropertyName(name);
-			WriteValue(writer, member, param);
 		}
 	}
 }

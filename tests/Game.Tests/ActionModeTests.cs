@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -31,13 +30,6 @@ namespace Game.Tests
 			return go;
 		}
 
-		static AnimationClip Clip(string name)
-		{
-			AnimationClip clip = new AnimationClip();
-			clip.name = name;
-			return clip;
-		}
-
 		/// <summary>
 		/// The level's scene: the ground, the game with its HUD, the player tagged Player with its
 		/// clips and counters, and the camera following it.
@@ -68,14 +60,7 @@ namespace Game.Tests
 				p.tag = "Player";
 				p.gameObject.AddComponent<BoxCollider>();
 				p.gameObject.AddComponent<Rigidbody>();
-				Animation anim = p.gameObject.AddComponent<Animation>();
-				foreach (FieldInfo f in typeof(DORTARENPlayer).GetFields())
-					if (f.FieldType == typeof(AnimationClip))
-					{
-						AnimationClip clip = Clip(f.Name);
-						f.SetValue(p, clip);
-						anim.AddClip(clip, clip.name);
-					}
+				UIKit.Clips(p, p.gameObject.AddComponent<Animation>());
 				p.runSpeed = 5f;
 				p.m_numLife = lives;
 				p.textNuts = Text("Nuts");
@@ -103,18 +88,11 @@ namespace Game.Tests
 			EngineLoop.Run(2);
 		}
 
-		/// <summary>A finger at a screen point; the touch input reads it, the player a frame later.</summary>
-		static void Finger(TouchPhase phase, float x, float y)
-		{
-			Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = new Vector2(x, y) });
-			EngineLoop.Run(2);
-		}
-
 		static void Swipe(float dx, float dy)
 		{
-			Finger(TouchPhase.Began, 400f, 300f);
-			Finger(TouchPhase.Moved, 400f + dx, 300f + dy);
-			Finger(TouchPhase.Ended, 400f + dx, 300f + dy);
+			Finger(TouchPhase.Began, new Vector2(400f, 300f));
+			Finger(TouchPhase.Moved, new Vector2(400f + dx, 300f + dy));
+			Finger(TouchPhase.Ended, new Vector2(400f + dx, 300f + dy));
 		}
 
 		void AssertVelocity(Vector3 expected)
@@ -142,7 +120,7 @@ namespace Game.Tests
 			Assert.True(Vector3.Angle(m_player.transform.forward, Vector3.forward) < 1f);
 
 			// A finger held still stops the player.
-			Finger(TouchPhase.Began, 400f, 300f);
+			Finger(TouchPhase.Began, new Vector2(400f, 300f));
 			EngineLoop.Run(10);
 			AssertVelocity(Vector3.zero);
 		}
@@ -152,8 +130,8 @@ namespace Game.Tests
 		{
 			MakeLevel();
 			ReadyGo();
-			Finger(TouchPhase.Began, 400f, 300f);
-			Finger(TouchPhase.Ended, 400f, 300f);
+			Finger(TouchPhase.Began, new Vector2(400f, 300f));
+			Finger(TouchPhase.Ended, new Vector2(400f, 300f));
 			AssertVelocity(new Vector3(0f, 4f, 0f));
 			// The jump's rise, which the body's velocity would make, takes her off the ground.
 			m_player.transform.position = new Vector3(0f, 2f, 0f);
@@ -171,8 +149,8 @@ namespace Game.Tests
 			// Landed, she has it again for the next jump.
 			m_player.transform.position = Vector3.zero;
 			EngineLoop.Run(10);
-			Finger(TouchPhase.Began, 400f, 300f);
-			Finger(TouchPhase.Ended, 400f, 300f);
+			Finger(TouchPhase.Began, new Vector2(400f, 300f));
+			Finger(TouchPhase.Ended, new Vector2(400f, 300f));
 			m_player.transform.position = new Vector3(0f, 2f, 0f);
 			Swipe(-80f, 0f);
 			AssertVelocity(new Vector3(-2f, 0f, 0f));
@@ -320,13 +298,13 @@ namespace Game.Tests
 
 			// A finger on the button turns it on, and stays on while the finger is held.
 			Vector3 at = m_camera.camera.WorldToScreenPoint(button.transform.position);
-			Finger(TouchPhase.Began, at.x, at.y);
+			Finger(TouchPhase.Began, at);
 			EngineLoop.Run(5);
 			Assert.True(on.activeSelf);
 			Assert.False(off.activeSelf);
-			Finger(TouchPhase.Ended, at.x, at.y);
+			Finger(TouchPhase.Ended, at);
 
-			Finger(TouchPhase.Began, at.x, at.y);
+			Finger(TouchPhase.Began, at);
 			EngineLoop.Run(5);
 			Assert.False(on.activeSelf);
 			Assert.True(off.activeSelf);

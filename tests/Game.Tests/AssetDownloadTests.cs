@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
@@ -22,10 +21,7 @@ namespace Game.Tests
 			public FileServer(string root)
 			{
 				m_Root = root;
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-				probe.Stop();
+				Url = "http://127.0.0.1:" + GameTest.FreePort() + "/";
 				m_Listener.Prefixes.Add(Url);
 				m_Listener.Start();
 				Task.Run(Serve);

@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using Telmeno;
 using UnityEngine;
 using Xunit;
@@ -18,19 +18,13 @@ namespace Game.Tests
 
 		public AvatarStoreTests()
 		{
-			Boot.CreateBootScene();
-			Assert.True(Boot.RunToMainMenu());
+			MenuScene.BootToMainMenu();
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "AvatarStoreSystemTutorial");
-		}
-
-		static GameObject Asset(string path)
-		{
-			return (GameObject)Resources.Load(path);
 		}
 
 		static GameObject Part(GameObject parent, string path, string mesh = null)
 		{
-			GameObject part = Asset(path);
+			GameObject part = UIKit.Prefab(path);
 			part.transform.parent = parent.transform;
 			if (mesh != null)
 			{
@@ -43,30 +37,19 @@ namespace Game.Tests
 		/// <summary>A costume prefab under Prefabs/Avatar/Gretel: the parts it dresses, each with its mesh.</summary>
 		static void Costume(string name, params string[] parts)
 		{
-			GameObject costume = Asset("Prefabs/Avatar/Gretel/" + name);
+			GameObject costume = UIKit.Prefab("Prefabs/Avatar/Gretel/" + name);
 			foreach (string part in parts)
 				Part(costume, "Prefabs/Avatar/Gretel/" + name + "/" + part, name + part);
 		}
 
 		static GameObject Icon(string path, params string[] sprites)
 		{
-			GameObject icon = Asset(path);
+			GameObject icon = UIKit.Prefab(path);
 			foreach (string sprite in sprites)
 				Part(icon, path + "/" + sprite).AddComponent<UISprite>();
-			icon.AddComponent<NGUIToEvent>().eventOnNGUI = new EventArray
-			{
-				eventArray = new[] { new EventElement { eventID = "OnAvatarOutfitClick", eventTarget = new UnityEngine.Object[0] } }
-			};
+			icon.AddComponent<NGUIToEvent>().eventOnNGUI = UIKit.Events(UIKit.Element("OnAvatarOutfitClick"));
 			icon.AddComponent<UICenterOnClick>();
 			return icon;
-		}
-
-		static GameObject Button(string name, string eventID)
-		{
-			return Make<NGUIToEvent>(name, b => b.eventOnNGUI = new EventArray
-			{
-				eventArray = new[] { new EventElement { eventID = eventID, eventTarget = new UnityEngine.Object[0] } }
-			}).gameObject;
 		}
 
 		/// <summary>The avatar panel as its prefab holds it, with the store model of Gretel.</summary>
@@ -77,7 +60,7 @@ namespace Game.Tests
 			Costume("Knight", "Helmet", "Mask", "Body");
 			Costume("Star", "Cap", "Body");
 
-			GameObject model = Asset("Prefabs/Avatar/GretelStore");
+			GameObject model = UIKit.Prefab("Prefabs/Avatar/GretelStore");
 			CostumeExchange cx = model.AddComponent<CostumeExchange>();
 			cx.playerName = "Gretel";
 			cx.playerCap = Part(model, "Prefabs/Avatar/GretelStore/Cap", "Model");
@@ -114,7 +97,7 @@ namespace Game.Tests
 				s.GretelSuit = Icon("Prefabs/AvatarIcon/GretelSuit", "head", "body", "Using");
 				s.GretelHat = Icon("Prefabs/AvatarIcon/GretelHat", "icon", "Using");
 				s.GretelClothes = Icon("Prefabs/AvatarIcon/GretelClothes", "icon", "Using");
-				s.AvatarTutorial = Asset("Prefabs/Tutorial/AvatarTutorial");
+				s.AvatarTutorial = UIKit.Prefab("Prefabs/Tutorial/AvatarTutorial");
 			});
 			EngineLoop.Frame();
 			EventManager.Broadcast("AvatarPanelInit", m_panel, true, string.Empty);
@@ -148,25 +131,23 @@ namespace Game.Tests
 		{
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "Chapter_02Lock");
 			MoneyMgr.Add("1000", MoneyType.SYSTEM);
-			GameObject buy = Button("BuyButton", "OnBuyAvatarButtonClick");
-			GameObject select = Button("SelectButton", "OnSelectAvatarButtonClick");
-			using (HeardEvents cost = new HeardEvents("SetAvatarCoinCost"))
-			using (HeardEvents showBuy = new HeardEvents(AvatarStoreSystem.EVENT_SHOW_BUTTON_BUY))
-			{
-				Store();
-				Assert.Equal("DefaultCap", Worn("Cap"));
-				Assert.Equal("1Default", Costume("Suits_SelectID"));
+			GameObject buy = UIKit.Button("BuyButton", "OnBuyAvatarButtonClick");
+			GameObject select = UIKit.Button("SelectButton", "OnSelectAvatarButtonClick");
+			List<string> cost = UIKit.Listen("SetAvatarCoinCost");
+			List<string> showBuy = UIKit.Listen(AvatarStoreSystem.EVENT_SHOW_BUTTON_BUY);
+			Store();
+			Assert.Equal("DefaultCap", Worn("Cap"));
+			Assert.Equal("1Default", Costume("Suits_SelectID"));
 
-				UICamera.Click(OutfitIcon("1Witch"));
-				EngineLoop.Run(60);
-				Assert.Equal("WitchHelmet", Worn("Helmet"));
-				Assert.Null(Worn("Cap"));
-				Assert.Equal("WitchBody", Worn("Body"));
-				// Stage01-05 is cleared (chapter 2 is open), so the suit unlocks and shows its price.
-				Assert.Equal(1, Costume("1Witch_Unlocked"));
-				Assert.Equal(new[] { "800" }, cost.Strings);
-				Assert.True(showBuy.Bools[showBuy.Bools.Count - 1]);
-			}
+			UICamera.Click(OutfitIcon("1Witch"));
+			EngineLoop.Run(60);
+			Assert.Equal("WitchHelmet", Worn("Helmet"));
+			Assert.Null(Worn("Cap"));
+			Assert.Equal("WitchBody", Worn("Body"));
+			// Stage01-05 is cleared (chapter 2 is open), so the suit unlocks and shows its price.
+			Assert.Equal(1, Costume("1Witch_Unlocked"));
+			Assert.Equal(new[] { "True:800" }, cost);
+			Assert.Equal("True:", showBuy[^1]);
 
 			UICamera.Click(buy);
 			EventManager.Broadcast("DialogYesNo-Yes", null, true, string.Empty);
@@ -183,7 +164,7 @@ namespace Game.Tests
 			// After a restart the stage's player is dressed from the save.
 			CostumeExchange.gretelUpperNumber = 0;
 			CostumeExchange.gretelUnderNumber = 0;
-			GameObject player = (GameObject)UnityEngine.Object.Instantiate(Asset("Prefabs/Avatar/GretelStore"));
+			GameObject player = (GameObject)UnityEngine.Object.Instantiate(UIKit.Prefab("Prefabs/Avatar/GretelStore"));
 			Assert.Equal("DefaultCap", player.transform.Find("Cap").GetComponent<MeshFilter>().sharedMesh.name);
 			player.AddComponent<MotionPlayer>().m_myCharacterName = "Gretel";
 			AvatarStoreSystem.CostumeExchange(player);
@@ -195,27 +176,26 @@ namespace Game.Tests
 		{
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "Chapter_02Lock");
 			MoneyMgr.Add("300", MoneyType.SYSTEM);
-			GameObject buy = Button("BuyButton", "OnBuyAvatarButtonClick");
+			GameObject buy = UIKit.Button("BuyButton", "OnBuyAvatarButtonClick");
 			Store();
-			using (HeardEvents buyEnabled = new HeardEvents("SetBuyAvatarButtonDisable"))
-			using (HeardEvents stars = new HeardEvents("SetAvatarUnlockStarNum"))
-			using (HeardEvents needUnlock = new HeardEvents(AvatarStoreSystem.EVENT_SHOW_BUTTON_NEED_UNLOCK))
-			{
-				// The knight suit asks for 15 stars.
-				UICamera.Click(OutfitIcon("1Knight"));
-				EngineLoop.Run(60);
-				Assert.True(needUnlock.Bools[needUnlock.Bools.Count - 1]);
-				Assert.Equal("0/15", stars.Strings[stars.Strings.Count - 1]);
-				Assert.Equal(0, Costume("1Knight_Unlocked"));
+			List<string> buyEnabled = UIKit.Listen("SetBuyAvatarButtonDisable");
+			List<string> stars = UIKit.Listen("SetAvatarUnlockStarNum");
+			List<string> needUnlock = UIKit.Listen(AvatarStoreSystem.EVENT_SHOW_BUTTON_NEED_UNLOCK);
 
-				// The witch hat alone: unlocked with chapter 2, 400 coins asked, 300 held.
-				EventManager.Broadcast("OnAvatarPartsClick", null, true, "1");
-				EngineLoop.Run(60);
-				UICamera.Click(OutfitIcon("1011"));
-				EngineLoop.Run(60);
-				Assert.Equal(2, Costume("1011_Unlocked"));
-				Assert.False(buyEnabled.Bools[buyEnabled.Bools.Count - 1]);
-			}
+			// The knight suit asks for 15 stars.
+			UICamera.Click(OutfitIcon("1Knight"));
+			EngineLoop.Run(60);
+			Assert.Equal("True:", needUnlock[^1]);
+			Assert.Equal("True:0/15", stars[^1]);
+			Assert.Equal(0, Costume("1Knight_Unlocked"));
+
+			// The witch hat alone: unlocked with chapter 2, 400 coins asked, 300 held.
+			EventManager.Broadcast("OnAvatarPartsClick", null, true, "1");
+			EngineLoop.Run(60);
+			UICamera.Click(OutfitIcon("1011"));
+			EngineLoop.Run(60);
+			Assert.Equal(2, Costume("1011_Unlocked"));
+			Assert.Equal("False:0", buyEnabled[^1]);
 
 			UICamera.Click(buy);
 			Assert.False(DialogSystem.AnyDialogExist());
@@ -228,7 +208,7 @@ namespace Game.Tests
 		{
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "Chapter_02Lock");
 			MoneyMgr.Add("1000", MoneyType.SYSTEM);
-			GameObject buy = Button("BuyButton", "OnBuyAvatarButtonClick");
+			GameObject buy = UIKit.Button("BuyButton", "OnBuyAvatarButtonClick");
 			Store();
 
 			EventManager.Broadcast("OnAvatarPartsClick", null, true, "1");
@@ -239,23 +219,21 @@ namespace Game.Tests
 			EventManager.Broadcast("DialogYesNo-Yes", null, true, string.Empty);
 			Assert.Equal("600", MoneyMgr.Get());
 
-			using (HeardEvents cost = new HeardEvents("SetAvatarCoinCost"))
-			using (HeardEvents buyEnabled = new HeardEvents("SetBuyAvatarButtonDisable"))
-			{
-				EventManager.Broadcast("OnAvatarPartsClick", null, true, "0");
-				EngineLoop.Run(60);
-				UICamera.Click(OutfitIcon("1Witch"));
-				EngineLoop.Run(60);
-				// The suit's 800 drops to the clothes' 400 once the hat is owned, within the 600 held.
-				Assert.Equal("400", cost.Strings[cost.Strings.Count - 1]);
-				Assert.True(buyEnabled.Bools[buyEnabled.Bools.Count - 1]);
-			}
+			List<string> cost = UIKit.Listen("SetAvatarCoinCost");
+			List<string> buyEnabled = UIKit.Listen("SetBuyAvatarButtonDisable");
+			EventManager.Broadcast("OnAvatarPartsClick", null, true, "0");
+			EngineLoop.Run(60);
+			UICamera.Click(OutfitIcon("1Witch"));
+			EngineLoop.Run(60);
+			// The suit's 800 drops to the clothes' 400 once the hat is owned, within the 600 held.
+			Assert.Equal("True:400", cost[^1]);
+			Assert.Equal("True:1", buyEnabled[^1]);
 		}
 
 		[Fact]
 		public void HatSystemRestoresEachWearersHat()
 		{
-			GameObject[] hats = { Asset("Prefabs/Hat/Hat0"), Asset("Prefabs/Hat/Hat1") };
+			GameObject[] hats = { UIKit.Prefab("Prefabs/Hat/Hat0"), UIKit.Prefab("Prefabs/Hat/Hat1") };
 			hats[1].transform.position = new Vector3(0f, 2f, 0f);
 			HatSystem gretel = Make<HatSystem>("Gretel", h => { h.m_hatPrefab = hats; h.m_wearerName = "Gretel"; });
 			EngineLoop.Frame();

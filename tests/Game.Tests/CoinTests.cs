@@ -1,9 +1,7 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using State = ServerSessionMgr.ServerSessionState;
 
 namespace Game.Tests
 {
@@ -20,11 +18,8 @@ namespace Game.Tests
 		[Fact]
 		public void CoinChangesAreLoggedInSQLiteAndTheServerMarksThemSynced()
 		{
-			GameObject entry = GameSession.Boot();
-			Assert.True(GameSession.RunTo(State.PLAYING));
+			MenuScene.BootToMainMenu();
 			string account = ServerSessionMgr.m_sAccount;
-			Application.LoadLevel("MainMenu");
-			EngineLoop.Frame();
 
 			MoneyMgr.Add("1500");
 			Assert.True(MoneyMgr.Sub("200"));
@@ -40,9 +35,8 @@ namespace Game.Tests
 			Assert.Equal(new object[] { "-200", "SYSTEM", "MainMenu", "1300", 0L }, new[] { taken["coin_change"], taken["type"], taken["item"], taken["total_coin"], taken["flag"] });
 			Assert.NotNull(added["create_time"]);
 
-			// In the main menu the count-down manager sends the unsynced rows every half minute;
-			// the server's reply marks them synced.
-			entry.AddComponent<CountDownManager>();
+			// The boot scene's count-down manager sends the unsynced rows every half minute; the
+			// server's reply marks them synced.
 			Assert.True(EngineLoop.RunUntil(() => CoinRows(account, DatabaseManager.flag_synced).Count == 2, 31 * 30));
 			Assert.Empty(CoinRows(account, DatabaseManager.flag_unsynced));
 		}

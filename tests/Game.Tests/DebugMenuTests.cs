@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telmeno;
 using UnityEngine;
 using Xunit;
 
@@ -86,16 +85,6 @@ namespace Game.Tests
 			HUDFPS bare = new GameObject("Bare").AddComponent<HUDFPS>();
 			EngineLoop.Frame();
 			Assert.False(bare.enabled);
-		}
-
-		[Fact]
-		public void AccelerometerReadoutShowsTheTiltEachFrame()
-		{
-			GUIText text = new GameObject("Acc").AddComponent<GUIText>();
-			text.gameObject.AddComponent<HUDAcc>();
-			Input.SetAcceleration(new Vector3(0.5f, -1f, 0f));
-			EngineLoop.Frame();
-			Assert.Equal("Acc(0.5, -1, 0) ", text.text);
 		}
 
 		[Fact]

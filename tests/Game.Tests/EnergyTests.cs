@@ -13,13 +13,6 @@ namespace Game.Tests
 	/// </summary>
 	public class EnergyTests : GameTest
 	{
-		static GameObject BootToMainMenu()
-		{
-			GameObject entry = Boot.CreateBootScene();
-			Assert.True(Boot.RunToMainMenu());
-			return entry;
-		}
-
 		static DateTime SavedHeartTimer()
 		{
 			return DateTime.Parse((string)SaveSlot.instance.GetData(SaveSlot.savetype.HEART_TIMER));
@@ -28,44 +21,40 @@ namespace Game.Tests
 		[Fact]
 		public void StageStartSpendsEnergyThatTheHeartClockWinsBack()
 		{
-			BootToMainMenu();
+			MenuScene.BootToMainMenu();
 			HeartManager hearts = new GameObject("Hearts").AddComponent<HeartManager>();
 			EngineLoop.Frame();
 			Assert.Equal(5, EnergyManager.GetCurrEnergy());
 
-			using (HeardEvents noLife = new HeardEvents("LoadNoLifeWithoutBook"))
-			{
-				EventManager.Broadcast("ActiveStageInfo", null, true, "Stage01-01");
-				EventManager.Broadcast("StageInfo-Play", null, false, string.Empty);
-				Assert.Equal(5 - LevelInfoManager.instance.GetPlayEnergy("Stage01-01"), EnergyManager.GetCurrEnergy());
-				Assert.Equal(2, HeartManager.m_playerLife);
-				Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "Stage01-01", 30));
-				Assert.True(hearts == null);
+			List<string> noLife = UIKit.Listen("LoadNoLifeWithoutBook");
+			EventManager.Broadcast("ActiveStageInfo", null, true, "Stage01-01");
+			EventManager.Broadcast("StageInfo-Play", null, false, string.Empty);
+			Assert.Equal(5 - LevelInfoManager.instance.GetPlayEnergy("Stage01-01"), EnergyManager.GetCurrEnergy());
+			Assert.Equal(2, HeartManager.m_playerLife);
+			Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "Stage01-01", 30));
+			Assert.True(hearts == null);
 
-				// One short of another start: refused, nothing spent.
-				EventManager.Broadcast("StageInfo-Play", null, false, string.Empty);
-				Assert.Single(noLife.Strings);
-				Assert.Equal(2, EnergyManager.GetCurrEnergy());
-			}
+			// One short of another start: refused, nothing spent.
+			EventManager.Broadcast("StageInfo-Play", null, false, string.Empty);
+			Assert.Single(noLife);
+			Assert.Equal(2, EnergyManager.GetCurrEnergy());
 
 			// The player comes back 3700 s after the heart clock last started.
 			DateTime playedAt = SavedHeartTimer();
 			SaveSlot.instance.SaveData(SaveSlot.savetype.HEART_TIMER, playedAt.AddSeconds(-3700).ToString());
-			using (HeardEvents clock = new HeardEvents("SetHeartTimer"))
-			{
-				new GameObject("Hearts").AddComponent<HeartManager>();
-				EngineLoop.Run(2);
-				Assert.Equal(4, EnergyManager.GetCurrEnergy());
-				// Whole periods are taken off the clock; the 100 s left over count toward the next.
-				Assert.Equal(playedAt.AddSeconds(-100), SavedHeartTimer());
-				Assert.StartsWith("28:", clock.Strings[clock.Strings.Count - 1]);
-			}
+			List<string> clock = UIKit.Listen("SetHeartTimer");
+			new GameObject("Hearts").AddComponent<HeartManager>();
+			EngineLoop.Run(2);
+			Assert.Equal(4, EnergyManager.GetCurrEnergy());
+			// Whole periods are taken off the clock; the 100 s left over count toward the next.
+			Assert.Equal(playedAt.AddSeconds(-100), SavedHeartTimer());
+			Assert.StartsWith("True:28:", clock[^1]);
 		}
 
 		[Fact]
 		public void LosingALifeFromFullRestartsTheHeartClock()
 		{
-			BootToMainMenu();
+			MenuScene.BootToMainMenu();
 			SaveSlot.instance.SaveData(SaveSlot.savetype.FIRST_STARTUP, 1);
 			EnergyManager.SetCurrEnergy(5);
 			DateTime longAgo = DateTime.Now.AddSeconds(-1000);
@@ -89,28 +78,24 @@ namespace Game.Tests
 		{
 			GameObject menu = new GameObject("MenuSidePanel");
 			GameObject avatar = new GameObject("AvatarPanel");
-			using (HeardEvents bar = new HeardEvents("ShowEnergyBar"))
-			{
-				new GameObject("EnergyBar").AddComponent<EnergyBarManager>();
-				EngineLoop.Run(2);
-				Assert.Empty(bar.Bools);
+			List<string> bar = UIKit.Listen("ShowEnergyBar");
+			new GameObject("EnergyBar").AddComponent<EnergyBarManager>();
+			EngineLoop.Run(2);
+			Assert.Empty(bar);
 
-				UISystem.RegisterObject(menu, "MenuSidePanel");
-				EngineLoop.Run(2);
-				Assert.Equal(new[] { true }, bar.Bools);
+			UISystem.RegisterObject(menu, "MenuSidePanel");
+			EngineLoop.Run(2);
+			Assert.Equal(new[] { "True:" }, bar);
 
-				UISystem.RegisterObject(avatar, "AvatarPanel");
-				EngineLoop.Run(2);
-				Assert.Equal(new[] { true, false }, bar.Bools);
-			}
-			UISystem.UnregisterObject(menu, "MenuSidePanel");
-			UISystem.UnregisterObject(avatar, "AvatarPanel");
+			UISystem.RegisterObject(avatar, "AvatarPanel");
+			EngineLoop.Run(2);
+			Assert.Equal(new[] { "True:", "False:" }, bar);
 		}
 
 		[Fact]
 		public void CountDownManagerClearsTheDailyFriendEnergyOnceAMinuteAfterTheDayTurns()
 		{
-			BootToMainMenu();
+			MenuScene.BootToMainMenu();
 			string yesterday = DateTime.Today.AddDays(-1).ToString();
 			SaveSlot.instance.SaveData(SaveSlot.savetype.PLAY_TIME, yesterday);
 			SaveSlot.instance.SaveData(SaveSlot.savetype.SEND_FRIEND_ENERGY, "friend-1");
@@ -127,68 +112,30 @@ namespace Game.Tests
 		[Fact]
 		public void StageEntryRunsTimersOnRealTimeUntilTheirRepeatsAreUsed()
 		{
-			BootToMainMenu();
+			MenuScene.BootToMainMenu();
 			List<object> calls = new List<object>();
 			int twice = TimerManager.instance.register(1f, p => calls.Add(p), 2, true, "twice");
 			int forever = TimerManager.instance.register(10f, p => calls.Add(p), -1, true, "forever");
+			// Without the delay a timer calls back at once.
+			int now = TimerManager.instance.register(10f, p => calls.Add(p), 1, false, "now");
 			Assert.False(TimerManager.instance.checkEventExist(twice));
 
 			TimeManager.Pause("DebugMenu");
 			EngineLoop.Run(31);
-			Assert.Equal(new object[] { "twice" }, calls);
+			Assert.Equal(new object[] { "now", "twice" }, calls);
 			Assert.True(TimerManager.instance.checkEventExist(twice));
+			Assert.False(TimerManager.instance.checkEventExist(now));
 
 			// A one-off shorter wait, as the main menu asks for when the extra stages open early.
 			TimerManager.instance.setTimerInfo(forever, 10f, 1.5f);
 			EngineLoop.Run(45);
-			Assert.Equal(new object[] { "twice", "forever", "twice" }, calls);
+			Assert.Equal(new object[] { "now", "twice", "forever", "twice" }, calls);
 			Assert.False(TimerManager.instance.checkEventExist(twice));
 
 			TimerManager.instance.unregister(forever);
 			EngineLoop.Run(300);
-			Assert.Equal(3, calls.Count);
+			Assert.Equal(4, calls.Count);
 			Assert.False(TimerManager.instance.checkEventExist(forever));
-		}
-	}
-
-	/// <summary>
-	/// Hears one event while alive, broadcast or (given a target) sent to that object, and stops
-	/// listening when disposed, so nothing is left behind in the game's static event tables.
-	/// </summary>
-	sealed class HeardEvents : IDisposable
-	{
-		readonly string m_eventID;
-		readonly GameObject m_target;
-		public readonly List<bool> Bools = new List<bool>();
-		public readonly List<string> Strings = new List<string>();
-		public readonly List<object[]> Extras = new List<object[]>();
-		public readonly List<UnityEngine.Object> Sources = new List<UnityEngine.Object>();
-
-		public HeardEvents(string eventID, GameObject target = null)
-		{
-			m_eventID = eventID;
-			m_target = target;
-			if (target != null)
-				EventManager.AddObjectEventListener(target, m_eventID, OnEvent);
-			else
-				EventManager.AddEventListener(null, m_eventID, OnEvent);
-		}
-
-		bool OnEvent(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
-		{
-			Bools.Add(paramBool);
-			Strings.Add(paramString);
-			Extras.Add(paramEX);
-			Sources.Add(origSource);
-			return true;
-		}
-
-		public void Dispose()
-		{
-			if (m_target != null)
-				EventManager.RemoveObjectEventListener(m_target, m_eventID, OnEvent);
-			else
-				EventManager.RemoveEventListener(null, m_eventID, OnEvent);
 		}
 	}
 }

@@ -264,10 +264,8 @@ namespace Game.Tests
 		[Fact]
 		public void EventToAnimArrayPlaysTheNamedClipAndReportsItsEnd()
 		{
-			AnimationClip wave = new AnimationClip();
-			wave.name = "Wave";
-			AnimationClip jump = new AnimationClip();
-			jump.name = "Jump";
+			AnimationClip wave = new AnimationClip { name = "Wave" };
+			AnimationClip jump = new AnimationClip { name = "Jump" };
 			GameObject owl = new GameObject("Owl");
 			Animation anim = owl.AddComponent<Animation>();
 			anim.AddClip(wave, "Wave");

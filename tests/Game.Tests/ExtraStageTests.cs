@@ -73,7 +73,7 @@ namespace Game.Tests
 			Assert.True(button.m_buttonUnlock.activeSelf);
 			Assert.True(DialogSystem.AnyDialogExist());
 			EventManager.Broadcast("CloseDialogOK");
-			Assert.Equal("True:", playButton[playButton.Count - 1]);
+			Assert.Equal("True:", playButton[^1]);
 
 			EventManager.Broadcast("StageInfoExtra-Play", null, true, string.Empty);
 			Assert.Equal(0, EnergyManager.GetCurrEnergy());
@@ -128,8 +128,7 @@ namespace Game.Tests
 			EngineLoop.Run(3);
 
 			// The title screen asks the server whether a chapter is new to this player.
-			GameObject[] books;
-			MenuScene.Menu(out books);
+			MenuScene.Menu();
 			EngineLoop.Run(3);
 			EventManager.Broadcast("CheckMenuItemUnlock");
 			Assert.Equal(new[] { "True:" }, mark);
@@ -146,7 +145,7 @@ namespace Game.Tests
 			Assert.Equal("Puzzle/Ground_Hole", ((IList)level["Others"])[12].ToString());
 			Assert.Equal(chapter, SaveSlot.instance.FindExtraStageInChapter(chapter + "-01"));
 			EventManager.Broadcast("CheckMenuItemUnlock");
-			Assert.Equal("False:", mark[mark.Count - 1]);
+			Assert.Equal("False:", mark[^1]);
 
 			// Asked again, the server has nothing newer: the loading panel closes with the update note.
 			int closed = loadingClosed.Count;

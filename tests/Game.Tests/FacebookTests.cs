@@ -9,21 +9,12 @@ namespace Game.Tests
 {
 	public class FacebookTests : GameTest
 	{
-		readonly List<string> heard = new List<string>();
-
-		void Listen(params string[] ids)
-		{
-			foreach (string id in ids)
-			{
-				string name = id;
-				EventManager.AddEventListener(null, name, (e, o, b, s, p) => { heard.Add(name + ":" + s); return true; });
-			}
-		}
+		List<string> heard;
 
 		[Fact]
 		public void InitReachesInitedWithNobodyLoggedIn()
 		{
-			Listen("GetFbDataFinish");
+			heard = UIKit.Log(null, "GetFbDataFinish");
 			Boot.CreateBootScene();
 
 			Assert.True(EngineLoop.RunUntil(() => FBMgr.instance.isInited, 300));
@@ -43,7 +34,7 @@ namespace Game.Tests
 		public void LoggedInUserGetsProfileAndFriendsAtBoot()
 		{
 			FB.StandInLogIn("1001", "Ann", ("2001", "Bob"), ("2002", "Cat"));
-			Listen("GetFbDataFinish");
+			heard = UIKit.Log(null, "GetFbDataFinish");
 			Boot.CreateBootScene();
 
 			Assert.True(EngineLoop.RunUntil(() => FBMgr.instance.GetCurrState() == FBState.PLAYING, 600));
@@ -55,7 +46,7 @@ namespace Game.Tests
 			Assert.Equal("Cat", FBMgr.instance.GetFriendName("2002"));
 			Assert.Equal(new object[] { "2001", "2002", "1001" }, FBMgr.instance.AllFriendsID.ToArray());
 			Assert.NotNull(FBMgr.instance.m_spicture);
-			Assert.Single(heard, "GetFbDataFinish:");
+			Assert.Single(heard, "GetFbDataFinish:True:");
 			Assert.True(Boot.RunToMainMenu());
 			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
 		}
@@ -73,7 +64,7 @@ namespace Game.Tests
 			FB.StandInReceiveRequest("2001", "MailBoxGetEnergy", EnergyGift);
 			FB.StandInReceiveRequest("2002", "MailBoxGetRequestEnergy", EnergyAsk);
 			new GameObject("StageEntry").AddComponent<FacebookConnect>();
-			Listen("RecoverPlayerEnergy", "SetMailNumLabel");
+			heard = UIKit.Log(null, "RecoverPlayerEnergy", "SetMailNumLabel");
 			EngineLoop.Frame();
 
 			FBMgr.instance.GetReq();
@@ -109,12 +100,12 @@ namespace Game.Tests
 			EngineLoop.Run(3);
 
 			// Bob's energy is taken, Cat gets energy back, and both mails are gone.
-			Assert.Single(heard, "RecoverPlayerEnergy:");
+			Assert.Single(heard, "RecoverPlayerEnergy:True:");
 			Dictionary<string, object> sent = Assert.Single(FB.StandInSentRequests);
 			Assert.Equal(new[] { "2002" }, (string[])sent["to"]);
 			Assert.Contains("\"reqtype\":\"energy\"", (string)sent["data"]);
 			Assert.Equal(0, SaveSlot.instance.GetTotalReqCount());
-			Assert.Equal("SetMailNumLabel:0", heard[heard.Count - 1]);
+			Assert.Equal("SetMailNumLabel:True:0", heard[^1]);
 		}
 
 		[Fact]
@@ -128,7 +119,7 @@ namespace Game.Tests
 			EventManager.Broadcast("FacebookMgrAccept", null);
 			EngineLoop.Run(3);
 
-			Assert.Single(heard, "RecoverPlayerEnergy:");
+			Assert.Single(heard, "RecoverPlayerEnergy:True:");
 			Assert.Empty(FB.StandInSentRequests);
 			Assert.Equal("2002_ask_energy", Assert.Single(SaveSlot.instance.GetFBreqs()).Key);
 		}
@@ -139,24 +130,24 @@ namespace Game.Tests
 			MainMenuSystem.m_currLookChapter = 1;
 			ArrayList keys = new ArrayList { "2001", "2002" };
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK_CHAPTER_FBIDs, keys, "Chapter_02");
-			Listen("SetFriendHead01", "SetFriendHead02", "SetFriendHead03", "UnlockChapterFromPostProcessing");
+			heard = UIKit.Log(null, "SetFriendHead01", "SetFriendHead02", "SetFriendHead03", "UnlockChapterFromPostProcessing");
 
 			new GameObject("Chapter", typeof(ChapterUnlockManager));
 			EngineLoop.Frame();
-			Assert.Equal(new[] { "SetFriendHead01:2001", "SetFriendHead02:2002" }, heard.ToArray());
+			Assert.Equal(new[] { "SetFriendHead01:True:2001", "SetFriendHead02:True:2002" }, heard);
 
 			heard.Clear();
 			keys.Add("2003");
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK_CHAPTER_FBIDs, keys, "Chapter_02");
 			new GameObject("Chapter", typeof(ChapterUnlockManager));
 			EngineLoop.Frame();
-			Assert.Equal(new[] { "SetFriendHead01:2001", "SetFriendHead02:2002", "UnlockChapterFromPostProcessing:" }, heard.ToArray());
+			Assert.Equal(new[] { "SetFriendHead01:True:2001", "SetFriendHead02:True:2002", "UnlockChapterFromPostProcessing:True:" }, heard);
 		}
 
 		[Fact]
 		public void LoginFromTheGameFailsWhileCancelledAndThenFetchesFriends()
 		{
-			Listen("FacebookLogin_dialog", "GetFbDataFinish");
+			heard = UIKit.Log(null, "FacebookLogin_dialog", "GetFbDataFinish");
 			Boot.CreateBootScene();
 			new GameObject("FBLogin", typeof(FBLogin));
 			Assert.True(Boot.RunToMainMenu());
@@ -165,7 +156,7 @@ namespace Game.Tests
 			// Nobody signs in: the sign-in comes back cancelled and the error is shown.
 			EventManager.Broadcast("LoginToFB", null);
 			EngineLoop.Run(3);
-			Assert.Equal(new[] { "FacebookLogin_dialog:" + ConversationTextManager.GetText("FacebookError") }, heard.ToArray());
+			Assert.Equal(new[] { "FacebookLogin_dialog:True:" + ConversationTextManager.GetText("FacebookError") }, heard);
 			Assert.Equal(FBState.LOGIN, FBMgr.instance.GetCurrState());
 
 			// Once signed in, the connection fetches the friends and the session logs in again

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using Telmeno;
 using UnityEngine;
@@ -20,8 +21,7 @@ namespace Game.Tests
 
 		public FarmTests()
 		{
-			Boot.CreateBootScene();
-			Assert.True(Boot.RunToMainMenu());
+			MenuScene.BootToMainMenu();
 			// Level 6: farm cells 1 to 4 are open, that is (0,0), (1,0), (0,1) and (1,1).
 			SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, 7500);
 		}
@@ -62,7 +62,7 @@ namespace Game.Tests
 
 		static GameObject Prefab(string name)
 		{
-			return (GameObject)Resources.Load("Prefabs/Farm/" + name);
+			return UIKit.Prefab("Prefabs/Farm/" + name);
 		}
 
 		/// <summary>The farm scene: a camera over the field, the UI camera, and FarmSystem with its plants.</summary>
@@ -95,13 +95,7 @@ namespace Game.Tests
 		void Finger(int x, int y, TouchPhase phase = TouchPhase.Moved)
 		{
 			Vector3 screen = m_camera.WorldToScreenPoint(CellCentre(x, y));
-			Finger(new Vector2(screen.x, screen.y), phase);
-		}
-
-		static void Finger(Vector2 screen, TouchPhase phase)
-		{
-			Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = screen });
-			EngineLoop.Run(2);
+			Finger(phase, screen);
 		}
 
 		static void LiftFinger()
@@ -119,21 +113,19 @@ namespace Game.Tests
 			EngineLoop.Frame();
 			int energy = EnergyManager.GetCurrEnergy();
 
-			using (HeardEvents energyAnim = new HeardEvents("SetEnergyAddAnim"))
-			using (HeardEvents timer = new HeardEvents("SetPlantTimerLabel"))
-			{
-				Finger(0, 0, TouchPhase.Began);
-				Assert.Equal(energy + 2, EnergyManager.GetCurrEnergy());
-				Assert.Equal(new[] { "2" }, energyAnim.Strings);
-				Assert.Equal("-1", SavedCell(0, 0));
+			List<string> energyAnim = UIKit.Listen("SetEnergyAddAnim");
+			List<string> timer = UIKit.Listen("SetPlantTimerLabel");
+			Finger(0, 0, TouchPhase.Began);
+			Assert.Equal(energy + 2, EnergyManager.GetCurrEnergy());
+			Assert.Equal(new[] { "True:2" }, energyAnim);
+			Assert.Equal("-1", SavedCell(0, 0));
 
-				// Sliding on over the unripe plant picks nothing and shows its time left.
-				Finger(1, 0);
-				Assert.Equal(energy + 2, EnergyManager.GetCurrEnergy());
-				Assert.Equal("2", SavedCell(1, 0));
-				Assert.Matches("^(50m 00|49m 59)", timer.Strings[timer.Strings.Count - 1]);
-				LiftFinger();
-			}
+			// Sliding on over the unripe plant picks nothing and shows its time left.
+			Finger(1, 0);
+			Assert.Equal(energy + 2, EnergyManager.GetCurrEnergy());
+			Assert.Equal("2", SavedCell(1, 0));
+			Assert.Matches("^True:(50m 00|49m 59)", timer[^1]);
+			LiftFinger();
 		}
 
 		[Fact]
@@ -145,7 +137,7 @@ namespace Game.Tests
 			EngineLoop.Frame();
 
 			// The finger presses the seed in the energy book, off the field, and drags it over.
-			Finger(new Vector2(10f, 10f), TouchPhase.Began);
+			Finger(TouchPhase.Began, new Vector2(10f, 10f));
 			EventManager.Broadcast("OnPlantDrag", null, true, "1");
 			Finger(0, 0);
 			Finger(1, 0);
@@ -195,22 +187,14 @@ namespace Game.Tests
 			SaveFarm(DateTime.Now);
 			Farm();
 			EngineLoop.Frame();
-			HeardEvents[] disabled = new HeardEvents[5];
+			List<string>[] disabled = new List<string>[5];
 			for (int i = 0; i < 5; i++)
-				disabled[i] = new HeardEvents("DisablePlant" + (i + 1));
-			try
-			{
-				EventManager.Broadcast("EnergyBookPanelStart", null, true, string.Empty);
-				// Level 6 has plants 1 to 4 (unlock levels 0, 2, 4, 6); plant 5 needs level 8.
-				for (int i = 0; i < 4; i++)
-					Assert.Empty(disabled[i].Bools);
-				Assert.Single(disabled[4].Bools);
-			}
-			finally
-			{
-				foreach (HeardEvents heard in disabled)
-					heard.Dispose();
-			}
+				disabled[i] = UIKit.Listen("DisablePlant" + (i + 1));
+			EventManager.Broadcast("EnergyBookPanelStart", null, true, string.Empty);
+			// Level 6 has plants 1 to 4 (unlock levels 0, 2, 4, 6); plant 5 needs level 8.
+			for (int i = 0; i < 4; i++)
+				Assert.Empty(disabled[i]);
+			Assert.Single(disabled[4]);
 		}
 	}
 }

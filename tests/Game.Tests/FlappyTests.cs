@@ -13,14 +13,14 @@ namespace Game.Tests
 		{
 			Application.LoadLevel("Flappy");
 			EngineLoop.Frame();
-			GameObject wall = (GameObject)Resources.Load("FlappyWallPrefab");
+			GameObject wall = UIKit.Prefab("FlappyWallPrefab");
 			wall.AddComponent<BoxCollider>().isTrigger = true;
 			wall.AddComponent<FlappyWall>();
 			m_game = Make<FlappyGame>("FlappyGame", g =>
 			{
-				g.m_prefabGround = (GameObject)Resources.Load("FlappyGroundPrefab");
+				g.m_prefabGround = UIKit.Prefab("FlappyGroundPrefab");
 				g.m_distanceGround = 10f;
-				g.m_prefabBackground = (GameObject)Resources.Load("FlappyBackgroundPrefab");
+				g.m_prefabBackground = UIKit.Prefab("FlappyBackgroundPrefab");
 				g.m_distanceBackground = 20f;
 				g.m_prefabWall = wall;
 				g.m_wallRangeY = new Vector2(-3f, 3f);
@@ -34,15 +34,6 @@ namespace Game.Tests
 				o.m_rotateLerp = new Vector2(60f, -30f);
 			});
 			EngineLoop.Run(2);
-		}
-
-		/// <summary>A finger goes down and lifts; the touch input reads it a frame later.</summary>
-		static void Tap()
-		{
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = new Vector2(100f, 100f) });
-			EngineLoop.Frame();
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = new Vector2(100f, 100f) });
-			EngineLoop.Frame();
 		}
 
 		static Transform[] Walls()
@@ -59,7 +50,7 @@ namespace Game.Tests
 			Assert.Equal(0f, m_owl.transform.position.y);
 			Assert.Empty(Walls());
 
-			Tap();
+			Tap(new Vector2(100f, 100f));
 			Transform[] walls = Walls();
 			Assert.Equal(4, walls.Length);
 			Assert.True(m_owl.transform.position.y > 0f);
@@ -69,7 +60,7 @@ namespace Game.Tests
 
 			// A second tap flaps again but starts no second set of walls.
 			EngineLoop.Run(20);
-			Tap();
+			Tap(new Vector2(100f, 100f));
 			Assert.Equal(4, Walls().Length);
 
 			walls[1].SendMessage("OnTriggerEnter", m_owl.collider);
@@ -79,7 +70,7 @@ namespace Game.Tests
 			Assert.Equal(wallX, walls[1].position.x);
 			Assert.True(m_owl.transform.position.y < owlY);
 
-			Tap();
+			Tap(new Vector2(100f, 100f));
 			Assert.True(m_game == null);
 			Assert.Equal("Flappy", Application.loadedLevelName);
 		}
@@ -88,7 +79,7 @@ namespace Game.Tests
 		public void WallsThatScrollOffComeBackAheadKeepingTheirSpacingAndHeight()
 		{
 			MakeScene();
-			Tap();
+			Tap(new Vector2(100f, 100f));
 			Transform[] walls = Walls();
 			float[] heights = System.Array.ConvertAll(walls, w => w.position.y);
 

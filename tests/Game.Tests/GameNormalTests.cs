@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using Telmeno;
 using UnityEngine;
 using Xunit;
@@ -12,20 +11,8 @@ namespace Game.Tests
 		const float Grid = 15f;
 		GameNormal m_game;
 		Camera m_camera;
-		Dictionary<string, object> m_scoreMemo;
-		readonly List<string> m_heard = new List<string>();
-
-		static AnimationClip Clip(string name)
-		{
-			AnimationClip clip = new AnimationClip();
-			clip.name = name;
-			return clip;
-		}
-
-		static GameObject Prefab(string name)
-		{
-			return (GameObject)Resources.Load(name);
-		}
+		Heard m_result;
+		List<string> m_heard;
 
 		static GameObject WithRenderer(string name)
 		{
@@ -42,9 +29,6 @@ namespace Game.Tests
 		/// </summary>
 		void MakeStage(bool keepArrows = false)
 		{
-			GlobalValue.challengeFlag = false;
-			SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2);
-			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.IDEL);
 			Hashtable levels = new Hashtable();
 			levels["1"] = new LevelInfo { Chapter = "Chapter01", Stage = 1, LevelName = "Stage01-01", Enable = "TRUE", RetryEnergy = 1, NextChapter = "Chapter01", NextStage = 2, NextLevelName = "Stage01-02" };
 			levels["2"] = new LevelInfo { Chapter = "Chapter01", Stage = 2, LevelName = "Stage01-02", Enable = "TRUE", NextChapter = "Chapter01", NextStage = 3 };
@@ -72,13 +56,13 @@ namespace Game.Tests
 			Transform[] arrows = new Transform[5];
 			for (int i = 0; i < arrows.Length; i++)
 			{
-				GameObject arrow = Prefab("Arrow" + i);
+				GameObject arrow = UIKit.Prefab("Arrow" + i);
 				arrow.AddComponent<BoxCollider>().isTrigger = true;
 				arrow.AddComponent<MeshRenderer>();
 				PuzzleBox box = arrow.AddComponent<PuzzleBox>();
 				box.boxType = (PieceType)i;
-				box.m_effectPlaceArrow = box.m_effectPlaceJump = Prefab("ArrowPlaceEffect");
-				box.m_effectTriggeredArrow = box.m_effectTriggeredGreenArrow = box.m_effectTriggeredJump = Prefab("ArrowTriggerEffect");
+				box.m_effectPlaceArrow = box.m_effectPlaceJump = UIKit.Prefab("ArrowPlaceEffect");
+				box.m_effectTriggeredArrow = box.m_effectTriggeredGreenArrow = box.m_effectTriggeredJump = UIKit.Prefab("ArrowTriggerEffect");
 				arrows[i] = arrow.transform;
 			}
 			m_game = Make<GameNormal>("Game", g =>
@@ -89,33 +73,20 @@ namespace Game.Tests
 				g.m_challengeBlockTag = new string[0];
 				g.m_placeSpotH = WithRenderer("PlaceSpotH");
 				g.m_placeSpotV = WithRenderer("PlaceSpotV");
-				g.m_drawHintBox = Prefab("DrawHintBox");
+				g.m_drawHintBox = UIKit.Prefab("DrawHintBox");
 				g.m_prefabBox = arrows;
 				g.m_numPieceCount = new[] { 1, 1, 1, 2, 1 };
 			});
 			Make<EventToEvent>("StartRelay", r =>
 			{
 				r.m_eventID = "PuzzleStart";
-				r.eventOnEvent = new EventArray { eventArray = new[] { new EventElement { eventID = "StartMoveOn", eventTarget = new Object[0] } } };
+				r.eventOnEvent = UIKit.Events(UIKit.Element("StartMoveOn"));
 			});
-			EventManager.AddEventListener(m_game.gameObject, "SetResultScore", ResultScore);
-			foreach (string e in new[] { "OnArrowSet", "UIGame.Lose", "UIGameLoadLevel", "OnPlayerLose" })
-				EventManager.AddEventListener(m_game.gameObject, e, Heard);
+			m_result = UIKit.Listen("SetResultScore");
+			m_heard = UIKit.Log(null, "OnArrowSet", "UIGame.Lose", "UIGameLoadLevel", "OnPlayerLose");
 			EngineLoop.Run(2);
 			if (!keepArrows)
 				EventManager.Broadcast("RecyclePiece", null, true, "StartRecycle");
-		}
-
-		bool ResultScore(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
-		{
-			m_scoreMemo = (Dictionary<string, object>)paramEX[0];
-			return true;
-		}
-
-		bool Heard(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
-		{
-			m_heard.Add(eventID + ":" + paramString);
-			return true;
 		}
 
 		PuzzlePlayer MakeCharacter(string name, string tag, Vector3 position)
@@ -126,15 +97,7 @@ namespace Game.Tests
 				p.transform.position = position;
 				p.gameObject.AddComponent<BoxCollider>();
 				p.gameObject.AddComponent<Rigidbody>();
-				// Every clip slot of the inspector filled, each clip on the model.
-				p.m_animClip = new PuzzlePlayer.MyAnimClip();
-				Animation anim = p.gameObject.AddComponent<Animation>();
-				foreach (FieldInfo f in typeof(PuzzlePlayer.MyAnimClip).GetFields())
-				{
-					AnimationClip clip = Clip(f.Name);
-					anim.AddClip(clip, clip.name);
-					f.SetValue(p.m_animClip, f.FieldType == typeof(AnimationClip) ? (object)clip : new[] { clip });
-				}
+				p.m_animClip = UIKit.Clips(new PuzzlePlayer.MyAnimClip(), p.gameObject.AddComponent<Animation>());
 			});
 		}
 
@@ -147,16 +110,10 @@ namespace Game.Tests
 				k.gameObject.AddComponent<BoxCollider>();
 				k.gameObject.AddComponent<Rigidbody>();
 				k.gameObject.AddComponent<ConstantForce>();
-				k.gameObject.AddComponent<Animation>();
-				k.m_effectStartArrow = Prefab("KeeperHintArrow");
+				UIKit.Clips(k, k.gameObject.AddComponent<Animation>());
+				k.m_effectStartArrow = UIKit.Prefab("KeeperHintArrow");
 				k.m_effectRunObj = new GameObject("KeeperRunEffect");
 				k.m_effectRunObj.AddComponent<ParticleSystem>();
-				k.m_animIdle = Clip("Idle");
-				k.m_animMovingLeft = Clip("MoveLeft");
-				k.m_animMovingRight = Clip("MoveRight");
-				k.m_animCatch = Clip("Catch");
-				k.m_animFall = Clip("Fall");
-				k.m_animFallDead = Clip("FallDead");
 			});
 		}
 
@@ -169,16 +126,14 @@ namespace Game.Tests
 				g.transform.position = position;
 				g.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 				g.animTarget = g.gameObject;
-				g.goalAnimArray = new[] { new DORTARENGoal.GoalAnimInfo { charName = "Gretel", charAnim = Clip("GoalEat"), animEvent = "GoalEat" } };
+				g.goalAnimArray = new[] { new DORTARENGoal.GoalAnimInfo { charName = "Gretel", charAnim = new AnimationClip { name = "GoalEat" }, animEvent = "GoalEat" } };
 			});
 		}
 
 		/// <summary>A finger on the board cell; the touch input reads it, the game a frame later.</summary>
 		void Finger(TouchPhase phase, int x, int z)
 		{
-			Vector3 screen = m_camera.WorldToScreenPoint(new Vector3(x * Grid, 0f, z * Grid));
-			Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = new Vector2(screen.x, screen.y) });
-			EngineLoop.Run(2);
+			Finger(phase, m_camera.WorldToScreenPoint(new Vector3(x * Grid, 0f, z * Grid)));
 		}
 
 		/// <summary>Picks the arrow on the panel, then taps the cell to set one there.</summary>
@@ -214,7 +169,7 @@ namespace Game.Tests
 			SetArrow((int)PieceType.Right, 2, 1);
 			Assert.NotNull(ArrowAt(2, 1));
 			Assert.Equal(1, m_game.m_numPieceCount[(int)PieceType.Right]);
-			Assert.Contains("OnArrowSet:", m_heard);
+			Assert.Contains("OnArrowSet:True:", m_heard);
 
 			EventManager.Broadcast("GamePlayGo", null);
 			Assert.Equal(PuzzleGameD.GameState.Run, m_game.GetCurrState());
@@ -233,8 +188,9 @@ namespace Game.Tests
 
 			EventManager.Broadcast("GameStateEndFinished", null);
 			Assert.Equal(PuzzleGameD.GameState.Result, m_game.GetCurrState());
-			Assert.Equal(2000, m_scoreMemo["enemydefeatscore"]);
-			Assert.Equal(5 * 400, m_scoreMemo["usedpiecescore"]);
+			Dictionary<string, object> score = (Dictionary<string, object>)m_result.Extras[^1][0];
+			Assert.Equal(2000, score["enemydefeatscore"]);
+			Assert.Equal(5 * 400, score["usedpiecescore"]);
 			Assert.Equal(1, System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "Stage01-02", 0)));
 		}
 
@@ -307,11 +263,11 @@ namespace Game.Tests
 			player.transform.position = new Vector3(0f, -20f, player.transform.position.z);
 			EngineLoop.Run(60);
 			Assert.Equal(PuzzleGameD.GameState.Lose, m_game.GetCurrState());
-			Assert.Contains("OnPlayerLose:", m_heard);
-			Assert.Contains("UIGame.Lose:", m_heard);
+			Assert.Contains("OnPlayerLose:True:", m_heard);
+			Assert.Contains("UIGame.Lose:True:", m_heard);
 
 			EventManager.Broadcast("Lose-Retry", null);
-			Assert.Contains("UIGameLoadLevel:Stage01-01", m_heard);
+			Assert.Contains("UIGameLoadLevel:True:Stage01-01", m_heard);
 			Assert.Equal(4, EnergyManager.GetCurrEnergy());
 
 			// The game's UI loads the stage again: the arrow set before is back, taken from stock.
@@ -337,7 +293,7 @@ namespace Game.Tests
 			claws.SendMessage("OnTriggerEnter", player.collider);
 			Assert.Equal("CATCH", witch.m_debugState);
 			Assert.Equal("CATCH", player.m_debugState);
-			Assert.Contains("OnPlayerLose:", m_heard);
+			Assert.Contains("OnPlayerLose:True:", m_heard);
 			EngineLoop.Run(10);
 			Assert.Equal("LOSE", player.m_debugState);
 			Assert.Equal("CATCH", witch.m_debugState);

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
@@ -40,7 +42,33 @@ namespace Game.Tests
 			return comp;
 		}
 
-		public virtual void Dispose()
+		/// <summary>One finger on the screen point; the touch input reads it, the game a frame later.</summary>
+		protected static void Finger(TouchPhase phase, Vector2 at)
+		{
+			Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = at });
+			EngineLoop.Run(2);
+		}
+
+		/// <summary>A finger put down on the screen point and lifted the next frame.</summary>
+		internal static void Tap(Vector2 at)
+		{
+			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
+			EngineLoop.Frame();
+			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });
+			EngineLoop.Run(3);
+		}
+
+		/// <summary>A port of 127.0.0.1 nothing listens on, for a server of the test's own.</summary>
+		internal static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		public void Dispose()
 		{
 			EngineLoop.Reset(DataPath);
 			try { Directory.Delete(DataPath, true); } catch (IOException) { }

@@ -6,26 +6,20 @@ namespace Game.Tests
 {
 	public class LanguageTests : GameTest
 	{
-		static StageEntry BootToTables(SystemLanguage device = SystemLanguage.English, SystemLanguage[] canShow = null, SystemLanguage fallback = SystemLanguage.English)
+		static void BootToTables(SystemLanguage device = SystemLanguage.English, SystemLanguage[] canShow = null, SystemLanguage fallback = SystemLanguage.English)
 		{
 			Application.systemLanguage = device;
 			StageEntry entry = Boot.CreateBootScene().GetComponent<StageEntry>();
 			entry.CanShowLanguage = canShow ?? new SystemLanguage[0];
 			entry.DefaultLanguage = fallback;
 			Assert.True(EngineLoop.RunUntil(LoadedTables.Loaded, 30));
-			return entry;
-		}
-
-		static UILabel MappedLabel(string textKey)
-		{
-			return Make<UILabel>("Label", l => l.gameObject.AddComponent<ConversationTextMapping>().textKey = textKey);
 		}
 
 		[Fact]
 		public void ChangeLanguageReloadsTheTextsOfAnotherLanguage()
 		{
 			BootToTables();
-			UILabel quit = MappedLabel("Quit");
+			UILabel quit = Make<UILabel>("QuitLabel", l => l.gameObject.AddComponent<ConversationTextMapping>().textKey = "Quit");
 			EngineLoop.Frame();
 			Assert.Equal("Quit", quit.text);
 

@@ -25,9 +25,9 @@ namespace Game.Tests
 			foreach (string friend in friends)
 				list.Add((friend, friend.Substring(3)));
 			FB.StandInLogIn("fb-me", "Me", list.ToArray());
-			GameSession.Boot();
+			Boot.CreateBootScene();
 			Assert.True(EngineLoop.RunUntil(() => FBMgr.instance.GetCurrState() == FBMgr.FB_State.PLAYING
-				&& ServerSessionMgr.GetCurrState() == State.PLAYING, 900));
+				&& ServerSessionMgr.GetCurrState() == State.PLAYING && Application.loadedLevelName == "MainMenu", 900));
 			// The friends' pictures are in (they come from Facebook, not from the game server).
 			foreach (string friend in friends)
 				FBMgr.instance.SetFriendPicture(friend, new Texture2D(8, 8));
@@ -52,15 +52,15 @@ namespace Game.Tests
 			List<string>[] scores = new List<string>[7];
 			for (int i = 1; i <= 6; i++)
 			{
-				names[i] = ServerPostTests.Heard("SetFriendName" + i);
-				scores[i] = ServerPostTests.Heard("SetFriendScore" + i);
+				names[i] = UIKit.Listen("SetFriendName" + i);
+				scores[i] = UIKit.Listen("SetFriendScore" + i);
 			}
-			List<string> hidden = ServerPostTests.Heard("HideFriendRank4");
+			List<string> hidden = UIKit.Listen("HideFriendRank4");
 
 			Make<Leaderboard>("Leaderboard");
 			Assert.True(EngineLoop.RunUntil(() => scores[3].Count > 0, 300));
-			Assert.Equal(new[] { "bob", "Me", "ann" }, new[] { names[1][0], names[2][0], names[3][0] });
-			Assert.Equal(new[] { "1500", "1200", "900" }, new[] { scores[1][0], scores[2][0], scores[3][0] });
+			Assert.Equal(new[] { "True:bob", "True:Me", "True:ann" }, new[] { names[1][0], names[2][0], names[3][0] });
+			Assert.Equal(new[] { "True:1500", "True:1200", "True:900" }, new[] { scores[1][0], scores[2][0], scores[3][0] });
 			Assert.Empty(names[4]);
 			Assert.Equal(2, hidden.Count);
 			Assert.True(ServerSessionMgr.LeaderboardData.ContainsKey("Stage01-02"));
@@ -79,19 +79,18 @@ namespace Game.Tests
 			PlayWithFriends("ExtraStage", 1000, "fb-dee", "fb-eve");
 			GlobalValue.extraStageFlag = false;
 
-			List<string> rank = ServerPostTests.Heard("GetFriendListResponse");
+			List<string> rank = UIKit.Listen("GetFriendListResponse");
+			// The row template, with a crown its object event shows (its collider stands for it).
 			GameObject row = new GameObject("UserRow");
-			GameObject crown = new GameObject("Crown");
+			Telmeno.EventToEnable crown = Make<Telmeno.EventToEnable>("Crown", c =>
+			{
+				c.m_eventID = "SetExtraRankCrown";
+				c.m_onlyObjectEvent = true;
+				c.useParamBool = true;
+				c.targetComp = new Component[] { c.gameObject.AddComponent<BoxCollider>() };
+			});
 			crown.transform.parent = row.transform;
-			crown.SetActive(false);
-			Collider crownShown = crown.AddComponent<BoxCollider>();
-			crownShown.enabled = false;
-			Telmeno.EventToEnable showCrown = crown.AddComponent<Telmeno.EventToEnable>();
-			showCrown.m_eventID = "SetExtraRankCrown";
-			showCrown.m_onlyObjectEvent = true;
-			showCrown.useParamBool = true;
-			showCrown.targetComp = new Component[] { crownShown };
-			crown.SetActive(true);
+			crown.collider.enabled = false;
 			Leaderboard_ExtraStage board = Make<Leaderboard_ExtraStage>("ExtraLeaderboard", b => b.userDataObj = row);
 			GameObject grid = new GameObject("Grid", typeof(UIGrid));
 			grid.transform.parent = board.transform;
@@ -105,20 +104,17 @@ namespace Game.Tests
 		[Fact]
 		public void ALikeGoesToTheServerForTheStagePlayed()
 		{
-			GameSession.Boot();
-			Assert.True(GameSession.RunTo(State.PLAYING));
+			MenuScene.BootToMainMenu();
 			string level = "Stage01-01";
 			Application.LoadLevel(level);
 			EngineLoop.Frame();
-			List<IDictionary> likeRank = new List<IDictionary>();
-			GameObject ear = new GameObject("Ear");
-			UnityEngine.Object.DontDestroyOnLoad(ear);
-			Telmeno.EventManager.AddEventListener(ear, "GetLevelLikeRankFromServer", (e, o, b, s, ex) => { likeRank.Add((IDictionary)ex[0]); return true; });
+			List<object[]> likeRank = UIKit.Listen("GetLevelLikeRankFromServer").Extras;
 
 			Assert.True(ServerSessionMgr.GetLevelLikerank(level));
 			EngineLoop.Run(2);
-			int likes = Convert.ToInt32(likeRank[0]["like"]);
-			Assert.Equal(0, Convert.ToInt32(likeRank[0]["likerank"]));
+			IDictionary before = (IDictionary)likeRank[0][0];
+			int likes = Convert.ToInt32(before["like"]);
+			Assert.Equal(0, Convert.ToInt32(before["likerank"]));
 
 			LikeButton button = Make<LikeButton>("LikeButton");
 			EngineLoop.Frame();
@@ -126,8 +122,9 @@ namespace Game.Tests
 			EngineLoop.Run(2);
 			Assert.True(ServerSessionMgr.GetLevelLikerank(level));
 			EngineLoop.Run(2);
-			Assert.Equal(likes + 1, Convert.ToInt32(likeRank[1]["like"]));
-			Assert.Equal(1, Convert.ToInt32(likeRank[1]["likerank"]));
+			IDictionary after = (IDictionary)likeRank[1][0];
+			Assert.Equal(likes + 1, Convert.ToInt32(after["like"]));
+			Assert.Equal(1, Convert.ToInt32(after["likerank"]));
 		}
 	}
 }

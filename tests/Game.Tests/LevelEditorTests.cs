@@ -114,9 +114,9 @@ namespace Game.Tests
 			EventManager.Broadcast("GamePlayGo");
 			Assert.True(EngineLoop.RunUntil(() => game.currState == PuzzleGameF.GameState.Victory, 400));
 
-			using PuzzleEventLog heard = new PuzzleEventLog("UIGameLoadLevel");
+			List<string> loads = UIKit.Listen("UIGameLoadLevel");
 			EventManager.Broadcast("Win-Map");
-			Assert.Equal("EditStage", heard.String("UIGameLoadLevel"));
+			Assert.Equal(new[] { "True:EditStage" }, loads);
 			Assert.False(GlobalValue.editStageFlag);
 		}
 
@@ -129,7 +129,7 @@ namespace Game.Tests
 			server.AddComponent<ServerSessionUpdate>();
 			server.SetActive(true);
 			EditorScene();
-			using PuzzleEventLog heard = new PuzzleEventLog("SetPieceText3");
+			List<string> rightArrows = UIKit.Listen("SetPieceText3");
 			PaintRowStage();
 			PuzzleEditor.Instance.SaveMapToServer();
 			EngineLoop.Run(3);
@@ -139,7 +139,7 @@ namespace Game.Tests
 			Drag(2, 2);
 			EventManager.Broadcast("ArrowCountAdd", null, true, "3");
 			Assert.Equal(6, EditorItemsAt("Ground").Count);
-			Assert.Equal("3", heard.String("SetPieceText3"));
+			Assert.Equal("True:3", rightArrows[^1]);
 
 			ArrayList ids = null;
 			MessageDispatcher.OnMessageDispatch list = msg => ids = (ArrayList)msg.data[1];
@@ -147,14 +147,14 @@ namespace Game.Tests
 			ServerSessionMgr.GetEditLevelList();
 			EngineLoop.Run(3);
 			MessageDispatcher.RemoveEventListener(MessageMode.DEDITLEVELLIST_RESPONSE, list);
-			ServerSessionMgr.GetEditLevel((string)ids[ids.Count - 1]);
+			ServerSessionMgr.GetEditLevel((string)ids[^1]);
 			EngineLoop.Run(3);
 
 			List<Vector3> ground = EditorItemsAt("Ground");
 			Assert.Equal(5, ground.Count);
 			Assert.DoesNotContain(new Vector3(30f, 0f, 30f), ground);
 			Assert.Equal(new Vector3(60f, 0f, 0f), EditorItemsAt("Goal")[0]);
-			Assert.Equal("2", heard.String("SetPieceText3"));
+			Assert.Equal("True:2", rightArrows[^1]);
 		}
 
 		[Fact]
@@ -200,15 +200,13 @@ namespace Game.Tests
 			Transform start = PuzzleScene.Prefab("Edit/Start", "EditorItem").transform;
 			Transform follow = new GameObject("CameraTarget").transform;
 			follow.position = new Vector3(15f, 0f, 15f);
-			GameObject cam = new GameObject("EditCamera");
-			cam.SetActive(false);
-			cam.tag = "MainCamera";
-			cam.AddComponent<Camera>();
-			DORTARENCamera follower = cam.AddComponent<DORTARENCamera>();
-			follower.followTarget = follow;
-			follower.angle = new Vector3(90f, 0f, 0f);
-			follower.distance = 100f;
-			cam.SetActive(true);
+			Make<DORTARENCamera>("EditCamera", c => {
+				c.tag = "MainCamera";
+				c.gameObject.AddComponent<Camera>();
+				c.followTarget = follow;
+				c.angle = new Vector3(90f, 0f, 0f);
+				c.distance = 100f;
+			});
 			GameObject itemBox = new GameObject("ItemBoxCamera");
 			itemBox.AddComponent<Camera>().rect = new Rect(0f, 0f, 1f, 0.1f);
 			GameObject play = new GameObject("PlayButton");
@@ -230,11 +228,7 @@ namespace Game.Tests
 
 			// Floor drawn on (1,0) and (2,1), then Play.
 			Drag(1, 0, 2, 0, 2, 1);
-			Vector3 button = new Vector3(0.9f * Screen.width, 0.9f * Screen.height, 0f);
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = button });
-			EngineLoop.Frame();
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = button });
-			EngineLoop.Run(3);
+			Tap(new Vector2(0.9f * Screen.width, 0.9f * Screen.height));
 			Assert.Equal("EditPlay", Application.loadedLevelName);
 
 			Transform player = new GameObject("Player").transform;

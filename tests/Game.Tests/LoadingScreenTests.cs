@@ -43,11 +43,7 @@ namespace Game.Tests
 			lsm.CloseLoadScreenEventID = "LoadScreen.Close";
 			lsm.minimumLoadingTime = 1f;
 			lsm.EndLoadEvent = UIKit.Element("DestroyLoadingScreenPanel");
-			EventToDestroy closer = prefab.AddComponent<EventToDestroy>();
-			closer.m_eventID = "DestroyLoadingScreenPanel";
-			closer.destroySelf = true;
-			closer.destroyTargetList = new GameObject[0];
-			closer.destroyCompList = new Component[0];
+			UIKit.DestroyedBy(prefab, "DestroyLoadingScreenPanel");
 			return prefab;
 		}
 
@@ -118,7 +114,7 @@ namespace Game.Tests
 			for (int i = 0; i < 60; i++)
 			{
 				EngineLoop.Frame();
-				if (seen.Count == 0 || seen[seen.Count - 1] != label.text)
+				if (seen.Count == 0 || seen[^1] != label.text)
 					seen.Add(label.text);
 			}
 			Assert.Equal(new[] { "Loading", "Loading.", "Loading..", "Loading...", "Loading", "Loading." }, seen.GetRange(0, 6).ToArray());
@@ -141,12 +137,12 @@ namespace Game.Tests
 
 			EngineLoop.Run(2);
 			Assert.Contains("True:", shown);
-			string first = tips[tips.Count - 1].Substring(5);
+			string first = tips[^1].Substring(5);
 			Assert.Contains(first, all);
 			EngineLoop.Run(100);
-			Assert.Equal(first, tips[tips.Count - 1].Substring(5));
+			Assert.Equal(first, tips[^1].Substring(5));
 			EngineLoop.Run(60);
-			string second = tips[tips.Count - 1].Substring(5);
+			string second = tips[^1].Substring(5);
 			Assert.Contains(second, all);
 			Assert.NotEqual(first, second);
 		}

@@ -45,10 +45,10 @@ namespace Game.Tests
 		/// The main menu with the two chapters' books and the last, coming-soon book (which holds no
 		/// chapter).
 		/// </summary>
-		public static MainMenuSystem Menu(out GameObject[] books, GameObject locker = null)
+		public static MainMenuSystem Menu(GameObject locker = null)
 		{
 			AnimationClip open = new AnimationClip { name = "BookOpen" };
-			books = new GameObject[] { Book("Chapter_01", open), Book("Chapter_02", open, locker), new GameObject("ComingSoon") };
+			GameObject[] books = { Book("Chapter_01", open), Book("Chapter_02", open, locker), new GameObject("ComingSoon") };
 			GameObject go = new GameObject("MainMenuSystem");
 			go.SetActive(false);
 			MainMenuSystem menu = go.AddComponent<MainMenuSystem>();
@@ -74,25 +74,6 @@ namespace Game.Tests
 		}
 	}
 
-	/// <summary>Records the object events one object receives.</summary>
-	internal class ObjectEventRecorder : MonoBehaviour
-	{
-		public readonly List<string> heard = new List<string>();
-
-		public ObjectEventRecorder Listen(params string[] eventIDs)
-		{
-			foreach (string id in eventIDs)
-				EventManager.AddObjectEventListener(gameObject, id, OnEvent);
-			return this;
-		}
-
-		bool OnEvent(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
-		{
-			heard.Add(eventID + ":" + paramBool);
-			return true;
-		}
-	}
-
 	public class MainMenuTests : GameTest
 	{
 		[Fact]
@@ -103,15 +84,16 @@ namespace Game.Tests
 			List<string> title = UIKit.Listen("UIGame.MainMenu");
 			List<string> chapters = UIKit.Listen("UIGame.ChapterSelect");
 			List<string> map = UIKit.Listen("LoadMapChapter_01Panel");
-			GameObject[] books;
-			MainMenuSystem menu = MenuScene.Menu(out books);
-			ObjectEventRecorder book1 = books[0].AddComponent<ObjectEventRecorder>().Listen("ShowPlayerOnBook", "PlayJumpBookAnim");
-			ObjectEventRecorder book2 = books[1].AddComponent<ObjectEventRecorder>().Listen("SetBookDark");
+			MainMenuSystem menu = MenuScene.Menu();
+			GameObject[] books = menu.m_chapterBook;
+			List<string> playerOnBook1 = UIKit.Listen("ShowPlayerOnBook", books[0]);
+			List<string> jumpIntoBook1 = UIKit.Listen("PlayJumpBookAnim", books[0]);
+			List<string> book2Dark = UIKit.Listen("SetBookDark", books[1]);
 
 			EngineLoop.Frame();
 			Assert.Single(title);
-			Assert.Equal(new[] { "SetBookDark:True" }, book2.heard);
-			Assert.Contains("ShowPlayerOnBook:True", book1.heard);
+			Assert.Equal(new[] { "True:" }, book2Dark);
+			Assert.Contains("True:", playerOnBook1);
 			Assert.Equal("Stage01-01", SaveSlot.instance.GetData(SaveSlot.savetype.PLAYER_POSITION, null, 0));
 			Assert.Equal("Chapter_01", MainMenuSystem.CurrChapterName());
 			Assert.Equal(new Vector3(1.2f, 1.2f, 1.2f), books[0].transform.localScale);
@@ -125,11 +107,9 @@ namespace Game.Tests
 
 			// A tap on the open book in focus, in the middle of the screen, plays its jump-in.
 			Vector2 middle = new Vector2(Screen.width / 2f, Screen.height / 2f);
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = middle });
-			EngineLoop.Run(2);
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = middle });
-			EngineLoop.Run(2);
-			Assert.Contains("PlayJumpBookAnim:True", book1.heard);
+			Finger(TouchPhase.Began, middle);
+			Finger(TouchPhase.Ended, middle);
+			Assert.Contains("True:", jumpIntoBook1);
 
 			// The book's jump-in animation ends: the camera goes in over two legs and the chapter's
 			// map panel is asked for.
@@ -153,9 +133,9 @@ namespace Game.Tests
 			List<string> coins = UIKit.Listen("SetCoinToUnlock");
 			List<string> map = UIKit.Listen("LoadMapChapter_02Panel");
 			GameObject locker = new GameObject("Locker");
-			ObjectEventRecorder lockAnim = locker.AddComponent<ObjectEventRecorder>().Listen("AnimReadyUnlock", "AnimUnlock");
-			GameObject[] books;
-			MenuScene.Menu(out books, locker);
+			List<string> readyUnlockAnim = UIKit.Listen("AnimReadyUnlock", locker);
+			List<string> unlockAnim = UIKit.Listen("AnimUnlock", locker);
+			MenuScene.Menu(locker);
 			EngineLoop.Frame();
 			Assert.Equal("Chapter_02", MainMenuSystem.CurrChapterName());
 			Assert.Equal(CheckUnlock.STATE_LOCKED, CheckUnlock.instance.Chapter("Chapter_02"));
@@ -169,7 +149,8 @@ namespace Game.Tests
 			SaveSlot.instance.SaveData(SaveSlot.savetype.STARFOUND, 3, "Stage01-01");
 			EventManager.Broadcast("SyncDataFinish");
 			Assert.Equal(CheckUnlock.STATE_UNLOCKABLE, CheckUnlock.instance.Chapter("Chapter_02"));
-			Assert.Equal(new[] { "AnimReadyUnlock:True" }, lockAnim.heard);
+			Assert.Equal(new[] { "True:" }, readyUnlockAnim);
+			Assert.Empty(unlockAnim);
 
 			EventManager.Broadcast("GoChapterScreen");
 			EngineLoop.Run(20);
@@ -189,7 +170,7 @@ namespace Game.Tests
 			Assert.Single(notEnough);
 			Assert.Equal("100", MoneyMgr.Get());
 			Assert.Equal(CheckUnlock.STATE_NOT_COMPLETE, CheckUnlock.instance.Chapter("Chapter_02"));
-			Assert.Contains("AnimUnlock:True", lockAnim.heard);
+			Assert.Contains("True:", unlockAnim);
 
 			// With no jump-in event from the book, the menu goes into the chapter by itself.
 			Assert.True(EngineLoop.RunUntil(() => map.Count > 0, 400));
@@ -204,7 +185,7 @@ namespace Game.Tests
 			GameObject book2 = new GameObject("Chapter_02");
 			book2.transform.position = new Vector3(3f, 0f, 0f);
 			Camera cam = new GameObject("MenuCamera").AddComponent<Camera>();
-			ObjectEventRecorder camMoves = cam.gameObject.AddComponent<ObjectEventRecorder>().Listen("StartTransformCamera");
+			List<string> camMoves = UIKit.Listen("StartTransformCamera", cam.gameObject);
 			Make<ChapterSelectMenu>("ChapterSelectMenu", c =>
 			{
 				c.menuCamera = cam;
@@ -242,14 +223,14 @@ namespace Game.Tests
 			EngineLoop.Frame();
 			EventManager.Broadcast("ChapterClick", book2, true, string.Empty);
 			Assert.Equal(new[] { "False:Chapter_Not_Unlock" }, notUnlocked);
-			Assert.Empty(camMoves.heard);
+			Assert.Empty(camMoves);
 
 			EventManager.Broadcast("DragBook", null, true, string.Empty, new object[] { new Vector2(200f, 0f) });
 			EngineLoop.Frame();
 			EventManager.Broadcast("ChapterClick", book1, true, string.Empty);
 			Assert.Equal("Chapter_01", APUIGame.GetCurrChapter());
 			EngineLoop.Run(31);
-			Assert.Single(camMoves.heard);
+			Assert.Single(camMoves);
 
 			// The camera's move ends in the map state, which asks for the chapter's map panel.
 			EventManager.Broadcast("UIGame.Map");
@@ -264,13 +245,13 @@ namespace Game.Tests
 		}
 
 		/// <summary>Leaves the main menu for a stage and comes back as the stage's win buttons do.</summary>
-		static MainMenuSystem BackFromStage(string stage, out GameObject[] books)
+		static MainMenuSystem BackFromStage(string stage)
 		{
 			Application.LoadLevel(stage);
 			EngineLoop.Frame();
 			EventManager.Broadcast("GoMainMenu");
 			Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "MainMenu", 10));
-			MainMenuSystem menu = MenuScene.Menu(out books);
+			MainMenuSystem menu = MenuScene.Menu();
 			EngineLoop.Frame();
 			return menu;
 		}
@@ -283,19 +264,18 @@ namespace Game.Tests
 			List<string> map = UIKit.Listen("LoadMapChapter_01Panel");
 			List<string> chapters = UIKit.Listen("UIGame.ChapterSelect");
 			List<string> title = UIKit.Listen("UIGame.MainMenu");
-			GameObject[] books;
-			MenuScene.Menu(out books);
+			MenuScene.Menu();
 			EngineLoop.Frame();
 			Assert.Single(title);
 
-			MainMenuSystem menu = BackFromStage("Stage01-02", out books);
+			MainMenuSystem menu = BackFromStage("Stage01-02");
 			Assert.Single(map);
 			Assert.Single(title);
-			Assert.Equal(books[0].GetComponent<BookChapterInit>().m_cameraNear.transform.position, menu.m_mainCamera.position);
+			Assert.Equal(menu.m_chapterBook[0].GetComponent<BookChapterInit>().m_cameraNear.transform.position, menu.m_mainCamera.position);
 
 			// "Next" after a chapter's last stage goes to chapter select on the following book.
 			GlobalValue.goChapterFlag = true;
-			menu = BackFromStage("Stage01-05", out books);
+			menu = BackFromStage("Stage01-05");
 			Assert.Single(map);
 			Assert.Single(chapters);
 			Assert.Equal("Chapter_02", MainMenuSystem.CurrChapterName());
@@ -313,8 +293,7 @@ namespace Game.Tests
 			List<string> energyBook = UIKit.Listen("UIGame.EnergyBook");
 			List<string> mapFade = UIKit.Listen("FadeoutMapPanel");
 			List<string> quit = UIKit.Listen("DialogQuitGame");
-			GameObject[] books;
-			MainMenuSystem menu = MenuScene.Menu(out books);
+			MainMenuSystem menu = MenuScene.Menu();
 			EngineLoop.Frame();
 			EventManager.Broadcast("GoChapterScreen");
 			EngineLoop.Run(20);
@@ -327,7 +306,7 @@ namespace Game.Tests
 			EngineLoop.Run(40);
 			Assert.Single(chapters);
 			EventManager.Broadcast("MapEndFade");
-			Assert.Equal(-1f, books[0].GetComponent<Animation>()["BookOpen"].speed);
+			Assert.Equal(-1f, menu.m_chapterBook[0].GetComponent<Animation>()["BookOpen"].speed);
 			Assert.True(EngineLoop.RunUntil(() => chapters.Count == 2, 40));
 
 			// The energy book's system lives while its screen is shown.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Telmeno;
 using UnityEngine;
 using Xunit;
@@ -10,16 +11,6 @@ namespace Game.Tests
 	/// </summary>
 	public class OptionsTests : GameTest
 	{
-		static GameObject Button(string name, string eventID)
-		{
-			NGUIToEvent button = Make<NGUIToEvent>(name, b => b.eventOnNGUI = new EventArray
-			{
-				eventArray = new[] { new EventElement { eventID = eventID, eventTarget = new Object[0] } }
-			});
-			button.gameObject.AddComponent<UISprite>();
-			return button.gameObject;
-		}
-
 		/// <summary>The option bar as the menus hold it: the button two levels under its root, with the mute overlays.</summary>
 		static OptionButton OptionBar(out UISprite musicOff, out UISprite soundOff)
 		{
@@ -42,47 +33,41 @@ namespace Game.Tests
 		[Fact]
 		public void OptionButtonOpensTheMenuAndALevelLoadClosesIt()
 		{
-			Boot.CreateBootScene();
-			Assert.True(Boot.RunToMainMenu());
-			UISprite musicOff, soundOff;
-			OptionButton option = OptionBar(out musicOff, out soundOff);
+			MenuScene.BootToMainMenu();
+			OptionButton option = OptionBar(out _, out _);
 			GameObject.DontDestroyOnLoad(option.transform.root.gameObject);
-			GameObject menuButton = Button("OptionMenuButton", "ActivateOptionItem");
+			GameObject menuButton = UIKit.Button("OptionMenuButton", "ActivateOptionItem");
 			GameObject.DontDestroyOnLoad(menuButton);
+			List<string> menu = UIKit.Listen("SetActivate", option.gameObject);
+			List<string> version = UIKit.Listen("SetVersionText");
 
-			using (HeardEvents menu = new HeardEvents("SetActivate", option.gameObject))
-			using (HeardEvents version = new HeardEvents("SetVersionText"))
-			{
-				EngineLoop.Run(2);
-				Assert.False(menu.Bools[menu.Bools.Count - 1]);
-				menu.Bools.Clear();
+			EngineLoop.Run(2);
+			Assert.Equal("False:", menu[^1]);
+			menu.Clear();
 
-				UICamera.Click(menuButton);
-				new GameObject("OptionPanel").AddComponent<OptionPanel>();
-				EngineLoop.Frame();
-				Assert.Equal(new[] { true }, menu.Bools);
-				Assert.Equal(new[] { CurrentBundleVersion.version + " Unknown IP" }, version.Strings);
+			UICamera.Click(menuButton);
+			new GameObject("OptionPanel").AddComponent<OptionPanel>();
+			EngineLoop.Frame();
+			Assert.Equal(new[] { "True:" }, menu);
+			Assert.Equal(new[] { "True:" + CurrentBundleVersion.version + " Unknown IP" }, version);
 
-				UICamera.Click(menuButton);
-				UICamera.Click(menuButton);
-				Assert.Equal(new[] { true, false, true }, menu.Bools);
+			UICamera.Click(menuButton);
+			UICamera.Click(menuButton);
+			Assert.Equal(new[] { "True:", "False:", "True:" }, menu);
 
-				EventManager.Broadcast("UIGameLoadLevel", null, true, "FarmScene");
-				Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "FarmScene", 30));
-				EngineLoop.Frame();
-				Assert.False(menu.Bools[menu.Bools.Count - 1]);
-			}
+			EventManager.Broadcast("UIGameLoadLevel", null, true, "FarmScene");
+			Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "FarmScene", 30));
+			EngineLoop.Frame();
+			Assert.Equal("False:", menu[^1]);
 		}
 
 		[Fact]
 		public void MusicAndSoundSwitchesMuteApartAndAreRemembered()
 		{
-			Boot.CreateBootScene();
-			Assert.True(Boot.RunToMainMenu());
-			GameObject musicButton = Button("MusicButton", "ToggleMusic");
-			GameObject soundButton = Button("SoundButton", "ToggleSound");
-			UISprite musicOff, soundOff;
-			OptionButton option = OptionBar(out musicOff, out soundOff);
+			MenuScene.BootToMainMenu();
+			GameObject musicButton = UIKit.Button("MusicButton", "ToggleMusic");
+			GameObject soundButton = UIKit.Button("SoundButton", "ToggleSound");
+			OptionButton option = OptionBar(out UISprite musicOff, out UISprite soundOff);
 			EngineLoop.Frame();
 			Assert.Equal(0f, musicOff.alpha);
 			Assert.False(MasterAudio.PlaylistsMuted);
@@ -116,28 +101,24 @@ namespace Game.Tests
 		[Fact]
 		public void OptionBarHidesWhileAResultPanelOrATutorialIsUp()
 		{
-			Boot.CreateBootScene();
-			Assert.True(Boot.RunToMainMenu());
-			UISprite musicOff, soundOff;
-			OptionBar(out musicOff, out soundOff);
+			MenuScene.BootToMainMenu();
+			OptionBar(out _, out _);
 			GameObject winPanel = new GameObject("WinPanel2");
-			using (HeardEvents bar = new HeardEvents("ShowOptionPanel"))
-			{
-				EngineLoop.Run(2);
-				Assert.Empty(bar.Bools);
+			List<string> bar = UIKit.Listen("ShowOptionPanel");
+			EngineLoop.Run(2);
+			Assert.Empty(bar);
 
-				UISystem.RegisterObject(winPanel, "WinPanel2");
-				EngineLoop.Run(2);
-				Object.Destroy(winPanel);
-				EngineLoop.Run(2);
-				Assert.Equal(new[] { false, true }, bar.Bools);
+			UISystem.RegisterObject(winPanel, "WinPanel2");
+			EngineLoop.Run(2);
+			Object.Destroy(winPanel);
+			EngineLoop.Run(2);
+			Assert.Equal(new[] { "False:", "True:" }, bar);
 
-				MainMenuSystem.m_isAvatarTutorial = true;
-				EngineLoop.Frame();
-				MainMenuSystem.m_isAvatarTutorial = false;
-				EngineLoop.Frame();
-				Assert.Equal(new[] { false, true, false, true }, bar.Bools);
-			}
+			MainMenuSystem.m_isAvatarTutorial = true;
+			EngineLoop.Frame();
+			MainMenuSystem.m_isAvatarTutorial = false;
+			EngineLoop.Frame();
+			Assert.Equal(new[] { "False:", "True:", "False:", "True:" }, bar);
 		}
 	}
 }

@@ -9,23 +9,14 @@ namespace Game.Tests
 	{
 		Animation m_anim;
 		OwlController m_owl;
-		readonly List<string> m_heard = new List<string>();
-
-		static readonly string[] s_clips = { "Flapping", "Fly", "FlyLanding", "Happy", "Idle", "Sad", "Shock", "Talk" };
+		List<string> m_heard;
 
 		/// <summary>The owl as its prefab holds it: the model with its clips under the root that tilts, listening for "Owl".</summary>
 		void MakeOwl()
 		{
-			OwlAnimations clips = new OwlAnimations();
 			GameObject model = new GameObject("OwlModel");
 			m_anim = model.AddComponent<Animation>();
-			foreach (string name in s_clips)
-			{
-				AnimationClip clip = new AnimationClip();
-				clip.name = name;
-				m_anim.AddClip(clip, name);
-				typeof(OwlAnimations).GetField(name).SetValue(clips, clip);
-			}
+			OwlAnimations clips = UIKit.Clips(new OwlAnimations(), m_anim);
 			m_owl = Make<OwlController>("Owl", o =>
 			{
 				o.m_eventID = "Owl";
@@ -34,16 +25,8 @@ namespace Game.Tests
 				o.m_cameraStandPoint = new GameObject("StandPoint").transform;
 				model.transform.parent = o.transform;
 			});
-			foreach (string sound in new[] { "AudioOwl_Hoot", "AudioOwl_Shock", "AudioOwl_Fall" })
-				EventManager.AddObjectEventListener(m_owl.gameObject, sound, Heard);
-			EventManager.AddEventListener(m_owl.gameObject, "OwlHitFall", Heard);
+			m_heard = UIKit.Log(m_owl.gameObject, "AudioOwl_Hoot", "AudioOwl_Shock", "AudioOwl_Fall", "OwlHitFall");
 			EngineLoop.Run(2);
-		}
-
-		bool Heard(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
-		{
-			m_heard.Add(eventID);
-			return true;
 		}
 
 		float Weight(string clip) { return m_anim[clip].weight; }
@@ -57,7 +40,7 @@ namespace Game.Tests
 
 			EventManager.Broadcast("Owl", null, true, "Talk");
 			EngineLoop.Run(15);
-			Assert.Equal(new[] { "AudioOwl_Hoot" }, m_heard);
+			Assert.Equal(new[] { "AudioOwl_Hoot:True:" }, m_heard);
 			Assert.Equal(1f, Weight("Talk"));
 			Assert.Equal(0f, Weight("Idle"));
 
@@ -82,7 +65,7 @@ namespace Game.Tests
 			Assert.Empty(m_heard);
 
 			EventManager.Broadcast("Owl", null);
-			Assert.Equal(new[] { "OwlHitFall", "AudioOwl_Fall" }, m_heard);
+			Assert.Equal(new[] { "OwlHitFall:True:", "AudioOwl_Fall:True:" }, m_heard);
 			EngineLoop.Run(20);
 			Assert.Equal(270f, m_owl.m_owlRoot.transform.eulerAngles.z, 1);
 			// Taps while it falls do not knock it over again.
@@ -100,7 +83,7 @@ namespace Game.Tests
 			EngineLoop.Run(160);
 			m_heard.Clear();
 			EventManager.Broadcast("Owl", null);
-			Assert.DoesNotContain("OwlHitFall", m_heard);
+			Assert.DoesNotContain("OwlHitFall:True:", m_heard);
 		}
 	}
 }

@@ -47,36 +47,35 @@ namespace Game.Tests
 			PhotoSystem();
 			EngineLoop.Frame();
 
-			using (HeardEvents optionBar = new HeardEvents("ShowOptionPanel"))
-			using (HeardEvents sharePanel = new HeardEvents("LoadPhotoSharePanel"))
-			using (HeardEvents photo = new HeardEvents("SetPhotoTexture"))
-			using (HeardEvents modePanel = new HeardEvents("LoadPhotoModePanel"))
-			{
-				EventManager.Broadcast("PhotoButtonPressed");
-				Assert.True(m_photoCamera.enabled);
-				Assert.Equal(new[] { false }, optionBar.Bools);
-				// Portrait: 50 away from the player, raised to the lowest pitch allowed (10 degrees).
-				Assert.Equal(50f * Mathf.Sin(10f * Mathf.Deg2Rad), m_photoCamera.transform.position.y, 3);
-				Assert.Equal(-50f * Mathf.Cos(10f * Mathf.Deg2Rad), m_photoCamera.transform.position.z, 3);
+			Heard optionBar = UIKit.Listen("ShowOptionPanel");
+			Heard sharePanel = UIKit.Listen("LoadPhotoSharePanel");
+			Heard photo = UIKit.Listen("SetPhotoTexture");
+			Heard modePanel = UIKit.Listen("LoadPhotoModePanel");
 
-				EventManager.Broadcast("PhotoCamera_FarView");
-				Assert.Equal(m_far.transform.position, m_photoCamera.transform.position);
-				Assert.Equal(35f, m_photoCamera.fieldOfView);
+			EventManager.Broadcast("PhotoButtonPressed");
+			Assert.True(m_photoCamera.enabled);
+			Assert.Equal(new[] { "False:" }, optionBar);
+			// Portrait: 50 away from the player, raised to the lowest pitch allowed (10 degrees).
+			Assert.Equal(50f * Mathf.Sin(10f * Mathf.Deg2Rad), m_photoCamera.transform.position.y, 3);
+			Assert.Equal(-50f * Mathf.Cos(10f * Mathf.Deg2Rad), m_photoCamera.transform.position.z, 3);
 
-				EventManager.Broadcast("PhotoCameraShot");
-				EngineLoop.Run(5);
-				Assert.Single(sharePanel.Bools);
-				Texture2D shot = (Texture2D)photo.Extras[0][0];
-				Assert.Equal(Screen.width, shot.width);
-				Assert.Equal((float)Screen.width / Screen.height, (float)photo.Extras[0][1]);
-				Assert.Equal(1 << 10, ui.cullingMask);
+			EventManager.Broadcast("PhotoCamera_FarView");
+			Assert.Equal(m_far.transform.position, m_photoCamera.transform.position);
+			Assert.Equal(35f, m_photoCamera.fieldOfView);
 
-				EventManager.Broadcast("PhotoShareCancel");
-				Assert.Single(modePanel.Bools);
-				EventManager.Broadcast("LeavePhotoMode");
-				Assert.False(m_photoCamera.enabled);
-				Assert.Equal(new[] { false, true }, optionBar.Bools);
-			}
+			EventManager.Broadcast("PhotoCameraShot");
+			EngineLoop.Run(5);
+			Assert.Single(sharePanel);
+			Texture2D shot = (Texture2D)photo.Extras[0][0];
+			Assert.Equal(Screen.width, shot.width);
+			Assert.Equal((float)Screen.width / Screen.height, (float)photo.Extras[0][1]);
+			Assert.Equal(1 << 10, ui.cullingMask);
+
+			EventManager.Broadcast("PhotoShareCancel");
+			Assert.Single(modePanel);
+			EventManager.Broadcast("LeavePhotoMode");
+			Assert.False(m_photoCamera.enabled);
+			Assert.Equal(new[] { "False:", "True:" }, optionBar);
 		}
 
 		[Fact]
@@ -86,11 +85,9 @@ namespace Game.Tests
 			EngineLoop.Frame();
 			EventManager.Broadcast("PhotoButtonPressed");
 
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = new Vector2(480f, 320f) });
-			EngineLoop.Run(2);
+			Finger(TouchPhase.Began, new Vector2(480f, 320f));
 			// Most of a screen to the right and up: far past the 50-degree limits.
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Moved, position = new Vector2(900f, 600f) });
-			EngineLoop.Run(2);
+			Finger(TouchPhase.Moved, new Vector2(900f, 600f));
 			Vector3 pos = m_photoCamera.transform.position;
 			Assert.Equal(50f * Mathf.Cos(50f * Mathf.Deg2Rad) * Mathf.Sin(-50f * Mathf.Deg2Rad), pos.x, 3);
 			Assert.Equal(50f * Mathf.Sin(50f * Mathf.Deg2Rad), pos.y, 3);
@@ -98,10 +95,8 @@ namespace Game.Tests
 			EngineLoop.Run(3);
 
 			EventManager.Broadcast("PhotoCamera_FarView");
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = new Vector2(480f, 320f) });
-			EngineLoop.Run(2);
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Moved, position = new Vector2(100f, 100f) });
-			EngineLoop.Run(2);
+			Finger(TouchPhase.Began, new Vector2(480f, 320f));
+			Finger(TouchPhase.Moved, new Vector2(100f, 100f));
 			Assert.Equal(m_far.transform.position, m_photoCamera.transform.position);
 		}
 

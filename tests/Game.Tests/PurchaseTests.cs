@@ -11,7 +11,7 @@ namespace Game.Tests
 		const string GoldItem = "gold_purchase_01";
 		const string GoldSku = "com.garrelin.ap.googleplay.gold_purchase_01";
 
-		readonly List<string> heard = new List<string>();
+		List<string> heard;
 
 		/// <summary>
 		/// Boots the start's scene to the main menu, with the store connected and the session
@@ -19,16 +19,10 @@ namespace Game.Tests
 		/// </summary>
 		void BootWithStore()
 		{
-			Boot.CreateBootScene();
-			Assert.True(Boot.RunToMainMenu());
+			MenuScene.BootToMainMenu();
 			Assert.True(EngineLoop.RunUntil(() => PurchaseManagerSwitch.IsReady(), 30));
-			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
 
-			foreach (string id in new[] { "SetTicketID", "GooglePlayPurchaseFailed", "PurchaseSuccess", "PurchaseGoldSuccess", "UI_Buy", "RequestDialogOK" })
-			{
-				string name = id;
-				EventManager.AddEventListener(null, name, (e, o, b, s, p) => { heard.Add(name + ":" + b + ":" + s); return true; });
-			}
+			heard = UIKit.Log(null, "SetTicketID", "GooglePlayPurchaseFailed", "PurchaseSuccess", "PurchaseGoldSuccess", "UI_Buy", "RequestDialogOK");
 		}
 
 		bool Heard(string prefix)

@@ -1,74 +1,19 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using Telmeno;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	/// <summary>
-	/// Keeps the last parameters (paramBool, paramString, paramEX) each listened event came with,
-	/// until disposed.
-	/// </summary>
-	internal sealed class PuzzleEventLog : IDisposable
-	{
-		readonly Dictionary<string, ParamEventDelegate> m_delegates = new Dictionary<string, ParamEventDelegate>();
-		readonly Dictionary<string, object[]> m_last = new Dictionary<string, object[]>();
-
-		public PuzzleEventLog(params string[] eventIDs)
-		{
-			foreach (string id in eventIDs) {
-				ParamEventDelegate d = (eventID, source, paramBool, paramString, paramEX) => {
-					m_last[eventID] = new object[] { paramBool, paramString, paramEX };
-					return true;
-				};
-				EventManager.AddEventListener(null, id, d);
-				m_delegates[id] = d;
-			}
-		}
-
-		public bool Has(string eventID) { return m_last.ContainsKey(eventID); }
-
-		public bool Bool(string eventID) { return (bool)m_last[eventID][0]; }
-
-		public string String(string eventID) { return (string)m_last[eventID][1]; }
-
-		public object[] Ex(string eventID) { return (object[])m_last[eventID][2]; }
-
-		public void Dispose()
-		{
-			foreach (KeyValuePair<string, ParamEventDelegate> d in m_delegates)
-				EventManager.RemoveEventListener(null, d.Key, d.Value);
-		}
-	}
-
 	/// <summary>A puzzle stage's prefabs and scene objects, set up as the game's prefabs hold them, and a player's taps.</summary>
 	internal static class PuzzleScene
 	{
 		public static GameObject Prefab(string path, string tag = null)
 		{
-			GameObject go = (GameObject)Resources.Load("Prefabs/" + path);
+			GameObject go = UIKit.Prefab("Prefabs/" + path);
 			if (tag != null) go.tag = tag;
 			return go;
-		}
-
-		/// <summary>Every clip slot of a character's clip list filled, the clips held by its Animation.</summary>
-		public static T Clips<T>(Animation anim = null) where T : new()
-		{
-			T clips = new T();
-			foreach (FieldInfo f in typeof(T).GetFields()) {
-				AnimationClip clip = new AnimationClip { name = f.Name };
-				if (f.FieldType == typeof(AnimationClip))
-					f.SetValue(clips, clip);
-				else if (f.FieldType == typeof(AnimationClip[]))
-					f.SetValue(clips, new[] { clip });
-				if (anim != null)
-					anim.AddClip(clip, clip.name);
-			}
-			return clips;
 		}
 
 		/// <summary>The prefabs the extra stages' level data names.</summary>
@@ -83,13 +28,13 @@ namespace Game.Tests
 			EventToEvent relay = goal.AddComponent<EventToEvent>();
 			relay.m_eventID = "OnReachGoal";
 			relay.m_onlyObjectEvent = true;
-			relay.eventOnEvent = new EventArray { eventArray = new[] { new EventElement { eventID = "PuzzleGameVictory", eventTarget = new Object[0] } } };
+			relay.eventOnEvent = UIKit.Events(UIKit.Element("PuzzleGameVictory"));
 
 			GameObject gretel = Prefab("Puzzle/Player_Gretel", "Player");
 			MotionPlayer player = gretel.AddComponent<MotionPlayer>();
 			player.m_myCharacterName = "Gretel";
 			player.m_animHandler = gretel.AddComponent<Animation>();
-			player.m_animClip = Clips<MotionPlayer.MyAnimClip>(player.m_animHandler);
+			player.m_animClip = UIKit.Clips(new MotionPlayer.MyAnimClip(), player.m_animHandler);
 			player.m_effectList = new MotionPlayer.EffectList { StartArrow = Prefab("Effect/StartArrow") };
 
 			GameObject cam = Prefab("Puzzle/PuzzleCamera", "MainCamera");
@@ -117,8 +62,6 @@ namespace Game.Tests
 		public static PuzzleGameF BuildExtraStage(string stageName)
 		{
 			AuthorStagePrefabs();
-			// A stage entered afresh: nothing left over to resume.
-			SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2);
 			JsonHandler.instance.loadFile("ExtraChapter01", (name, data) => ServerSessionMgr.m_ExtraChapterJson = (ArrayList)data);
 			ServerSessionMgr.ParseExtraChapterData(new DLevelList { data = ServerSessionMgr.m_ExtraChapterJson }, false);
 			GlobalValue.extraStageFlag = true;
@@ -142,14 +85,10 @@ namespace Game.Tests
 			go.SetActive(true);
 		}
 
-		/// <summary>A finger put down on the ground point under the main camera and lifted the next frame.</summary>
+		/// <summary>A tap on the ground point under the main camera.</summary>
 		public static void TapCell(int x, int z)
 		{
-			Vector3 screen = ScreenPoint(x, z);
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = screen });
-			EngineLoop.Frame();
-			Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = screen });
-			EngineLoop.Run(3);
+			GameTest.Tap(ScreenPoint(x, z));
 		}
 
 		public static Vector3 ScreenPoint(int x, int z)
@@ -195,12 +134,13 @@ namespace Game.Tests
 		{
 			PuzzleScene.SceneEffects();
 			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
-			using PuzzleEventLog heard = new PuzzleEventLog("UIGame.Lose", "RandomStageEnd");
+			List<string> lose = UIKit.Listen("UIGame.Lose");
+			List<string> randomStageEnd = UIKit.Listen("RandomStageEnd");
 
 			EventManager.Broadcast("GamePlayGo");
 			Assert.True(EngineLoop.RunUntil(() => game.currState == PuzzleGameF.GameState.Lose, 400));
-			Assert.True(heard.Has("UIGame.Lose"));
-			Assert.True(heard.Has("RandomStageEnd"));
+			Assert.NotEmpty(lose);
+			Assert.NotEmpty(randomStageEnd);
 		}
 
 		[Fact]
@@ -211,7 +151,7 @@ namespace Game.Tests
 			// broomhound follows the player's column into it.
 			Make<MotionEnemy>("Witch", e => {
 				e.transform.position = new Vector3(30f, 0f, 0f);
-				e.m_animClip = PuzzleScene.Clips<MotionEnemy.MyAnimClip>();
+				e.m_animClip = UIKit.Clips(new MotionEnemy.MyAnimClip());
 				e.m_effectList = new MotionEnemy.EffectList { StartArrow = PuzzleScene.Prefab("Effect/StartArrow") };
 			});
 			GameObject pathEnd = new GameObject("WolfPathVertex");
@@ -220,16 +160,18 @@ namespace Game.Tests
 				w.transform.position = new Vector3(30f, 0f, 45f);
 				w.transform.eulerAngles = new Vector3(0f, 180f, 0f);
 				w.m_pathVertex = pathEnd;
-				w.m_animClip = PuzzleScene.Clips<MotionPathWolf.MyAnimClip>();
+				w.m_animClip = UIKit.Clips(new MotionPathWolf.MyAnimClip());
 				w.m_effectList = new MotionPathWolf.EffectList();
 			});
 			Make<MotionBroom>("Broomhound", b => {
 				b.transform.position = new Vector3(45f, 0f, 30f);
-				b.m_animClip = PuzzleScene.Clips<MotionBroom.MyAnimClip>();
+				b.m_animClip = UIKit.Clips(new MotionBroom.MyAnimClip());
 				b.m_effectList = new MotionBroom.EffectList { StartArrow = PuzzleScene.Prefab("Effect/StartArrow") };
 			});
 			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-02");
-			using PuzzleEventLog heard = new PuzzleEventLog("SetResultScore", "ReachStar1", "ReachStar2");
+			Heard result = UIKit.Listen("SetResultScore");
+			List<string> star1 = UIKit.Listen("ReachStar1");
+			List<string> star2 = UIKit.Listen("ReachStar2");
 
 			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
 			EventManager.Broadcast("GamePlayGo");
@@ -239,12 +181,12 @@ namespace Game.Tests
 
 			// One of the three stars (the one at (0,4)), three enemies, and 2+2+2+2+0 arrows less
 			// the one placed.
-			Dictionary<string, object> score = (Dictionary<string, object>)heard.Ex("SetResultScore")[0];
+			Dictionary<string, object> score = (Dictionary<string, object>)result.Extras[^1][0];
 			Assert.Equal(3000, score["starscore"]);
 			Assert.Equal(3000, score["enemydefeatscore"]);
 			Assert.Equal(7 * 400, score["usedpiecescore"]);
-			Assert.True(heard.Bool("ReachStar1"));
-			Assert.False(heard.Bool("ReachStar2"));
+			Assert.Equal("True:", star1[^1]);
+			Assert.Equal("False:", star2[^1]);
 		}
 
 		[Fact]
@@ -255,7 +197,7 @@ namespace Game.Tests
 			MotionFriend friend = Make<MotionFriend>("RedRidingHood", f => {
 				f.transform.position = new Vector3(0f, 0f, 45f);
 				f.transform.eulerAngles = new Vector3(0f, 180f, 0f);
-				f.m_animClip = PuzzleScene.Clips<MotionFriend.MyAnimClip>();
+				f.m_animClip = UIKit.Clips(new MotionFriend.MyAnimClip());
 				f.m_effectList = new MotionFriend.EffectList { StartArrow = PuzzleScene.Prefab("Effect/StartArrow") };
 			});
 			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
@@ -272,28 +214,31 @@ namespace Game.Tests
 			GlobalValue.challengeFlag = true;
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, "FirstChallenge2");
 			Make<MotionEnemy>("Witch", e => {
-				e.m_animClip = PuzzleScene.Clips<MotionEnemy.MyAnimClip>();
+				e.m_animClip = UIKit.Clips(new MotionEnemy.MyAnimClip());
 				e.m_effectList = new MotionEnemy.EffectList();
 			});
-			using PuzzleEventLog heard = new PuzzleEventLog("LoadChallengeStartPanel", "SetReachGoldDistanceLabel", "SetPieceText0", "SetPieceText3");
+			List<string> startPanel = UIKit.Listen("LoadChallengeStartPanel");
+			List<string> gold = UIKit.Listen("SetReachGoldDistanceLabel");
+			List<string> piece0 = UIKit.Listen("SetPieceText0");
+			List<string> piece3 = UIKit.Listen("SetPieceText3");
 			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
 			EngineLoop.Frame();
 
 			Assert.Equal(PuzzleGameF.GameState.PrepareChallenge, game.currState);
-			Assert.True(heard.Has("LoadChallengeStartPanel"));
+			Assert.NotEmpty(startPanel);
 			Assert.Null(GameObject.Find("Witch"));
 			// The three authored stars give way to 80% of the 25 free cells; gold is 90% of those.
 			Assert.Equal(20, GameObject.FindGameObjectsWithTag("Pickup").Length);
-			Assert.Equal("18", heard.String("SetReachGoldDistanceLabel"));
-			Assert.Equal("5", heard.String("SetPieceText0"));
+			Assert.Equal("True:18", gold[^1]);
+			Assert.Equal("True:5", piece0[^1]);
 
 			EventManager.Broadcast("ChallengePlayStart");
 			Assert.Equal(PuzzleGameF.GameState.Place, game.currState);
 			EngineLoop.Frame();
 			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
 			Assert.Equal(ArrowType.Right, game.m_mapArrow[0, 4].type);
-			Assert.Equal("4", heard.String("SetPieceText0"));
-			Assert.Equal("4", heard.String("SetPieceText3"));
+			Assert.Equal("True:4", piece0[^1]);
+			Assert.Equal("True:4", piece3[^1]);
 		}
 
 		[Fact]

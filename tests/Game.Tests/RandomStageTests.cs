@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using Telmeno;
 using UnityEngine;
@@ -12,28 +11,20 @@ namespace Game.Tests
 	/// </summary>
 	public class RandomStageTests : GameTest
 	{
-		/// <summary>The random stage table as InitStage loads it.</summary>
-		static void LoadRandomLevelTable()
-		{
-			DataStructList.instance.init();
-			CSVHandler.instance.loadFile("RandomLevelInfoManager", (name, rows) =>
-				RandomLevelInfoManager.instance = (RandomLevelInfoManager)DataParser.instance.CSVParser(rows).targetObj);
-		}
-
 		/// <summary>The prefabs the table's rows name, as the game's prefabs hold them.</summary>
 		static void AuthorRandomPrefabs()
 		{
 			foreach (RandomLevelInfo info in RandomLevelInfoManager.instance.RandomLevelInfoList.Values) {
-				GameObject gretel = (GameObject)Resources.Load(info.Player);
+				GameObject gretel = UIKit.Prefab(info.Player);
 				if (gretel.GetComponent<MotionPlayer>() == null) {
 					MotionPlayer player = gretel.AddComponent<MotionPlayer>();
 					player.m_animClip = new MotionPlayer.MyAnimClip();
 					player.m_effectList = new MotionPlayer.EffectList();
 				}
-				GameObject game = (GameObject)Resources.Load(info.GameClass);
+				GameObject game = UIKit.Prefab(info.GameClass);
 				if (game.GetComponent<PuzzleGameF>() == null)
 					game.AddComponent<PuzzleGameF>().m_blockerTag = new string[0];
-				((GameObject)Resources.Load(info.Tile)).tag = "PuzzleGround";
+				UIKit.Prefab(info.Tile).tag = "PuzzleGround";
 			}
 		}
 
@@ -48,7 +39,7 @@ namespace Game.Tests
 		[Fact]
 		public void StoreConnectBuildsOneRandomStageFromTheTable()
 		{
-			LoadRandomLevelTable();
+			RandomLevelInfoManager.instance = (RandomLevelInfoManager)UIKit.Csv("RandomLevelInfoManager");
 			Assert.Equal(2, RandomLevelInfoManager.instance.RandomLevelInfoList.Count);
 			AuthorRandomPrefabs();
 			new GameObject("RandomStage").AddComponent<RandomStage>();

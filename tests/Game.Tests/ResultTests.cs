@@ -40,11 +40,6 @@ namespace Game.Tests
 			EventManager.Broadcast("SetResultExp", null, true, exp.ToString());
 		}
 
-		static string Last(List<string> heard)
-		{
-			return heard.Count > 0 ? heard[heard.Count - 1] : null;
-		}
-
 		[Fact]
 		public void WinCountsUpTheScoreAndExpThenFinishesAndBackGoesToTheMap()
 		{
@@ -61,15 +56,15 @@ namespace Game.Tests
 			SendWin(2500, 1000, 1000, 1250);
 
 			EngineLoop.Run(16);
-			Assert.InRange(int.Parse(Last(curr).Split(':')[1]), 1000, 1500);
+			Assert.InRange(int.Parse(curr[^1].Split(':')[1]), 1000, 1500);
 			Assert.Empty(exp.FindAll(e => e != "False:"));
 			Assert.Equal(new[] { "False:+1000" }, clearBonus);
 
 			Assert.True(EngineLoop.RunUntil(() => finish.Count > 0, 120));
-			Assert.Equal("False:2500", Last(curr));
+			Assert.Equal("False:2500", curr[^1]);
 			Assert.Single(newHigh);
 			Assert.Equal(new[] { "False:+1500" }, arrowBonus);
-			Assert.Equal("False:+1250", Last(exp));
+			Assert.Equal("False:+1250", exp[^1]);
 			Assert.Single(addExp);
 
 			EventManager.Broadcast("ResultBackButton");
@@ -99,7 +94,7 @@ namespace Game.Tests
 
 			Assert.True(EngineLoop.RunUntil(() => award.Count > 0, 200));
 			Assert.Equal(new[] { "True:x2.0" }, multiply);
-			Assert.Equal("True:20", Last(coinLabel));
+			Assert.Equal("True:20", coinLabel[^1]);
 			Assert.Equal(new[] { "True:+30" }, award);
 			Assert.Single(amount);
 			Assert.Equal(new[] { "True:20" }, coinAnim);
@@ -108,7 +103,7 @@ namespace Game.Tests
 			Assert.Empty(finish);
 			EventManager.Broadcast("FirstAwardConfirm");
 			Assert.True(EngineLoop.RunUntil(() => finish.Count > 0, 90));
-			Assert.Equal("True:30", Last(coinAnim));
+			Assert.Equal("True:30", coinAnim[^1]);
 		}
 
 		[Fact]

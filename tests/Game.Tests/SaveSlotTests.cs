@@ -16,13 +16,12 @@ namespace Game.Tests
 			return SaveSlot.instance;
 		}
 
-		/// <summary>The next start of the game: prefs read again from their file, and a new slot opened.</summary>
+		/// <summary>The next start of the game: prefs read again from their file, and the slot opened.</summary>
 		SaveSlot Restart()
 		{
-			EngineLoop.Reset(DataPath);
-			SaveSlot reopened = new SaveSlot();
-			reopened.Init();
-			return reopened;
+			RestartGame();
+			SaveSlot.instance.Init();
+			return SaveSlot.instance;
 		}
 
 		[Fact]

@@ -6,36 +6,23 @@ namespace Game.Tests
 {
 	public class ServerPostTests : GameTest
 	{
-		/// <summary>The paramString of every broadcast of the event, heard through level loads.</summary>
-		internal static List<string> Heard(string eventID)
-		{
-			List<string> heard = new List<string>();
-			GameObject ear = new GameObject("Hears " + eventID);
-			Object.DontDestroyOnLoad(ear);
-			Telmeno.EventManager.AddEventListener(ear, eventID, (e, o, b, s, ex) => { heard.Add(s); return true; });
-			return heard;
-		}
-
 		[Fact]
 		public void TheCurrentPostComesWithTheVersionCheckAndItsOkChecksForGifts()
 		{
-			List<string> panelAsked = Heard("ServerPostPanel");
-			List<string> title = Heard("SetServerPostTitle");
-			List<string> content = Heard("SetServerPostContent");
-			List<string> mail = Heard("SetMailNum");
+			List<string> panelAsked = UIKit.Listen("ServerPostPanel");
+			List<string> title = UIKit.Listen("SetServerPostTitle");
+			List<string> content = UIKit.Listen("SetServerPostContent");
+			List<string> mail = UIKit.Listen("SetMailNum");
 
-			Boot.CreateBootScene();
-			Assert.True(Boot.RunToMainMenu());
-			EngineLoop.Run(10);
-			Assert.Equal(ServerSessionMgr.ServerSessionState.PLAYING, ServerSessionMgr.GetCurrState());
+			MenuScene.BootToMainMenu();
 			Assert.Single(panelAsked);
 			Assert.False(CountDownManager.isShowVersionUpdate);
 
 			// The scene's spawner puts up the post panel on that event.
 			Make<ServerPostPanel>("ServerPostPanel");
 			EngineLoop.Frame();
-			Assert.Equal(new[] { "Welcome!" }, title);
-			Assert.Equal(new[] { "Here are some coins to start with." }, content);
+			Assert.Equal(new[] { "True:Welcome!" }, title);
+			Assert.Equal(new[] { "True:Here are some coins to start with." }, content);
 
 			// Its OK button: the post is done with, and the gifts of its check are asked for.
 			int mailSet = mail.Count;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -9,49 +8,6 @@ using State = ServerSessionMgr.ServerSessionState;
 
 namespace Game.Tests
 {
-	/// <summary>
-	/// The boot scene's part the server session needs, and the static state of a game just started.
-	/// </summary>
-	internal static class GameSession
-	{
-		/// <summary>The managers the boot scene holds on StageEntry for the session.</summary>
-		public static GameObject Boot(bool useEmulator = true)
-		{
-			GameObject entry = new GameObject("StageEntry");
-			entry.SetActive(false);
-			entry.AddComponent<HttpHandler>().useEmulator = useEmulator;
-			entry.AddComponent<InitMgr>();
-			// Facebook's state moves before the session reads it: the session's friend-level step
-			// ends only once Facebook has left GET_FRIEND_PICTURE in the same frame.
-			entry.AddComponent<FacebookConnect>();
-			entry.AddComponent<ServerSessionUpdate>();
-			entry.AddComponent<DatabaseManager>();
-			entry.SetActive(true);
-			// As StageEntry keeps its object through level loads.
-			UnityEngine.Object.DontDestroyOnLoad(entry);
-			return entry;
-		}
-
-		public static bool RunTo(State state, int maxFrames = 600)
-		{
-			return EngineLoop.RunUntil(() => ServerSessionMgr.GetCurrState() == state, maxFrames);
-		}
-
-		/// <summary>Runs frames until the state is reached, noting each state the session passes.</summary>
-		public static List<State> Trace(State state, int maxFrames = 600)
-		{
-			List<State> seen = new List<State>();
-			EngineLoop.RunUntil(() =>
-			{
-				State now = ServerSessionMgr.GetCurrState();
-				if (seen.Count == 0 || seen[seen.Count - 1] != now)
-					seen.Add(now);
-				return now == state;
-			}, maxFrames);
-			return seen;
-		}
-	}
-
 	/// <summary>The game server stand-in, run in this process on a free port of 127.0.0.1.</summary>
 	internal sealed class LocalGameServer : IDisposable
 	{
@@ -61,10 +17,7 @@ namespace Game.Tests
 
 		public LocalGameServer()
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			Port = GameTest.FreePort();
 			Start();
 
 			// Pre-download takes the address from the DemoServer entry of the server list.
@@ -102,12 +55,51 @@ namespace Game.Tests
 
 	public class ServerSessionTests : GameTest
 	{
+		/// <summary>
+		/// The managers the boot scene holds on StageEntry for the session, without StageEntry
+		/// itself, whose pre-download would take the server's address from the shipped server list.
+		/// </summary>
+		static void BootSession(bool useEmulator)
+		{
+			GameObject entry = new GameObject("StageEntry");
+			entry.SetActive(false);
+			entry.AddComponent<HttpHandler>().useEmulator = useEmulator;
+			entry.AddComponent<InitMgr>();
+			// Facebook's state moves before the session reads it: the session's friend-level step
+			// ends only once Facebook has left GET_FRIEND_PICTURE in the same frame.
+			entry.AddComponent<FacebookConnect>();
+			entry.AddComponent<ServerSessionUpdate>();
+			entry.AddComponent<DatabaseManager>();
+			entry.SetActive(true);
+			// As StageEntry keeps its object through level loads.
+			UnityEngine.Object.DontDestroyOnLoad(entry);
+		}
+
+		static bool RunTo(State state, int maxFrames = 600)
+		{
+			return EngineLoop.RunUntil(() => ServerSessionMgr.GetCurrState() == state, maxFrames);
+		}
+
+		/// <summary>Runs frames until the state is reached, noting each state the session passes.</summary>
+		static List<State> Trace(State state)
+		{
+			List<State> seen = new List<State>();
+			EngineLoop.RunUntil(() =>
+			{
+				State now = ServerSessionMgr.GetCurrState();
+				if (seen.Count == 0 || seen[^1] != now)
+					seen.Add(now);
+				return now == state;
+			}, 600);
+			return seen;
+		}
+
 		[Fact]
 		public void NewPlayerLogsInThroughTheEmulatorThenGetsPlayerInfoAndAllLevels()
 		{
-			GameSession.Boot();
+			BootSession(useEmulator: true);
 
-			List<State> seen = GameSession.Trace(State.PLAYING);
+			List<State> seen = Trace(State.PLAYING);
 			Assert.Equal(new[] { State.IDEL, State.WAIT_INIT, State.CHECK_SERVER, State.INIT_SERVER, State.INIT, State.INIT_FINISH,
 				State.LOGIN, State.CHECK_VERSION, State.GET_PLAYER_INFO, State.GET_ALL_LEVEL_DATA, State.PLAYING }, seen);
 			string account = ServerSessionMgr.m_sAccount;
@@ -124,8 +116,8 @@ namespace Game.Tests
 			Telmeno.EventManager.Broadcast("SetResultScoreToServer", null, true, string.Empty, new object[] { 1200, 3, 40, 1 });
 			EngineLoop.Run(3);
 			ServerSessionMgr.SetErrorState();
-			Assert.True(GameSession.RunTo(State.WAIT_INIT));
-			Assert.True(GameSession.RunTo(State.PLAYING));
+			Assert.True(RunTo(State.WAIT_INIT));
+			Assert.True(RunTo(State.PLAYING));
 			Assert.Equal(account, ServerSessionMgr.m_sAccount);
 			Assert.Equal(40, ServerSessionMgr.m_iExp);
 			Assert.Equal("Stage01-01", ServerSessionMgr.m_sCurrentPlayLevel);
@@ -139,9 +131,9 @@ namespace Game.Tests
 		{
 			using (LocalGameServer server = new LocalGameServer())
 			{
-				GameSession.Boot(useEmulator: false);
+				BootSession(useEmulator: false);
 
-				Assert.True(GameSession.RunTo(State.PLAYING));
+				Assert.True(RunTo(State.PLAYING));
 				Assert.Equal("http://127.0.0.1:" + server.Port + "/index.php", HttpHandler.instance.URL);
 				string account = ServerSessionMgr.m_sAccount;
 				Assert.NotEqual("-1", account);
@@ -155,17 +147,17 @@ namespace Game.Tests
 		{
 			using (LocalGameServer server = new LocalGameServer())
 			{
-				GameSession.Boot(useEmulator: false);
-				Assert.True(GameSession.RunTo(State.PLAYING));
+				BootSession(useEmulator: false);
+				Assert.True(RunTo(State.PLAYING));
 				string account = ServerSessionMgr.m_sAccount;
 
 				// The server restarts and no longer knows the session: the next request is answered
 				// with an error code.
 				server.Restart();
 				Telmeno.EventManager.Broadcast("SetResultScoreToServer", null, true, string.Empty, new object[] { 500, 1, 10, 0 });
-				Assert.True(GameSession.RunTo(State.ERROR, 30));
-				Assert.True(GameSession.RunTo(State.WAIT_INIT, 5));
-				Assert.True(GameSession.RunTo(State.PLAYING));
+				Assert.True(RunTo(State.ERROR, 30));
+				Assert.True(RunTo(State.WAIT_INIT, 5));
+				Assert.True(RunTo(State.PLAYING));
 				Assert.Equal(account, ServerSessionMgr.m_sAccount);
 			}
 		}

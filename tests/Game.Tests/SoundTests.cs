@@ -9,12 +9,6 @@ namespace Game.Tests
 	/// </summary>
 	public class SoundTests : GameTest
 	{
-		public SoundTests()
-		{
-			TimeManager.SetTimeScale("Game", 1f);
-			PlayerPrefs.DeleteKey("Setting_SoundFX");
-		}
-
 		static AudioEntry Entry(string name, string filePath, float volume)
 		{
 			return new AudioEntry { name = name, filePath = filePath, volume = volume };

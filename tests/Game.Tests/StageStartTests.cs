@@ -8,15 +8,6 @@ namespace Game.Tests
 	/// <summary>Stage info and the stage start through APUIGame, paid in energy from the level table.</summary>
 	public class StageStartTests : GameTest
 	{
-		/// <summary>A stage button of the map panel: a click on it asks for the stage's info panel.</summary>
-		static GameObject StageButton(string stage)
-		{
-			GameObject button = new GameObject(stage);
-			button.AddComponent<BoxCollider>();
-			button.AddComponent<NGUIToEvent>().eventOnNGUI = UIKit.Events(UIKit.Element("ActiveStageInfo"));
-			return button;
-		}
-
 		[Fact]
 		public void StageButtonShowsTheStageInfoAndPlayPaysItsEnergyAndLoadsTheStage()
 		{
@@ -30,7 +21,8 @@ namespace Game.Tests
 			List<string> closed = UIKit.Listen("DestroyStageInfoPanel");
 			List<string> life = UIKit.Listen("SetLifeNumber");
 
-			UICamera.Click(StageButton("Stage01-02"));
+			// A stage button of the map panel, named after its stage, asks for the stage's info panel.
+			UICamera.Click(UIKit.Button("Stage01-02", "ActiveStageInfo"));
 			Assert.Single(info);
 			EventManager.Broadcast("StageInfoStart");
 			Assert.Equal(new[] { "True:Stage01-02" }, name);
@@ -39,7 +31,7 @@ namespace Game.Tests
 
 			EventManager.Broadcast("StageInfo-Play", null, false, string.Empty);
 			Assert.Equal(2, EnergyManager.GetCurrEnergy());
-			Assert.Equal("True:2", life[life.Count - 1]);
+			Assert.Equal("True:2", life[^1]);
 			Assert.Single(closed);
 			Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "Stage01-02", 10));
 			Assert.False(GlobalValue.challengeFlag);
@@ -79,13 +71,12 @@ namespace Game.Tests
 
 			// A stage left in play is resumed from the chapter screen's dialog without paying again.
 			Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "Stage01-03", 10));
-			GameObject[] books;
-			MenuScene.Menu(out books);
+			MenuScene.Menu();
 			EngineLoop.Frame();
 			SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "Stage01-04", "StageName");
 			EventManager.Broadcast("RevertStage");
 			Assert.Equal(1, EnergyManager.GetCurrEnergy());
-			Assert.Equal("True:Stage01-04", loads[loads.Count - 1]);
+			Assert.Equal("True:Stage01-04", loads[^1]);
 		}
 	}
 }

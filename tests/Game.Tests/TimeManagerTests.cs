@@ -22,7 +22,7 @@ namespace Game.Tests
 				m.SourceCam = source;
 				m.TargetCam = target;
 				m.Duration = 10f;
-				m.finishEvent = new EventArray { eventArray = new EventElement[0] };
+				m.finishEvent = UIKit.Events();
 			});
 			Make<EventToPause>("PauseOnMenu", p => { p.m_eventID = "GamePause"; p.pauseFlag = "GamePause"; p.useParamBool = true; });
 			FloatingUI floater = new GameObject("Floater").AddComponent<FloatingUI>();

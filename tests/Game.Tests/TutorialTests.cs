@@ -33,8 +33,7 @@ namespace Game.Tests
 		[Fact]
 		public void StageElementsFillTheTutorialListWhoseIconsOpenTheirPanels()
 		{
-			UISprite button, dialog;
-			ElementList(out button, out dialog);
+			ElementList(out UISprite button, out UISprite dialog);
 			List<string> ready = UIKit.Listen("ElementListReady");
 			List<string> wolfPanel = UIKit.Listen("LoadWolfTutorialPanel");
 			Assert.Equal(Color.gray, button.color);
@@ -80,8 +79,7 @@ namespace Game.Tests
 			List<string> step1 = UIKit.Listen("StartEnergyTutorial1");
 			List<string> step2 = UIKit.Listen("StartEnergyTutorial2");
 			List<string> locker = UIKit.Listen("MainMenuLocker");
-			GameObject[] books;
-			MenuScene.Menu(out books);
+			MenuScene.Menu();
 			EngineLoop.Frame();
 			Assert.Empty(step1);
 
@@ -98,7 +96,7 @@ namespace Game.Tests
 
 			EventManager.Broadcast("EnergyTutorialEnd");
 			Assert.False(MainMenuSystem.m_isEnergyTutorial);
-			Assert.Equal("False:", locker[locker.Count - 1]);
+			Assert.Equal("False:", locker[^1]);
 			Assert.Equal(1, System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, "EnergyTutorial", 0)));
 
 			// Finished, it does not come back even with little energy.
@@ -117,8 +115,7 @@ namespace Game.Tests
 			EnergyManager.SetCurrEnergy(20);
 			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "EnergyTutorialStart");
 			List<string> step1 = UIKit.Listen("StartEnergyTutorial1");
-			GameObject[] books;
-			MenuScene.Menu(out books);
+			MenuScene.Menu();
 			EngineLoop.Frame();
 
 			EventManager.Broadcast("GoChapterScreen");
@@ -132,8 +129,7 @@ namespace Game.Tests
 		{
 			MenuScene.BootToMainMenu();
 			EnergyManager.SetCurrEnergy(20);
-			GameObject[] books;
-			MenuScene.Menu(out books);
+			MenuScene.Menu();
 			EngineLoop.Frame();
 			string before = MoneyMgr.Get();
 
@@ -146,7 +142,7 @@ namespace Game.Tests
 			// The game is left before the tutorial ends: the next main menu takes the coins back.
 			Application.LoadLevel("MainMenu");
 			EngineLoop.Frame();
-			MenuScene.Menu(out books);
+			MenuScene.Menu();
 			EngineLoop.Frame();
 			Assert.Equal(before, MoneyMgr.Get());
 
@@ -155,7 +151,7 @@ namespace Game.Tests
 			Assert.False(MainMenuSystem.m_isExtraStageTutorial);
 			Application.LoadLevel("MainMenu");
 			EngineLoop.Frame();
-			MenuScene.Menu(out books);
+			MenuScene.Menu();
 			EngineLoop.Frame();
 			Assert.Equal((int.Parse(before) + 200).ToString(), MoneyMgr.Get());
 		}

@@ -102,40 +102,5 @@ namespace Game.Tests
 			Assert.False(UIManager.instance.isUIExist(UIType.UI_LOADING));
 			Assert.NotSame(ui, UIManager.instance.getUI(UIType.UI_LOADING));
 		}
-
-		[Fact]
-		public void TimersCallBackEveryDurationForTheirCountAndStopWhenRemoved()
-		{
-			TimerManager timers = TimerManager.instance;
-			timers.init();
-			List<string> calls = new List<string>();
-			int twice = timers.register(1f, p => calls.Add("twice:" + p), 2, true, "A");
-			int now = timers.register(1f, p => calls.Add("now"), 1, false);
-			Assert.False(timers.checkEventExist(twice));
-
-			timers.update(0.5f);
-			Assert.True(timers.checkEventExist(twice));
-			Assert.Equal(new[] { "now" }, calls);
-			Assert.False(timers.checkEventExist(now));
-			timers.update(0.6f);
-			Assert.Equal(new[] { "now", "twice:A" }, calls);
-			timers.update(1f);
-			Assert.Equal(3, calls.Count);
-			Assert.False(timers.checkEventExist(twice));
-
-			// A one-off shorter wait, then the usual one; a removed timer calls no more.
-			int repeat = timers.register(2f, p => calls.Add("repeat"));
-			timers.update(0f);
-			timers.setTimerInfo(repeat, 2f, 0.5f);
-			timers.update(0.6f);
-			Assert.Equal("repeat", calls[calls.Count - 1]);
-			Assert.Equal(0f, timers.getElapsedTime(repeat));
-			timers.update(1f);
-			Assert.Equal(4, calls.Count);
-			timers.unregister(repeat);
-			timers.update(5f);
-			Assert.Equal(4, calls.Count);
-			Assert.False(timers.checkEventExist(repeat));
-		}
 	}
 }

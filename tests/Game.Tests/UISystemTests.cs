@@ -1,5 +1,3 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using Telmeno;
 using UnityEngine;
@@ -7,109 +5,13 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>What the absent scenes and assets held, built the way the project's prefabs were.</summary>
-	internal static class UIKit
-	{
-		/// <summary>The prefab at the resource path: an asset that never comes alive itself.</summary>
-		public static GameObject Prefab(string path)
-		{
-			return (GameObject)Resources.Load(path);
-		}
-
-		/// <summary>A child of a prefab (or of a live object), made under it.</summary>
-		public static GameObject Child(GameObject parent, string name)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.parent = parent.transform;
-			return go;
-		}
-
-		/// <summary>An event element as the inspector would hold it.</summary>
-		public static EventElement Element(string eventID, params UnityEngine.Object[] targets)
-		{
-			EventElement e = new EventElement();
-			e.eventID = eventID;
-			e.eventTarget = targets;
-			return e;
-		}
-
-		public static EventArray Events(params EventElement[] elements)
-		{
-			EventArray a = new EventArray();
-			a.eventArray = elements;
-			return a;
-		}
-
-		/// <summary>Records each arrival of the event (its paramBool and paramString).</summary>
-		public static List<string> Listen(string eventID)
-		{
-			GameObject go = new GameObject("Heard-" + eventID);
-			UnityEngine.Object.DontDestroyOnLoad(go);
-			return go.AddComponent<EventRecorder>().Listen(eventID);
-		}
-
-		/// <summary>Loads a CSV table the way InitStage does and gives the object it fills.</summary>
-		public static object Csv(string name)
-		{
-			DataStructList.instance.init();
-			object table = null;
-			CSVHandler.instance.loadFile(name, (n, data) => table = DataParser.instance.CSVParser(data).targetObj);
-			return table;
-		}
-
-		public static Dictionary<string, object> Json(string name)
-		{
-			Dictionary<string, object> result = null;
-			JsonHandler.instance.loadFile(name, (n, data) => result = (Dictionary<string, object>)data);
-			return result;
-		}
-
-		/// <summary>The English text table and the dialog list, as InitStage leaves them.</summary>
-		public static void LoadTexts()
-		{
-			ConversationTextManager.AddTextGroup("Global", Json("ConversationTextManager_ENG"));
-			DialogList.instance = new DialogList();
-			DialogList.instance.m_DialogList = Json("DialogList");
-		}
-	}
-
-	/// <summary>Listens to one event for as long as its object lives.</summary>
-	internal class EventRecorder : MonoBehaviour
-	{
-		string m_eventID;
-		readonly List<string> m_heard = new List<string>();
-
-		public List<string> Listen(string eventID)
-		{
-			m_eventID = eventID;
-			EventManager.AddEventListener(null, eventID, OnEvent);
-			return m_heard;
-		}
-
-		bool OnEvent(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
-		{
-			m_heard.Add(paramBool + ":" + paramString);
-			return true;
-		}
-
-		void OnDestroy()
-		{
-			if (m_eventID != null)
-				EventManager.RemoveEventListener(null, m_eventID, OnEvent);
-		}
-	}
-
 	public class UISystemTests : GameTest
 	{
 		[Fact]
 		public void LoadPanelEventMakesAPanelUISystemFindsAndItsDestroyEventRemovesIt()
 		{
 			GameObject prefab = UIKit.Prefab("Prefabs/UI/StageInfoPanel");
-			EventToDestroy closer = prefab.AddComponent<EventToDestroy>();
-			closer.m_eventID = "DestroyStageInfoPanel";
-			closer.destroySelf = true;
-			closer.destroyTargetList = new GameObject[0];
-			closer.destroyCompList = new Component[0];
+			UIKit.DestroyedBy(prefab, "DestroyStageInfoPanel");
 			EventToUISpawner spawner = Make<EventToUISpawner>("StageInfoSpawner", s =>
 			{
 				s.m_eventID = "LoadStageInfo";
@@ -135,11 +37,7 @@ namespace Game.Tests
 			GameObject menuPrefab = UIKit.Prefab("Prefabs/UI/MainMenuPanel");
 			UIKit.Child(menuPrefab, "PlayButton").AddComponent<BoxCollider>();
 			GameObject popupPrefab = UIKit.Prefab("Prefabs/UI/OptionPanel");
-			EventToDestroy closer = popupPrefab.AddComponent<EventToDestroy>();
-			closer.m_eventID = "DestroyOptionPanel";
-			closer.destroySelf = true;
-			closer.destroyTargetList = new GameObject[0];
-			closer.destroyCompList = new Component[0];
+			UIKit.DestroyedBy(popupPrefab, "DestroyOptionPanel");
 			Make<EventToUISpawner>("MenuSpawner", s => { s.m_eventID = "LoadMainMenuPanel"; s.prefab = menuPrefab; });
 			Make<EventToUISpawner>("OptionSpawner", s =>
 			{

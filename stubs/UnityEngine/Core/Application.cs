@@ -3,7 +3,7 @@
 // the frame: it destroys the old scene's objects (all but the DontDestroyOnLoad ones), sets
 // loadedLevel and loadedLevelName and sends OnLevelWasLoaded. The paths point next to the game
 // assembly (persistentDataPath at the folder EngineLoop.Reset gives). platform, systemLanguage and
-// internetReachability can be set; OpenURL and Quit are noted, nothing is opened or quit.
+// internetReachability can be set; OpenURL opens nothing and Quit only sends OnApplicationQuit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +25,6 @@ namespace UnityEngine
 	public enum NetworkReachability
 	{
 		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
 		ReachableViaLocalAreaNetwork = 2,
 	}
 
@@ -41,7 +40,6 @@ namespace UnityEngine
 		Portuguese = 28,
 		Russian = 30,
 		Spanish = 34,
-		Unknown = 42,
 	}
 
 	public class AsyncOperation : YieldInstruction
@@ -71,8 +69,6 @@ namespace UnityEngine
 
 		public static string loadedLevelName { get; private set; } = "";
 
-		public static bool isLoadingLevel { get { return s_Pending.Count > 0; } }
-
 		public static bool isPlaying { get { return true; } }
 
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
@@ -82,12 +78,6 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static int targetFrameRate { get; set; } = -1;
-
-		/// <summary>The last url given to OpenURL (the stand-in's own).</summary>
-		public static string openedURL { get; private set; }
-
-		/// <summary>Whether Quit was called (the stand-in's own).</summary>
-		public static bool quitRequested { get; private set; }
 
 		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
 
@@ -102,14 +92,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static void OpenURL(string url) { openedURL = url; }
+		public static void OpenURL(string url) { }
 
-		/// <summary>Sends OnApplicationQuit to every script on an active object and notes the request.</summary>
-		public static void Quit()
-		{
-			quitRequested = true;
-			EngineLoop.SendToAll("OnApplicationQuit", null);
-		}
+		/// <summary>Sends OnApplicationQuit to every script on an active object.</summary>
+		public static void Quit() { EngineLoop.SendToAll("OnApplicationQuit", null); }
 
 		public static void LoadLevel(string name) { Queue(name, false, null); }
 
@@ -182,8 +168,6 @@ namespace UnityEngine
 			systemLanguage = SystemLanguage.English;
 			internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			targetFrameRate = -1;
-			openedURL = null;
-			quitRequested = false;
 			s_PersistentDataPath = persistentDataPath;
 			if (persistentDataPath != null) Directory.CreateDirectory(persistentDataPath);
 		}

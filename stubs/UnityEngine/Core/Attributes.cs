@@ -10,10 +10,6 @@ namespace UnityEngine
 	{
 	}
 
-	public abstract class PropertyAttribute : Attribute
-	{
-	}
-
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class HideInInspector : Attribute
 	{
@@ -33,11 +29,9 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		internal Type m_Type0, m_Type1, m_Type2;
+		internal Type m_Type;
 
-		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
+		public RequireComponent(Type requiredComponent) { m_Type = requiredComponent; }
 	}
 
 	public struct LayerMask
@@ -47,9 +41,7 @@ namespace UnityEngine
 
 		int m_Mask;
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+		public int value { get { return m_Mask; } }
 
 		public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
 

@@ -8,22 +8,14 @@ namespace UnityEngine
 	{
 		public static bool isDebugBuild { get { return true; } }
 
-		public static void Log(object message) { Write("", message); }
-		public static void Log(object message, Object context) { Write("", message); }
-		public static void LogWarning(object message) { Write("Warning: ", message); }
-		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
+		public static void Log(object message, Object context = null) { Write("", message); }
+		public static void LogWarning(object message, Object context = null) { Write("Warning: ", message); }
 		public static void LogError(object message) { Write("Error: ", message); }
-		public static void LogError(object message, Object context) { Write("Error: ", message); }
 		public static void LogException(Exception exception) { Write("Exception: ", exception); }
-		public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
 
 		static void Write(string kind, object message) { Console.WriteLine(kind + (message == null ? "Null" : message.ToString())); }
 
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color)) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color)) { }
 	}
 }

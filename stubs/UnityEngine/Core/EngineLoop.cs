@@ -90,13 +90,6 @@ namespace UnityEngine
 			return done();
 		}
 
-		/// <summary>Sends OnApplicationPause(paused) and OnApplicationFocus(!paused) to every script on an active object.</summary>
-		public static void SendApplicationPause(bool paused)
-		{
-			SendToAll("OnApplicationPause", paused);
-			SendToAll("OnApplicationFocus", !paused);
-		}
-
 		// ---- the scene and the lifecycle
 
 		internal static void Register(GameObject go)

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's GameObject: name, tag, layer, active state, the component list,
-// AddComponent (with [RequireComponent]), GetComponent and its kin, SendMessage/BroadcastMessage
-// by reflection, Find and FindWithTag, and the legacy component shortcuts.
+// AddComponent (with [RequireComponent]), GetComponent and its kin, SendMessage by reflection,
+// Find and FindWithTag, and the legacy component shortcuts.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -105,8 +105,7 @@ namespace UnityEngine
 				return null;
 			}
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && GetComponent(t) == null) AddComponent(t);
+				if (GetComponent(req.m_Type) == null) AddComponent(req.m_Type);
 			Component c = (Component)NewInstance(componentType);
 			c.m_GameObject = this;
 			m_Components.Add(c);
@@ -128,8 +127,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
-		public Component[] GetComponents(Type type) { return (Component[])Typed(Found(type, false, false), type); }
-
 		public T[] GetComponents<T>() { return (T[])Typed(Found(typeof(T), false, false), typeof(T)); }
 
 		public Component GetComponentInChildren(Type type)
@@ -145,22 +142,9 @@ namespace UnityEngine
 			return (Component[])Typed(Found(type, true, includeInactive), type);
 		}
 
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			return (T[])Typed(Found(typeof(T), true, includeInactive), typeof(T));
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				if (!t.gameObject.activeInHierarchy) continue;
-				Component c = t.gameObject.GetComponent(typeof(T));
-				if (c != null) return (T)(object)c;
-			}
-			return default(T);
 		}
 
 		List<Component> Found(Type type, bool children, bool includeInactive)
@@ -194,48 +178,16 @@ namespace UnityEngine
 
 		// ---- messages
 
+		// Every script on an active object gets the message, enabled or not.
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
-			if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
 			bool received = false;
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-				received |= t.gameObject.Deliver(methodName, value);
+			if (activeInHierarchy)
+				foreach (Component c in m_Components.ToArray())
+					if (c is MonoBehaviour && !c.m_Destroyed)
+						received |= EngineLoop.Send((MonoBehaviour)c, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			if (!Broadcast(methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-		bool Broadcast(string methodName, object value)
-		{
-			bool received = Deliver(methodName, value);
-			foreach (Transform t in m_Transform.m_Children.ToArray())
-				received |= t.gameObject.Broadcast(methodName, value);
-			return received;
-		}
-
-		// Every script on an active object gets the message, enabled or not.
-		bool Deliver(string methodName, object value)
-		{
-			if (!activeInHierarchy) return false;
-			bool received = false;
-			foreach (Component c in m_Components.ToArray())
-				if (c is MonoBehaviour && !c.m_Destroyed)
-					received |= EngineLoop.Send((MonoBehaviour)c, methodName, value);
-			return received;
 		}
 
 		// ---- finding
@@ -259,9 +211,8 @@ namespace UnityEngine
 
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
-			foreach (GameObject go in EngineLoop.s_Objects)
-				if (go.tag == tag && go.activeInHierarchy) return go;
-			return null;
+			GameObject[] all = FindGameObjectsWithTag(tag);
+			return all.Length > 0 ? all[0] : null;
 		}
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)
@@ -278,11 +229,9 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 		public GUIText guiText { get { return GetComponent<GUIText>(); } }
 		public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
-		public ConstantForce constantForce { get { return GetComponent<ConstantForce>(); } }
 	}
 }

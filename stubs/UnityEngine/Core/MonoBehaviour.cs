@@ -31,7 +31,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour m_Owner;
 		internal IEnumerator m_Routine;
-		internal string m_Method;
 		internal bool m_Done;
 		internal EngineLoop.Wait m_Wait;
 		internal int m_Frame;          // the frame of the last yield
@@ -39,11 +38,10 @@ namespace UnityEngine
 		internal double m_Until;       // WaitForSeconds: the scaled time to wake at
 		internal object m_WaitOn;      // a Coroutine, WWW or AsyncOperation
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string method)
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			m_Owner = owner;
 			m_Routine = routine;
-			m_Method = method;
 		}
 	}
 
@@ -52,8 +50,6 @@ namespace UnityEngine
 		internal bool m_Awoken;
 		internal bool m_Alive;     // OnEnable has run and OnDisable has not
 		internal bool m_Started;
-
-		public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
 
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 
@@ -65,38 +61,20 @@ namespace UnityEngine
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
 				return null;
 			}
-			return StartCoroutine((IEnumerator)m.Invoke(this, EngineLoop.Args(m, value)), methodName);
+			return StartCoroutine((IEnumerator)m.Invoke(this, EngineLoop.Args(m, value)));
 		}
 
-		Coroutine StartCoroutine(IEnumerator routine, string method)
+		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (m_GameObject == null || !m_GameObject.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + (m_GameObject == null ? "" : name) + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine(this, routine, method);
+			Coroutine c = new Coroutine(this, routine);
 			EngineLoop.s_Coroutines.Add(c);
 			EngineLoop.Resume(c);
 			return c;
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine c in EngineLoop.s_Coroutines)
-				if (c.m_Owner == (object)this && c.m_Method == methodName) c.m_Done = true;
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in EngineLoop.s_Coroutines)
-				if (c.m_Owner == (object)this && c.m_Routine == routine) c.m_Done = true;
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in EngineLoop.s_Coroutines)
-				if (c.m_Owner == (object)this) c.m_Done = true;
 		}
 
 		public static void print(object message) { Debug.Log(message); }

@@ -12,10 +12,7 @@ namespace UnityEngine
 	public enum HideFlags
 	{
 		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
 		DontSave = 4,
-		NotEditable = 8,
 		HideAndDontSave = 13,
 	}
 
@@ -59,15 +56,20 @@ namespace UnityEngine
 
 		public static bool operator !=(Object x, Object y) { return !(x == y); }
 
+		// The game object itself, or the one a component is on.
+		static GameObject GameObjectOf(Object obj) { return obj as GameObject ?? (obj is Component ? ((Component)obj).gameObject : null); }
+
+		static bool IsAsset(Object obj)
+		{
+			GameObject go = GameObjectOf(obj);
+			if (go == null || !go.m_IsAsset) return false;
+			Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+			return true;
+		}
+
 		public static void Destroy(Object obj, float t = 0f)
 		{
-			if (IsNull(obj)) return;
-			GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).gameObject : null);
-			if (go != null && go.m_IsAsset)
-			{
-				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
-				return;
-			}
+			if (IsNull(obj) || IsAsset(obj)) return;
 			EngineLoop.s_PendingDestroys.Add(new KeyValuePair<Object, double>(obj, Time.s_Time + t));
 		}
 
@@ -75,19 +77,13 @@ namespace UnityEngine
 
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
 		{
-			if (IsNull(obj)) return;
-			GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).gameObject : null);
-			if (go != null && go.m_IsAsset && !allowDestroyingAssets)
-			{
-				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
-				return;
-			}
+			if (IsNull(obj) || (!allowDestroyingAssets && IsAsset(obj))) return;
 			EngineLoop.DestroyNow(obj);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
 		{
-			GameObject go = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
+			GameObject go = GameObjectOf(target);
 			if (go != null) go.m_DontDestroy = true;
 		}
 
@@ -96,8 +92,6 @@ namespace UnityEngine
 			Object[] all = FindObjectsOfType(type);
 			return all.Length > 0 ? all[0] : null;
 		}
-
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
 		/// <summary>The live objects of the type on active game objects, in creation order, as an array of that type.</summary>
 		public static Object[] FindObjectsOfType(Type type)
@@ -130,7 +124,7 @@ namespace UnityEngine
 		static Object Clone(Object original, bool place, Vector3 position, Quaternion rotation)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject source = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
+			GameObject source = GameObjectOf(original);
 			if (source == null)
 			{
 				Object copy = (Object)original.MemberwiseClone();
@@ -211,7 +205,7 @@ namespace UnityEngine
 
 		static bool Serialized(FieldInfo f)
 		{
-			if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0 || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true))) return false;
+			if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true))) return false;
 			return SerializedType(f.FieldType);
 		}
 

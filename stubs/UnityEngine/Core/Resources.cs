@@ -21,8 +21,6 @@ namespace UnityEngine
 			m_Bytes = bytes;
 		}
 
-		public byte[] bytes { get { return m_Bytes; } }
-
 		public string text { get { return Decode(m_Bytes); } }
 
 		internal static string Decode(byte[] bytes)
@@ -54,8 +52,6 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{

@@ -1,16 +1,17 @@
 // Stand-in for UnityEngine's Time: time moves by EngineLoop.Step each frame, scaled by timeScale
-// for time and deltaTime and unscaled for realtimeSinceStartup; FixedUpdate steps follow
-// fixedDeltaTime.
+// for time and deltaTime and unscaled for realtimeSinceStartup; FixedUpdate steps are
+// fixedDeltaTime (0.02 s) apart.
 namespace UnityEngine
 {
 	public class Time
 	{
+		const float FixedStep = 0.02f;
 		internal static double s_Time, s_Real, s_FixedTime;
-		static float s_Delta, s_TimeScale = 1f, s_FixedDelta = 0.02f;
+		static float s_Delta, s_TimeScale = 1f;
 		static bool s_InFixed;
 		static int s_Frame;
 
-		public static float deltaTime { get { return s_InFixed ? s_FixedDelta : s_Delta; } }
+		public static float deltaTime { get { return s_InFixed ? FixedStep : s_Delta; } }
 
 		public static float time { get { return (float)(s_InFixed ? s_FixedTime : s_Time); } }
 
@@ -22,7 +23,7 @@ namespace UnityEngine
 
 		public static float realtimeSinceStartup { get { return (float)s_Real; } }
 
-		public static float fixedDeltaTime { get { return s_FixedDelta; } set { s_FixedDelta = value; } }
+		public static float fixedDeltaTime { get { return FixedStep; } }
 
 		public static float fixedTime { get { return (float)s_FixedTime; } }
 
@@ -33,7 +34,6 @@ namespace UnityEngine
 			s_Time = s_Real = s_FixedTime = 0;
 			s_Delta = 0f;
 			s_TimeScale = 1f;
-			s_FixedDelta = 0.02f;
 			s_InFixed = false;
 			s_Frame = 0;
 		}
@@ -48,8 +48,8 @@ namespace UnityEngine
 
 		internal static bool BeginFixedStep()
 		{
-			if (s_FixedDelta <= 0f || s_FixedTime + s_FixedDelta > s_Time + 1e-6) return false;
-			s_FixedTime += s_FixedDelta;
+			if (s_FixedTime + FixedStep > s_Time + 1e-6) return false;
+			s_FixedTime += FixedStep;
 			s_InFixed = true;
 			return true;
 		}

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's Mathf: float maths with Unity's rules (Lerp clamps t, Round rounds
-// half to even, Sign(0) is 1).
+// Stand-in for UnityEngine's Mathf: float maths with Unity's rules (Lerp clamps t, RoundToInt
+// rounds half to even, Sign(0) is 1).
 using System;
 
 namespace UnityEngine
@@ -26,14 +26,11 @@ namespace UnityEngine
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
 
-		public static float Floor(float f) { return (float)Math.Floor(f); }
-		public static float Round(float f) { return (float)Math.Round(f); }
 		public static int RoundToInt(float f) { return (int)Math.Round(f); }
 
 		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
 
 		public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
-		public static int Clamp(int value, int min, int max) { return value < min ? min : (value > max ? max : value); }
 		public static float Clamp01(float value) { return value < 0f ? 0f : (value > 1f ? 1f : value); }
 
 		public static float Lerp(float from, float to, float t) { return from + (to - from) * Clamp01(t); }

@@ -7,17 +7,15 @@ namespace UnityEngine
 
 		public Rect(float left, float top, float width, float height) { m_XMin = left; m_YMin = top; m_Width = width; m_Height = height; }
 
-		public float x { get { return m_XMin; } set { m_XMin = value; } }
+		public float x { get { return m_XMin; } }
 		public float y { get { return m_YMin; } set { m_YMin = value; } }
-		public float width { get { return m_Width; } set { m_Width = value; } }
-		public float height { get { return m_Height; } set { m_Height = value; } }
+		public float width { get { return m_Width; } }
+		public float height { get { return m_Height; } }
 
-		public float xMin { get { return m_XMin; } set { float oldxmax = xMax; m_XMin = value; m_Width = oldxmax - m_XMin; } }
-		public float yMin { get { return m_YMin; } set { float oldymax = yMax; m_YMin = value; m_Height = oldymax - m_YMin; } }
-		public float xMax { get { return m_Width + m_XMin; } set { m_Width = value - m_XMin; } }
-		public float yMax { get { return m_Height + m_YMin; } set { m_Height = value - m_YMin; } }
-
-		public Vector2 center { get { return new Vector2(x + m_Width / 2f, y + m_Height / 2f); } }
+		public float xMin { get { return m_XMin; } }
+		public float yMin { get { return m_YMin; } }
+		public float xMax { get { return m_Width + m_XMin; } }
+		public float yMax { get { return m_Height + m_YMin; } }
 
 		public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
 		public bool Contains(Vector3 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }

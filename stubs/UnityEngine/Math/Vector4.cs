@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Vector4: a 4D vector (used with Matrix4x4 and shadow planes), with
-// the implicit conversions to and from Vector3 (w dropped / set to 0).
+// the implicit conversion to Vector3 (w dropped).
 using System;
 
 namespace UnityEngine
@@ -13,7 +13,6 @@ namespace UnityEngine
 		public float this[int index]
 		{
 			get { switch (index) { case 0: return x; case 1: return y; case 2: return z; case 3: return w; default: throw new IndexOutOfRangeException("Invalid Vector4 index!"); } }
-			set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException("Invalid Vector4 index!"); } }
 		}
 
 		public float magnitude { get { return (float)Math.Sqrt(Dot(this, this)); } }
@@ -25,12 +24,8 @@ namespace UnityEngine
 
 		public static float Dot(Vector4 a, Vector4 b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
-		public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
-		public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w); }
 		public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
-		public static Vector4 operator *(float d, Vector4 a) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
 
-		public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
 		public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
 
 		public override string ToString()

@@ -8,9 +8,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum WrapMode { Once = 1, Loop = 2, Default = 0, PingPong = 4, ClampForever = 8, Clamp = 1 }
-
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum WrapMode { Once = 1, Loop = 2, Default = 0, PingPong = 4, ClampForever = 8 }
 
 	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
 
@@ -50,11 +48,7 @@ namespace UnityEngine
 			set { time = value * length; }
 		}
 
-		public float normalizedSpeed
-		{
-			get { return length > 0f ? m_Speed / length : 0f; }
-			set { m_Speed = value * length; }
-		}
+		public float normalizedSpeed { get { return length > 0f ? m_Speed / length : 0f; } }
 
 		internal void Start()
 		{

@@ -60,7 +60,5 @@ namespace UnityEngine
 			m_Playing = false;
 			m_OneShotEnd = float.NegativeInfinity;
 		}
-
-		void OnDisable() { Stop(); }
 	}
 }

@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
-	public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2 }
+	public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0 }
 
 	public class Camera : Behaviour
 	{
@@ -30,11 +30,8 @@ namespace UnityEngine
 			get
 			{
 				List<Camera> list = new List<Camera>();
-				foreach (Object o in Object.FindObjectsOfType(typeof(Camera)))
-				{
-					Camera cam = o as Camera;
-					if (cam != null && cam.enabled && cam.gameObject.activeInHierarchy) list.Add(cam);
-				}
+				foreach (Camera cam in Object.FindObjectsOfType(typeof(Camera)))
+					if (cam.enabled) list.Add(cam);
 				return list.ToArray();
 			}
 		}

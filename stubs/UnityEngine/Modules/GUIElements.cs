@@ -4,7 +4,7 @@
 // pixel inset adds to both.
 namespace UnityEngine
 {
-	public enum TextAlignment { Left, Center, Right }
+	public enum TextAlignment { Left, Center }
 
 	public class Font : Object { }
 
@@ -21,11 +21,10 @@ namespace UnityEngine
 		public TextAlignment alignment;
 		public TextAnchor anchor;
 
-		/// <summary>The font material; one is made on first use when none was set.</summary>
+		/// <summary>The font material, made on first use.</summary>
 		public Material material
 		{
 			get { return m_Material ?? (m_Material = new Material((Shader)null)); }
-			set { m_Material = value; }
 		}
 	}
 

@@ -5,15 +5,14 @@
 // triggers are hit too, and a ray starting inside a collider does not hit it.
 namespace UnityEngine
 {
-	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+	public enum ForceMode { Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 
 	[System.Flags]
 	public enum RigidbodyConstraints
 	{
 		None = 0,
 		FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+		FreezeRotation = 112
 	}
 
 	public class PhysicMaterial : Object { }
@@ -87,7 +86,7 @@ namespace UnityEngine
 		public float mass = 1f;
 		public RigidbodyConstraints constraints;
 
-		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		public Vector3 position { get { return transform.position; } }
 
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
@@ -97,7 +96,6 @@ namespace UnityEngine
 				case ForceMode.VelocityChange: velocity += force; break;
 				case ForceMode.Impulse: velocity += force / mass; break;
 				case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-				default: velocity += force / mass * Time.fixedDeltaTime; break;
 			}
 		}
 
@@ -106,20 +104,14 @@ namespace UnityEngine
 
 	public class ConstantForce : Behaviour
 	{
-		public Vector3 force;
 		public Vector3 relativeForce;
 	}
 
-	/// <summary>What OnCollisionEnter/Stay/Exit receive: the other collider and its object.</summary>
+	/// <summary>What OnCollisionEnter/Stay/Exit would receive: nothing collides here, so none is made.</summary>
 	public class Collision
 	{
-		readonly Collider m_Collider;
-
-		public Collision(Collider collider) { m_Collider = collider; }
-
-		public Collider collider { get { return m_Collider; } }
-		public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
+		public Collider collider { get; }
+		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 	}
 
 	public struct RaycastHit
@@ -128,8 +120,6 @@ namespace UnityEngine
 		public Vector3 normal;
 		public float distance;
 		public Collider collider;
-
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public static class Physics

@@ -7,26 +7,20 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		bool m_Enabled = true;
-		Material[] m_Materials = new Material[0];
+		Material m_Material;
 		bool m_Instanced;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 
 		public Material sharedMaterial
 		{
-			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
-			set
-			{
-				if (m_Materials.Length == 0) m_Materials = new Material[1];
-				m_Materials[0] = value;
-				m_Instanced = false;
-			}
+			get { return m_Material; }
+			set { m_Material = value; m_Instanced = false; }
 		}
 
 		public Material[] sharedMaterials
 		{
-			get { return (Material[])m_Materials.Clone(); }
-			set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Instanced = false; }
+			get { return m_Material != null ? new Material[] { m_Material } : new Material[0]; }
 		}
 
 		/// <summary>As in Unity, the first read gives the renderer its own copy of the shared material.</summary>
@@ -36,13 +30,12 @@ namespace UnityEngine
 			{
 				if (!m_Instanced)
 				{
-					Material shared = sharedMaterial;
-					Material copy = shared != null ? new Material(shared) : new Material((Shader)null);
-					if (shared != null) copy.name = shared.name + " (Instance)";
-					sharedMaterial = copy;
+					Material shared = m_Material;
+					m_Material = shared != null ? new Material(shared) : new Material((Shader)null);
+					if (shared != null) m_Material.name = shared.name + " (Instance)";
 					m_Instanced = true;
 				}
-				return m_Materials[0];
+				return m_Material;
 			}
 			set { sharedMaterial = value; m_Instanced = true; }
 		}
@@ -84,8 +77,6 @@ namespace UnityEngine
 		Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
 		Dictionary<string, Matrix4x4> m_Matrices = new Dictionary<string, Matrix4x4>();
 
-		Material() : this((Shader)null) { }
-
 		public Material(Shader shader)
 		{
 			this.shader = shader;
@@ -102,7 +93,6 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		public Vector2 mainTextureOffset
 		{
@@ -118,9 +108,7 @@ namespace UnityEngine
 
 		public Color GetColor(string propertyName) { Color c; return m_Colors.TryGetValue(propertyName, out c) ? c : new Color(0f, 0f, 0f, 0f); }
 		public void SetColor(string propertyName, Color color) { m_Colors[propertyName] = color; }
-		public float GetFloat(string propertyName) { float f; return m_Floats.TryGetValue(propertyName, out f) ? f : 0f; }
 		public void SetFloat(string propertyName, float value) { m_Floats[propertyName] = value; }
-		public Texture GetTexture(string propertyName) { Texture t; return m_Textures.TryGetValue(propertyName, out t) ? t : null; }
 		public void SetTexture(string propertyName, Texture texture) { m_Textures[propertyName] = texture; }
 		public void SetMatrix(string propertyName, Matrix4x4 matrix) { m_Matrices[propertyName] = matrix; }
 
