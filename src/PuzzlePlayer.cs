@@ -176,7 +176,7 @@ public class PuzzlePlayer : MonoBehaviour
         EventManager.AddObjectEventListener(this.gameObject, "ArrowJump", EventArrowJump);
 
         EventManager.AddEventListener(this.gameObject, "GamePlayRestart", EventGamePlayRestart);
-        EventManager.AddEventListener(this.gameObject, "StartMoveOn", EventStartMoveOn);
+        EventManager.AddEventListener(this.gameObject, "PuzzleStart", EventStartMoveOn);
     }
 
     void OnDestroy() 
@@ -206,7 +206,7 @@ public class PuzzlePlayer : MonoBehaviour
         EventManager.RemoveObjectEventListener(this.gameObject, "ArrowJump", EventArrowJump);
 
         EventManager.RemoveEventListener(this.gameObject, "GamePlayRestart", EventGamePlayRestart);
-        EventManager.RemoveEventListener(this.gameObject, "StartMoveOn", EventStartMoveOn);
+        EventManager.RemoveEventListener(this.gameObject, "PuzzleStart", EventStartMoveOn);
     }
 	
 	// Set Initial Conditions

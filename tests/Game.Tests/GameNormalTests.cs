@@ -77,11 +77,6 @@ namespace Game.Tests
 				g.m_prefabBox = arrows;
 				g.m_numPieceCount = new[] { 1, 1, 1, 2, 1 };
 			});
-			Make<EventToEvent>("StartRelay", r =>
-			{
-				r.m_eventID = "PuzzleStart";
-				r.eventOnEvent = UIKit.Events(UIKit.Element("StartMoveOn"));
-			});
 			m_result = UIKit.Listen("SetResultScore");
 			m_heard = UIKit.Log(null, "OnArrowSet", "UIGame.Lose", "UIGameLoadLevel", "OnPlayerLose");
 			EngineLoop.Run(2);
