@@ -87,9 +87,9 @@ public class FlappyGame : MonoBehaviour {
 			{
 				Vector3 pos = m_objectGround[i].transform.position;
 				pos.x -= m_moveSpeed * Time.deltaTime;
-				// Wrapping by two tile widths: with width 10, a tile passing -10 moves to 10.
+				// Wrapping by three tile widths: with width 10, a tile passing -10 moves to 20.
 				if(pos.x<-m_distanceGround)
-				{ pos.x+=m_distanceGround*2; }
+				{ pos.x+=m_distanceGround*3; }
 				m_objectGround[i].transform.position = pos;
 			}
 			for(int i=0; i<m_objectBackground.Count; i++)
@@ -97,7 +97,7 @@ public class FlappyGame : MonoBehaviour {
 				Vector3 pos = m_objectBackground[i].transform.position;
 				pos.x -= m_moveSpeed*Time.deltaTime;
 				if(pos.x<-m_distanceBackground)
-				{ pos.x+=m_distanceBackground*2; }
+				{ pos.x+=m_distanceBackground*3; }
 				m_objectBackground[i].transform.position = pos;
 			}
 			// Walls only exist after the start event, so they are not scrolled before it.

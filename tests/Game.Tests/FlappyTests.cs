@@ -75,6 +75,16 @@ namespace Game.Tests
 			Assert.Equal("Flappy", Application.loadedLevelName);
 		}
 
+		/// <summary>The x of each copy of the prefab in the scene, in order.</summary>
+		static float[] TileXs(GameObject prefab)
+		{
+			System.Collections.Generic.List<float> xs = new System.Collections.Generic.List<float>();
+			foreach (Object o in Object.FindObjectsOfType(typeof(Transform)))
+				if (((Transform)o).name == prefab.name + "(Clone)") xs.Add(((Transform)o).position.x);
+			xs.Sort();
+			return xs.ToArray();
+		}
+
 		[Fact]
 		public void WallsThatScrollOffComeBackAheadKeepingTheirSpacingAndHeight()
 		{
@@ -90,6 +100,16 @@ namespace Game.Tests
 			for (int i = 1; i < xs.Length; i++)
 				Assert.Equal(25f, xs[i] - xs[i - 1], 2);
 			Assert.Equal(heights, System.Array.ConvertAll(walls, w => w.position.y));
+
+			// The three ground and background tiles wrap round too, still side by side.
+			foreach (var (prefab, width) in new[] { (m_game.m_prefabGround, 10f), (m_game.m_prefabBackground, 20f) })
+			{
+				float[] tiles = TileXs(prefab);
+				Assert.Equal(3, tiles.Length);
+				Assert.True(tiles[0] >= -width);
+				Assert.Equal(width, tiles[1] - tiles[0], 2);
+				Assert.Equal(width, tiles[2] - tiles[1], 2);
+			}
 		}
 	}
 }
