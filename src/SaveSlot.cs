@@ -941,9 +941,8 @@ public class SaveSlot
 
     private void CopyInt(savetype type, string fromslot, string toslot)
     {
-        // The copy helpers bypass the slot-prefix helpers and the init check. A missing source int
-        // is not written, so the target reads its default (a new account starts with full energy);
-        // a missing string reads as "" and is still written, so the target then has the key.
+        // The copy helpers bypass the slot-prefix helpers and the init check. A missing source key
+        // is not written, so the target reads its default (a new account starts with full energy).
         if (!PlayerPrefs.HasKey(fromslot + type.ToString())) return;
         int valueInt = PlayerPrefs.GetInt(fromslot + type.ToString());
         PlayerPrefs.SetInt(toslot + type.ToString(), valueInt);
@@ -951,6 +950,7 @@ public class SaveSlot
 
     private void CopyString(savetype type, string fromslot, string toslot)
     {
+        if (!PlayerPrefs.HasKey(fromslot + type.ToString())) return;
         string valueString = PlayerPrefs.GetString(fromslot + type.ToString());
         PlayerPrefs.SetString(toslot + type.ToString(), valueString);
     }

@@ -105,6 +105,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ANewAccountsFirstVisitPlantsSeedsAndDisablesLockedPlants()
+		{
+			Farm();
+			EngineLoop.Frame();
+			Finger(TouchPhase.Began, new Vector2(10f, 10f));
+			EventManager.Broadcast("OnPlantDrag", null, true, "1");
+			Finger(0, 0);
+			Finger(1, 0);
+			LiftFinger();
+			Assert.Equal("1", SavedCell(0, 0));
+			Assert.Equal("1", SavedCell(1, 0));
+
+			List<string> disabled = UIKit.Listen("DisablePlant5");
+			EventManager.Broadcast("EnergyBookPanelStart", null, true, string.Empty);
+			Assert.Single(disabled);
+		}
+
+		[Fact]
 		public void PickingARipePlantGivesItsEnergyAndAnUnripeOneShowsItsTimeLeft()
 		{
 			DateTime now = DateTime.Now;
