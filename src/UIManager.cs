@@ -26,6 +26,8 @@ public class UIManager
             {
                 mInstance = new UIManager();
             }
+            // The anchors die with their scene; those of the scene loaded since take their place.
+            else if (mInstance.UIAnchor == null) mInstance.init();
             return mInstance;
         }
     }

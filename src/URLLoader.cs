@@ -235,8 +235,10 @@ public class URLLoader
 
             __completeHandler(urlResponse);
         }
-        catch (WebException e)
+        catch (Exception ex) when (ex is WebException || ex.InnerException is WebException)
         {
+            // This runtime may hand the WebException on wrapped in an AggregateException.
+            WebException e = ex as WebException ?? (WebException)ex.InnerException;
             // With no response, for example on a timeout, the body is the exception message.
             // Otherwise it is the status, e.g. "404 NotFound".
             HttpWebResponse resp2 = (HttpWebResponse)e.Response;
@@ -248,7 +250,7 @@ public class URLLoader
             {
                 urlResponse.setBody(((int)resp2.StatusCode).ToString() + " " + resp2.StatusCode.ToString());
             }
-            // Only WebException is routed to ioerror. Other exceptions reach the caller.
+            // Only a WebException, wrapped or not, is routed to ioerror. Other exceptions reach the caller.
             __ioerrorHandler(urlResponse);
         }
         finally

@@ -161,5 +161,17 @@ namespace Game.Tests
 				Assert.Equal(account, ServerSessionMgr.m_sAccount);
 			}
 		}
+
+		[Fact]
+		public void WithTheServerGoneARequestTakesTheIoErrorPath()
+		{
+			LocalGameServer server = new LocalGameServer();
+			BootSession(useEmulator: false);
+			Assert.True(RunTo(State.PLAYING));
+
+			server.Dispose();
+			Telmeno.EventManager.Broadcast("SetResultScoreToServer", null, true, string.Empty, new object[] { 500, 1, 10, 0 });
+			Assert.True(RunTo(State.INIT_FAIL, 3));
+		}
 	}
 }

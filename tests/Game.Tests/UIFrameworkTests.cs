@@ -66,6 +66,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AfterTheMainMenuLoadsDialogsAndScreensGoUnderItsCentreAnchor()
+		{
+			MenuScene.BootToMainMenu();
+			GameObject cam = UIKit.Child(new GameObject("UI Root"), "Camera");
+			foreach (string anchor in new[] { "UI_Anchor_Top", "UI_Anchor_Center", "UI_Anchor_Bottom" })
+				UIKit.Child(cam, anchor);
+			Transform centre = cam.transform.Find("UI_Anchor_Center");
+
+			DialogSystem.RequestDialog("DialogOK", "note");
+			Assert.StartsWith("DialogPanel-OK", centre.GetChild(0).name);
+			Assert.Same(centre, UIManager.instance.getUIGObj(UIType.UI_LOADING).transform.parent);
+		}
+
+		[Fact]
 		public void ScreenFindsItsUnitsAndItsButtonHandlerRunsWhenClicked()
 		{
 			UIRootWithAnchors();
