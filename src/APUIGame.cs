@@ -180,6 +180,7 @@ public class APUIGame : MonoBehaviour
 			EventManager.AddEventListener (null, "EventRevertStage", EventRevertStage);
 			EventManager.AddEventListener (null, "UpdateMoneyLabel", EventUpdateMoneyLabel);
 			EventManager.AddEventListener (null, "UpdatePlayerTotalStar", EventUpdatePlayerTotalStar);
+			EventManager.AddEventListener (null, "AddEXP", EventAddEXP);
 			EventManager.AddEventListener (null, "ExtraStageTutorialStart", EventExtraStageTutorialStart);
 			EventManager.AddEventListener (null, "ExtraStageTutorialEnd", EventExtraStageTutorialEnd);
 			EventManager.AddEventListener (null, "OnExtraChapterEnter", EventOnExtraChapterEnter);
@@ -231,6 +232,7 @@ public class APUIGame : MonoBehaviour
 		EventManager.RemoveEventListener (null, "EventRevertStage", EventRevertStage);
 		EventManager.RemoveEventListener (null, "UpdateMoneyLabel", EventUpdateMoneyLabel);
 		EventManager.RemoveEventListener (null, "UpdatePlayerTotalStar", EventUpdatePlayerTotalStar);
+		EventManager.RemoveEventListener (null, "AddEXP", EventAddEXP);
 		EventManager.RemoveEventListener (null, "ExtraStageTutorialStart", EventExtraStageTutorialStart);
 		EventManager.RemoveEventListener (null, "ExtraStageTutorialEnd", EventExtraStageTutorialEnd);
 		EventManager.RemoveEventListener (null, "OnExtraChapterEnter", EventOnExtraChapterEnter);
@@ -742,6 +744,16 @@ public class APUIGame : MonoBehaviour
 			EventManager.Broadcast ("SetPlayerTotalStar", this.gameObject, true, totalStar.ToString ());
 		}
 		
+		return true;
+	}
+
+	private bool EventAddEXP (string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, params object[] paramEX)
+	{
+		int level = EXPInfoManager.instance.GetEXPLevel (Convert.ToInt32 (SaveSlot.instance.GetData (SaveSlot.savetype.TOTAL_HIGH_SCORE, null, 0)));
+		if (level > Convert.ToInt32 (SaveSlot.instance.GetData (SaveSlot.savetype.LEVEL, string.Empty, 1))) {
+			SaveSlot.instance.SaveData (SaveSlot.savetype.LEVEL, level);
+			EventManager.Broadcast ("OpenLevelUpMsg", this.gameObject, true);
+		}
 		return true;
 	}
 
