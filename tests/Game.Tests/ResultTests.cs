@@ -72,6 +72,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void WinWhoseExpCrossesALevelSavesItAndShowsTheLevelUpMessage()
+		{
+			MenuScene.BootToMainMenu();
+			List<string> lvUp = UIKit.Listen("ShowLvUpMsg");
+			List<string> finish = UIKit.Listen("WinUnlockChallenge");
+
+			// 400 EXP stays under level 2 (500): no message.
+			SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, 400);
+			ResultState panel = ResultPanel();
+			SendWin(1400, 1000, 0, 400);
+			Assert.True(EngineLoop.RunUntil(() => finish.Count == 1, 200));
+			Assert.Empty(lvUp);
+			Assert.Equal(1, SaveSlot.instance.GetData(SaveSlot.savetype.LEVEL, string.Empty, 1));
+			Object.Destroy(panel.gameObject);
+
+			// 200 more make 600: level 2.
+			SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, 200);
+			ResultPanel();
+			SendWin(1200, 1000, 1400, 200);
+			Assert.True(EngineLoop.RunUntil(() => lvUp.Count > 0, 200));
+			Assert.Equal("$LevelUp_2$", ConversationTextManager.GetOverrideText("LevelTrans"));
+			Assert.Equal(2, SaveSlot.instance.GetData(SaveSlot.savetype.LEVEL, string.Empty, 1));
+		}
+
+		[Fact]
 		public void ChallengeWinShowsTheTrophyCoinsAndWaitsForTheFirstTrophyAward()
 		{
 			MenuScene.BootToMainMenu();
