@@ -20,10 +20,18 @@ public class PurchaseManager
     public void RegEvent(GameObject gameObject)
     {
         EventManager.AddEventListener(gameObject, "Retry_Purchase", Retry_Purchase);
+        EventManager.AddEventListener(gameObject, "PurchaseGoldSuccess", PurchaseGoldSuccess);
     }
     public void UnRegEvent(GameObject gameObject)
     {
         EventManager.RemoveEventListener(gameObject, "Retry_Purchase", Retry_Purchase);
+        EventManager.RemoveEventListener(gameObject, "PurchaseGoldSuccess", PurchaseGoldSuccess);
+    }
+
+    public bool PurchaseGoldSuccess(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
+    {
+        MoneyMgr.Add(ShopItemTableManager.instance.GetProductCount(paramString).ToString(), MoneyType.PURCHASE, true);
+        return true;
     }
 
     public bool Retry_Purchase(string eventID, Object origSource, bool paramBool, string paramString, object[] paramEX)
