@@ -1,4 +1,6 @@
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Prime31;
 using Telmeno;
 using UnityEngine;
@@ -66,6 +68,26 @@ namespace Game.Tests
 			Assert.Equal(GoldSku, record["productID"]);
 			Assert.Equal("true", record["status"]);
 			Assert.Equal(1, SaveSlot.instance.SaveSlotGetInt(SaveSlot.savetype.UNLOCK, "IsPaidUser"));
+		}
+
+		[Fact]
+		public void PaidGoldPacksAddTheirCoinsToTheLogAndAnUnpaidOneAddsNone()
+		{
+			BootWithStore();
+			string coins = MoneyMgr.Get();
+			GoogleIAB.StandInMarkPaid(GoldSku);
+			GoogleIAB.StandInMarkPaid("com.garrelin.ap.googleplay.gold_purchase_05");
+
+			// gold_purchase_02 is left unpaid.
+			foreach (string item in new[] { "gold_purchase_02", GoldItem, "gold_purchase_05" })
+			{
+				EventManager.Broadcast("StartPurchase", null, true, item);
+				Assert.True(EngineLoop.RunUntil(() => !PurchaseManager.IsBuying(), 60));
+			}
+
+			Assert.Equal((int.Parse(coins) + 1000 + 130000).ToString(), MoneyMgr.Get());
+			ArrayList rows = DatabaseManager.db.SelectWhere(DatabaseManager.table_coin, new[] { "coin_change" }, new[] { "acc", "type" }, new[] { "=", "=" }, new[] { ServerSessionMgr.m_sAccount, "PURCHASE" });
+			Assert.Equal(new object[] { "1000", "130000" }, rows.Cast<Dictionary<string, object>>().Select(r => r["coin_change"]));
 		}
 
 		[Fact]
