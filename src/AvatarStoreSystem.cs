@@ -243,6 +243,7 @@ public class AvatarStoreSystem : MonoBehaviour{
 		
 		// The panel that sends this event must hold the UIScrollView that all icons are added to.
 		scrollView = ((GameObject)origSource).GetComponentInChildren<UIScrollView>();
+		scrollView.GetComponent<UICenterOnChild>().onFinished = OnAvatarItemCentered;
 		
 		GenerateDefaultData(CharacterID.Gretel);
 		GenerateDefaultData(CharacterID.Hansel);
@@ -539,6 +540,9 @@ public class AvatarStoreSystem : MonoBehaviour{
 		UpdateSelectButton();
 	}
 	
+	void OnAvatarItemCentered(){
+		EventManager.Broadcast("AvatarItemMoveCentered", gameObject, true, scrollView.GetComponent<UICenterOnChild>().centeredObject.name);
+	}
 	void AutoUnlock(){
 		if(CheckCanUnlockAvatar()){
 			// The number written records which part was unlocked, and CheckUnlockState reads it
