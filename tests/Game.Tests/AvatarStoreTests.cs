@@ -87,9 +87,6 @@ namespace Game.Tests
 			GameObject list = new GameObject("OutfitList", typeof(UIPanel), typeof(UIScrollView), typeof(UICenterOnChild));
 			list.transform.parent = m_panel.transform;
 			m_scrollView = list.GetComponent<UIScrollView>();
-			UICenterOnChild center = list.GetComponent<UICenterOnChild>();
-			// The list reports the icon it comes to rest on.
-			center.onFinished = () => EventManager.Broadcast("AvatarItemMoveCentered", null, true, center.centeredObject.name);
 
 			AvatarStoreSystem store = Make<AvatarStoreSystem>("AvatarStoreSystem", s =>
 			{
@@ -201,6 +198,34 @@ namespace Game.Tests
 			Assert.False(DialogSystem.AnyDialogExist());
 			Assert.Equal("300", MoneyMgr.Get());
 			Assert.Equal(-1, SaveSlot.instance.GetData(SaveSlot.savetype.AVATAR_ITEM, "1011", -1));
+		}
+
+		[Fact]
+		public void TheHatRowDraggedToRestShowsTheCentredHatsPriceOrLock()
+		{
+			SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, 1, "Chapter_02Lock");
+			MoneyMgr.Add("950", MoneyType.SYSTEM);
+			Store();
+			EventManager.Broadcast("OnAvatarPartsClick", null, true, "1");
+			EngineLoop.Run(60);
+			List<string> cost = UIKit.Listen("SetAvatarCoinCost");
+			List<string> buyEnabled = UIKit.Listen("SetBuyAvatarButtonDisable");
+			List<string> stars = UIKit.Listen("SetAvatarUnlockStarNum");
+			UICenterOnChild center = m_scrollView.GetComponent<UICenterOnChild>();
+
+			// Dragged one icon along and let go, the row rests on the witch hat: 400 of the 950 held.
+			m_scrollView.MoveRelative(new Vector3(-170f, 0f, 0f));
+			center.Recenter();
+			EngineLoop.Run(60);
+			Assert.Equal("True:400", cost[^1]);
+			Assert.Equal("True:1", buyEnabled[^1]);
+
+			// One more: the knight hat asks for 15 stars and stays locked.
+			m_scrollView.MoveRelative(new Vector3(-170f, 0f, 0f));
+			center.Recenter();
+			EngineLoop.Run(60);
+			Assert.Equal("True:0/15", stars[^1]);
+			Assert.Equal(0, Costume("1021_Unlocked"));
 		}
 
 		[Fact]
