@@ -4,12 +4,11 @@ using System.Collections.Generic;
 using fastJSON;
 
 /// <summary>
-/// Uses the same id 920702 as DLevel but reads singular keys such as Background and Hole, so use
-/// the class that matches the payload being parsed.
+/// Reads a random level's singular keys, such as Background and Hole.
 /// </summary>
 public class DRandomLevel:DMessageBase
 {
-	public DRandomLevel():base(920702)
+	public DRandomLevel():base(920701)
 	{
 	}
 	public int m_iResult
