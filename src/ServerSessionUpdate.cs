@@ -966,7 +966,7 @@ public class ServerSessionUpdate : MonoBehaviour {
 				case UtilityConfig.GET_LEVEL_SUCCESS:
 					Application.LoadLevel("RandomScene");					
 					// The built scene is handed over as the whole response object in paramEX[0].
-					Telmeno.EventManager.Broadcast("ConstructSceneFromMessage", this, true, null, new object[]{response});
+					Telmeno.EventManager.Broadcast("CreateSceneFromMessage", this, true, null, new object[]{response}, new Vector2(1f, 1f));
 					break;
 				case UtilityConfig.GET_LEVEL_FAIL:
 					break;
