@@ -149,6 +149,7 @@ public class ServiceEmulator
 				// Likewise no request sets global variables; every getter gives its default.
 				return Reply(0, new Dictionary<string, object>());
 			case MessageMode.ULEVEL_REQUEST:				return GetLevel(param);
+			case MessageMode.URANDOMLEVEL_REQUEST:			return GetRandomLevel();
 			case MessageMode.ULEVELLIST_REQUEST:			return GetLevelList(param);
 			case MessageMode.UUPLOADLEVEL_REQUEST:			return UploadLevel(param);
 			case MessageMode.UEDITLEVEL_REQUEST:			return GetEditLevel(param);
@@ -737,6 +738,27 @@ public class ServiceEmulator
 		if (stage == null)
 			return Reply(UtilityConfig.GET_LEVEL_FAIL, new Dictionary<string, object>());
 		return Reply(UtilityConfig.GET_LEVEL_SUCCESS, Copy(stage.data));
+	}
+
+	/// <summary>
+	/// A row of the random level table picked at random, in the fields DRandomLevel reads. A server
+	/// that has not loaded the game's tables reads it the way the game does.
+	/// </summary>
+	private ArrayList GetRandomLevel()
+	{
+		if (RandomLevelInfoManager.instance == null)
+		{
+			DataStructList.instance.init();
+			CSVHandler.instance.loadFile("RandomLevelInfoManager", (name, rows) => RandomLevelInfoManager.instance = DataParser.instance.CSVParser(rows).targetObj as RandomLevelInfoManager);
+		}
+		ArrayList infos = new ArrayList(RandomLevelInfoManager.instance.RandomLevelInfoList.Values);
+		Dictionary<string, object> data = new Dictionary<string, object>();
+		if (infos.Count == 0)
+			return Reply(UtilityConfig.GET_LEVEL_FAIL, data);
+		object info = infos[s_random.Next(infos.Count)];
+		foreach (System.Reflection.FieldInfo field in typeof(RandomLevelInfo).GetFields())
+			data[field.Name] = field.GetValue(info);
+		return Reply(UtilityConfig.GET_LEVEL_SUCCESS, data);
 	}
 
 	/// <summary>

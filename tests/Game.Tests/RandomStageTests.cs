@@ -70,6 +70,39 @@ namespace Game.Tests
 			Assert.NotEqual(GridSystemTypes.SLOT_STATUS.NOT_WALKABLE, RandomStage.GridArray[x, z]);
 		}
 
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void EachRandomLevelFromTheServerBuildsARandomSceneAndAFailedOneNothing(bool useEmulator)
+		{
+			using (LocalGameServer server = useEmulator ? null : new LocalGameServer())
+			{
+				ServerSessionTests.BootSession(useEmulator);
+				Assert.True(EngineLoop.RunUntil(() => ServerSessionMgr.GetCurrState() == ServerSessionMgr.ServerSessionState.PLAYING, 600));
+				RandomLevelInfoManager.instance = (RandomLevelInfoManager)UIKit.Csv("RandomLevelInfoManager");
+				AuthorRandomPrefabs();
+				List<string> levels = UIKit.Listen("CreateSceneFromMessage");
+				RandomStage stage = null;
+				for (int i = 1; i <= 2; i++) {
+					RandomStage last = stage;
+					ServerSessionMgr.GetRandomLevel();
+					// The reply loads the RandomScene; its RandomStage, made as the scene holds it, builds the reply's level.
+					Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "RandomScene" && last == null, 600));
+					stage = new GameObject("RandomStage").AddComponent<RandomStage>();
+					Assert.True(EngineLoop.RunUntil(() => PuzzleGameF.Instance != null, 60));
+					Assert.Equal(i, levels.Count);
+					Assert.Equal(RandomStage.iGridWidth, PuzzleGameF.Instance.m_mapWidth);
+				}
+
+				// With no rows in the table the server's reply fails: no scene loads and nothing is built.
+				RandomLevelInfoManager.instance.RandomLevelInfoList.Clear();
+				ServerSessionMgr.GetRandomLevel();
+				EngineLoop.Run(60);
+				Assert.True(stage != null);
+				Assert.Equal(2, levels.Count);
+			}
+		}
+
 		[Fact]
 		public void AStarGoesAroundAWallToTheGoal()
 		{

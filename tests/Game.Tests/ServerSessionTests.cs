@@ -59,7 +59,7 @@ namespace Game.Tests
 		/// The managers the boot scene holds on StageEntry for the session, without StageEntry
 		/// itself, whose pre-download would take the server's address from the shipped server list.
 		/// </summary>
-		static void BootSession(bool useEmulator)
+		internal static void BootSession(bool useEmulator)
 		{
 			GameObject entry = new GameObject("StageEntry");
 			entry.SetActive(false);
