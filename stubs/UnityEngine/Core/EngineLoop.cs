@@ -51,7 +51,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// One frame: Start for scripts not yet started, FixedUpdate steps, Update, coroutines,
-		/// LateUpdate, end-of-frame coroutines, then the due destroys and level loads.
+		/// LateUpdate, OnGUI (one pass), end-of-frame coroutines, then the due destroys and level loads.
 		/// </summary>
 		public static void Frame()
 		{
@@ -68,6 +68,8 @@ namespace UnityEngine
 			Call("Update");
 			ResumeAll(Wait.NextFrame);
 			Call("LateUpdate");
+			Call("OnGUI");
+			GUI.EndPass();
 			ResumeAll(Wait.EndOfFrame);
 			s_Coroutines.RemoveAll(c => c.m_Done);
 			DestroyDue();

@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine's immediate-mode GUI: GUI, GUILayout and their styles. Nothing is drawn
-// and nobody clicks: buttons answer false, and toggles, fields and sliders hand back the value
-// they were given. Styles and the skin keep what is set on them.
+// Stand-in for UnityEngine's immediate-mode GUI: GUI, GUILayout and their styles. Nothing is drawn.
+// A host presses a control by its label for one frame (GUI.Press, the stand-in's own): the first
+// button of that label in the frame's GUI pass answers true once, a toggle flips. Otherwise buttons
+// answer false, and toggles, fields and sliders hand back the value they were given. Styles and the
+// skin keep what is set on them.
 namespace UnityEngine
 {
 	public enum TextAnchor { UpperLeft = 0, MiddleCenter = 4 }
@@ -46,6 +48,7 @@ namespace UnityEngine
 		public delegate void WindowFunction(int id);
 
 		static GUISkin s_Skin;
+		static string s_Pressed;
 
 		/// <summary>Setting null goes back to the default skin, as in Unity.</summary>
 		public static GUISkin skin
@@ -64,9 +67,24 @@ namespace UnityEngine
 			s_Skin = null;
 			color = backgroundColor = Color.white;
 			enabled = true;
+			s_Pressed = null;
 		}
 
-		public static bool Button(Rect position, string text) { return false; }
+		/// <summary>The stand-in's own, not Unity API: the next frame's GUI pass presses the first control with this label.</summary>
+		public static void Press(string text) { s_Pressed = text; }
+
+		/// <summary>Whether the control of this label takes the press; it is taken once.</summary>
+		internal static bool Pressed(string text)
+		{
+			if (s_Pressed == null || s_Pressed != text) return false;
+			s_Pressed = null;
+			return true;
+		}
+
+		/// <summary>A press no control took ends with the frame's GUI pass.</summary>
+		internal static void EndPass() { s_Pressed = null; }
+
+		public static bool Button(Rect position, string text) { return Pressed(text); }
 		public static void Label(Rect position, string text, GUIStyle style) { }
 
 		/// <summary>Runs the window's contents once, as a GUI pass would.</summary>
@@ -112,8 +130,8 @@ namespace UnityEngine
 
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static void Box(string text, params GUILayoutOption[] options) { }
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
+		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Pressed(text) ? !value : value; }
 		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
 		public static string TextArea(string text, params GUILayoutOption[] options) { return text; }
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
