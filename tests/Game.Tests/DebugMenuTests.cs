@@ -47,6 +47,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void MenuButtonsChangeTheLanguageAndFillTheEnergy()
+		{
+			MenuScene.BootToMainMenu();
+			Make<DebugMenu>("DebugMenu");
+			Input.SetKey(KeyCode.Backspace, true);
+			EngineLoop.Frame();
+			Input.SetKey(KeyCode.Backspace, false);
+			foreach (string label in new[] { "Misc", "Set Language FRN", "Cheat", "Energy 999" })
+			{
+				GUI.Press(label);
+				EngineLoop.Frame();
+			}
+			Assert.Equal(Language.FRENCH, StageManager.instance.language);
+			Assert.Equal("Français", ConversationTextManager.GetText("LanguageName"));
+			Assert.Equal(999, EnergyManager.GetCurrEnergy());
+		}
+
+		[Fact]
 		public void ReleaseModeRemovesTheMenuAndDropsDebugMessages()
 		{
 			DebugMenu.AddDebugMessage("GoMainMenu By:Button");
