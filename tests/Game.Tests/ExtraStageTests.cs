@@ -28,7 +28,7 @@ namespace Game.Tests
 		/// <summary>The game class prefab the level data names, as the game's prefab holds it.</summary>
 		static void AuthorGameClass()
 		{
-			GameObject game = UIKit.Prefab("Prefabs/Puzzle/PuzzleGameF");
+			GameObject game = UIKit.Prefab("Prefabs/Game/GridPuzzle/PuzzleGameF");
 			game.tag = "PuzzleGame";
 			if (game.GetComponent<PuzzleGameF>() == null)
 				game.AddComponent<PuzzleGameF>().m_blockerTag = new string[0];

@@ -101,7 +101,7 @@ namespace Game.Tests
 			// The play scene builds the saved map as a stage.
 			EditorItems();
 			Make<EditorPlay>("EditorPlay", p => {
-				p.m_prefabGameSystem = PuzzleScene.Prefab("Puzzle/PuzzleGameF");
+				p.m_prefabGameSystem = PuzzleScene.Prefab("Game/GridPuzzle/PuzzleGameF");
 				p.m_prefabMainCamera = PuzzleScene.Prefab("Puzzle/PuzzleCamera");
 			});
 			EngineLoop.Run(2);

@@ -41,7 +41,7 @@ namespace Game.Tests
 			cam.AddComponent<Camera>();
 			cam.AddComponent<PuzzleCamera>();
 
-			PuzzleGameF game = Prefab("Puzzle/PuzzleGameF", "PuzzleGame").AddComponent<PuzzleGameF>();
+			PuzzleGameF game = Prefab("Game/GridPuzzle/PuzzleGameF", "PuzzleGame").AddComponent<PuzzleGameF>();
 			game.m_prefabArrow = new GameObject[5];
 			for (int i = 0; i < 5; i++) {
 				game.m_prefabArrow[i] = Prefab("Puzzle/Arrow" + i);
