@@ -2336,7 +2336,7 @@ public class PuzzleGameF : MonoBehaviour
 	{
 		// The level is exported as parallel lists. Each object adds one entry to Others, Dir,
 		// TileIndex, SpecialData and SlotStatus, so every branch must add to all five to keep the
-		// indexes aligned.
+		// indexes aligned. SlotStatus 8 is the slot type ConstructStage creates an object for.
 		this.levelInfo = new ConstructLevelInfo();
 
 		this.levelInfo.GroundWidth = this.m_mapWidth;
@@ -2406,7 +2406,7 @@ public class PuzzleGameF : MonoBehaviour
 			// width-5 board is 13.
 			this.levelInfo.TileIndex.Add(num9 + num10 * this.m_mapWidth);
 			this.levelInfo.SpecialData.Add(0);
-			this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+			this.levelInfo.SlotStatus.Add(8);
 		}
 
 		GameObject mainCamera = GameObject.FindGameObjectWithTag("MainCamera");
@@ -2425,7 +2425,7 @@ public class PuzzleGameF : MonoBehaviour
 				this.levelInfo.Others.Add(this.GetAssetPathName(playerObj));
 				this.levelInfo.TileIndex.Add(num17 + num18 * this.m_mapWidth);
 				this.levelInfo.SpecialData.Add(0);
-				this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+				this.levelInfo.SlotStatus.Add(8);
 			}
 		}
 
@@ -2439,7 +2439,7 @@ public class PuzzleGameF : MonoBehaviour
 			this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject2));
 			this.levelInfo.TileIndex.Add(num23 + num24 * this.m_mapWidth);
 			this.levelInfo.SpecialData.Add(0);
-			this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+			this.levelInfo.SlotStatus.Add(8);
 		}
 
 		GameObject[] GameObjectPathWolf = GameObject.FindGameObjectsWithTag("PathWolf");
@@ -2455,7 +2455,7 @@ public class PuzzleGameF : MonoBehaviour
 				this.levelInfo.TileIndex.Add(mpw.GetOriginIndex());
 
 				this.levelInfo.SpecialData.Add(mpw.GetPathVertextGridIndex());
-				this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+				this.levelInfo.SlotStatus.Add(8);
 			}
 		}
 
@@ -2483,13 +2483,13 @@ public class PuzzleGameF : MonoBehaviour
 					} else {
 						this.levelInfo.SpecialData.Add(0);
 					}
-					this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+					this.levelInfo.SlotStatus.Add(8);
 				} else {
 					this.levelInfo.Others.Add(this.GetAssetPathName(gameObject3));
 					this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject3));
 					this.levelInfo.TileIndex.Add(num26 + num27 * this.m_mapWidth);
 					this.levelInfo.SpecialData.Add(0);
-					this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+					this.levelInfo.SlotStatus.Add(8);
 				}
 			}
 		}
@@ -2510,7 +2510,7 @@ public class PuzzleGameF : MonoBehaviour
 						this.levelInfo.Others.Add(this.GetAssetPathName(gameObject4));
 						this.levelInfo.TileIndex.Add(num30 + num31 * this.m_mapWidth);
 						this.levelInfo.SpecialData.Add(0);
-						this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+						this.levelInfo.SlotStatus.Add(8);
 					}
 				}
 			}
@@ -2527,7 +2527,7 @@ public class PuzzleGameF : MonoBehaviour
 				this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject5));
 				this.levelInfo.TileIndex.Add(num33 + num34 * this.m_mapWidth);
 				this.levelInfo.SpecialData.Add(0);
-				this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+				this.levelInfo.SlotStatus.Add(8);
 			}
 		}
 
@@ -2546,7 +2546,7 @@ public class PuzzleGameF : MonoBehaviour
 						this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject6));
 						this.levelInfo.TileIndex.Add(num36 + num37 * this.m_mapWidth);
 						this.levelInfo.SpecialData.Add(0);
-						this.levelInfo.SlotStatus.Add((int)ArrowType.Empty);
+						this.levelInfo.SlotStatus.Add(8);
 					}
 				}
 			}
@@ -2562,7 +2562,8 @@ public class PuzzleGameF : MonoBehaviour
 
 	private string GetAssetPathName(GameObject go)
 	{
-		return string.Empty;
+		// The stage's objects are instances of the prefabs under Prefabs/Puzzle/, named after them.
+		return "Puzzle/" + go.name.Replace("(Clone)", string.Empty);
 	}
 
 	public bool WriteStageToCSV()
