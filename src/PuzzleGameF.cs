@@ -21,6 +21,7 @@ public class PuzzleGameF : MonoBehaviour
 	public int m_mapWidth = 5;
 	public int m_mapLength = 5;
 	public int[] m_arrowAmount = new int[5];
+	private int[] m_startArrowAmount;
 	private int m_challengeArrow = 5;
 	private float m_stateTimer;
 	public GameObject[] m_prefabArrow;
@@ -238,6 +239,9 @@ public class PuzzleGameF : MonoBehaviour
 			this.m_currStageName = UnityEngine.Application.loadedLevelName;
 		}
 		this.m_isEditPlay = (PuzzleEditor.Instance != null);
+		// The stock the stage starts with, before a resume or test mode changes it, is what the
+		// level export writes.
+		this.m_startArrowAmount = (int[])this.m_arrowAmount.Clone();
 		// Each stage entered is recorded as the map position.
 		SaveSlot.instance.SaveData(SaveSlot.savetype.MAP_POSITION, this.m_currStageName, null);
 		if (LevelInfoManager.instance != null && this.m_currStageName != "EditPlay") {
@@ -889,6 +893,8 @@ public class PuzzleGameF : MonoBehaviour
 		// Deleting the resume record when play starts means a session closed after pressing Go is
 		// not resumed.
 		if (this.m_currState == PuzzleGameF.GameState.Place) {
+			// The level export keeps the board as it stands before the run moves or takes anything.
+			this.CreateLevelInfo();
 			this.SetState(PuzzleGameF.GameState.Run);
 		}
 		SaveSlot.instance.DelData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, null);
@@ -2554,7 +2560,7 @@ public class PuzzleGameF : MonoBehaviour
 
 		// Exactly five arrow counts are exported, matching the five arrow types of m_arrowAmount.
 		for (int i = 0; i < 5; i++) {
-			this.levelInfo.ArrowAmount.Add(this.m_arrowAmount [i]);
+			this.levelInfo.ArrowAmount.Add(this.m_startArrowAmount [i]);
 		}
 
 		return true;
@@ -2568,14 +2574,18 @@ public class PuzzleGameF : MonoBehaviour
 
 	public bool WriteStageToCSV()
 	{
-		this.CreateLevelInfo();
+		if (this.levelInfo == null) {
+			this.CreateLevelInfo();
+		}
 		this.levelInfo.SaveToCSV("ttt", true);
 		return true;
 	}
 
 	public bool UploadLevelToServer(string chapterName, string stageName, string stagePrice, string stageDifficulty)
 	{
-		this.CreateLevelInfo();
+		if (this.levelInfo == null) {
+			this.CreateLevelInfo();
+		}
 		if (this.levelInfo != null) {
 			ServerSessionMgr.UploadLevelData(this.levelInfo, chapterName, stageName, stagePrice, stageDifficulty);
 			return true;
