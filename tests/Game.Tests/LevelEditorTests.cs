@@ -158,6 +158,53 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnEditedStageWonAndUploadedIsDownloadedAndBuiltWithItsObjectsAndArrowStock()
+		{
+			MenuScene.BootToMainMenu();
+			EditorScene();
+			// An L of ground up column 0 and along row 4, the player on (0,0), the goal on (4,4), two right arrows.
+			Drag(0, 0, 0, 1, 0, 2, 0, 3, 0, 4, 1, 4, 2, 4, 3, 4, 4, 4);
+			EventManager.Broadcast("EditorItemLayer");
+			PuzzleScene.TapCell(0, 0);
+			EventManager.Broadcast("EditorObjectNext");
+			PuzzleScene.TapCell(4, 4);
+			EventManager.Broadcast("ArrowCountAdd", null, true, "3");
+			EventManager.Broadcast("ArrowCountAdd", null, true, "3");
+			EventManager.Broadcast("EditorStartPlay");
+			EngineLoop.Frame();
+			EditorItems();
+			Make<EditorPlay>("EditorPlay", p => {
+				p.m_prefabGameSystem = PuzzleScene.Prefab("Game/GridPuzzle/PuzzleGameF");
+				p.m_prefabMainCamera = PuzzleScene.Prefab("Puzzle/PuzzleCamera");
+			});
+			EngineLoop.Run(2);
+			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
+			EventManager.Broadcast("GamePlayGo");
+			Assert.True(EngineLoop.RunUntil(() => PuzzleGameF.Instance.currState == PuzzleGameF.GameState.Victory, 400));
+			PuzzleGameF.Instance.UploadLevelToServer("Edited", "Edited-01", "100", "1");
+			EngineLoop.Run(3);
+
+			// The extra stages' download brings it into the save, and the construct scene builds it.
+			List<string> complete = UIKit.Listen("GetLevelListComplete");
+			EventManager.Broadcast("ExtraDownloadBegin");
+			Assert.True(EngineLoop.RunUntil(() => complete.Count > 0, 60));
+			GlobalValue.extraStageFlag = true;
+			GlobalValue.currExtraChapter = "Edited";
+			GlobalValue.currExtraStage = "Edited-01";
+			Application.LoadLevel("ConstructScene");
+			EngineLoop.Frame();
+			new GameObject("StageBuilder").AddComponent<ConstructStage>();
+			Assert.True(EventManager.Broadcast("ConstructSceneFromSaveSlot"));
+			EngineLoop.Frame();
+			PuzzleGameF game = PuzzleGameF.Instance;
+			Assert.Equal(new[] { 0, 0, 0, 2, 0 }, game.m_arrowAmount);
+			Assert.Equal(9, GameObject.FindGameObjectsWithTag("PuzzleGround").Length);
+			PuzzleScene.PlaceArrow(ArrowType.Right, 0, 4);
+			EventManager.Broadcast("GamePlayGo");
+			Assert.True(EngineLoop.RunUntil(() => game.currState == PuzzleGameF.GameState.Victory, 400));
+		}
+
+		[Fact]
 		public void AStageIsExportedAsOneLevelRow()
 		{
 			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
