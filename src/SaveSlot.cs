@@ -1497,8 +1497,13 @@ public class SaveSlot
             // fails at GetType. Only int and float values are summed: a stored HEART_COUNT of 4
             // plus "Value_int":"1" saves 5. The sum then passes through SaveData's cast for that
             // type, so Value_int only works for types SaveData stores as int, and Value_float only
-            // for CLEAR_TIME.
+            // for CLEAR_TIME. MONEY is digits of any length: MoneyMgr adds to it and logs the coins.
             object value = GetSaveSlotCmdValue(Param);
+            if (type == savetype.MONEY)
+            {
+                MoneyMgr.Add(value.ToString(), MoneyType.SYSTEM);
+                return;
+            }
             if ((value.GetType() == typeof(int)) || value.GetType() == typeof(float)) //只有int / float可以做加法
             {
                 string key = string.Empty;

@@ -47,6 +47,7 @@ public class ServiceEmulator
 		public Dictionary<string, object> unlocks = new Dictionary<string, object>();
 		public Dictionary<string, int> likes = new Dictionary<string, int>();
 		public Dictionary<string, Ticket> tickets = new Dictionary<string, Ticket>();
+		public List<string> gifts = new List<string>();
 	}
 
 	private class LevelRecord
@@ -507,14 +508,37 @@ public class ServiceEmulator
 	}
 
 	/// <summary>
-	/// [system, param]: "checkgift" gives the gifts waiting for the player. No request leaves
-	/// gifts on the server, so the list is empty.
+	/// [system, param]: "checkgift" with the current post's NextCheck gives that post's gift, once
+	/// per player: a SaveSlot JSON command for each of its coins, hints and arrows.
 	/// </summary>
 	private ArrayList GiftSystem(Player player, ArrayList param)
 	{
 		if (ParamString(param, 0) != "checkgift")
 			return Reply(UtilityConfig.GIFT_SYSTEM_FAIL, new ArrayList());
-		return Reply(UtilityConfig.GIFT_SYSTEM_OK, new ArrayList());
+		string check = Text(ParamString(param, 1));
+		int current = CurrentPost();
+		ServerPost post = current >= 0 ? ServerPostManager.instance.GetServerPost(current) : null;
+		ArrayList gifts = new ArrayList();
+		if (post != null && check != string.Empty && check == post.NextCheck && !player.gifts.Contains(check))
+		{
+			player.gifts.Add(check);
+			AddGift(gifts, "MONEY", post.NumCoins);
+			AddGift(gifts, "HINT_COUNT", post.NumHints);
+			AddGift(gifts, "ARROW_COUNT", post.NumArrows);
+		}
+		return Reply(UtilityConfig.GIFT_SYSTEM_OK, gifts);
+	}
+
+	/// <summary>
+	/// A gift adding the amount to the save type, as SaveSlot's Add command; none for 0.
+	/// </summary>
+	private static void AddGift(ArrayList gifts, string type, int amount)
+	{
+		if (amount == 0)
+			return;
+		Dictionary<string, object> gift = new Dictionary<string, object>();
+		gift["json"] = "{\"Add\":{\"Type\":\"" + type + "\",\"Value_int\":\"" + amount.ToString(CultureInfo.InvariantCulture) + "\"}}";
+		gifts.Add(gift);
 	}
 
 	/// <summary>

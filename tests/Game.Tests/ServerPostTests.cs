@@ -7,7 +7,7 @@ namespace Game.Tests
 	public class ServerPostTests : GameTest
 	{
 		[Fact]
-		public void TheCurrentPostComesWithTheVersionCheckAndItsOkChecksForGifts()
+		public void TheCurrentPostComesWithTheVersionCheckAndItsOkPaysItsGiftOnce()
 		{
 			List<string> panelAsked = UIKit.Listen("ServerPostPanel");
 			List<string> title = UIKit.Listen("SetServerPostTitle");
@@ -24,12 +24,14 @@ namespace Game.Tests
 			Assert.Equal(new[] { "True:Welcome!" }, title);
 			Assert.Equal(new[] { "True:Here are some coins to start with." }, content);
 
-			// Its OK button: the post is done with, and the gifts of its check are asked for.
+			// Its OK button: the post is done with, and the gift of its check pays its coins and hint.
 			int mailSet = mail.Count;
 			Telmeno.EventManager.Broadcast("ServerPostOK", null);
 			EngineLoop.Run(3);
 			Assert.Null(ServerPostPanel.postInfo);
 			Assert.Equal(mailSet + 1, mail.Count);
+			Assert.Equal("500", MoneyMgr.Get());
+			Assert.Equal(1, SaveSlot.instance.GetData(SaveSlot.savetype.HINT_COUNT));
 		}
 	}
 }
