@@ -63,8 +63,8 @@ public class ServerPostGiftPanel : MonoBehaviour {
 				Telmeno.EventManager.Broadcast("CompensateButton",this,true, button,null, Vector2.zero);
 			}
 
-			// The literal command "Test" is never run.
-			if(giftInfo.Command != null && giftInfo.Command != "Test")
+			// An empty command and the literal command "Test" are never run.
+			if(giftInfo.Command != null && giftInfo.Command != string.Empty && giftInfo.Command != "Test")
 			{
 				SaveSlot.instance.RunJsonCmd(giftInfo.Command);
 			}

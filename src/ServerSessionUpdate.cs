@@ -918,7 +918,13 @@ public class ServerSessionUpdate : MonoBehaviour {
 						ExtraEvent = response.GetExtraEvent, 
 						Dialog = response.m_sDialog, 
 						Command = response.m_sCommand,
+						NumHints = response.m_iNumHints,
+						NumArrows = response.m_iNumArrows,
+						NumChapterUnlock = response.m_iNumChapterUnlock,
+						NumCoins = response.m_iNumCoins,
 						NextCheck = response.m_sNextCheck});	
+					// The gift panel shows the same post with its rewards.
+					ServerPostGiftPanel.SetGiftInfo(ServerPostPanel.postInfo);
 					// A too-old version moves to VERSION_ERROR and never sets m_bCheckVersion, so
 					// CHECK_VERSION cannot advance. Any other post lets the session continue.
 					if(response.m_iIndex == UtilityConfig.SYSTEM_VERSION_TOO_OLD)

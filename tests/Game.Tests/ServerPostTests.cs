@@ -32,6 +32,14 @@ namespace Game.Tests
 			Assert.Equal(mailSet + 1, mail.Count);
 			Assert.Equal("500", MoneyMgr.Get());
 			Assert.Equal(1, SaveSlot.instance.GetData(SaveSlot.savetype.HINT_COUNT));
+
+			// The gift panel has the same post; its OK checks again, and the gift is not paid twice.
+			Make<ServerPostGiftPanel>("ServerPostGiftPanel");
+			Telmeno.EventManager.Broadcast("ServerPostGiftOK", null);
+			EngineLoop.Run(3);
+			Assert.Equal(mailSet + 2, mail.Count);
+			Assert.Equal("500", MoneyMgr.Get());
+			Assert.Equal(1, SaveSlot.instance.GetData(SaveSlot.savetype.HINT_COUNT));
 		}
 	}
 }
