@@ -34,6 +34,10 @@ namespace GameServer
 				}
 			}
 
+			// The post table the emulator answers checkversion and checkgift from, loaded as the
+			// game's InitStage loads it.
+			DataStructList.instance.init();
+			CSVHandler.instance.loadFile("ServerPostManager", (name, data) => ServerPostManager.instance = (ServerPostManager)DataParser.instance.CSVParser(data).targetObj);
 			Serve(Listen(port, type), new Server(type));
 			return 0;
 		}
