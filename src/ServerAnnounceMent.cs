@@ -129,7 +129,7 @@ public class ServerAnnouncementPanel : MonoBehaviour
             return;
         }
 
-        // The version announcement takes priority: while unseen, the method returns here and
+        // The version announcement takes priority: when it is queued, the method returns here and
         // server entries are not loaded on this call.
         if(SaveSlot.instance.GetData(SaveSlot.savetype.DISPOSABLE_ANNOUNCEMENT,"VersionAnnouncement_"+CurrentBundleVersion.version).ToString() != "1")
         {
@@ -143,8 +143,8 @@ public class ServerAnnouncementPanel : MonoBehaviour
                 AnnouncementInfo info = new AnnouncementInfo("ClientAnnouncement",(int)AnnouncementType.CLIENT_ANNOUNCEMENT,title,content);
                 announcementInfos.Add(info);
                 haveSpwanedPanel = true;
+                return;
             }
-            return;
         }
 
 

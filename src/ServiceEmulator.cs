@@ -144,8 +144,10 @@ public class ServiceEmulator
 			case MessageMode.USYSTEM:			return CheckSystem(param);
 			case MessageMode.ULOGIN:			return Login(param);
 			case MessageMode.UANNOUNCEMENT:
-				// No request puts announcements on the server, so the list is empty.
-				return Reply(UtilityConfig.ANNOUNCEMENT_OK, new ArrayList());
+				// The rows of the server's announcement list, as SetAnnouncementInfo reads them.
+				ArrayList announcements = null;
+				JsonHandler.instance.loadFile("ServerAnnouncement", (name, data) => announcements = data as ArrayList);
+				return Reply(UtilityConfig.ANNOUNCEMENT_OK, announcements ?? new ArrayList());
 			case MessageMode.UGLOBAL_VARIABLE:
 				// Likewise no request sets global variables; every getter gives its default.
 				return Reply(0, new Dictionary<string, object>());

@@ -41,5 +41,25 @@ namespace Game.Tests
 			Assert.Equal("500", MoneyMgr.Get());
 			Assert.Equal(1, SaveSlot.instance.GetData(SaveSlot.savetype.HINT_COUNT));
 		}
+
+		[Fact]
+		public void TheServersAnnouncementShowsInTheMainMenu()
+		{
+			List<string> asked = UIKit.Listen("ServerAnnouncementPanel");
+			List<string> title = UIKit.Listen("SetCompensateTitle");
+			List<string> content = UIKit.Listen("SetCompensateContent");
+
+			MenuScene.BootToMainMenu();
+			// The title screen asks for the announcement panel a fifth of a second later.
+			MenuScene.Menu();
+			EngineLoop.Run(10);
+			Assert.Single(asked);
+
+			// The scene's spawner puts up the announcement panel on that event.
+			Make<ServerAnnouncementPanel>("ServerAnnouncementPanel");
+			EngineLoop.Frame();
+			Assert.Equal(new[] { "True:News" }, title);
+			Assert.Equal(new[] { "True:New extra stages come every week." }, content);
+		}
 	}
 }
