@@ -767,16 +767,10 @@ public class ServiceEmulator
 	}
 
 	/// <summary>
-	/// A row of the random level table picked at random, in the fields DRandomLevel reads. A server
-	/// that has not loaded the game's tables reads it the way the game does.
+	/// A row of the random level table picked at random, in the fields DRandomLevel reads.
 	/// </summary>
 	private ArrayList GetRandomLevel()
 	{
-		if (RandomLevelInfoManager.instance == null)
-		{
-			DataStructList.instance.init();
-			CSVHandler.instance.loadFile("RandomLevelInfoManager", (name, rows) => RandomLevelInfoManager.instance = DataParser.instance.CSVParser(rows).targetObj as RandomLevelInfoManager);
-		}
 		ArrayList infos = new ArrayList(RandomLevelInfoManager.instance.RandomLevelInfoList.Values);
 		Dictionary<string, object> data = new Dictionary<string, object>();
 		if (infos.Count == 0)

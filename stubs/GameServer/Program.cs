@@ -34,10 +34,11 @@ namespace GameServer
 				}
 			}
 
-			// The post table the emulator answers checkversion and checkgift from, loaded as the
-			// game's InitStage loads it.
+			// The tables the emulator answers from (posts and gifts, random levels), loaded as the
+			// game's InitStage loads them.
 			DataStructList.instance.init();
 			CSVHandler.instance.loadFile("ServerPostManager", (name, data) => ServerPostManager.instance = (ServerPostManager)DataParser.instance.CSVParser(data).targetObj);
+			CSVHandler.instance.loadFile("RandomLevelInfoManager", (name, data) => RandomLevelInfoManager.instance = (RandomLevelInfoManager)DataParser.instance.CSVParser(data).targetObj);
 			Serve(Listen(port, type), new Server(type));
 			return 0;
 		}
