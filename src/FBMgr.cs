@@ -77,7 +77,7 @@ public class FBMgr
                                 reqenergyList.Add(info.m_fromFBId);
                                 break;
                             case "energy":
-                                Telmeno.EventManager.Broadcast("RecoverPlayerEnergy", null, true, string.Empty, null, Vector2.zero);
+                                Telmeno.EventManager.Broadcast("RecoverPlayerLife", null, true, string.Empty, null, Vector2.zero);
                                 break;
                             case "ask_unlock":
                                 if (dicData.ContainsKey("unlockkey"))

@@ -64,7 +64,7 @@ namespace Game.Tests
 			FB.StandInReceiveRequest("2001", "MailBoxGetEnergy", EnergyGift);
 			FB.StandInReceiveRequest("2002", "MailBoxGetRequestEnergy", EnergyAsk);
 			new GameObject("StageEntry").AddComponent<FacebookConnect>();
-			heard = UIKit.Log(null, "RecoverPlayerEnergy", "SetMailNumLabel");
+			heard = UIKit.Log(null, "RecoverPlayerLife", "SetMailNumLabel");
 			EngineLoop.Frame();
 
 			FBMgr.instance.GetReq();
@@ -100,7 +100,7 @@ namespace Game.Tests
 			EngineLoop.Run(3);
 
 			// Bob's energy is taken, Cat gets energy back, and both mails are gone.
-			Assert.Single(heard, "RecoverPlayerEnergy:True:");
+			Assert.Single(heard, "RecoverPlayerLife:True:");
 			Dictionary<string, object> sent = Assert.Single(FB.StandInSentRequests);
 			Assert.Equal(new[] { "2002" }, (string[])sent["to"]);
 			Assert.Contains("\"reqtype\":\"energy\"", (string)sent["data"]);
@@ -119,9 +119,28 @@ namespace Game.Tests
 			EventManager.Broadcast("FacebookMgrAccept", null);
 			EngineLoop.Run(3);
 
-			Assert.Single(heard, "RecoverPlayerEnergy:True:");
+			Assert.Single(heard, "RecoverPlayerLife:True:");
 			Assert.Empty(FB.StandInSentRequests);
 			Assert.Equal("2002_ask_energy", Assert.Single(SaveSlot.instance.GetFBreqs()).Key);
+		}
+
+		[Fact]
+		public void AcceptedEnergyMailRecoversTheHeartsAndAnAskDoesNot()
+		{
+			List<fbmsginfo> rows = OpenMailWithTwoRequests();
+			new GameObject("Hearts").AddComponent<HeartManager>();
+			EngineLoop.Frame();
+			EnergyManager.SetCurrEnergy(2);
+
+			UICamera.Click(rows[1].gameObject);
+			EventManager.Broadcast("FacebookMgrAccept", null);
+			EngineLoop.Run(3);
+			Assert.Equal(2, EnergyManager.GetCurrEnergy());
+
+			UICamera.Click(rows[0].gameObject);
+			EventManager.Broadcast("FacebookMgrAccept", null);
+			EngineLoop.Run(3);
+			Assert.Equal(10, EnergyManager.GetCurrEnergy());
 		}
 
 		[Fact]
