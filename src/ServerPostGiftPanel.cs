@@ -38,7 +38,8 @@ public class ServerPostGiftPanel : MonoBehaviour {
 			}
 			if(giftInfo.TitleTextID != null)
 			{
-				string title = ConversationTextManager.GetText(giftInfo.TitleTextID,true);
+				ConversationTextManager.SetOverrideText("ServerPostTitle", giftInfo.TitleTextID);
+				string title = ConversationTextManager.GetText("ServerPostTitle",true);
 				Telmeno.EventManager.Broadcast("SetCompensateTitle",this,true, title,null, Vector2.zero);
 			}
 
@@ -51,7 +52,8 @@ public class ServerPostGiftPanel : MonoBehaviour {
 				}
 				else
 				{
-					string text = ConversationTextManager.GetText(giftInfo.TextID,true);
+					ConversationTextManager.SetOverrideText("ServerPostContent", giftInfo.TextID);
+					string text = ConversationTextManager.GetText("ServerPostContent",true);
 					Telmeno.EventManager.Broadcast("SetCompensateContent",this,true, text,null, Vector2.zero);
 				}
 			}

@@ -34,7 +34,12 @@ namespace Game.Tests
 			Assert.Equal(1, SaveSlot.instance.GetData(SaveSlot.savetype.HINT_COUNT));
 
 			// The gift panel has the same post; its OK checks again, and the gift is not paid twice.
+			List<string> giftTitle = UIKit.Listen("SetCompensateTitle");
+			List<string> giftContent = UIKit.Listen("SetCompensateContent");
 			Make<ServerPostGiftPanel>("ServerPostGiftPanel");
+			EngineLoop.Frame();
+			Assert.Equal(new[] { "True:Welcome!" }, giftTitle);
+			Assert.Equal(new[] { "True:Here are some coins to start with." }, giftContent);
 			Telmeno.EventManager.Broadcast("ServerPostGiftOK", null);
 			EngineLoop.Run(3);
 			Assert.Equal(mailSet + 2, mail.Count);
