@@ -181,6 +181,9 @@ public class APUIGame : MonoBehaviour
 			EventManager.AddEventListener (null, "UpdateMoneyLabel", EventUpdateMoneyLabel);
 			EventManager.AddEventListener (null, "UpdatePlayerTotalStar", EventUpdatePlayerTotalStar);
 			EventManager.AddEventListener (null, "AddEXP", EventAddEXP);
+			EventManager.AddEventListener (null, "AddHints", EventAddItem);
+			EventManager.AddEventListener (null, "AddArrows", EventAddItem);
+			EventManager.AddEventListener (null, "AddSkipToken", EventAddItem);
 			EventManager.AddEventListener (null, "ExtraStageTutorialStart", EventExtraStageTutorialStart);
 			EventManager.AddEventListener (null, "ExtraStageTutorialEnd", EventExtraStageTutorialEnd);
 			EventManager.AddEventListener (null, "OnExtraChapterEnter", EventOnExtraChapterEnter);
@@ -233,6 +236,9 @@ public class APUIGame : MonoBehaviour
 		EventManager.RemoveEventListener (null, "UpdateMoneyLabel", EventUpdateMoneyLabel);
 		EventManager.RemoveEventListener (null, "UpdatePlayerTotalStar", EventUpdatePlayerTotalStar);
 		EventManager.RemoveEventListener (null, "AddEXP", EventAddEXP);
+		EventManager.RemoveEventListener (null, "AddHints", EventAddItem);
+		EventManager.RemoveEventListener (null, "AddArrows", EventAddItem);
+		EventManager.RemoveEventListener (null, "AddSkipToken", EventAddItem);
 		EventManager.RemoveEventListener (null, "ExtraStageTutorialStart", EventExtraStageTutorialStart);
 		EventManager.RemoveEventListener (null, "ExtraStageTutorialEnd", EventExtraStageTutorialEnd);
 		EventManager.RemoveEventListener (null, "OnExtraChapterEnter", EventOnExtraChapterEnter);
@@ -754,6 +760,17 @@ public class APUIGame : MonoBehaviour
 			SaveSlot.instance.SaveData (SaveSlot.savetype.LEVEL, level);
 			EventManager.Broadcast ("OpenLevelUpMsg", this.gameObject, true);
 		}
+		return true;
+	}
+
+	/// <summary>
+	/// AddHints, AddArrows and AddSkipToken add paramString (empty counts as one) to their count.
+	/// </summary>
+	private bool EventAddItem (string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, params object[] paramEX)
+	{
+		SaveSlot.savetype type = eventID == "AddHints" ? SaveSlot.savetype.HINT_COUNT : eventID == "AddArrows" ? SaveSlot.savetype.ARROW_COUNT : SaveSlot.savetype.SKIPTOKEN_COUNT;
+		int count = string.IsNullOrEmpty (paramString) ? 1 : Convert.ToInt32 (paramString);
+		SaveSlot.instance.SaveData (type, Convert.ToInt32 (SaveSlot.instance.GetData (type, null, 0)) + count);
 		return true;
 	}
 

@@ -242,6 +242,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheHintTutorialGivesFourHintsAndItsLabelShowsThem()
+		{
+			MenuScene.BootToMainMenu();
+			PuzzleScene.BuildExtraStage("Extra01-01");
+			List<string> shown = UIKit.Listen("SetTutorialItemHintNum");
+
+			EventManager.Broadcast("TutorialHintStart");
+			Assert.Equal(new[] { "True:4" }, shown);
+			Assert.Equal(4, SaveSlot.instance.GetData(SaveSlot.savetype.HINT_COUNT));
+		}
+
+		[Fact]
 		public void AHintShowsTheAnswerUntilPlayStarts()
 		{
 			PuzzleHintBox box = Make<PuzzleHintBox>("HintBox", b => {
