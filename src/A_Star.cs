@@ -275,6 +275,7 @@ public class A_Star
                     Debug.LogError("child null!!!");
                     return null;
                 }
+                GridSystemTypes.DIRECTION prevArrowTurn = childPoint.preTurn;
                 if (offset_x == 0 && offset_y == 1)
                 {
                     childPoint.preTurn = GridSystemTypes.DIRECTION.NORTH;
@@ -298,6 +299,8 @@ public class A_Star
                         childPoint.setParent(currentPoint);
                         childPoint.computeScores(endPoint);
                     }
+                    else
+                        childPoint.preTurn = prevArrowTurn;
                 }
                 else
                 {
@@ -333,6 +336,7 @@ public class A_Star
                             if (!pointIsWalkable(currentPoint.getX() + tempx, currentPoint.getY()) || getPoint(currentPoint.getX() + tempx, currentPoint.getY()).closed)
                                 continue;
                         }
+                        GridSystemTypes.DIRECTION prevTurn = childPoint.preTurn;
                         if (tempx == 0 && tempy == 1)
                         {
                             childPoint.preTurn = GridSystemTypes.DIRECTION.NORTH;
@@ -358,6 +362,8 @@ public class A_Star
                                 childPoint.setParent(currentPoint);
                                 childPoint.computeScores(endPoint);
                             }
+                            else
+                                childPoint.preTurn = prevTurn;
                         }
                         else
                         {
