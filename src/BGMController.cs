@@ -49,7 +49,7 @@ public class BGMController : MonoBehaviour {
 		
 		// A silent source switches at once; a playing one fades out and Update starts nextClip
 		// once volume reaches zero.
-		if(source.isPlaying == false)
+		if(source.isPlaying == false || source.volume == 0)
 		{
 			setClip(nextClip, nextVolume);
 			nextClip = null;
