@@ -252,7 +252,7 @@ public class BookChapterInit : MonoBehaviour
 			}
 		}
 		
-		int percenatage = starnum * 100 / (enable_levelnum * 3);
+		int percenatage = (enable_levelnum > 0) ? starnum * 100 / (enable_levelnum * 3) : 0;
 		// The panel is only ever switched on here, never off. A 0% result leaves whatever
 		// UpdateBookUnlockState set.
 		if (percenatage > 0) {		//どれか一つでも★入ってたら
@@ -264,7 +264,7 @@ public class BookChapterInit : MonoBehaviour
 		if (m_labelCompletement != null) {
 			EventManager.SendObjectEvent(m_labelCompletement, "SetBookComplete", this.gameObject, true, percenatage.ToString() + "%");
 		}
-		int percenatage1 = challengenum * 100 / (enable_levelnum * 3);
+		int percenatage1 = (enable_levelnum > 0) ? challengenum * 100 / (enable_levelnum * 3) : 0;
 		if (m_labelChallengeComplete != null) {
 			EventManager.SendObjectEvent(m_labelChallengeComplete, "SetChallengeComplete", this.gameObject, true, percenatage1.ToString() + "%");
 		}
