@@ -125,7 +125,7 @@ public static class ConversationTextManager
 
     public static string GetText(string sKey, bool doParse = true)
     {
-        string text = GetTextNoGuarantee(sKey);
+        string text = GetTextNoGuarantee(sKey, doParse);
         if (text != null)
         {
             return text;
@@ -163,9 +163,10 @@ public static class ConversationTextManager
                         if (value != key)
                         {
                             string subString = GetText(value);
-                            // Every occurrence is replaced at once, and the scan resumes at
-                            // searchIndex because the text has changed length.
-                            text = text.Replace(repaceKey, subString);
+                            // Only this occurrence is replaced, and the scan resumes after the
+                            // inserted text, which is already resolved.
+                            text = text.Substring(0, startIndex) + subString + text.Substring(startIndex + repaceKey.Length);
+                            searchIndex = startIndex + subString.Length;
                         }
                         else
                         {

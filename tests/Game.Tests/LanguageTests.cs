@@ -55,6 +55,10 @@ namespace Game.Tests
 
 			Assert.Equal("Clear Hansel 01 to unlock.", ConversationTextManager.GetText("QualificationStageText"));
 			Assert.Equal("Again", ConversationTextManager.GetText("Retry"));
+			// A reference whose text refers to itself is put in once.
+			ConversationTextManager.SetOverrideText("Echo", "echo $Echo$");
+			ConversationTextManager.SetOverrideText("Shout", "$Echo$!");
+			Assert.Equal("echo $Echo$!", ConversationTextManager.GetText("Shout"));
 			Assert.Equal("[FixMe[NoSuchKey]]", ConversationTextManager.GetText("NoSuchKey"));
 		}
 	}
