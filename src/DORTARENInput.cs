@@ -447,7 +447,7 @@ public class DORTARENInput : MonoBehaviour
 
 	private void CollectTouchInput()
 	{
-		bool isTouchAvail = false;
+		bool isTouchAvail = Input.touchCount > 0;
 
 		//
 		// If we have touch input, 
