@@ -52,7 +52,7 @@ public class DORTARENPickup : MonoBehaviour
 			Vector3 diff = m_magnetTarget.transform.position-transform.position;
 			Vector3 delDist = diff.normalized * m_magnetSpeed * Time.deltaTime;
 			// Moves at m_magnetSpeed units per second and never stops by itself.
-			transform.Translate( delDist );
+			transform.Translate( delDist, Space.World );
 		}			
 	}
 	

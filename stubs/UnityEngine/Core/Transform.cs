@@ -6,6 +6,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	public enum Space { World = 0, Self = 1 }
+
 	public class Transform : Component, IEnumerable
 	{
 		internal Vector3 m_LocalPosition = Vector3.zero;
@@ -165,6 +167,11 @@ namespace UnityEngine
 		// ---- moving
 
 		public void Translate(Vector3 translation) { position += TransformDirection(translation); }
+
+		public void Translate(Vector3 translation, Space relativeTo)
+		{
+			position += relativeTo == Space.World ? translation : TransformDirection(translation);
+		}
 
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
