@@ -276,10 +276,10 @@ public class DebugMenu : MonoBehaviour
 		
 		GUILayout.BeginHorizontal();
 		if (GUILayout.Button("Fake China", layout)) EventManager.Broadcast("Ads-FakeChina", this, true, null);
-		// Convert.ToInt16 throws on empty or non-numeric text and on values above 32767, so
-		// clearing the field throws during this GUI pass.
-		bannerWidth  = Convert.ToInt16(GUILayout.TextField(bannerWidth.ToString(), layout));
-		bannerHeight = Convert.ToInt16(GUILayout.TextField(bannerHeight.ToString(), layout));
+		// Empty or non-numeric text, or values above 32767, leave the previous value in place.
+		short parsedWidth, parsedHeight;
+		if (short.TryParse(GUILayout.TextField(bannerWidth.ToString(), layout), out parsedWidth)) bannerWidth = parsedWidth;
+		if (short.TryParse(GUILayout.TextField(bannerHeight.ToString(), layout), out parsedHeight)) bannerHeight = parsedHeight;
 		GUILayout.EndHorizontal();
 	}
 	
@@ -407,8 +407,9 @@ public class DebugMenu : MonoBehaviour
 		GUILayout.EndHorizontal();
 
 		GUILayout.BeginHorizontal();
-		// Convert.ToInt32 throws on empty or non-numeric text in the field.
-		setStar = Convert.ToInt32(GUILayout.TextField(setStar.ToString(), layout));
+		// Empty or non-numeric text in the field leaves the previous value in place.
+		int parsedStar;
+		if (int.TryParse(GUILayout.TextField(setStar.ToString(), layout), out parsedStar)) setStar = parsedStar;
 		if (GUILayout.Button("Set Total Star", layout))
 		{
 			int result = LevelInfoManager.instance.SetPlayerTotalStar(setStar);
