@@ -42,7 +42,7 @@ public class Destructible : MonoBehaviour
         }
         // Any clip on the Animation selects the animated path, which plays "Destroyed" and fades
         // in Update.
-        if (animation.GetClipCount() > 0)
+        if (animation && animation.GetClipCount() > 0)
         {
             animation.Play("Destroyed");
             currState = MyState.Destroyed;
