@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Facebook;
 using Facebook.MiniJSON;
 
@@ -211,8 +212,8 @@ public class FacebookConnect : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Ids already in loadingFBPic start no second download. An id leaves the set only after a
-	/// successful image download. Always returns null.
+	/// Ids already in loadingFBPic start no second download. An id leaves the set once its image
+	/// download ends, whether it succeeds or fails. Always returns null.
 	/// </summary>
 	UnityEngine.Texture RequestFBPic(string fbID, bool getName = false)
 	{
@@ -268,6 +269,14 @@ public class FacebookConnect : MonoBehaviour
 				loadingFBPic.Remove(fbid);
 			}
 		}
+		else
+		{
+			if (fbid == GetPicFBID)
+			{
+				bGetPic = false;
+			}
+			loadingFBPic.Remove(fbid);
+		}
 		loadImgCount --;
 	}
 
@@ -317,6 +326,10 @@ public class FacebookConnect : MonoBehaviour
 		if (result.Error != null)
 		{
 			Debug.LogError(result.Error);
+			if (FBMgr.instance.GetCurrState() == FBMgr.FB_State.WAIT_GET_FRIEND_LIST)
+			{
+				FBMgr.instance.SetNextState(FBMgr.FB_State.GET_FRIEND_LIST);
+			}
 			return;
 		}
 		Debug.Log("aa friends data: " + result.Text);
@@ -329,6 +342,10 @@ public class FacebookConnect : MonoBehaviour
 		if (result.Error != null)
 		{
 			Debug.LogError(result.Error);
+			if (FBMgr.instance.GetCurrState() == FBMgr.FB_State.WAIT_GET_PROFILE)
+			{
+				FBMgr.instance.SetNextState(FBMgr.FB_State.GET_PROFILE);
+			}
 			return;
 		}
 		Debug.Log(result.Text);
@@ -414,7 +431,9 @@ public class FacebookConnect : MonoBehaviour
 						{
 							sex = APAnalytics.Gender.MALE;
 						}
-						APAnalytics.LogUser( x_id, sex, Convert.ToDateTime(FBMgr.instance.m_sbrithday));
+						DateTime birthday;
+						DateTime.TryParse(FBMgr.instance.m_sbrithday, CultureInfo.InvariantCulture, DateTimeStyles.None, out birthday);
+						APAnalytics.LogUser( x_id, sex, birthday);
 					 }					
 					FBMgr.instance.SetNextState(FBMgr.FB_State.GET_FRIEND_LIST);
 					// The flag is reset so a later profile fetch waits for a fresh callback.
