@@ -330,7 +330,7 @@ public class FakeShadow : MonoBehaviour {
 	private void CreateShadowObjects (Camera currentCamera, out Camera shadowCamera) {
 		shadowCamera = null;
 		// See if we have a shadow-render texture of the current size already
-		if (!m_ShadowTexture || m_OldShadowTextureSize != m_TextureSize) {
+		if (!m_ShadowTexture || m_ShadowTexture.width != m_TextureSize) {
 			if (m_ShadowTexture) {
 					DestroyImmediate (m_ShadowTexture);
 			}
