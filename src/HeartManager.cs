@@ -129,8 +129,11 @@ public class HeartManager : MonoBehaviour
 			// hearts are added and 400 s already count toward the next.
 			m_heartTimer = m_heartTimer.AddSeconds(heartCount * LIFE_RECOVERY_SECONDS);
 	
-			EnergyManager.SetCurrEnergy(m_playerLife);
-			SaveSlot.instance.SaveData(SaveSlot.savetype.HEART_TIMER, m_heartTimer.ToString());
+			if(SaveSlot.instance != null) //使用存檔機制
+			{
+				EnergyManager.SetCurrEnergy(m_playerLife);
+				SaveSlot.instance.SaveData(SaveSlot.savetype.HEART_TIMER, m_heartTimer.ToString());
+			}
 		}
 		
 		// Runs every frame; recovered hearts beyond the limit are clipped here.
