@@ -390,6 +390,7 @@ public class HttpHandler : MonoBehaviour
 		
 		if( data == null ) {
 			Debug.Log("Response data is null");
+			bWaitingResonse = false;
 			return;
 		}
 		
@@ -438,7 +439,7 @@ public class HttpHandler : MonoBehaviour
 	
 	public void StartReSend()
 	{
-		bWaitingResonse = false;
+		bWaitingResonse = prevRequest != null;
 		StartCoroutine(ReSend());
 	}
 	
