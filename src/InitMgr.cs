@@ -92,6 +92,8 @@ public class InitMgr : MonoBehaviour {
 			case InitSystemType.INIT_SERVER_MGR:
 				if (ServerSessionMgr.GetCurrState() == ServerSessionMgr.ServerSessionState.INIT_FAIL||
 					ServerSessionMgr.GetCurrState() == ServerSessionMgr.ServerSessionState.NETWORK_ERROR||
+					ServerSessionMgr.GetCurrState() == ServerSessionMgr.ServerSessionState.VERSION_ERROR||
+					ServerSessionMgr.GetCurrState() == ServerSessionMgr.ServerSessionState.PLAYING||
 					ServerSessionMgr.GetCurrState() == ServerSessionMgr.ServerSessionState.INIT_FINISH) {
 						// Failure or network error also move on, so a server problem does not
 						// block startup.

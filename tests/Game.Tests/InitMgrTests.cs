@@ -19,6 +19,10 @@ namespace Game.Tests
 			Assert.True(SaveSlot.instance.IsInit());
 			EngineLoop.Frame();
 			Assert.Equal(ServerSessionMgr.ServerSessionState.WAIT_INIT, ServerSessionMgr.GetNextState());
+
+			// A session already past INIT_FINISH, stopped at a too-old version, lets start-up go on.
+			ServerSessionMgr.SetCurrtState(ServerSessionMgr.ServerSessionState.VERSION_ERROR);
+			Assert.True(EngineLoop.RunUntil(() => init.GetCurrState() == InitMgr.InitSystemType.INIT_FB, 5));
 		}
 	}
 }
