@@ -118,8 +118,8 @@ public class Leaderboard : MonoBehaviour
 		// LeaveState reads currState, so it must run before currState is overwritten, hiding the
 		// old page before the new one shows.
 		LeaveState(nextState);
-		EnterState(nextState);
 		currState = nextState;
+		EnterState(nextState);
 	}
 
 	bool CheckCanEnter(LeaderboardState nextState)
@@ -468,13 +468,17 @@ public class Leaderboard : MonoBehaviour
 		{
 			string tempSendData = System.Convert.ToString(SaveSlot.instance.GetData(SaveSlot.savetype.SEND_FRIEND_ENERGY,null));
 			string[] sendDatas = tempSendData.Split(new Char[]{'|'});
+			bool bSent = false;
 			foreach(string s in sendDatas)
 			{
 				if(fbID == s)
+				{
+					bSent = true;
 					break;
+				}
 			}
 
-			EventManager.Broadcast("HideSendButton" + rank, gameObject, true);
+			EventManager.Broadcast("HideSendButton" + rank, gameObject, bSent);
 		}
 		
 		object[] objData = new object[1];

@@ -56,6 +56,8 @@ namespace Game.Tests
 				scores[i] = UIKit.Listen("SetFriendScore" + i);
 			}
 			List<string> hidden = UIKit.Listen("HideFriendRank4");
+			List<string> bobSend = UIKit.Listen("HideSendButton1");
+			List<string> mySend = UIKit.Listen("HideSendButton2");
 
 			Make<Leaderboard>("Leaderboard");
 			Assert.True(EngineLoop.RunUntil(() => scores[3].Count > 0, 300));
@@ -63,6 +65,9 @@ namespace Game.Tests
 			Assert.Equal(new[] { "True:1500", "True:1200", "True:900" }, new[] { scores[1][0], scores[2][0], scores[3][0] });
 			Assert.Empty(names[4]);
 			Assert.Equal(2, hidden.Count);
+			// Energy can be sent to a friend it was not sent to yet, never to myself.
+			Assert.Equal("False:", bobSend[0]);
+			Assert.Equal("True:", mySend[0]);
 			Assert.True(ServerSessionMgr.LeaderboardData.ContainsKey("Stage01-02"));
 		}
 
