@@ -28,8 +28,9 @@ public class LoadingTips : MonoBehaviour
     private void Start()
     {
         // Hidden with empty text until tip data is ready.
-        Telmeno.EventManager.Broadcast("ShowLoadingTips", gameObject, false);
+        Telmeno.EventManager.Broadcast("ShowLoadingTips", gameObject, tipsDataReady);
         Telmeno.EventManager.Broadcast("SetLoadingTips", gameObject, true, string.Empty);
+        UpdateLoadingTipsText();
 
         var label = gameObject.GetComponentInChildren<UILabel>();
         label.alignment = NGUIText.Alignment.Left;
