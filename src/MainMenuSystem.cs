@@ -1274,6 +1274,8 @@ public class MainMenuSystem : MonoBehaviour
 				break;
 			case MainMenuState.EnergyBook:
 				{
+					if( null != m_currSystemManager )
+						Destroy( m_currSystemManager );
 					m_currSystemManager = ( GameObject ) ( Instantiate( m_systemEnergyBook ) );
 					
 					m_targetCameraPos = m_cameraEnergyBook.position;
@@ -1347,6 +1349,8 @@ public class MainMenuSystem : MonoBehaviour
 					m_avatarCamera.camera.enabled = true;
 					StartCoroutine( SwitchMainCameraEnable( false, 1.0f ) );
 					
+					if( null != m_currSystemManager )
+						Destroy( m_currSystemManager );
 					m_currSystemManager = ( GameObject ) ( Instantiate( m_systemAvatarStore ) );
 					
 					m_targetCameraPos = m_cameraChapterSelect.position;
@@ -1398,7 +1402,8 @@ public class MainMenuSystem : MonoBehaviour
 	/// </summary>
 	void FinishTranslate()
 	{
-		if( MainMenuState.EnergyBook == m_prevState || MainMenuState.AvatarStore == m_prevState )
+		if( ( MainMenuState.EnergyBook == m_prevState || MainMenuState.AvatarStore == m_prevState )
+			&& MainMenuState.EnergyBook != m_currState && MainMenuState.AvatarStore != m_currState )
 		{
 			if( null != m_currSystemManager )
 				Destroy( m_currSystemManager );

@@ -326,6 +326,16 @@ namespace Game.Tests
 			Assert.True(EngineLoop.RunUntil(() => title.Count == 2, 20));
 			EventManager.Broadcast("PageBack");
 			Assert.Single(quit);
+
+			// Straight from the avatar store to the energy book, the store's system goes and the book's stays.
+			EventManager.Broadcast("GoAvatarStore");
+			EngineLoop.Run(20);
+			Assert.NotNull(GameObject.Find("AvatarStoreSystem(Clone)"));
+			EventManager.Broadcast("GoEnergyBook");
+			Assert.True(EngineLoop.RunUntil(() => energyBook.Count == 2, 20));
+			EngineLoop.Frame();
+			Assert.Null(GameObject.Find("AvatarStoreSystem(Clone)"));
+			Assert.NotNull(GameObject.Find("EnergyBookSystem(Clone)"));
 		}
 	}
 }
