@@ -88,7 +88,7 @@ public class MoneyMgr
         if (addmoneys.Length > 0)
         {
             string last3 = addmoneys[0];
-            int intAdd = Convert.ToInt32(last3);
+            int intAdd = last3 == "-" ? -1 : Convert.ToInt32(last3);
             // A leading minus sign makes the first group negative, so the call returns before
             // saving or logging anything.
             if (intAdd < 0)
@@ -210,7 +210,7 @@ public class MoneyMgr
         if (submoneys.Length > 0)
         {
             string last3 = submoneys[0];
-            int intAdd = Convert.ToInt32(last3);
+            int intAdd = last3 == "-" ? -1 : Convert.ToInt32(last3);
             if (intAdd < 0)
             {
                 return false;
