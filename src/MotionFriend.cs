@@ -526,8 +526,12 @@ public class MotionFriend : MotionObject {
 			break;
 		case MyState.Teleport_Out:
 			// Leaving Teleport_Out resolves the arrival grid, so arrows and ground at the target
-			// take effect. This runs while m_currState is still Teleport_Out.
+			// take effect. A state set while resolving it wins over nextState.
+			m_currState = MyState.None;
 			ReachNextGrid(true);
+			if(m_currState != MyState.None) {
+				return;
+			}
 			break;
 		default:
 			break;
