@@ -481,8 +481,8 @@ public class MotionPlayer : MotionObject {
         if (!m_isJumpDelay) {
             CheckCurrGrid();
 
-            // The star combo resets on every new cell unless a bonus item was picked up on the
-            // previous one.
+            // The star combo resets on every new cell unless a star or bonus item was picked up
+            // on the previous one.
             if (m_starContinue) {
                 m_starContinue = false;
             }
@@ -594,6 +594,8 @@ public class MotionPlayer : MotionObject {
                 Telmeno.EventManager.SendObjectEvent(PuzzleGameF.Instance.m_mapPickup[m_posGrid.x, m_posGrid.z].obj, "OnPickup", gameObject, true, string.Empty, null, Vector2.zero);
                 PuzzleGameF.Instance.m_mapPickup[m_posGrid.x, m_posGrid.z].type = PickupType.None;
                 PuzzleGameF.Instance.m_mapPickup[m_posGrid.x, m_posGrid.z].obj = null;
+                m_starCombo++;
+                m_starContinue = true;
                 Telmeno.EventManager.Broadcast("PlayerGetStar", gameObject, true, string.Empty, new object[]{m_starCombo}, Vector2.zero);
                 
                 // The eating clip is only played while running and not teleporting.
