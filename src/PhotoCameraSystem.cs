@@ -60,6 +60,7 @@ public class PhotoCameraSystem : MonoBehaviour
 	/// Progress of the piecewise read in ReadPixels; both are reset to 0 once the read finishes.
 	/// </summary>
 	int pieceX, pieceY;
+	bool screenShotReading = false;
 	
 	//Init Camera	
 	bool m_initCamera = false;
@@ -107,6 +108,11 @@ public class PhotoCameraSystem : MonoBehaviour
 		Telmeno.EventManager.RemoveEventListener(gameObject, "ShotHelpScreen", OnShotHelpScreen);
 		Telmeno.EventManager.RemoveEventListener(gameObject, "ScreenShotAndShare", OnScreenShotAndShare);
 		Telmeno.EventManager.RemoveEventListener(gameObject, "PhotoShareCancel", OnPhotoShareCancel);
+	}
+	
+	private void OnDisable()
+	{
+		screenShotReading = false;
 	}
 	
 	private void Start()
@@ -283,7 +289,8 @@ public class PhotoCameraSystem : MonoBehaviour
 	/// </summary>
 	public Texture2D GetScreenShot {
 		get {
-			if(!screenShotGenerated) {
+			if(!screenShotGenerated && !screenShotReading) {
+				screenShotReading = true;
 				SetScreenShot(CreateTexture(picWidth, picHeight));
 				StartCoroutine(ReadPixels(1, 1));				
 			}				
@@ -426,6 +433,7 @@ public class PhotoCameraSystem : MonoBehaviour
         if (rt != null)
             DestroyImmediate(rt);
         screenShotGenerated = true;
+        screenShotReading = false;
     }
 	
 	private void AdjustPhotoFrame() {
