@@ -214,6 +214,7 @@ public class PuzzleEditor : MonoBehaviour
 											if(m_currSelectItem >= 0 && m_currSelectItem < EditorPrefabDefiner.instance.groundList.Length)
 											{
 												m_mapGround[tarX, tarY].gridId = m_currSelectItem;
+												m_mapGround[tarX, tarY].direction = 0;
 												
 												Vector3 chEditPos = new Vector3(tarX*m_gridSize, 0.0f, tarY*m_gridSize);
 												m_mapGround[tarX, tarY].obj = (GameObject)Instantiate(EditorPrefabDefiner.instance.groundList[m_currSelectItem].prefabInEditor, chEditPos, Quaternion.identity);
@@ -226,7 +227,7 @@ public class PuzzleEditor : MonoBehaviour
 												{
 													//清除之前设置
 													iVector2 chRecPos = EditorPrefabDefiner.instance.groundList[m_currSelectItem].GetUniquePos();
-													if(chRecPos.x != -1 && chRecPos.y != -1)
+													if(chRecPos.x != -1 && chRecPos.y != -1 && (chRecPos.x != tarX || chRecPos.y != tarY))
 													{
 														if(m_mapGround[chRecPos.x, chRecPos.y].gridId == m_currSelectItem)
 														{
@@ -283,6 +284,7 @@ public class PuzzleEditor : MonoBehaviour
 											if(m_currSelectItem >= 0 && m_currSelectItem < EditorPrefabDefiner.instance.elementList.Length)
 											{
 												m_mapElement[tarX, tarY].gridId = m_currSelectItem;
+												m_mapElement[tarX, tarY].direction = 0;
 												
 												Vector3 chEditPos = new Vector3(tarX*m_gridSize, 0.0f, tarY*m_gridSize);
 												m_mapElement[tarX, tarY].obj = (GameObject)Instantiate(EditorPrefabDefiner.instance.elementList[m_currSelectItem].prefabInEditor, chEditPos, Quaternion.identity);
@@ -291,7 +293,7 @@ public class PuzzleEditor : MonoBehaviour
 												{
 													//清除之前设置
 													iVector2 chRecPos = EditorPrefabDefiner.instance.elementList[m_currSelectItem].GetUniquePos();
-													if(chRecPos.x != -1 && chRecPos.y != -1)
+													if(chRecPos.x != -1 && chRecPos.y != -1 && (chRecPos.x != tarX || chRecPos.y != tarY))
 													{
 														if(m_mapElement[chRecPos.x, chRecPos.y].gridId == m_currSelectItem)
 														{

@@ -90,6 +90,12 @@ namespace Game.Tests
 			PuzzleScene.TapCell(0, 0);
 			EventManager.Broadcast("EditorObjectNext");
 			PuzzleScene.TapCell(4, 4);
+			// The goal erased and painted back on its cell stays.
+			EventManager.Broadcast("EditorItemErase");
+			PuzzleScene.TapCell(4, 4);
+			EventManager.Broadcast("EditorItemPaint");
+			PuzzleScene.TapCell(4, 4);
+			EngineLoop.Frame();
 			Assert.Equal(25, EditorItemsAt("Ground").Count);
 			Assert.Equal(new Vector3(60f, 0f, 60f), EditorItemsAt("Goal")[0]);
 
