@@ -316,9 +316,9 @@ public class PuzzleGameD : MonoBehaviour {
 		}
 
 		float minX = -m_gridSize/2f;
-		float maxX = m_gridSize*m_mapWidth+m_gridSize/2f;
+		float maxX = m_gridSize*m_mapWidth-m_gridSize/2f;
 		float minZ = -m_gridSize/2f;
-		float maxZ = m_gridSize*m_mapLength+m_gridSize/2f;
+		float maxZ = m_gridSize*m_mapLength-m_gridSize/2f;
 		for(int i=0; i<m_placingTag.Length; i++){
 			GameObject[] start = GameObject.FindGameObjectsWithTag(m_placingTag[i]);
 			for(int j=0; j<start.Length; j++){
