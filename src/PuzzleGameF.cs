@@ -60,6 +60,7 @@ public class PuzzleGameF : MonoBehaviour
 	private int m_starAmount;
 	private float m_starFound;
 	private float m_thinkTime;
+	private float m_savedThinkTime;
 	private bool m_bUseHintShowed;
 	public float m_showUseHintTime = 60f;
 	private int m_numEnemyDefeated;
@@ -2136,7 +2137,8 @@ public class PuzzleGameF : MonoBehaviour
 			// including the pauses for cinematics, photo mode and tutorials.
 			if (!isOnDestroy) {
 				float num = System.Convert.ToSingle(SaveSlot.instance.GetData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName, 0));
-				num += this.m_thinkTime;
+				num += this.m_thinkTime - this.m_savedThinkTime;
+				this.m_savedThinkTime = this.m_thinkTime;
 				SaveSlot.instance.SaveData(SaveSlot.savetype.CLEAR_TIME, (object)num, this.m_currStageName);
 			}
 			break;
