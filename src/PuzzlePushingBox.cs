@@ -266,9 +266,9 @@ public class PuzzlePushingBox : MonoBehaviour {
 					Destroy(m_destroyOnFall);
 				}
 				
-				// The event sent is fixed; m_eventOnFall only decides whether it is sent.
+				// The configured m_eventOnFall is sent when it is set.
 				if (m_eventOnFall != string.Empty) {
-					Telmeno.EventManager.SendObjectEvent(gameObject, "AudioWitch_Fall", gameObject, true, string.Empty, null, Vector2.zero);
+					Telmeno.EventManager.SendObjectEvent(gameObject, m_eventOnFall, gameObject, true, string.Empty, null, Vector2.zero);
 				}
 			}
 		} else {
