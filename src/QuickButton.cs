@@ -150,7 +150,7 @@ public class QuickButton : MonoBehaviour
       DORTARENControl.LockControl(0);
     }
     
-    if(!enabled)
+    if(!enabled && isAct)
       return;
     
     if(!usePress)
