@@ -338,8 +338,8 @@ public static class RecyclePool
     }
 
     /// <summary>
-    /// Runs only when the pool holds more than PoolSize slots. It removes the oldest slots until
-    /// the count equals PoolSize, then removes every slot already older than TrashTime, so it can
+    /// Runs only when the pool holds more than PoolSize slots. It removes the oldest sunk slots until
+    /// the count equals PoolSize, then removes every sunk slot already older than TrashTime, so it can
     /// remove more slots than the overflow.
     /// </summary>
     private static void clearOlderSlot()
@@ -356,7 +356,11 @@ public static class RecyclePool
         {
             RecycleItemSlot slot = kvp.Value;
             float timeDiff = Time.time - slot.lastRecycleTime;
-            // Every slot is a candidate for the oldest-first pass, whatever its status.
+            // Only sunk slots are candidates; a panel in use keeps its slot.
+            if (slot.status != (int)RecycleItemStatus.Sink)
+            {
+                continue;
+            }
             sinkedKeys.Add(kvp.Key);
             if (timeDiff >= m_TrashTime)
             {
@@ -369,7 +373,7 @@ public static class RecyclePool
         for (int i = 0; i < num; i++)
         {
             string key = sinkedKeys[i];
-            // Only sunk items are destroyed; an item in use just loses its slot and stays alive.
+            // Only sunk items are destroyed.
             if (m_itemPool[key].status == (int)RecycleItemStatus.Sink)
             {
                 UnityEngine.Object.Destroy(m_itemPool[key].item);

@@ -132,13 +132,13 @@ namespace Game.Tests
 			Assert.True(RecyclePool.InRecyclePool("BPanel"));
 			Assert.True(RecyclePool.InRecyclePool("CPanel"));
 
-			// A panel in use is never destroyed by the trim, it only leaves the pool.
+			// A panel in use is never destroyed by the trim and keeps its slot.
 			GameObject b = RecyclePool.GetItem(PanelPrefab("BPanel", "DestroyBPanel"));
 			Assert.Same(panels[1], b);
 			RecyclePool.PoolSize = 1;
 			EngineLoop.Frame();
 			Assert.True(b != null);
-			Assert.False(RecyclePool.IsRecycleItem("BPanel"));
+			Assert.True(RecyclePool.IsRecycleItem("BPanel"));
 		}
 
 		[Fact]
