@@ -46,7 +46,7 @@ public class ServerPostGiftPanel : MonoBehaviour {
 			if(giftInfo.TextID != null)
 			{
 				// A non-empty TextOverwrite replaces the localized content text.
-				if(giftInfo.TextOverwrite != string.Empty)
+				if(!string.IsNullOrEmpty(giftInfo.TextOverwrite))
 				{
 					Telmeno.EventManager.Broadcast("SetCompensateContent",this,true, giftInfo.TextOverwrite,null, Vector2.zero);
 				}
