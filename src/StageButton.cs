@@ -107,6 +107,9 @@ public class StageButton : MonoBehaviour {
 					object[]	argv = new object[1];
 					
 					string idStr = Convert.ToString(tFList[tCount]);
+					if (idStr == FB.UserId) {
+						finishCount++;
+					}
 					if (idStr != FB.UserId) {
 						argv[0] = FBMgr.instance.GetFriendPicture(idStr);
 						
