@@ -53,7 +53,7 @@ public class StageManager
     }
     private AsyncOperation loadingAo = null;
 
-    bool threadFinish;
+    volatile bool threadFinish;
 
     bool changingStage;
 
@@ -173,6 +173,14 @@ public class StageManager
         }
         nowStage = null;
         changingStage = true;
+
+        if (addtiveLevel != null)
+        {
+            for (int i = 0; i < addtiveLevel.Length; i++)
+            {
+                Application.LoadLevelAdditiveAsync(addtiveLevel[i]);
+            }
+        }
 
         startChangeStage(nextStageType);
 
