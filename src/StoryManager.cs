@@ -17,6 +17,7 @@ public class StoryManager : MonoBehaviour
 	private bool storySkipped;
 	private string oldTextureName = string.Empty;
 	public GameObject currObj;
+	private List<GameObject> spawnedObjs = new List<GameObject>();
 	
 	
 	void Awake ()
@@ -194,6 +195,12 @@ public class StoryManager : MonoBehaviour
 	private void SpawnAnimObj(string storyname)
 	{
 		GameObject parent = null;
+		foreach(GameObject obj in spawnedObjs)
+		{
+			if(obj != null && obj != currObj)
+				Destroy(obj);
+		}
+		spawnedObjs.Clear();
 		if(currObj != null)
 		{
 			Destroy(currObj);
@@ -219,6 +226,7 @@ public class StoryManager : MonoBehaviour
 					{
 						GameObject getObj = (GameObject)ResourceCenter.instance.getResource("Prefabs/Story/" + (string)spawnList[i],".prefab");
 						currObj =  EventToUISpawner.SpawnUI(getObj, parent,null,null,getObj.transform);
+						spawnedObjs.Add(currObj);
 					}
 				}
 			}
