@@ -48,6 +48,15 @@ public class ToolAnimation : MonoBehaviour
 			animated = true;
 			animateNow = false;
 			currIndex = 0;
+			currTime = 0;
+			if(animInfo != null)
+			{
+				foreach(ToolAnimInfo info in animInfo)
+				{
+					if(info != null)
+						info.SetAnimTime(0);
+				}
+			}
 		}
 		
 		if(animated)
