@@ -93,9 +93,9 @@ public class UIManager
 	/// </param>
     public void Update(float dt)
     {
-        // Enumerating Values throws if a screen's Update loads or unloads a screen, because that
+        // Values are copied first because a screen's Update may load or unload a screen, which
         // changes UIScriptTable.
-        foreach (UIBase ui in UIScriptTable.Values)
+        foreach (UIBase ui in new ArrayList(UIScriptTable.Values))
         {
 			if (!ui.IsHide())
             {
