@@ -53,7 +53,8 @@ public class URLCookie
     }
 
     /// <summary>
-    /// Attribute names match only in lower case. Any other name=value pair is taken as the cookie
+    /// Attribute names with a value match in any case; flag names match only in lower case. Any
+    /// other name=value pair is taken as the cookie
     /// itself, and the last such pair wins.
     /// </summary>
     private Cookie _parse(string setcookie)
@@ -71,9 +72,10 @@ public class URLCookie
                 // Everything after the first '=' is kept, so "t=a=b" gives key "t" and value
                 // "a=b".
                 string val = part.Substring(s + 1, part.Length - s - 1).Trim();
-                switch (key)
+                switch (key.ToLowerInvariant())
                 {
                     case "expires": cookie["expires"] = val; break;
+                    case "max-age": cookie["max-age"] = val; break;
                     case "path": cookie["path"] = val; break;
                     case "domain": cookie["domain"] = val; break;
                     default:
