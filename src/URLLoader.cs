@@ -123,8 +123,8 @@ public class URLLoader
         request.response = urlResponse;
         if (http.isDone)
         {
-            // Captured only once. The whole Set-Cookie value from the first response that carries
-            // one is kept for later WWW requests.
+            // Captured only once. The Set-Cookie value from the first response that carries one is
+            // kept for later WWW requests, narrowed to the expected cookie when it is present.
             if (testcookie == string.Empty && http.responseHeaders.ContainsKey("SET-COOKIE"))
             {
                 testcookie = http.responseHeaders["SET-COOKIE"];
@@ -134,7 +134,7 @@ public class URLLoader
                 {
                     if (string.IsNullOrEmpty(s))
                         continue;
-                    if (s.Length >= 4 && s.Substring(0, 4).ToLower().Equals("garrelin"))
+                    if (s.Length >= 8 && s.Substring(0, 8).ToLower().Equals("garrelin"))
                     {
                         testcookie = s;
                         HttpHandler.instance.setKeyExchangeResponse(http.text.ToString());
@@ -321,7 +321,10 @@ public class URLLoader
         catch (Exception e)
         {
             req.error = e;
-            // Without a captured context, the error is only stored on the state object.
+            req.urlResponse.setBody(e.Message);
+            HttpMessageManager.AddMessage(req.urlResponse);
+            HttpRequestManager.instance.UnLock();
+            // Without a captured context, the error is not posted to DoError.
             if (req.context != null)
                 req.context.Post(DoError, req);
         }
@@ -339,13 +342,16 @@ public class URLLoader
             sr.Close();
             resp.Close();
             HttpMessageManager.AddMessage(req.urlResponse);
-            // The manager is unlocked only after a successful body read, which lets the next
+            // The manager is unlocked after the body read, which lets the next
             // queued request start.
             HttpRequestManager.instance.UnLock();
         }
         catch (Exception e)
         {
             req.error = e;
+            req.urlResponse.setBody(e.Message);
+            HttpMessageManager.AddMessage(req.urlResponse);
+            HttpRequestManager.instance.UnLock();
 
             if (req.context != null)
                 req.context.Post(DoError, req);
