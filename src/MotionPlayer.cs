@@ -661,10 +661,14 @@ public class MotionPlayer : MotionObject {
                 break;
             case MyState.Teleport_Out:
                 // Leaving the teleport brings the player back to ground level and computes the
-                // next step from the target cell, so the run continues from there.
+                // next step from the target cell, so the run continues from there. A state set
+                // while resolving it wins over nextState.
                 m_currGrid.y = m_nextGrid.y = m_posGrid.y = 0;
+                m_currState = MyState.None;
                 ReachNextGrid();
                 m_isTeleporting = false;
+                if( m_currState != MyState.None ) return;
+                m_currState = MyState.Teleport_Out;
                 break;
         }
 
