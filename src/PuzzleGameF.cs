@@ -431,170 +431,165 @@ public class PuzzleGameF : MonoBehaviour
 		// The hint strips are scaled by m_gridSize / 10, which suggests the strip mesh is 10 units
 		// per side at scale 1. With m_gridSize 15 and width 5, the horizontal strip gets x scale
 		// 7.5.
-		float num = this.m_gridSize / 10f;
-		this.m_dragHintHorizon.transform.localScale = new Vector3((float)this.m_mapWidth * num, 1f, num);
+		float hintScale = this.m_gridSize / 10f;
+		this.m_dragHintHorizon.transform.localScale = new Vector3((float)this.m_mapWidth * hintScale, 1f, hintScale);
 		this.m_dragHintHorizon.renderer.enabled = false;
-		this.m_dragHintVertical.transform.localScale = new Vector3(num, 1f, (float)this.m_mapLength * num);
+		this.m_dragHintVertical.transform.localScale = new Vector3(hintScale, 1f, (float)this.m_mapLength * hintScale);
 		this.m_dragHintVertical.renderer.enabled = false;
 		// m_centerMap is the midpoint between the first and last cell centres. With a 5x5 board
 		// and m_gridSize 15 this is (30, 0, 30). The drag guide strips are placed through it.
 		this.m_centerMap = new Vector3((float)(this.m_mapWidth - 1) * this.m_gridSize / 2f, 0f, (float)(this.m_mapLength - 1) * this.m_gridSize / 2f);
-		Dictionary<int, iVector2> dictionary = new Dictionary<int, iVector2>();
-		GameObject[] array = GameObject.FindGameObjectsWithTag("PuzzleGround");
-		GameObject[] array2 = array;
-		for (int k = 0; k < array2.Length; k++) {
-			GameObject gameObject = array2 [k];
-			int num2 = (int)((gameObject.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num3 = (int)((gameObject.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			if (num2 >= 0 && num2 < this.m_mapWidth && num3 >= 0 && num3 < this.m_mapLength) {
-				GroundDefiner component = gameObject.GetComponent<GroundDefiner>();
-				if (component != null) {
-					this.m_mapGround [num2, num3].type = component.groundType;
+		Dictionary<int, iVector2> unpairedPortals = new Dictionary<int, iVector2>();
+		GameObject[] grounds = GameObject.FindGameObjectsWithTag("PuzzleGround");
+		for (int k = 0; k < grounds.Length; k++) {
+			GameObject groundObj = grounds [k];
+			int gridX = (int)((groundObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((groundObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength) {
+				GroundDefiner groundDefiner = groundObj.GetComponent<GroundDefiner>();
+				if (groundDefiner != null) {
+					this.m_mapGround [gridX, gridZ].type = groundDefiner.groundType;
 					// Each special ground kind announces itself once per tile through
 					// "AddElementTutorial", and most of them add to m_stageDifficulty. Dye water
 					// adds 5, the others 1, and holes add nothing.
-					switch (component.groundType) {
+					switch (groundDefiner.groundType) {
 					case GroundType.Portal:
-						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, groundDefiner.groundType.ToString());
 						{
 							// Portals pair up by m_portalGroup. The first tile of a group is
 							// stored. The second links both tiles to each other and removes the
 							// group entry, so every group must have exactly two tiles. A third
 							// tile in a group would start a new pair.
-							int portalGroup = gameObject.GetComponent<PuzzlePortal>().m_portalGroup;
-							if (dictionary.ContainsKey(portalGroup)) {
+							int portalGroup = groundObj.GetComponent<PuzzlePortal>().m_portalGroup;
+							if (unpairedPortals.ContainsKey(portalGroup)) {
 								iVector2 coordinate;
-								if (dictionary.TryGetValue(portalGroup, out coordinate)) {
-									this.m_mapGround [num2, num3].portalTarget = coordinate;
-									this.m_mapGround [coordinate.x, coordinate.y].portalTarget = new iVector2(num2, num3);
-									dictionary.Remove(portalGroup);
+								if (unpairedPortals.TryGetValue(portalGroup, out coordinate)) {
+									this.m_mapGround [gridX, gridZ].portalTarget = coordinate;
+									this.m_mapGround [coordinate.x, coordinate.y].portalTarget = new iVector2(gridX, gridZ);
+									unpairedPortals.Remove(portalGroup);
 								}
 							} else {
-								dictionary.Add(portalGroup, new iVector2(num2, num3));
+								unpairedPortals.Add(portalGroup, new iVector2(gridX, gridZ));
 							}
 						}
 						this.m_stageDifficulty++;
 						break;
 					case GroundType.JumpGear:
-						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
-						this.m_mapGround [num2, num3].specialId = this.RegisterArrowId();
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, groundDefiner.groundType.ToString());
+						this.m_mapGround [gridX, gridZ].specialId = this.RegisterArrowId();
 						this.m_stageDifficulty++;
 						break;
 					case GroundType.OnceGround:
-						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, groundDefiner.groundType.ToString());
 						this.m_stageDifficulty++;
 						break;
 					case GroundType.DyeWater:
-						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, groundDefiner.groundType.ToString());
 						this.m_stageDifficulty += 5;
 						break;
 					case GroundType.Hole:
-						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component.groundType.ToString());
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, groundDefiner.groundType.ToString());
 						break;
 					}
 					// Ground that blocks arrows also blocks pickups. Pickups can later be placed
 					// only on None or Block cells, so this marking decides where stars may go.
-					if (!component.blockArrow) {
-						this.m_mapArrow [num2, num3].type = ArrowType.Empty;
-						this.m_mapPickup [num2, num3].type = PickupType.None;
+					if (!groundDefiner.blockArrow) {
+						this.m_mapArrow [gridX, gridZ].type = ArrowType.Empty;
+						this.m_mapPickup [gridX, gridZ].type = PickupType.None;
 					} else {
-						this.m_mapArrow [num2, num3].type = ArrowType.Blocked;
-						this.m_mapPickup [num2, num3].type = PickupType.Block;
+						this.m_mapArrow [gridX, gridZ].type = ArrowType.Blocked;
+						this.m_mapPickup [gridX, gridZ].type = PickupType.Block;
 					}
 				} else {
-					this.m_mapGround [num2, num3].type = GroundType.Normal;
-					this.m_mapArrow [num2, num3].type = ArrowType.Empty;
-					this.m_mapPickup [num2, num3].type = PickupType.None;
+					this.m_mapGround [gridX, gridZ].type = GroundType.Normal;
+					this.m_mapArrow [gridX, gridZ].type = ArrowType.Empty;
+					this.m_mapPickup [gridX, gridZ].type = PickupType.None;
 				}
-				this.m_mapGround [num2, num3].obj = gameObject;
+				this.m_mapGround [gridX, gridZ].obj = groundObj;
 			}
 		}
 		// Entries left in the dictionary are portals with no partner, and their portalTarget stays
 		// unset.
-		if (dictionary.Count > 0) {
+		if (unpairedPortals.Count > 0) {
 			Debug.LogError("Portal count errors!");
 		}
-		GameObject[] array3 = GameObject.FindGameObjectsWithTag("PuzzleElement");
-		GameObject[] array4 = array3;
-		for (int l = 0; l < array4.Length; l++) {
-			GameObject gameObject2 = array4 [l];
-			int num4 = (int)((gameObject2.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num5 = (int)((gameObject2.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			if (num4 >= 0 && num4 < this.m_mapWidth && num5 >= 0 && num5 < this.m_mapLength) {
-				ElementDefiner component2 = gameObject2.GetComponent<ElementDefiner>();
-				if (component2 != null) {
-					this.m_mapElement [num4, num5].type = component2.elementType;
-					switch (component2.elementType) {
+		GameObject[] elements = GameObject.FindGameObjectsWithTag("PuzzleElement");
+		for (int l = 0; l < elements.Length; l++) {
+			GameObject elementObj = elements [l];
+			int gridX = (int)((elementObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((elementObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength) {
+				ElementDefiner elementDefiner = elementObj.GetComponent<ElementDefiner>();
+				if (elementDefiner != null) {
+					this.m_mapElement [gridX, gridZ].type = elementDefiner.elementType;
+					switch (elementDefiner.elementType) {
 					case ElementType.BounceWall:
-						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component2.elementType.ToString());
-						this.m_mapElement [num4, num5].specialId = this.RegisterArrowId();
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, elementDefiner.elementType.ToString());
+						this.m_mapElement [gridX, gridZ].specialId = this.RegisterArrowId();
 						this.m_stageDifficulty++;
 						break;
 					case ElementType.BrokenBox:
 					case ElementType.PushingBox:
 					case ElementType.NoisyBat:
-						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, component2.elementType.ToString());
+						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, elementDefiner.elementType.ToString());
 						this.m_stageDifficulty++;
 						break;
 					}
 					// Elements only ever add a block. A non-blocking element leaves whatever the
 					// ground pass set for that cell.
-					if (component2.blockArrow) {
-						this.m_mapArrow [num4, num5].type = ArrowType.Blocked;
-						this.m_mapPickup [num4, num5].type = PickupType.Block;
+					if (elementDefiner.blockArrow) {
+						this.m_mapArrow [gridX, gridZ].type = ArrowType.Blocked;
+						this.m_mapPickup [gridX, gridZ].type = PickupType.Block;
 					}
 				} else {
-					this.m_mapElement [num4, num5].type = ElementType.None;
+					this.m_mapElement [gridX, gridZ].type = ElementType.None;
 				}
-				this.m_mapElement [num4, num5].obj = gameObject2;
+				this.m_mapElement [gridX, gridZ].obj = elementObj;
 			}
 		}
 		// Every tag in m_blockerTag marks its cells as blocked for both arrows and pickups,
 		// whatever component the object has.
 		for (int m = 0; m < this.m_blockerTag.Length; m++) {
-			GameObject[] array5 = GameObject.FindGameObjectsWithTag(this.m_blockerTag [m]);
-			GameObject[] array6 = array5;
-			for (int n = 0; n < array6.Length; n++) {
-				GameObject gameObject3 = array6 [n];
-				int num6 = (int)((gameObject3.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-				int num7 = (int)((gameObject3.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-				if (num6 >= 0 && num6 < this.m_mapWidth && num7 >= 0 && num7 < this.m_mapLength) {
-					this.m_mapArrow [num6, num7].type = ArrowType.Blocked;
-					this.m_mapPickup [num6, num7].type = PickupType.Block;
+			GameObject[] blockers = GameObject.FindGameObjectsWithTag(this.m_blockerTag [m]);
+			for (int n = 0; n < blockers.Length; n++) {
+				GameObject blockerObj = blockers [n];
+				int gridX = (int)((blockerObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+				int gridZ = (int)((blockerObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+				if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength) {
+					this.m_mapArrow [gridX, gridZ].type = ArrowType.Blocked;
+					this.m_mapPickup [gridX, gridZ].type = PickupType.Block;
 				}
 			}
 		}
 		// Star blockers exist only to mark cells. They are destroyed after marking, so they never
 		// appear in play. The destroy also happens for blockers outside the board.
-		GameObject[] array7 = GameObject.FindGameObjectsWithTag("StarBlocker");
-		GameObject[] array8 = array7;
-		for (int num8 = 0; num8 < array8.Length; num8++) {
-			GameObject gameObject4 = array8 [num8];
-			int num9 = (int)((gameObject4.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num10 = (int)((gameObject4.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			if (num9 >= 0 && num9 < this.m_mapWidth && num10 >= 0 && num10 < this.m_mapLength) {
-				this.m_mapPickup [num9, num10].type = PickupType.Block;
+		GameObject[] starBlockers = GameObject.FindGameObjectsWithTag("StarBlocker");
+		for (int i = 0; i < starBlockers.Length; i++) {
+			GameObject starBlockerObj = starBlockers [i];
+			int gridX = (int)((starBlockerObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((starBlockerObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength) {
+				this.m_mapPickup [gridX, gridZ].type = PickupType.Block;
 			}
-			UnityEngine.Object.Destroy(gameObject4);
+			UnityEngine.Object.Destroy(starBlockerObj);
 		}
 		// Level-authored arrows get an id, so arrowID != -1 counts as occupied. They are flagged
 		// isDefault so that recycling and touch-lifting leave them alone. They add 1 difficulty
 		// each, even when their type is Blocked or Empty.
-		GameObject[] array9 = GameObject.FindGameObjectsWithTag("DefaultArrow");
-		GameObject[] array10 = array9;
-		for (int num11 = 0; num11 < array10.Length; num11++) {
-			GameObject gameObject5 = array10 [num11];
-			int num12 = (int)((gameObject5.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num13 = (int)((gameObject5.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			if (num12 >= 0 && num12 < this.m_mapWidth && num13 >= 0 && num13 < this.m_mapLength) {
-				this.m_mapArrow [num12, num13].arrowID = this.RegisterArrowId();
-				this.m_mapArrow [num12, num13].obj = gameObject5;
-				this.m_mapArrow [num12, num13].isDefault = true;
-				PuzzleArrow component3 = gameObject5.GetComponent<PuzzleArrow>();
-				if (component3.m_arrowType != ArrowType.Blocked && component3.m_arrowType != ArrowType.Empty) {
-					this.m_mapArrow [num12, num13].type = component3.m_arrowType;
-					this.m_mapArrow [num12, num13].isOnce = component3.m_onceArrow;
-					if (component3.m_onceArrow) {
+		GameObject[] defaultArrows = GameObject.FindGameObjectsWithTag("DefaultArrow");
+		for (int i = 0; i < defaultArrows.Length; i++) {
+			GameObject arrowObj = defaultArrows [i];
+			int gridX = (int)((arrowObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((arrowObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength) {
+				this.m_mapArrow [gridX, gridZ].arrowID = this.RegisterArrowId();
+				this.m_mapArrow [gridX, gridZ].obj = arrowObj;
+				this.m_mapArrow [gridX, gridZ].isDefault = true;
+				PuzzleArrow arrowComp = arrowObj.GetComponent<PuzzleArrow>();
+				if (arrowComp.m_arrowType != ArrowType.Blocked && arrowComp.m_arrowType != ArrowType.Empty) {
+					this.m_mapArrow [gridX, gridZ].type = arrowComp.m_arrowType;
+					this.m_mapArrow [gridX, gridZ].isOnce = arrowComp.m_onceArrow;
+					if (arrowComp.m_onceArrow) {
 						Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, "OnceArrow");
 					}
 				}
@@ -606,22 +601,22 @@ public class PuzzleGameF : MonoBehaviour
 		// Each restored arrow still costs stock through UseArrow, without a UI sync, and is
 		// skipped when stock has run out.
 		if (PuzzleGameF.m_recorderStage != "RandomScene" && PuzzleGameF.m_recorderStage == this.m_currStageName && !PuzzleGameF.m_challengeMode && PuzzleGameF.m_arrowRecorder != null) {
-			for (int num14 = 0; num14 < this.m_mapWidth; num14++) {
-				for (int num15 = 0; num15 < this.m_mapLength; num15++) {
+			for (int i = 0; i < this.m_mapWidth; i++) {
+				for (int j = 0; j < this.m_mapLength; j++) {
 					// Recorder cells use arrowID -1 for empty and any other value for occupied.
 					// The type check excludes negative enum values.
-					if (PuzzleGameF.m_arrowRecorder [num14, num15].arrowID != -1 && (int)PuzzleGameF.m_arrowRecorder [num14, num15].type >= 0) {
-						int num16 = (int)PuzzleGameF.m_arrowRecorder [num14, num15].type;
-						if (this.AbleUseArrow(num16)) {
-							this.UseArrow(num16, true, false);
-							Vector3 position = new Vector3((float)num14 * this.m_gridSize, 0f, (float)num15 * this.m_gridSize);
-							this.m_mapArrow [num14, num15].arrowID = this.RegisterArrowId();
-							this.m_mapArrow [num14, num15].obj = UnityEngine.Object.Instantiate(this.m_prefabArrow [num16], position, this.m_prefabArrow [num16].transform.rotation) as GameObject;
-							this.m_mapArrow [num14, num15].type = PuzzleGameF.m_arrowRecorder [num14, num15].type;
-							this.m_mapArrow [num14, num15].isOnce = PuzzleGameF.m_arrowRecorder [num14, num15].isOnce;
-							if (this.m_mapArrow [num14, num15].isOnce) {
-								this.m_mapArrow [num14, num15].obj.GetComponent<PuzzleArrow>().m_onceArrow = true;
-								Telmeno.EventManager.SendObjectEvent(this.m_mapArrow [num14, num15].obj, "SetArrowColor", base.gameObject, true, string.Empty);
+					if (PuzzleGameF.m_arrowRecorder [i, j].arrowID != -1 && (int)PuzzleGameF.m_arrowRecorder [i, j].type >= 0) {
+						int arrowType = (int)PuzzleGameF.m_arrowRecorder [i, j].type;
+						if (this.AbleUseArrow(arrowType)) {
+							this.UseArrow(arrowType, true, false);
+							Vector3 position = new Vector3((float)i * this.m_gridSize, 0f, (float)j * this.m_gridSize);
+							this.m_mapArrow [i, j].arrowID = this.RegisterArrowId();
+							this.m_mapArrow [i, j].obj = UnityEngine.Object.Instantiate(this.m_prefabArrow [arrowType], position, this.m_prefabArrow [arrowType].transform.rotation) as GameObject;
+							this.m_mapArrow [i, j].type = PuzzleGameF.m_arrowRecorder [i, j].type;
+							this.m_mapArrow [i, j].isOnce = PuzzleGameF.m_arrowRecorder [i, j].isOnce;
+							if (this.m_mapArrow [i, j].isOnce) {
+								this.m_mapArrow [i, j].obj.GetComponent<PuzzleArrow>().m_onceArrow = true;
+								Telmeno.EventManager.SendObjectEvent(this.m_mapArrow [i, j].obj, "SetArrowColor", base.gameObject, true, string.Empty);
 							}
 						}
 					}
@@ -632,47 +627,46 @@ public class PuzzleGameF : MonoBehaviour
 			// to this board. This replaces any record from the previous stage.
 			PuzzleGameF.m_recorderStage = this.m_currStageName;
 			PuzzleGameF.m_arrowRecorder = new GridArrow[this.m_mapWidth, this.m_mapLength];
-			for (int num17 = 0; num17 < this.m_mapWidth; num17++) {
-				for (int num18 = 0; num18 < this.m_mapLength; num18++) {
-					PuzzleGameF.m_arrowRecorder [num17, num18] = new GridArrow();
-					PuzzleGameF.m_arrowRecorder [num17, num18].arrowID = -1;
-					PuzzleGameF.m_arrowRecorder [num17, num18].type = ArrowType.Empty;
+			for (int i = 0; i < this.m_mapWidth; i++) {
+				for (int j = 0; j < this.m_mapLength; j++) {
+					PuzzleGameF.m_arrowRecorder [i, j] = new GridArrow();
+					PuzzleGameF.m_arrowRecorder [i, j].arrowID = -1;
+					PuzzleGameF.m_arrowRecorder [i, j].type = ArrowType.Empty;
 				}
 			}
 		}
 		// Pickups are read only after all blockers have been marked. In normal mode a pickup goes
 		// only onto a None or Block cell, and a second pickup on the same cell is destroyed.
-		GameObject[] array11 = GameObject.FindGameObjectsWithTag("Pickup");
+		GameObject[] pickups = GameObject.FindGameObjectsWithTag("Pickup");
 		if (!PuzzleGameF.m_challengeMode) {
-			GameObject[] array12 = array11;
-			for (int num19 = 0; num19 < array12.Length; num19++) {
-				GameObject gameObject6 = array12 [num19];
-				int num20 = (int)((gameObject6.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-				int num21 = (int)((gameObject6.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			for (int i = 0; i < pickups.Length; i++) {
+				GameObject pickupObj = pickups [i];
+				int gridX = (int)((pickupObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+				int gridZ = (int)((pickupObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
 				// Unlike the grid objects above, pickup positions are not bounds-checked. A pickup
 				// outside the board would index past the arrays.
-				if (this.m_mapPickup [num20, num21].type == PickupType.None || this.m_mapPickup [num20, num21].type == PickupType.Block) {
-					PickupDefiner component4 = gameObject6.GetComponent<PickupDefiner>();
-					if (component4 != null) {
-						if (component4.pickupType == PickupType.Star) {
+				if (this.m_mapPickup [gridX, gridZ].type == PickupType.None || this.m_mapPickup [gridX, gridZ].type == PickupType.Block) {
+					PickupDefiner pickupDefiner = pickupObj.GetComponent<PickupDefiner>();
+					if (pickupDefiner != null) {
+						if (pickupDefiner.pickupType == PickupType.Star) {
 							this.m_starAmount++;
 						}
-						this.m_mapPickup [num20, num21].type = component4.pickupType;
-						this.m_mapPickup [num20, num21].obj = gameObject6;
+						this.m_mapPickup [gridX, gridZ].type = pickupDefiner.pickupType;
+						this.m_mapPickup [gridX, gridZ].obj = pickupObj;
 						// A pickup on a bounce wall is lifted to m_wallHeight so that it sits on
 						// top of the wall.
-						if (this.m_mapElement [num20, num21].type == ElementType.BounceWall) {
-							Vector3 position2 = gameObject6.transform.position;
-							position2.y = this.m_wallHeight;
-							gameObject6.transform.position = position2;
+						if (this.m_mapElement [gridX, gridZ].type == ElementType.BounceWall) {
+							Vector3 position = pickupObj.transform.position;
+							position.y = this.m_wallHeight;
+							pickupObj.transform.position = position;
 							Telmeno.EventManager.Broadcast("AddElementTutorial", base.gameObject, true, "MushroomItem");
 						}
 					} else {
-						Debug.LogError("Undefined item! :" + gameObject6.name);
+						Debug.LogError("Undefined item! :" + pickupObj.name);
 					}
 				} else {
-					Debug.LogError(string.Format("Two Items in same grid! :{0} and {1}", gameObject6.name, this.m_mapPickup [num20, num21].obj));
-					UnityEngine.Object.Destroy(gameObject6);
+					Debug.LogError(string.Format("Two Items in same grid! :{0} and {1}", pickupObj.name, this.m_mapPickup [gridX, gridZ].obj));
+					UnityEngine.Object.Destroy(pickupObj);
 				}
 			}
 		} else {
@@ -681,56 +675,55 @@ public class PuzzleGameF : MonoBehaviour
 			// 5. When resuming, extra pieces bought earlier in this run are added back on top.
 			this.m_challengeArrow = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.CHALLENGEPIECE, null, 5));
 			if (this.m_isRevertStage) {
-				int num22 = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "ChallengePiece", 0).ToString());
-				this.m_challengeArrow += num22;
+				int extraPieces = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "ChallengePiece", 0).ToString());
+				this.m_challengeArrow += extraPieces;
 				Debug.Log("Revert m_challengeArrow=" + this.m_challengeArrow);
 			}
-			GameObject[] array13 = array11;
-			for (int num23 = 0; num23 < array13.Length; num23++) {
-				GameObject gameObject7 = array13 [num23];
-				PickupDefiner component5 = gameObject7.GetComponent<PickupDefiner>();
-				if (component5 == null || component5.pickupType == PickupType.Star) {
-					UnityEngine.Object.Destroy(gameObject7);
+			for (int i = 0; i < pickups.Length; i++) {
+				GameObject pickupObj = pickups [i];
+				PickupDefiner pickupDefiner = pickupObj.GetComponent<PickupDefiner>();
+				if (pickupDefiner == null || pickupDefiner.pickupType == PickupType.Star) {
+					UnityEngine.Object.Destroy(pickupObj);
 				} else {
-					int num24 = (int)((gameObject7.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-					int num25 = (int)((gameObject7.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-					if (this.m_mapPickup [num24, num25].type == PickupType.None || this.m_mapPickup [num24, num25].type == PickupType.Block) {
-						this.m_mapPickup [num24, num25].type = component5.pickupType;
-						this.m_mapPickup [num24, num25].obj = gameObject7;
-						if (this.m_mapElement [num24, num25].type == ElementType.BounceWall) {
-							Vector3 position3 = gameObject7.transform.position;
-							position3.y = this.m_wallHeight;
-							gameObject7.transform.position = position3;
+					int gridX = (int)((pickupObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+					int gridZ = (int)((pickupObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+					if (this.m_mapPickup [gridX, gridZ].type == PickupType.None || this.m_mapPickup [gridX, gridZ].type == PickupType.Block) {
+						this.m_mapPickup [gridX, gridZ].type = pickupDefiner.pickupType;
+						this.m_mapPickup [gridX, gridZ].obj = pickupObj;
+						if (this.m_mapElement [gridX, gridZ].type == ElementType.BounceWall) {
+							Vector3 position = pickupObj.transform.position;
+							position.y = this.m_wallHeight;
+							pickupObj.transform.position = position;
 						}
 					} else {
-						Debug.LogError("Two Items in same grid! :" + gameObject7.name);
-						UnityEngine.Object.Destroy(gameObject7);
+						Debug.LogError("Two Items in same grid! :" + pickupObj.name);
+						UnityEngine.Object.Destroy(pickupObj);
 					}
 				}
 			}
 			// Candidate star cells are those whose pickup type is still None, so cells that are
 			// blocked or hold an item are excluded.
-			List<iVector2> list = new List<iVector2>();
-			for (int num26 = 0; num26 < this.m_mapWidth; num26++) {
-				for (int num27 = 0; num27 < this.m_mapLength; num27++) {
-					if (this.m_mapPickup [num26, num27].type == PickupType.None) {
-						list.Add(new iVector2(num26, num27));
+			List<iVector2> freeCells = new List<iVector2>();
+			for (int i = 0; i < this.m_mapWidth; i++) {
+				for (int j = 0; j < this.m_mapLength; j++) {
+					if (this.m_mapPickup [i, j].type == PickupType.None) {
+						freeCells.Add(new iVector2(i, j));
 					}
 				}
 			}
 			// The star count is a truncated fraction of the free cells. For example, 20 free cells
 			// × 0.8 gives 16 stars. Each pick removes its cell from the list, so no cell gets two
 			// stars.
-			this.m_starAmount = (int)((float)list.Count * this.m_challengeStarRatio);
-			int num28 = 0;
-			while (num28 < this.m_starAmount) {
-				int index = UnityEngine.Random.Range(0, list.Count);
-				iVector2 iVector = list [index];
-				Vector3 position4 = new Vector3((float)iVector.x * this.m_gridSize, 0f, (float)iVector.y * this.m_gridSize);
-				this.m_mapPickup [iVector.x, iVector.y].type = PickupType.Star;
-				this.m_mapPickup [iVector.x, iVector.y].obj = (UnityEngine.Object.Instantiate(this.m_prefabChallengeStar, position4, this.m_prefabChallengeStar.transform.rotation) as GameObject);
-				list.RemoveAt(index);
-				num28++;
+			this.m_starAmount = (int)((float)freeCells.Count * this.m_challengeStarRatio);
+			int starsPlaced = 0;
+			while (starsPlaced < this.m_starAmount) {
+				int index = UnityEngine.Random.Range(0, freeCells.Count);
+				iVector2 cell = freeCells [index];
+				Vector3 position = new Vector3((float)cell.x * this.m_gridSize, 0f, (float)cell.y * this.m_gridSize);
+				this.m_mapPickup [cell.x, cell.y].type = PickupType.Star;
+				this.m_mapPickup [cell.x, cell.y].obj = (UnityEngine.Object.Instantiate(this.m_prefabChallengeStar, position, this.m_prefabChallengeStar.transform.rotation) as GameObject);
+				freeCells.RemoveAt(index);
+				starsPlaced++;
 			}
 			// The trophy thresholds are truncated fractions of the star count. With 16 stars and
 			// ratios 0.2 / 0.5 / 0.9, copper is 3, silver is 8 and gold is 14. With very few
@@ -742,13 +735,13 @@ public class PuzzleGameF : MonoBehaviour
 			// The copper and silver bar marks are drawn relative to gold. With the example above,
 			// copper sits at 3/14 ≈ 0.21 and silver at 8/14 ≈ 0.57. If gold is 0, the float
 			// division gives Infinity or NaN rather than throwing.
-			float num29 = (float)this.m_trophyCopperAmount / (float)this.m_trophyGoldAmount;
+			float copperRatio = (float)this.m_trophyCopperAmount / (float)this.m_trophyGoldAmount;
 			Telmeno.EventManager.Broadcast("SetTrophyBarCopper", base.gameObject, true, string.Empty, new object[]{
-				num29
+				copperRatio
 			});
-			float num30 = (float)this.m_trophySilverAmount / (float)this.m_trophyGoldAmount;
+			float silverRatio = (float)this.m_trophySilverAmount / (float)this.m_trophyGoldAmount;
 			Telmeno.EventManager.Broadcast("SetTrophyBarSilver", base.gameObject, true, string.Empty, new object[]{
-				num30
+				silverRatio
 			});
 		}
 		this.m_mapSetupComplete = true;
