@@ -2398,14 +2398,14 @@ public class PuzzleGameF : MonoBehaviour
 		}
 
 		GameObject[] hintBoxes = GameObject.FindGameObjectsWithTag("Hintbox");
-		foreach (GameObject gameObject in hintBoxes) {
-			this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject));
-			int num9 = (int)((gameObject.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num10 = (int)((gameObject.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			this.levelInfo.Others.Add(this.GetAssetPathName(gameObject));
+		foreach (GameObject hintBox in hintBoxes) {
+			this.levelInfo.Dir.Add((int)this.GetObjectDirection(hintBox));
+			int gridX = (int)((hintBox.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((hintBox.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			this.levelInfo.Others.Add(this.GetAssetPathName(hintBox));
 			// TileIndex flattens (x, z) row by row: x + z * width. For example, (3, 2) on a
 			// width-5 board is 13.
-			this.levelInfo.TileIndex.Add(num9 + num10 * this.m_mapWidth);
+			this.levelInfo.TileIndex.Add(gridX + gridZ * this.m_mapWidth);
 			this.levelInfo.SpecialData.Add(0);
 			this.levelInfo.SlotStatus.Add(8);
 		}
@@ -2415,41 +2415,39 @@ public class PuzzleGameF : MonoBehaviour
 			this.levelInfo.MainCamera = this.GetAssetPathName(mainCamera);
 		}
 		GameObject[] playerArray = GameObject.FindGameObjectsWithTag("Player");
-		string text;
+		string assetName;
 		foreach (GameObject playerObj in playerArray) {
-			text = this.GetAssetPathName(playerObj);
+			assetName = this.GetAssetPathName(playerObj);
 			// Players whose asset name comes back empty are not exported.
-			if (text != string.Empty) {
+			if (assetName != string.Empty) {
 				this.levelInfo.Dir.Add((int)this.GetObjectDirection(playerObj));
-				int num17 = (int)((playerObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-				int num18 = (int)((playerObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+				int gridX = (int)((playerObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+				int gridZ = (int)((playerObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
 				this.levelInfo.Others.Add(this.GetAssetPathName(playerObj));
-				this.levelInfo.TileIndex.Add(num17 + num18 * this.m_mapWidth);
+				this.levelInfo.TileIndex.Add(gridX + gridZ * this.m_mapWidth);
 				this.levelInfo.SpecialData.Add(0);
 				this.levelInfo.SlotStatus.Add(8);
 			}
 		}
 
-		GameObject[] array4 = GameObject.FindGameObjectsWithTag("Enemy");
-		GameObject[] array5 = array4;
-		for (int i = 0; i < array5.Length; i++) {
-			GameObject gameObject2 = array5 [i];
-			int num23 = (int)((gameObject2.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num24 = (int)((gameObject2.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			this.levelInfo.Others.Add(this.GetAssetPathName(gameObject2));
-			this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject2));
-			this.levelInfo.TileIndex.Add(num23 + num24 * this.m_mapWidth);
+		GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
+		for (int i = 0; i < enemies.Length; i++) {
+			GameObject enemyObj = enemies [i];
+			int gridX = (int)((enemyObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((enemyObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			this.levelInfo.Others.Add(this.GetAssetPathName(enemyObj));
+			this.levelInfo.Dir.Add((int)this.GetObjectDirection(enemyObj));
+			this.levelInfo.TileIndex.Add(gridX + gridZ * this.m_mapWidth);
 			this.levelInfo.SpecialData.Add(0);
 			this.levelInfo.SlotStatus.Add(8);
 		}
 
 		GameObject[] GameObjectPathWolf = GameObject.FindGameObjectsWithTag("PathWolf");
-		GameObject[] array5_2 = GameObjectPathWolf;
-		for (int i = 0; i < array5_2.Length; i++) {
-			GameObject gameObject2 = array5_2 [i];
-			MotionPathWolf mpw = gameObject2.GetComponent<MotionPathWolf>();
+		for (int i = 0; i < GameObjectPathWolf.Length; i++) {
+			GameObject wolfObj = GameObjectPathWolf [i];
+			MotionPathWolf mpw = wolfObj.GetComponent<MotionPathWolf>();
 			if (mpw != null) {
-				this.levelInfo.Others.Add(this.GetAssetPathName(gameObject2));
+				this.levelInfo.Others.Add(this.GetAssetPathName(wolfObj));
 				// Path wolves supply their own starting direction and tile. SpecialData holds the
 				// grid indexes of their path.
 				this.levelInfo.Dir.Add(mpw.GetOriginDirection());
@@ -2460,24 +2458,23 @@ public class PuzzleGameF : MonoBehaviour
 			}
 		}
 
-		GameObject[] array6 = GameObject.FindGameObjectsWithTag("PuzzleGround");
-		GameObject[] array7 = array6;
-		for (int i = 0; i < array7.Length; i++) {
-			GameObject gameObject3 = array7 [i];
-			int num26 = (int)((gameObject3.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num27 = (int)((gameObject3.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			if (num26 >= 0 && num26 < this.m_mapWidth && num27 >= 0 && num27 < this.m_mapLength) {
-				GroundDefiner component = gameObject3.GetComponent<GroundDefiner>();
-				if (component != null) {
-					this.levelInfo.Others.Add(this.GetAssetPathName(gameObject3));
-					this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject3));
-					this.levelInfo.TileIndex.Add(num26 + num27 * this.m_mapWidth);
-					if (component.groundType == GroundType.Portal) {
-						PuzzlePortal component2 = gameObject3.GetComponent<PuzzlePortal>();
-						if (component2 != null) {
+		GameObject[] grounds = GameObject.FindGameObjectsWithTag("PuzzleGround");
+		for (int i = 0; i < grounds.Length; i++) {
+			GameObject groundObj = grounds [i];
+			int gridX = (int)((groundObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((groundObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength) {
+				GroundDefiner groundDefiner = groundObj.GetComponent<GroundDefiner>();
+				if (groundDefiner != null) {
+					this.levelInfo.Others.Add(this.GetAssetPathName(groundObj));
+					this.levelInfo.Dir.Add((int)this.GetObjectDirection(groundObj));
+					this.levelInfo.TileIndex.Add(gridX + gridZ * this.m_mapWidth);
+					if (groundDefiner.groundType == GroundType.Portal) {
+						PuzzlePortal portal = groundObj.GetComponent<PuzzlePortal>();
+						if (portal != null) {
 							// For portals SpecialData holds the group id, which a loader needs to
 							// rebuild the pairs.
-							this.levelInfo.SpecialData.Add(component2.m_portalGroup);
+							this.levelInfo.SpecialData.Add(portal.m_portalGroup);
 						} else {
 							this.levelInfo.SpecialData.Add(0);
 						}
@@ -2486,30 +2483,29 @@ public class PuzzleGameF : MonoBehaviour
 					}
 					this.levelInfo.SlotStatus.Add(8);
 				} else {
-					this.levelInfo.Others.Add(this.GetAssetPathName(gameObject3));
-					this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject3));
-					this.levelInfo.TileIndex.Add(num26 + num27 * this.m_mapWidth);
+					this.levelInfo.Others.Add(this.GetAssetPathName(groundObj));
+					this.levelInfo.Dir.Add((int)this.GetObjectDirection(groundObj));
+					this.levelInfo.TileIndex.Add(gridX + gridZ * this.m_mapWidth);
 					this.levelInfo.SpecialData.Add(0);
 					this.levelInfo.SlotStatus.Add(8);
 				}
 			}
 		}
 
-		GameObject[] array8 = GameObject.FindGameObjectsWithTag("PuzzleElement");
-		GameObject[] array9 = array8;
-		for (int i = 0; i < array9.Length; i++) {
-			GameObject gameObject4 = array9 [i];
-			int num30 = (int)((gameObject4.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num31 = (int)((gameObject4.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			if (num30 >= 0 && num30 < this.m_mapWidth && num31 >= 0 && num31 < this.m_mapLength) {
-				ElementDefiner component3 = gameObject4.GetComponent<ElementDefiner>();
-				if (component3 != null) {
+		GameObject[] elements = GameObject.FindGameObjectsWithTag("PuzzleElement");
+		for (int i = 0; i < elements.Length; i++) {
+			GameObject elementObj = elements [i];
+			int gridX = (int)((elementObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((elementObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength) {
+				ElementDefiner elementDefiner = elementObj.GetComponent<ElementDefiner>();
+				if (elementDefiner != null) {
 					// Only these element kinds are exported. Other elements on the board are left
 					// out of the level data.
-					if (component3.elementType == ElementType.Goal || component3.elementType == ElementType.BrokenBox || component3.elementType == ElementType.PushingBox || component3.elementType == ElementType.BounceWall || component3.elementType == ElementType.NoisyBat) {
-						this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject4));
-						this.levelInfo.Others.Add(this.GetAssetPathName(gameObject4));
-						this.levelInfo.TileIndex.Add(num30 + num31 * this.m_mapWidth);
+					if (elementDefiner.elementType == ElementType.Goal || elementDefiner.elementType == ElementType.BrokenBox || elementDefiner.elementType == ElementType.PushingBox || elementDefiner.elementType == ElementType.BounceWall || elementDefiner.elementType == ElementType.NoisyBat) {
+						this.levelInfo.Dir.Add((int)this.GetObjectDirection(elementObj));
+						this.levelInfo.Others.Add(this.GetAssetPathName(elementObj));
+						this.levelInfo.TileIndex.Add(gridX + gridZ * this.m_mapWidth);
 						this.levelInfo.SpecialData.Add(0);
 						this.levelInfo.SlotStatus.Add(8);
 					}
@@ -2517,35 +2513,33 @@ public class PuzzleGameF : MonoBehaviour
 			}
 		}
 
-		GameObject[] array10 = GameObject.FindGameObjectsWithTag("DefaultArrow");
-		GameObject[] array11 = array10;
-		for (int i = 0; i < array11.Length; i++) {
-			GameObject gameObject5 = array11 [i];
-			int num33 = (int)((gameObject5.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-			int num34 = (int)((gameObject5.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-			if (num33 >= 0 && num33 < this.m_mapWidth && num34 >= 0 && num34 < this.m_mapLength) {
-				this.levelInfo.Others.Add(this.GetAssetPathName(gameObject5));
-				this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject5));
-				this.levelInfo.TileIndex.Add(num33 + num34 * this.m_mapWidth);
+		GameObject[] defaultArrows = GameObject.FindGameObjectsWithTag("DefaultArrow");
+		for (int i = 0; i < defaultArrows.Length; i++) {
+			GameObject arrowObj = defaultArrows [i];
+			int gridX = (int)((arrowObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+			int gridZ = (int)((arrowObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+			if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength) {
+				this.levelInfo.Others.Add(this.GetAssetPathName(arrowObj));
+				this.levelInfo.Dir.Add((int)this.GetObjectDirection(arrowObj));
+				this.levelInfo.TileIndex.Add(gridX + gridZ * this.m_mapWidth);
 				this.levelInfo.SpecialData.Add(0);
 				this.levelInfo.SlotStatus.Add(8);
 			}
 		}
 
-		GameObject[] array12 = GameObject.FindGameObjectsWithTag("Pickup");
+		GameObject[] pickups = GameObject.FindGameObjectsWithTag("Pickup");
 		if (!PuzzleGameF.m_challengeMode) {
-			GameObject[] array13 = array12;
-			for (int i = 0; i < array13.Length; i++) {
-				GameObject gameObject6 = array13 [i];
-				int num36 = (int)((gameObject6.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
-				int num37 = (int)((gameObject6.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
-				PickupDefiner component4 = gameObject6.GetComponent<PickupDefiner>();
-				if (component4 != null) {
+			for (int i = 0; i < pickups.Length; i++) {
+				GameObject pickupObj = pickups [i];
+				int gridX = (int)((pickupObj.transform.position.x + this.m_gridSize / 2f) / this.m_gridSize);
+				int gridZ = (int)((pickupObj.transform.position.z + this.m_gridSize / 2f) / this.m_gridSize);
+				PickupDefiner pickupDefiner = pickupObj.GetComponent<PickupDefiner>();
+				if (pickupDefiner != null) {
 					// Only stars and hammers are exported as pickups.
-					if (component4.pickupType == PickupType.Star || component4.pickupType == PickupType.Hammer) {
-						this.levelInfo.Others.Add(this.GetAssetPathName(gameObject6));
-						this.levelInfo.Dir.Add((int)this.GetObjectDirection(gameObject6));
-						this.levelInfo.TileIndex.Add(num36 + num37 * this.m_mapWidth);
+					if (pickupDefiner.pickupType == PickupType.Star || pickupDefiner.pickupType == PickupType.Hammer) {
+						this.levelInfo.Others.Add(this.GetAssetPathName(pickupObj));
+						this.levelInfo.Dir.Add((int)this.GetObjectDirection(pickupObj));
+						this.levelInfo.TileIndex.Add(gridX + gridZ * this.m_mapWidth);
 						this.levelInfo.SpecialData.Add(0);
 						this.levelInfo.SlotStatus.Add(8);
 					}
