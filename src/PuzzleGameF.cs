@@ -939,10 +939,10 @@ public class PuzzleGameF : MonoBehaviour
 	private bool EventArrowOnDrag(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
 	{
 		// paramString carries the arrow type index of the button that was dragged.
-		int num = int.Parse(paramString);
+		int arrowType = int.Parse(paramString);
 		// A new drag starts only when none is active and stock remains. The arrow is used up at
 		// once and refunded by UpdateControl if the drop fails.
-		if (this.m_currDragArrow == -1 && this.AbleUseArrow(num)) {
+		if (this.m_currDragArrow == -1 && this.AbleUseArrow(arrowType)) {
 			// If touch 0 is missing or the ray misses the ground plane, the arrow spawns off-board
 			// at (-100, 0, -100).
 			Vector3 position = new Vector3(-100f, 0f, -100f);
@@ -950,20 +950,20 @@ public class PuzzleGameF : MonoBehaviour
 			if (DORTARENControl.touches.TryGetValue(0, out dortaRenTouch)) {
 				Plane plane = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
 				Ray ray = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
-				float d;
-				if (plane.Raycast(ray, out d)) {
-					position = ray.GetPoint(d);
+				float distance;
+				if (plane.Raycast(ray, out distance)) {
+					position = ray.GetPoint(distance);
 				}
 			} else {
 				MonoBehaviour.print("Touches[0] Not Found");
 			}
-			this.m_currDragObj = (UnityEngine.Object.Instantiate(this.m_prefabArrow [num], position, this.m_prefabArrow [num].transform.rotation) as GameObject);
-			this.m_currDragArrow = num;
+			this.m_currDragObj = (UnityEngine.Object.Instantiate(this.m_prefabArrow [arrowType], position, this.m_prefabArrow [arrowType].transform.rotation) as GameObject);
+			this.m_currDragArrow = arrowType;
 			this.m_currDragComp = this.m_currDragObj.GetComponent<PuzzleArrow>();
-			this.UseArrow(num, true, true);
+			this.UseArrow(arrowType, true, true);
 			// Dragging a type other than the selected one clears the selection, so the
 			// tap-to-place path does not fire afterwards.
-			if (num != this.m_currSelectArrow) {
+			if (arrowType != this.m_currSelectArrow) {
 				this.ClickSelectArrow(-1);
 			}
 			this.m_currSetType = PuzzleGameF.SetPanelType.Drag_Set;
@@ -1570,9 +1570,9 @@ public class PuzzleGameF : MonoBehaviour
 			if (this.m_currDragArrow == -1 && !dortaRenTouch.locked && dortaRenTouch.phase == UnityEngine.TouchPhase.Began) {
 				Plane plane = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
 				Ray ray = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
-				float d;
-				if (plane.Raycast(ray, out d)) {
-					Vector3 point = ray.GetPoint(d);
+				float distance;
+				if (plane.Raycast(ray, out distance)) {
+					Vector3 point = ray.GetPoint(distance);
 					// The board spans from -half a cell to (width - half) cells on each axis. Taps
 					// outside it are ignored entirely.
 					if (point.x > -this.m_gridSize / 2f && point.x < (float)this.m_mapWidth * this.m_gridSize - this.m_gridSize / 2f && point.z > -this.m_gridSize / 2f && point.z < (float)this.m_mapLength * this.m_gridSize - this.m_gridSize / 2f) {
@@ -1580,22 +1580,22 @@ public class PuzzleGameF : MonoBehaviour
 						// cell (i, j) is centred at (i * m_gridSize, j * m_gridSize). With
 						// m_gridSize 15, x = 22 gives (22 + 7.5) / 15 = 1.97, so column 1. The
 						// bounds test above keeps the result inside 0 to width-1.
-						int num = (int)((point.x + this.m_gridSize / 2f) / this.m_gridSize);
-						int num2 = (int)((point.z + this.m_gridSize / 2f) / this.m_gridSize);
+						int gridX = (int)((point.x + this.m_gridSize / 2f) / this.m_gridSize);
+						int gridZ = (int)((point.z + this.m_gridSize / 2f) / this.m_gridSize);
 						// Touching a player-placed arrow lifts it back into a drag. The cell is
 						// cleared at once, and no arrow is refunded yet: the refund happens only
 						// if the drag ends off an empty cell. Default arrows (isDefault) can never
 						// be lifted.
-						if (this.m_mapArrow [num, num2].arrowID != -1 && !this.m_mapArrow [num, num2].isDefault) {
-							this.m_currDragArrow = (int)this.m_mapArrow [num, num2].type;
-							this.m_currDragObj = this.m_mapArrow [num, num2].obj;
+						if (this.m_mapArrow [gridX, gridZ].arrowID != -1 && !this.m_mapArrow [gridX, gridZ].isDefault) {
+							this.m_currDragArrow = (int)this.m_mapArrow [gridX, gridZ].type;
+							this.m_currDragObj = this.m_mapArrow [gridX, gridZ].obj;
 							this.m_currDragComp = this.m_currDragObj.GetComponent<PuzzleArrow>();
-							this.m_mapArrow [num, num2].arrowID = -1;
-							this.m_mapArrow [num, num2].obj = null;
-							this.m_mapArrow [num, num2].type = ArrowType.Empty;
+							this.m_mapArrow [gridX, gridZ].arrowID = -1;
+							this.m_mapArrow [gridX, gridZ].obj = null;
+							this.m_mapArrow [gridX, gridZ].type = ArrowType.Empty;
 							if (!PuzzleGameF.m_challengeMode) {
-								PuzzleGameF.m_arrowRecorder [num, num2].arrowID = -1;
-								PuzzleGameF.m_arrowRecorder [num, num2].type = ArrowType.Empty;
+								PuzzleGameF.m_arrowRecorder [gridX, gridZ].arrowID = -1;
+								PuzzleGameF.m_arrowRecorder [gridX, gridZ].type = ArrowType.Empty;
 							}
 							this.ClickSelectArrow(-1);
 							// Cancel marks a drag that started by lifting a placed arrow. Only
@@ -1609,21 +1609,21 @@ public class PuzzleGameF : MonoBehaviour
 							this.m_currDragComp = this.m_currDragObj.GetComponent<PuzzleArrow>();
 							this.UseArrow(this.m_currSelectArrow, true, true);
 							this.m_currSetType = PuzzleGameF.SetPanelType.Click_Set;
-						} else if (num == this.m_immediateJumpPos.x && num2 == this.m_immediateJumpPos.y && this.AbleUseArrow(4) && dortaRenTouch.beginTime - this.m_immediateJumpTime < this.m_doubleClickSpace) {
-							int num3 = 4;
-							this.m_currDragObj = (UnityEngine.Object.Instantiate(this.m_prefabArrow [num3], point, this.m_prefabArrow [num3].transform.rotation) as GameObject);
-							this.m_currDragArrow = num3;
+						} else if (gridX == this.m_immediateJumpPos.x && gridZ == this.m_immediateJumpPos.y && this.AbleUseArrow(4) && dortaRenTouch.beginTime - this.m_immediateJumpTime < this.m_doubleClickSpace) {
+							int jumpArrowType = 4;
+							this.m_currDragObj = (UnityEngine.Object.Instantiate(this.m_prefabArrow [jumpArrowType], point, this.m_prefabArrow [jumpArrowType].transform.rotation) as GameObject);
+							this.m_currDragArrow = jumpArrowType;
 							this.m_currDragComp = this.m_currDragObj.GetComponent<PuzzleArrow>();
-							this.UseArrow(num3, true, true);
+							this.UseArrow(jumpArrowType, true, true);
 							this.m_currSetType = PuzzleGameF.SetPanelType.Drag_Set;
 						} else if (this.m_currState != PuzzleGameF.GameState.Tutorial || this.m_tutorialID == "Stage01-07") {
-							this.m_currDrawPlace.x = num;
-							this.m_currDrawPlace.y = num2;
+							this.m_currDrawPlace.x = gridX;
+							this.m_currDrawPlace.y = gridZ;
 							// Only an empty cell arms the double-tap. Tapping an occupied cell
 							// leaves the previous jump position in place.
-							if (this.m_mapArrow [num, num2].type == ArrowType.Empty) {
-								this.m_immediateJumpPos.x = num;
-								this.m_immediateJumpPos.y = num2;
+							if (this.m_mapArrow [gridX, gridZ].type == ArrowType.Empty) {
+								this.m_immediateJumpPos.x = gridX;
+								this.m_immediateJumpPos.y = gridZ;
 								this.m_immediateJumpTime = dortaRenTouch.beginTime;
 							}
 							this.m_prevDrawType = ArrowType.Jump;
@@ -1634,35 +1634,35 @@ public class PuzzleGameF : MonoBehaviour
 			// This runs every frame while a drag is active, including the frame the drag began.
 			// That lets a Began touch position the new arrow right away.
 			if (this.m_currDragArrow != -1) {
-				Plane plane2 = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
-				Ray ray2 = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
-				Debug.DrawRay(ray2.origin, ray2.direction * 300f, Color.yellow);
-				float d2;
-				if (plane2.Raycast(ray2, out d2)) {
-					Vector3 point2 = ray2.GetPoint(d2);
-					if (point2.x > -this.m_gridSize / 2f && point2.x < (float)this.m_mapWidth * this.m_gridSize - this.m_gridSize / 2f && point2.z > -this.m_gridSize / 2f && point2.z < (float)this.m_mapLength * this.m_gridSize - this.m_gridSize / 2f) {
-						int num4 = (int)((point2.x + this.m_gridSize / 2f) / this.m_gridSize);
-						int num5 = (int)((point2.z + this.m_gridSize / 2f) / this.m_gridSize);
+				Plane plane = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
+				Ray ray = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
+				Debug.DrawRay(ray.origin, ray.direction * 300f, Color.yellow);
+				float distance;
+				if (plane.Raycast(ray, out distance)) {
+					Vector3 point = ray.GetPoint(distance);
+					if (point.x > -this.m_gridSize / 2f && point.x < (float)this.m_mapWidth * this.m_gridSize - this.m_gridSize / 2f && point.z > -this.m_gridSize / 2f && point.z < (float)this.m_mapLength * this.m_gridSize - this.m_gridSize / 2f) {
+						int gridX = (int)((point.x + this.m_gridSize / 2f) / this.m_gridSize);
+						int gridZ = (int)((point.z + this.m_gridSize / 2f) / this.m_gridSize);
 						if (dortaRenTouch.phase == UnityEngine.TouchPhase.Began || dortaRenTouch.phase == UnityEngine.TouchPhase.Moved || dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
-							point2.y = 1f;
-							this.m_currDragObj.transform.position = point2;
+							point.y = 1f;
+							this.m_currDragObj.transform.position = point;
 							// Hovering over an empty cell shows the row and column guide strips
 							// through that cell. Hovering over dye water turns the arrow into a
 							// once-arrow, and it stays dyed even if it is then dropped elsewhere.
 							// Any other cell tints the arrow as invalid.
-							if (this.m_mapArrow [num4, num5].type == ArrowType.Empty) {
+							if (this.m_mapArrow [gridX, gridZ].type == ArrowType.Empty) {
 								Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "SetArrowColor", base.gameObject, true, string.Empty);
 								this.m_dragHintHorizon.renderer.enabled = true;
-								this.m_dragHintHorizon.transform.position = new Vector3(this.m_centerMap.x, 0.5f, (float)num5 * this.m_gridSize);
+								this.m_dragHintHorizon.transform.position = new Vector3(this.m_centerMap.x, 0.5f, (float)gridZ * this.m_gridSize);
 								this.m_dragHintVertical.renderer.enabled = true;
-								this.m_dragHintVertical.transform.position = new Vector3((float)num4 * this.m_gridSize, 0.5f, this.m_centerMap.z);
-							} else if (this.m_mapGround [num4, num5].type == GroundType.DyeWater) {
+								this.m_dragHintVertical.transform.position = new Vector3((float)gridX * this.m_gridSize, 0.5f, this.m_centerMap.z);
+							} else if (this.m_mapGround [gridX, gridZ].type == GroundType.DyeWater) {
 								// The dye is applied only once per dragged arrow, so the dye sound
 								// and pool event do not repeat while the finger lingers.
 								if (!this.m_currDragComp.m_onceArrow) {
 									this.m_currDragComp.m_onceArrow = true;
 									Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "OnArrowDyed", base.gameObject, true, string.Empty);
-									Telmeno.EventManager.SendObjectEvent(this.m_mapGround [num4, num5].obj, "OnDyeArrow", base.gameObject, true, string.Empty);
+									Telmeno.EventManager.SendObjectEvent(this.m_mapGround [gridX, gridZ].obj, "OnDyeArrow", base.gameObject, true, string.Empty);
 									Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioTrap_DyePool", base.gameObject, true, string.Empty);
 								}
 								Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "SetArrowColor", base.gameObject, true, string.Empty);
@@ -1678,17 +1678,17 @@ public class PuzzleGameF : MonoBehaviour
 							// A drop onto an empty cell snaps the arrow to the cell centre at y 0
 							// and registers a new id. A drop anywhere else destroys the arrow and
 							// refunds it through UseArrow(..., false).
-							if (this.m_mapArrow [num4, num5].type == ArrowType.Empty) {
-								Vector3 vector = new Vector3((float)num4 * this.m_gridSize, 0f, (float)num5 * this.m_gridSize);
-								this.m_currDragObj.transform.position = vector;
-								this.m_mapArrow [num4, num5].arrowID = this.RegisterArrowId();
-								this.m_mapArrow [num4, num5].obj = this.m_currDragObj;
-								this.m_mapArrow [num4, num5].type = this.m_currDragComp.m_arrowType;
-								this.m_mapArrow [num4, num5].isOnce = this.m_currDragComp.m_onceArrow;
+							if (this.m_mapArrow [gridX, gridZ].type == ArrowType.Empty) {
+								Vector3 cellPos = new Vector3((float)gridX * this.m_gridSize, 0f, (float)gridZ * this.m_gridSize);
+								this.m_currDragObj.transform.position = cellPos;
+								this.m_mapArrow [gridX, gridZ].arrowID = this.RegisterArrowId();
+								this.m_mapArrow [gridX, gridZ].obj = this.m_currDragObj;
+								this.m_mapArrow [gridX, gridZ].type = this.m_currDragComp.m_arrowType;
+								this.m_mapArrow [gridX, gridZ].isOnce = this.m_currDragComp.m_onceArrow;
 								if (!PuzzleGameF.m_challengeMode) {
-									PuzzleGameF.m_arrowRecorder [num4, num5].arrowID = 0;
-									PuzzleGameF.m_arrowRecorder [num4, num5].type = this.m_currDragComp.m_arrowType;
-									PuzzleGameF.m_arrowRecorder [num4, num5].isOnce = this.m_currDragComp.m_onceArrow;
+									PuzzleGameF.m_arrowRecorder [gridX, gridZ].arrowID = 0;
+									PuzzleGameF.m_arrowRecorder [gridX, gridZ].type = this.m_currDragComp.m_arrowType;
+									PuzzleGameF.m_arrowRecorder [gridX, gridZ].isOnce = this.m_currDragComp.m_onceArrow;
 								}
 								Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "ArrowOnPlace", base.gameObject, true, string.Empty);
 								Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioArrow_Placing", base.gameObject, true, string.Empty);
@@ -1696,9 +1696,9 @@ public class PuzzleGameF : MonoBehaviour
 								this.m_currDragComp = null;
 								Telmeno.EventManager.Broadcast("OnArrowChanged", base.gameObject, true, string.Empty);
 								if (this.m_currSetType == PuzzleGameF.SetPanelType.Click_Set) {
-									APAnalytics.LogLevelControlClick(this.m_currStageName, vector);
+									APAnalytics.LogLevelControlClick(this.m_currStageName, cellPos);
 								} else if (this.m_currSetType == PuzzleGameF.SetPanelType.Drag_Set) {
-									APAnalytics.LogLevelControlDrag(this.m_currStageName, vector);
+									APAnalytics.LogLevelControlDrag(this.m_currStageName, cellPos);
 								}
 								if (this.m_currState == PuzzleGameF.GameState.Tutorial && this.m_tutorialID == "Stage01-02A") {
 									Telmeno.EventManager.Broadcast("DestroyTutorial01-01", base.gameObject, true, string.Empty);
@@ -1729,7 +1729,7 @@ public class PuzzleGameF : MonoBehaviour
 						// drop would.
 						if (dortaRenTouch.phase == UnityEngine.TouchPhase.Began || dortaRenTouch.phase == UnityEngine.TouchPhase.Moved) {
 							Telmeno.EventManager.SendObjectEvent(this.m_currDragObj, "SetArrowColor", base.gameObject, false, string.Empty);
-							this.m_currDragObj.transform.position = point2;
+							this.m_currDragObj.transform.position = point;
 						} else if (dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
 							UnityEngine.Object.Destroy(this.m_currDragObj);
 							this.m_currDragObj = null;
@@ -1756,45 +1756,45 @@ public class PuzzleGameF : MonoBehaviour
 					this.m_prevDrawPlace.x = this.m_currDrawPlace.x;
 					this.m_prevDrawPlace.y = this.m_currDrawPlace.y;
 				}
-				Plane plane3 = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
-				Ray ray3 = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
-				Debug.DrawRay(ray3.origin, ray3.direction * 300f, Color.yellow);
-				float d3;
-				if (plane3.Raycast(ray3, out d3)) {
-					Vector3 point3 = ray3.GetPoint(d3);
+				Plane plane = new Plane(new Vector3(0f, 1f, 0f), new Vector3(0f, 0f, 0f));
+				Ray ray = this.m_mainCamera.camera.ScreenPointToRay(new Vector3(dortaRenTouch.position.x, dortaRenTouch.position.y, 0f));
+				Debug.DrawRay(ray.origin, ray.direction * 300f, Color.yellow);
+				float distance;
+				if (plane.Raycast(ray, out distance)) {
+					Vector3 point = ray.GetPoint(distance);
 					// Draw mode accepts points outside the board here, unlike the tap and drag
 					// paths, which check the bounds first. Leaving the board is what ends a drawn
 					// stroke.
-					int num6 = (int)((point3.x + this.m_gridSize / 2f) / this.m_gridSize);
+					int gridX = (int)((point.x + this.m_gridSize / 2f) / this.m_gridSize);
 					// The cast to int truncates toward zero, so any point up to one cell left of
 					// the board would map to column 0. Decrementing here moves it to -1 instead.
 					// For example, with m_gridSize 15, x = -10 gives (-10 + 7.5) / 15 = -0.17,
 					// which truncates to 0 and becomes -1. That -1 then fails the bounds check
 					// further down and ends the stroke, rather than drawing into column 0.
-					if (point3.x < -this.m_gridSize / 2f) {
-						num6--;
+					if (point.x < -this.m_gridSize / 2f) {
+						gridX--;
 					}
-					int num7 = (int)((point3.z + this.m_gridSize / 2f) / this.m_gridSize);
+					int gridZ = (int)((point.z + this.m_gridSize / 2f) / this.m_gridSize);
 					// This is the same truncation correction as for the column, applied to the row
 					// along z.
-					if (point3.z < -this.m_gridSize / 2f) {
-						num7--;
+					if (point.z < -this.m_gridSize / 2f) {
+						gridZ--;
 					}
 					if (dortaRenTouch.phase == UnityEngine.TouchPhase.Moved || dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
 						// The direction compares the cell now under the finger with the cell where
 						// the stroke currently is. Column changes win over row changes, so a
 						// diagonal move counts as Right or Left.
 						ArrowType arrowType = ArrowType.Empty;
-						if (num6 > this.m_currDrawPlace.x) {
+						if (gridX > this.m_currDrawPlace.x) {
 							arrowType = ArrowType.Right;
-						} else if (num6 < this.m_currDrawPlace.x) {
+						} else if (gridX < this.m_currDrawPlace.x) {
 							arrowType = ArrowType.Left;
-						} else if (num7 > this.m_currDrawPlace.y) {
+						} else if (gridZ > this.m_currDrawPlace.y) {
 							arrowType = ArrowType.Up;
-						} else if (num7 < this.m_currDrawPlace.y) {
+						} else if (gridZ < this.m_currDrawPlace.y) {
 							arrowType = ArrowType.Down;
 						}
-						bool flag = false;
+						bool touchEnded = false;
 						// An arrow is laid only when the direction changes. A straight stroke
 						// across several cells therefore lays one arrow, at the cell where that
 						// direction began. m_prevDrawType starts as Jump at touch-down, so the
@@ -1805,9 +1805,9 @@ public class PuzzleGameF : MonoBehaviour
 							// and points toward the cell being entered. Occupied cells are skipped
 							// silently, and no arrow is used for them.
 							if (this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].type == ArrowType.Empty && this.AbleUseArrow((int)arrowType)) {
-								Vector3 vector2 = new Vector3((float)this.m_prevDrawPlace.x * this.m_gridSize, 0f, (float)this.m_prevDrawPlace.y * this.m_gridSize);
-								GameObject gameObject = UnityEngine.Object.Instantiate(this.m_prefabArrow [(int)arrowType], vector2, this.m_prefabArrow [(int)arrowType].transform.rotation) as GameObject;
-								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].obj = gameObject;
+								Vector3 cellPos = new Vector3((float)this.m_prevDrawPlace.x * this.m_gridSize, 0f, (float)this.m_prevDrawPlace.y * this.m_gridSize);
+								GameObject arrowObj = UnityEngine.Object.Instantiate(this.m_prefabArrow [(int)arrowType], cellPos, this.m_prefabArrow [(int)arrowType].transform.rotation) as GameObject;
+								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].obj = arrowObj;
 								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].arrowID = this.RegisterArrowId();
 								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].type = arrowType;
 								this.m_mapArrow [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].isOnce = false;
@@ -1820,10 +1820,10 @@ public class PuzzleGameF : MonoBehaviour
 									PuzzleGameF.m_arrowRecorder [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].type = arrowType;
 									PuzzleGameF.m_arrowRecorder [this.m_prevDrawPlace.x, this.m_prevDrawPlace.y].isOnce = false;
 								}
-								Telmeno.EventManager.SendObjectEvent(gameObject, "ArrowOnPlace", base.gameObject, true, string.Empty);
+								Telmeno.EventManager.SendObjectEvent(arrowObj, "ArrowOnPlace", base.gameObject, true, string.Empty);
 								Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "AudioArrow_Placing", base.gameObject, true, string.Empty);
 								Telmeno.EventManager.Broadcast("OnArrowChanged", base.gameObject, true, string.Empty);
-								APAnalytics.LogLevelControlDraw(this.m_currStageName, vector2);
+								APAnalytics.LogLevelControlDraw(this.m_currStageName, cellPos);
 								if (this.m_currState == PuzzleGameF.GameState.Tutorial && this.m_tutorialID == "Stage01-07") {
 									Telmeno.EventManager.Broadcast("DestroyTutorialDrawArrow", base.gameObject, true, string.Empty);
 									Telmeno.EventManager.Broadcast("NextConversationForWait", base.gameObject, true, string.Empty);
@@ -1831,14 +1831,14 @@ public class PuzzleGameF : MonoBehaviour
 							}
 						}
 						if (dortaRenTouch.phase == UnityEngine.TouchPhase.Ended || dortaRenTouch.phase == UnityEngine.TouchPhase.Canceled) {
-							flag = true;
+							touchEnded = true;
 						}
 						// Ending the touch, or moving off the board, resets both the current and
 						// previous draw cells to -1. That stops the outer branch in UpdateControl
 						// until a new tap on an empty area starts another stroke.
-						if (num6 >= 0 && num6 < this.m_mapWidth && num7 >= 0 && num7 < this.m_mapLength && !flag) {
-							this.m_currDrawPlace.x = num6;
-							this.m_currDrawPlace.y = num7;
+						if (gridX >= 0 && gridX < this.m_mapWidth && gridZ >= 0 && gridZ < this.m_mapLength && !touchEnded) {
+							this.m_currDrawPlace.x = gridX;
+							this.m_currDrawPlace.y = gridZ;
 						} else {
 							this.m_currDrawPlace.x = (this.m_currDrawPlace.y = -1);
 							this.m_prevDrawPlace.x = (this.m_prevDrawPlace.y = -1);
@@ -2602,25 +2602,25 @@ public class PuzzleGameF : MonoBehaviour
 	/// </summary>
 	public void Teleport(ElementType type)
 	{
-		GameObject gameObject = GameObject.FindGameObjectWithTag("Player");
-		if (gameObject != null) {
-			GameObject gameObject2 = null;
+		GameObject player = GameObject.FindGameObjectWithTag("Player");
+		if (player != null) {
+			GameObject target = null;
 			int x = 0;
 			int z = 0;
 			for (int i = 0; i < this.m_mapWidth; i++) {
 				for (int j = 0; j < this.m_mapLength; j++) {
 					if (this.m_mapElement [i, j].type == type) {
-						gameObject2 = this.m_mapElement [i, j].obj;
+						target = this.m_mapElement [i, j].obj;
 						x = i;
 						z = j;
 						break;
 					}
 				}
 			}
-			if (gameObject2 != null) {
-				gameObject.transform.position = gameObject2.transform.position;
+			if (target != null) {
+				player.transform.position = target.transform.position;
 			}
-			Telmeno.EventManager.SendObjectEvent(gameObject, "TeleTo", base.gameObject, true, null, new object[]{
+			Telmeno.EventManager.SendObjectEvent(player, "TeleTo", base.gameObject, true, null, new object[]{
 				x, 
 				0, 
 				z
