@@ -257,15 +257,15 @@ public class PuzzleGameF : MonoBehaviour
 			// For an extra stage, the next level is the stage after this one in the saved chapter
 			// list. The last stage maps to "StageClear". If the current stage is not in the list,
 			// m_nextLevel stays empty.
-			System.Collections.ArrayList arrayList = SaveSlot.instance.GetData(SaveSlot.savetype.EXTRA_STAGES_IN_CHAPTER_LIST, GlobalValue.currExtraChapter, 0) as System.Collections.ArrayList;
-			for (int i = 0; i < arrayList.Count; i++) {
-				Dictionary<string, object> dictionary = arrayList [i] as Dictionary<string, object>;
-				if (GlobalValue.currExtraStage == System.Convert.ToString(dictionary ["stage_name"])) {
-					if (i == arrayList.Count - 1) {
+			System.Collections.ArrayList stageList = SaveSlot.instance.GetData(SaveSlot.savetype.EXTRA_STAGES_IN_CHAPTER_LIST, GlobalValue.currExtraChapter, 0) as System.Collections.ArrayList;
+			for (int i = 0; i < stageList.Count; i++) {
+				Dictionary<string, object> stageInfo = stageList [i] as Dictionary<string, object>;
+				if (GlobalValue.currExtraStage == System.Convert.ToString(stageInfo ["stage_name"])) {
+					if (i == stageList.Count - 1) {
 						this.m_nextLevel = "StageClear";
 					} else {
-						Dictionary<string, object> dictionary2 = arrayList [i + 1] as Dictionary<string, object>;
-						this.m_nextLevel = System.Convert.ToString(dictionary2 ["stage_name"]);
+						Dictionary<string, object> nextStageInfo = stageList [i + 1] as Dictionary<string, object>;
+						this.m_nextLevel = System.Convert.ToString(nextStageInfo ["stage_name"]);
 					}
 				}
 			}
@@ -318,17 +318,17 @@ public class PuzzleGameF : MonoBehaviour
 	{
 		// A resumed session is one whose saved StageName matches this stage. The save returns "0"
 		// when the key is missing, which is why "0" is rejected.
-		string text = SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "StageName", 0).ToString();
-		if (text != "0" && !string.IsNullOrEmpty(text) && text == this.m_currStageName) {
+		string savedStageName = SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "StageName", 0).ToString();
+		if (savedStageName != "0" && !string.IsNullOrEmpty(savedStageName) && savedStageName == this.m_currStageName) {
 			this.m_isRevertStage = true;
 			MainMenuSystem.SetCurrentChapter();
 		}
 		// Extra arrows bought in the interrupted session are added back: one of each type per
 		// purchase, counted in UseArrowExtraCount.
 		if (this.m_isRevertStage && !GlobalValue.challengeFlag) {
-			int num = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "UseArrowExtraCount", 0).ToString());
+			int extraArrowCount = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "UseArrowExtraCount", 0).ToString());
 			for (int i = 0; i < this.m_arrowAmount.Length; i++) {
-				this.m_arrowAmount [i] += num;
+				this.m_arrowAmount [i] += extraArrowCount;
 				Debug.Log("Revert m_arrowAmount[i]=" + this.m_arrowAmount [i]);
 			}
 		}
@@ -397,8 +397,8 @@ public class PuzzleGameF : MonoBehaviour
 			}
 		}
 		// Every arrow button starts deselected.
-		int num = this.m_arrowAmount.Length;
-		for (int i = 0; i < num; i++) {
+		int arrowTypeCount = this.m_arrowAmount.Length;
+		for (int i = 0; i < arrowTypeCount; i++) {
 			Telmeno.EventManager.Broadcast("ArrowOnSelect" + i, base.gameObject, false, string.Empty);
 		}
 		// Any fast-forward time scale left from a previous run is reset.
@@ -984,11 +984,11 @@ public class PuzzleGameF : MonoBehaviour
 	/// </summary>
 	private int GetNumArrowHave()
 	{
-		int num = 0;
+		int total = 0;
 		for (int i = 0; i < this.m_arrowAmount.Length; i++) {
-			num += this.m_arrowAmount [i];
+			total += this.m_arrowAmount [i];
 		}
-		return num;
+		return total;
 	}
 
 	private bool EventPlayerGetStar(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
@@ -999,17 +999,17 @@ public class PuzzleGameF : MonoBehaviour
 			// The score bar shows progress toward gold in whole percent, capped at 100. For
 			// example, 7 stars found against a gold amount of 14 gives 700 / 14 = 50. This integer
 			// division throws if the gold amount is 0.
-			int num = (int)(this.m_starFound * 100f) / this.m_trophyGoldAmount;
-			if (num > 100) {
-				num = 100;
+			int percent = (int)(this.m_starFound * 100f) / this.m_trophyGoldAmount;
+			if (percent > 100) {
+				percent = 100;
 			}
-			Telmeno.EventManager.Broadcast("SetScoreBar", base.gameObject, true, num.ToString());
-			Telmeno.EventManager.Broadcast("SetScorePercentage", base.gameObject, true, num.ToString() + "%");
+			Telmeno.EventManager.Broadcast("SetScoreBar", base.gameObject, true, percent.ToString());
+			Telmeno.EventManager.Broadcast("SetScorePercentage", base.gameObject, true, percent.ToString() + "%");
 			if (this.m_starFound >= (float)this.m_trophyGoldAmount) {
 				Telmeno.EventManager.Broadcast("SetReachGoldDistanceLabel", base.gameObject, true, string.Empty);
 			} else {
-				int num2 = this.m_trophyGoldAmount - (int)this.m_starFound;
-				Telmeno.EventManager.Broadcast("SetReachGoldDistanceLabel", base.gameObject, true, num2.ToString());
+				int starsToGold = this.m_trophyGoldAmount - (int)this.m_starFound;
+				Telmeno.EventManager.Broadcast("SetReachGoldDistanceLabel", base.gameObject, true, starsToGold.ToString());
 			}
 			// Each trophy fires once per run. The thresholds rise from copper to gold, so one star
 			// can trigger several tiers at once.
@@ -1036,9 +1036,9 @@ public class PuzzleGameF : MonoBehaviour
 	{
 		// Consecutive bonuses in the same group stack by 0.5. A new group restarts at 1, so its
 		// first bonus shows x1.5 and the next x2.0.
-		int num = Convert.ToInt32(paramString);
-		if (num != this.m_bonusGroup) {
-			this.m_bonusGroup = num;
+		int bonusGroup = Convert.ToInt32(paramString);
+		if (bonusGroup != this.m_bonusGroup) {
+			this.m_bonusGroup = bonusGroup;
 			this.m_bonusMultiply = 1f;
 		}
 		this.m_bonusMultiply += 0.5f;
@@ -1114,30 +1114,30 @@ public class PuzzleGameF : MonoBehaviour
 		// The skip token marks the run so that HandleVictoryResult scores it as a zero-point
 		// clear.
 		this.m_isUseSkipToken = true;
-		GameObject gameObject = GameObject.FindGameObjectWithTag("Player");
+		GameObject player = GameObject.FindGameObjectWithTag("Player");
 		// If no token entry matches the player's character, the default delay stays at 2 seconds
 		// and no victory is triggered.
-		float num = 2f;
+		float delay = 2f;
 		GameObject originalObject = null;
 		SkipTokenObjectData[] mSkipTokenObjs = this.m_SkipTokenObjs;
 		for (int i = 0; i < mSkipTokenObjs.Length; i++) {
 			SkipTokenObjectData skipTokenObjectData = mSkipTokenObjs [i];
-			MotionPlayer component = gameObject.GetComponent<MotionPlayer>();
-			if (skipTokenObjectData.ownerName == component.m_myCharacterName) {
+			MotionPlayer motionPlayer = player.GetComponent<MotionPlayer>();
+			if (skipTokenObjectData.ownerName == motionPlayer.m_myCharacterName) {
 				originalObject = skipTokenObjectData.tokenObj;
-				num = component.m_animClip.SkipToken.length;
+				delay = motionPlayer.m_animClip.SkipToken.length;
 				break;
 			}
 		}
 		Telmeno.EventManager.SendObjectEvent(this.m_audioEventHandler, "Audio_ItemSkip", base.gameObject, true, string.Empty);
 		if (originalObject != null) {
-			this.m_skipToken = (UnityEngine.Object.Instantiate(originalObject, gameObject.transform.position, gameObject.transform.rotation) as GameObject);
-			this.m_skipToken.transform.parent = gameObject.transform;
-			Telmeno.EventManager.SendObjectEvent(gameObject, "UseSkipToken", base.gameObject, true, null);
+			this.m_skipToken = (UnityEngine.Object.Instantiate(originalObject, player.transform.position, player.transform.rotation) as GameObject);
+			this.m_skipToken.transform.parent = player.transform;
+			Telmeno.EventManager.SendObjectEvent(player, "UseSkipToken", base.gameObject, true, null);
 			// Victory and its skip both receive the token animation length as their delay, so
 			// Result follows once the animation has played.
-			Telmeno.EventManager.Broadcast("PuzzleGameVictory", base.gameObject, true, null, null, new Vector2(num, num));
-			Telmeno.EventManager.Broadcast("SkipVictoryAnim", base.gameObject, true, null, null, new Vector2(num, num));
+			Telmeno.EventManager.Broadcast("PuzzleGameVictory", base.gameObject, true, null, null, new Vector2(delay, delay));
+			Telmeno.EventManager.Broadcast("SkipVictoryAnim", base.gameObject, true, null, null, new Vector2(delay, delay));
 		}
 		return true;
 	}
@@ -1151,12 +1151,12 @@ public class PuzzleGameF : MonoBehaviour
 			for (int i = 0; i < this.m_arrowAmount.Length; i++) {
 				this.m_arrowAmount [i]++;
 			}
-			int num = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "UseArrowExtraCount", 0).ToString()) + 1;
-			SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, num, "UseArrowExtraCount");
+			int extraArrowCount = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "UseArrowExtraCount", 0).ToString()) + 1;
+			SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, extraArrowCount, "UseArrowExtraCount");
 		} else {
 			this.m_challengeArrow += 5;
-			int num2 = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "ChallengePiece", 0).ToString()) + 5;
-			SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, num2, "ChallengePiece");
+			int challengePieceCount = int.Parse(SaveSlot.instance.GetData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, "ChallengePiece", 0).ToString()) + 5;
+			SaveSlot.instance.SaveData(SaveSlot.savetype.CURRENT_PLAYING_STAGE2, challengePieceCount, "ChallengePiece");
 		}
 		this.SyncArrowUIAmount();
 		return true;
@@ -1383,40 +1383,40 @@ public class PuzzleGameF : MonoBehaviour
 		// A loss still pays experience: the star score (3000 per star, or 2000 per star in
 		// challenge) is converted by GetEXP and halved by m_loseExpMultiply. For example, 2 normal
 		// stars make a score of 6000, and the loss pays half of GetEXP(6000).
-		int num = 0;
+		int score = 0;
 		if (PuzzleGameF.m_challengeMode) {
-			num += (int)(this.m_starFound * 2000f);
+			score += (int)(this.m_starFound * 2000f);
 			Telmeno.EventManager.Broadcast("SetResultCoin", origSource, true, ((int)this.m_starFound).ToString());
 		} else {
-			num += (int)(this.m_starFound * 3000f);
+			score += (int)(this.m_starFound * 3000f);
 		}
-		Telmeno.EventManager.Broadcast("SetResultScore", origSource, true, num.ToString(), paramEX);
-		int num2 = Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.HIGH_SCORE, this.m_currStageName, 0));
-		Telmeno.EventManager.Broadcast("SetResultHighScore", this, false, num2.ToString());
-		int num3 = (int)((float)LevelManager.instance.GetEXP(num) * m_loseExpMultiply);
-		SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, num3, null);
-		int num4 = Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.EXP, this.m_currStageName, 0));
-		SaveSlot.instance.SaveData(SaveSlot.savetype.EXP, num4 + num3, this.m_currStageName);
+		Telmeno.EventManager.Broadcast("SetResultScore", origSource, true, score.ToString(), paramEX);
+		int highScore = Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.HIGH_SCORE, this.m_currStageName, 0));
+		Telmeno.EventManager.Broadcast("SetResultHighScore", this, false, highScore.ToString());
+		int exp = (int)((float)LevelManager.instance.GetEXP(score) * m_loseExpMultiply);
+		SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, exp, null);
+		int stageExp = Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.EXP, this.m_currStageName, 0));
+		SaveSlot.instance.SaveData(SaveSlot.savetype.EXP, stageExp + exp, this.m_currStageName);
 		Telmeno.EventManager.Broadcast("SetResultScoreToServer", this, true, null, new object[]{
 			0, 
 			0, 
-			num4 + num3, 
+			stageExp + exp, 
 			0
 		});
-		Telmeno.EventManager.Broadcast("SetResultExp", this, true, num3.ToString());
-		int num5 = 0;
+		Telmeno.EventManager.Broadcast("SetResultExp", this, true, exp.ToString());
+		int energy = 0;
 		if (!GlobalValue.extraStageFlag) {
 			if (LevelInfoManager.instance != null) {
 				if (PuzzleGameF.m_challengeMode) {
-					num5 = LevelInfoManager.instance.GetChallengeEnergy(this.m_currStageName);
+					energy = LevelInfoManager.instance.GetChallengeEnergy(this.m_currStageName);
 				} else {
-					num5 = LevelInfoManager.instance.GetRetryEnergy(this.m_currStageName);
+					energy = LevelInfoManager.instance.GetRetryEnergy(this.m_currStageName);
 				}
 			}
 		} else {
-			num5 = 2;
+			energy = 2;
 		}
-		Telmeno.EventManager.Broadcast("SetPlayEnergy", base.gameObject, true, num5.ToString());
+		Telmeno.EventManager.Broadcast("SetPlayEnergy", base.gameObject, true, energy.ToString());
 		return true;
 	}
 
@@ -1450,12 +1450,12 @@ public class PuzzleGameF : MonoBehaviour
 	private bool INeedHelp(string eventID, UnityEngine.Object origSource, bool paramBool, string paramString, object[] paramEX)
 	{
 		APAnalytics.LogAskHelpPhoto(this.m_currStageName);
-		Texture2D getScreenShot = PhotoCameraSystem.instance.GetScreenShot;
-		FacebookConnect.SetPhoto(getScreenShot, true);
+		Texture2D screenShot = PhotoCameraSystem.instance.GetScreenShot;
+		FacebookConnect.SetPhoto(screenShot, true);
 		Telmeno.EventManager.Broadcast("LoadPhotoSharePanel", base.gameObject, true, string.Empty);
 		float aspectRatio = (float)Screen.width / (float)Screen.height;
 		Telmeno.EventManager.Broadcast("SetPhotoTexture", base.gameObject, true, string.Empty, new object[]{
-			getScreenShot,
+			screenShot,
 			aspectRatio
 		});
 		Telmeno.EventManager.Broadcast("SetPhotoShareTitle", base.gameObject, true, ConversationTextManager.GetText("PhotoShareHelpTitle", true));
@@ -1871,14 +1871,14 @@ public class PuzzleGameF : MonoBehaviour
 				ChapterInfo chapterInfo = LevelInfoManager.instance.GetChapterInfo(nextChapter);
 				using (List<LevelInfo>.Enumerator enumerator = chapterInfo.stageList.GetEnumerator()) {
 					while (enumerator.MoveNext()) {
-						LevelInfo current = enumerator.Current;
-						if (current.Stage != 1) {
+						LevelInfo stage = enumerator.Current;
+						if (stage.Stage != 1) {
 							continue;
 						}
-						if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, current.LevelName, 0)) == 0) {
-							SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, current.LevelName);
-							ServerSessionMgr.UpdateChapterLock(current.LevelName, 1);
-							SaveSlot.instance.SaveData(SaveSlot.savetype.PLAYER_POSITION, current.LevelName, null);
+						if (System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.UNLOCK, stage.LevelName, 0)) == 0) {
+							SaveSlot.instance.SaveData(SaveSlot.savetype.UNLOCK, (object)1, stage.LevelName);
+							ServerSessionMgr.UpdateChapterLock(stage.LevelName, 1);
+							SaveSlot.instance.SaveData(SaveSlot.savetype.PLAYER_POSITION, stage.LevelName, null);
 							this.m_isFirstEndChapter = true;
 						}
 						break;
@@ -1901,21 +1901,21 @@ public class PuzzleGameF : MonoBehaviour
 				}
 			}
 		}
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		int num = 0;
+		Dictionary<string, object> scoreDetail = new Dictionary<string, object>();
+		int score = 0;
 		// Think time is summed over all Place periods of this attempt in the save, then deleted
 		// below. The next attempt therefore starts from 0.
-		float num2 = System.Convert.ToSingle(SaveSlot.instance.GetData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName, 0));
+		float clearTime = System.Convert.ToSingle(SaveSlot.instance.GetData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName, 0));
 		// A run cleared with the skip token scores 0 in every part, and clears the token flag and
 		// object.
 		if (this.m_isUseSkipToken) {
 			this.m_isUseSkipToken = false;
-			dictionary ["scoretype"] = "gamenormal_win";
-			dictionary ["clearscore"] = num;
-			dictionary ["starscore"] = 0;
-			dictionary ["thinktimescore"] = 0;
-			dictionary ["enemydefeatscore"] = 0;
-			dictionary ["usedpiecescore"] = 0;
+			scoreDetail ["scoretype"] = "gamenormal_win";
+			scoreDetail ["clearscore"] = score;
+			scoreDetail ["starscore"] = 0;
+			scoreDetail ["thinktimescore"] = 0;
+			scoreDetail ["enemydefeatscore"] = 0;
+			scoreDetail ["usedpiecescore"] = 0;
 			if (this.m_skipToken != null) {
 				UnityEngine.Object.Destroy(this.m_skipToken);
 			}
@@ -1924,62 +1924,62 @@ public class PuzzleGameF : MonoBehaviour
 			// under 100 s of think time + 1000 per enemy + 400 per arrow left, capped at 4000. For
 			// example: 3 stars, 40 s of thinking, 2 enemies and 12 arrows left give 3000 + 9000 +
 			// 1800 + 2000 + 4000 = 19800.
-			num = 3000;
-			dictionary ["scoretype"] = "gamenormal_win";
-			dictionary ["clearscore"] = num;
+			score = 3000;
+			scoreDetail ["scoretype"] = "gamenormal_win";
+			scoreDetail ["clearscore"] = score;
 			if (!PuzzleGameF.m_challengeMode) {
-				int num3 = (int)(this.m_starFound * 3000f);
-				num += num3;
-				dictionary ["starscore"] = num3;
+				int starScore = (int)(this.m_starFound * 3000f);
+				score += starScore;
+				scoreDetail ["starscore"] = starScore;
 			} else {
-				int num4 = (int)(this.m_starFound * 2000f);
-				num += num4;
-				dictionary ["starscore"] = num4;
+				int starScore = (int)(this.m_starFound * 2000f);
+				score += starScore;
+				scoreDetail ["starscore"] = starScore;
 			}
-			if (num2 < 100f) {
-				int num5 = (int)((100f - num2) * 30f);
-				num += num5;
-				dictionary ["thinktimescore"] = num5;
+			if (clearTime < 100f) {
+				int thinkTimeScore = (int)((100f - clearTime) * 30f);
+				score += thinkTimeScore;
+				scoreDetail ["thinktimescore"] = thinkTimeScore;
 			}
-			int num6 = this.m_numEnemyDefeated * 1000;
-			num += num6;
-			dictionary ["enemydefeatscore"] = num6;
+			int enemyScore = this.m_numEnemyDefeated * 1000;
+			score += enemyScore;
+			scoreDetail ["enemydefeatscore"] = enemyScore;
 			int numArrowHave = this.GetNumArrowHave();
-			int num7 = numArrowHave * 400;
-			if (num7 > 4000) {
-				num7 = 4000;
+			int pieceScore = numArrowHave * 400;
+			if (pieceScore > 4000) {
+				pieceScore = 4000;
 			}
-			num += num7;
-			dictionary ["usedpiecescore"] = num7;
+			score += pieceScore;
+			scoreDetail ["usedpiecescore"] = pieceScore;
 		}
-		if (num < 0) {
-			num = 0;
+		if (score < 0) {
+			score = 0;
 		}
-		Telmeno.EventManager.Broadcast("SetResultScore", this, true, num.ToString(), new object[]{
-			dictionary
+		Telmeno.EventManager.Broadcast("SetResultScore", this, true, score.ToString(), new object[]{
+			scoreDetail
 		});
-		Telmeno.EventManager.Broadcast("SetClearTime", this, true, ((int)num2).ToString() + " sec.", null);
+		Telmeno.EventManager.Broadcast("SetClearTime", this, true, ((int)clearTime).ToString() + " sec.", null);
 		SaveSlot.instance.DelData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName);
 		if (PuzzleGameF.m_challengeMode) {
 			SaveSlot.instance.SaveData(SaveSlot.savetype.CHALLENGE_CLEAR, (object)1, this.m_currStageName);
 		}
-		int num8 = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.HIGH_SCORE, this.m_currStageName, 0));
-		Telmeno.EventManager.Broadcast("SetPrevHighScore", this, true, num8.ToString());
-		Telmeno.EventManager.Broadcast("SetLabelHighScore", base.gameObject, true, num8.ToString());
-		if (num > num8) {
-			SaveSlot.instance.SaveData(SaveSlot.savetype.HIGH_SCORE, (object)num, this.m_currStageName);
-			Telmeno.EventManager.Broadcast("SetResultHighScore", this, true, num.ToString());
+		int prevHighScore = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.HIGH_SCORE, this.m_currStageName, 0));
+		Telmeno.EventManager.Broadcast("SetPrevHighScore", this, true, prevHighScore.ToString());
+		Telmeno.EventManager.Broadcast("SetLabelHighScore", base.gameObject, true, prevHighScore.ToString());
+		if (score > prevHighScore) {
+			SaveSlot.instance.SaveData(SaveSlot.savetype.HIGH_SCORE, (object)score, this.m_currStageName);
+			Telmeno.EventManager.Broadcast("SetResultHighScore", this, true, score.ToString());
 		} else {
-			Telmeno.EventManager.Broadcast("SetResultHighScore", this, false, num8.ToString());
+			Telmeno.EventManager.Broadcast("SetResultHighScore", this, false, prevHighScore.ToString());
 		}
 		Telmeno.EventManager.Broadcast("SetStageName", base.gameObject, true, this.m_currStageName);
-		int num9 = LevelManager.instance.GetEXP(num);
+		int exp = LevelManager.instance.GetEXP(score);
 		// The experience for this result is saved under TOTAL_HIGH_SCORE, and the per-stage EXP
 		// keeps a running sum.
-		SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, num9, null);
-		int num10 = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.EXP, this.m_currStageName, 0));
-		SaveSlot.instance.SaveData(SaveSlot.savetype.EXP, (object)(num10 + num9), this.m_currStageName);
-		Telmeno.EventManager.Broadcast("SetResultExp", this, true, num9.ToString());
+		SaveSlot.instance.SaveData(SaveSlot.savetype.TOTAL_HIGH_SCORE, exp, null);
+		int stageExp = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.EXP, this.m_currStageName, 0));
+		SaveSlot.instance.SaveData(SaveSlot.savetype.EXP, (object)(stageExp + exp), this.m_currStageName);
+		Telmeno.EventManager.Broadcast("SetResultExp", this, true, exp.ToString());
 		this.m_rankHigh = 0;
 		if (!PuzzleGameF.m_challengeMode) {
 			this.m_rankHigh = System.Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.STARFOUND, this.m_currStageName, 0));
@@ -2010,9 +2010,9 @@ public class PuzzleGameF : MonoBehaviour
 				Telmeno.EventManager.Broadcast("ShowRetryButton", base.gameObject, true, string.Empty);
 			}
 			Telmeno.EventManager.Broadcast("SetResultScoreToServer", this, true, null, new object[]{
-				num, 
+				score, 
 				this.m_rankHigh, 
-				num10 + num9, 
+				stageExp + exp, 
 				0
 			});
 		} else {
@@ -2038,17 +2038,17 @@ public class PuzzleGameF : MonoBehaviour
 				}
 				// Challenge currency is the stars found times the rank multiplier, truncated. For
 				// example, 10 stars at silver (×2) pay 20, and 5 at copper (×1.5) pay 7.
-				int num11 = (int)this.m_starFound;
+				int coins = (int)this.m_starFound;
 				if (PuzzleGameF.m_currRank == 1) {
-					num11 = (int)((float)num11 * PuzzleGameF.m_trophyMultiplyCopper);
+					coins = (int)((float)coins * PuzzleGameF.m_trophyMultiplyCopper);
 				} else if (PuzzleGameF.m_currRank == 2) {
-					num11 = (int)((float)num11 * PuzzleGameF.m_trophyMultiplySilver);
+					coins = (int)((float)coins * PuzzleGameF.m_trophyMultiplySilver);
 				} else if (PuzzleGameF.m_currRank >= 3) {
-					num11 = (int)((float)num11 * PuzzleGameF.m_trophyMultiplyGold);
+					coins = (int)((float)coins * PuzzleGameF.m_trophyMultiplyGold);
 				}
-				MoneyMgr.Add(num11.ToString(), MoneyType.CHALLENGE, false);
+				MoneyMgr.Add(coins.ToString(), MoneyType.CHALLENGE, false);
 				Telmeno.EventManager.Broadcast("SetResultCoin", base.gameObject, false, this.m_starFound.ToString());
-				Telmeno.EventManager.Broadcast("SetResultCoin", base.gameObject, true, num11.ToString());
+				Telmeno.EventManager.Broadcast("SetResultCoin", base.gameObject, true, coins.ToString());
 				if (PuzzleGameF.m_currRank > 0) {
 					Telmeno.EventManager.Broadcast("SetWinTrophyRank" + PuzzleGameF.m_currRank, base.gameObject, true, string.Empty);
 					Telmeno.EventManager.Broadcast("SetResultRank", base.gameObject, true, PuzzleGameF.m_currRank.ToString());
@@ -2060,17 +2060,17 @@ public class PuzzleGameF : MonoBehaviour
 			}
 			// The server is sent the better of the current and best rank. The saved grade is
 			// raised only in EventFirstAwardConfirm.
-			int num12 = (PuzzleGameF.m_currRank <= this.m_rankHigh) ? this.m_rankHigh : PuzzleGameF.m_currRank;
+			int bestRank = (PuzzleGameF.m_currRank <= this.m_rankHigh) ? this.m_rankHigh : PuzzleGameF.m_currRank;
 			Telmeno.EventManager.Broadcast("SetResultScoreToServer", this, true, null, new object[]{
-				num, 
+				score, 
 				0, 
-				num10 + num9, 
-				num12
+				stageExp + exp, 
+				bestRank
 			});
 		}
 		if (GlobalValue.extraStageFlag) {
-			int num13 = 5;
-			Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, num13.ToString());
+			int retryEnergy = 5;
+			Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, retryEnergy.ToString());
 		} else if (this.m_rankHigh < 3 || PuzzleGameF.m_challengeMode) {
 			Telmeno.EventManager.Broadcast("DisableChallengeButton", base.gameObject, true, string.Empty);
 			if (LevelInfoManager.instance != null) {
@@ -2088,13 +2088,13 @@ public class PuzzleGameF : MonoBehaviour
 		} else {
 			Telmeno.EventManager.Broadcast("DisableRetryButton", base.gameObject, true, string.Empty);
 			if (LevelInfoManager.instance != null) {
-				int playEnergy2 = LevelInfoManager.instance.GetPlayEnergy(this.m_currStageName);
-				Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, playEnergy2.ToString());
-				int challengeEnergy2 = LevelInfoManager.instance.GetChallengeEnergy(this.m_currStageName);
-				Telmeno.EventManager.Broadcast("SetChallengeEnergy", base.gameObject, true, challengeEnergy2.ToString());
+				int playEnergy = LevelInfoManager.instance.GetPlayEnergy(this.m_currStageName);
+				Telmeno.EventManager.Broadcast("SetRetryEnergy", base.gameObject, true, playEnergy.ToString());
+				int challengeEnergy = LevelInfoManager.instance.GetChallengeEnergy(this.m_currStageName);
+				Telmeno.EventManager.Broadcast("SetChallengeEnergy", base.gameObject, true, challengeEnergy.ToString());
 			}
 		}
-		APAnalytics.LogLevelComplete(this.m_currStageName, num, (int)this.m_starFound, (int)num2);
+		APAnalytics.LogLevelComplete(this.m_currStageName, score, (int)this.m_starFound, (int)clearTime);
 		APAnalytics.LogLevelStartEnd(false, this.m_currStageName);
 	}
 
@@ -2129,10 +2129,10 @@ public class PuzzleGameF : MonoBehaviour
 			// Time spent placing is added to the saved clear time each time Place is left,
 			// including the pauses for cinematics, photo mode and tutorials.
 			if (!isOnDestroy) {
-				float num = System.Convert.ToSingle(SaveSlot.instance.GetData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName, 0));
-				num += this.m_thinkTime - this.m_savedThinkTime;
+				float clearTime = System.Convert.ToSingle(SaveSlot.instance.GetData(SaveSlot.savetype.CLEAR_TIME, this.m_currStageName, 0));
+				clearTime += this.m_thinkTime - this.m_savedThinkTime;
 				this.m_savedThinkTime = this.m_thinkTime;
-				SaveSlot.instance.SaveData(SaveSlot.savetype.CLEAR_TIME, (object)num, this.m_currStageName);
+				SaveSlot.instance.SaveData(SaveSlot.savetype.CLEAR_TIME, (object)clearTime, this.m_currStageName);
 			}
 			break;
 		case PuzzleGameF.GameState.Run:
@@ -2177,8 +2177,8 @@ public class PuzzleGameF : MonoBehaviour
 			this.SyncArrowUIAmount();
 			if (EXPInfoManager.instance != null) {
 				int totalScore = Convert.ToInt32(SaveSlot.instance.GetData(SaveSlot.savetype.TOTAL_HIGH_SCORE, null, 0));
-				int eXPLevel = EXPInfoManager.instance.GetEXPLevel(totalScore);
-				Telmeno.EventManager.Broadcast("SetLV", base.gameObject, true, eXPLevel.ToString());
+				int expLevel = EXPInfoManager.instance.GetEXPLevel(totalScore);
+				Telmeno.EventManager.Broadcast("SetLV", base.gameObject, true, expLevel.ToString());
 			}
 			Telmeno.EventManager.Broadcast("HideGamePlay", base.gameObject, true, string.Empty);
 			Telmeno.EventManager.Broadcast("HideCameraButton", base.gameObject, false, string.Empty);
@@ -2209,8 +2209,8 @@ public class PuzzleGameF : MonoBehaviour
 			Telmeno.EventManager.Broadcast("ChangeResetButton", base.gameObject, false, string.Empty);
 			this.m_bAbleSpeedUp = true;
 			// Only objects registered through RegisterMotionObject receive PuzzleStart.
-			foreach (GameObject current in this.m_motionObjectList) {
-				Telmeno.EventManager.SendObjectEvent(current, "PuzzleStart", base.gameObject, true, string.Empty);
+			foreach (GameObject motionObj in this.m_motionObjectList) {
+				Telmeno.EventManager.SendObjectEvent(motionObj, "PuzzleStart", base.gameObject, true, string.Empty);
 			}
 			PuzzleGameF.m_hideOptionPanel = false;
 			break;
@@ -2218,8 +2218,8 @@ public class PuzzleGameF : MonoBehaviour
 			Telmeno.EventManager.Broadcast("LoadWinCameraPanel", base.gameObject, true, string.Empty);
 			// The fireworks start m_winFireworkTaketime (1.5 s) before the end of the victory
 			// delay, and never before 0. For example, a 5 s delay shows them at 3.5 s.
-			float num = Mathf.Max(0f, this.m_victoryTaketime - this.m_winFireworkTaketime);
-			Telmeno.EventManager.Broadcast("ShowWinFirework", base.gameObject, true, string.Empty, null, new Vector2(num, num));
+			float fireworkDelay = Mathf.Max(0f, this.m_victoryTaketime - this.m_winFireworkTaketime);
+			Telmeno.EventManager.Broadcast("ShowWinFirework", base.gameObject, true, string.Empty, null, new Vector2(fireworkDelay, fireworkDelay));
 			PuzzleGameF.m_hideOptionPanel = true;
 			if (PuzzleGameF.m_challengeMode) {
 				Telmeno.EventManager.Broadcast("HideScoreBoard", base.gameObject, false, string.Empty);
@@ -2313,21 +2313,21 @@ public class PuzzleGameF : MonoBehaviour
 		// Facing is taken from the yaw, truncated to whole degrees and binned into 90° quarters
 		// centred on the axes: [315, 45) is NORTH, [45, 135) EAST, [135, 225) SOUTH, and [225,
 		// 315) WEST.
-		int num = (int)obj.transform.eulerAngles.y;
+		int yaw = (int)obj.transform.eulerAngles.y;
 		// The normalization maps a negative yaw into 0 to 360. For example, -90 becomes 270.
 		// Unity's eulerAngles normally return 0 to 360 already, so this path is rarely taken.
-		if (num < 0) {
-			num = 360 - -num % 360;
-		} else if (num > 360) {
-			num %= 360;
+		if (yaw < 0) {
+			yaw = 360 - -yaw % 360;
+		} else if (yaw > 360) {
+			yaw %= 360;
 		}
-		if (num < 45 || num >= 315) {
+		if (yaw < 45 || yaw >= 315) {
 			return GridSystemTypes.DIRECTION.NORTH;
 		}
-		if (num < 135) {
+		if (yaw < 135) {
 			return GridSystemTypes.DIRECTION.EAST;
 		}
-		if (num < 225) {
+		if (yaw < 225) {
 			return GridSystemTypes.DIRECTION.SOUTH;
 		}
 		return GridSystemTypes.DIRECTION.WEST;
@@ -2588,10 +2588,10 @@ public class PuzzleGameF : MonoBehaviour
 	/// </summary>
 	public void SetArrowAmount(ArrayList AA)
 	{
-		int num = 0;
-		foreach (object current in AA) {
-			this.m_arrowAmount [num] = int.Parse(current.ToString());
-			num++;
+		int index = 0;
+		foreach (object amount in AA) {
+			this.m_arrowAmount [index] = int.Parse(amount.ToString());
+			index++;
 		}
 	}
 
