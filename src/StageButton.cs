@@ -107,9 +107,6 @@ public class StageButton : MonoBehaviour {
 					object[]	argv = new object[1];
 					
 					string idStr = Convert.ToString(tFList[tCount]);
-					if (idStr == FB.UserId) {
-						finishCount++;
-					}
 					if (idStr != FB.UserId) {
 						argv[0] = FBMgr.instance.GetFriendPicture(idStr);
 						
@@ -119,6 +116,8 @@ public class StageButton : MonoBehaviour {
 							Debug.Log("SetFriendAtLevel" + tCount);
 							EventManager.SendObjectEvent(m_friendAtLevelParent, "SetFriendAtLevel" + tCount, gameObject, true, "", argv);
 						}
+					} else {
+						finishCount++;
 					}
 				}
 				// Stops once every listed friend, three friends, or an empty list has been
