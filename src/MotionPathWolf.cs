@@ -575,7 +575,7 @@ public class MotionPathWolf : MotionObject {
 					{
 						if (m_stateTimer > m_shockTaketime)
 						{
-							SetState(MyState.Run);
+							SetState(m_pathTop == m_pathBottom && m_pathLeft == m_pathRight ? MyState.Idle : MyState.Run);
 						}
 					}
 				}

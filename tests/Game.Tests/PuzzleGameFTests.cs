@@ -190,6 +190,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AWolfWithAOneCellPathStandsStillAfterABatsShockWave()
+		{
+			GameObject pathEnd = new GameObject("WolfPathVertex");
+			pathEnd.transform.position = new Vector3(45f, 0f, 30f);
+			MotionPathWolf wolf = Make<MotionPathWolf>("Wolf", w => {
+				w.transform.position = pathEnd.transform.position;
+				w.m_pathVertex = pathEnd;
+				w.m_animClip = UIKit.Clips(new MotionPathWolf.MyAnimClip());
+				w.m_effectList = new MotionPathWolf.EffectList();
+			});
+			PuzzleScene.BuildExtraStage("Extra01-01");
+
+			EventManager.Broadcast("BatShockWave");
+			EngineLoop.RunUntil(() => false, 60);
+			Assert.Equal(new Vector3(45f, 0f, 30f), wolf.transform.position);
+		}
+
+		[Fact]
 		public void WithAFriendTheGoalCountsOnceSheFollowsThePlayer()
 		{
 			PuzzleGameF game = PuzzleScene.BuildExtraStage("Extra01-01");
