@@ -4,8 +4,8 @@ using System.Collections;
 /// <summary>
 /// Projects this object's shadow onto its own renderer. An orthographic camera, placed along the
 /// caster angle, renders the caster layers into a render texture. That texture and a projection
-/// matrix are then handed to the renderer's materials. The texture, shader, material and camera
-/// table are static, so every instance shares them.
+/// matrix are then handed to the renderer's materials. Each instance has its own texture; the
+/// shader, material and camera table are static, so every instance shares them.
 /// </summary>
 public class FakeShadow : MonoBehaviour {
 
@@ -16,7 +16,7 @@ public class FakeShadow : MonoBehaviour {
 	public bool disableLiveUpdate = true;
 	public float timeToDisable = 0.2f;
 
-	protected static RenderTexture m_ShadowTexture;//This is the render texture which holds onto the shadow.
+	protected RenderTexture m_ShadowTexture;//This is the render texture which holds onto the shadow.
 	protected static Shader FakeShadowShader;//Shared shader for fake shadow
 	protected static Material fakeShadowMaterial;//Shared material for fake shadow
 
@@ -170,8 +170,6 @@ public class FakeShadow : MonoBehaviour {
 		// becomes every layer except 4.
 		shadowCamera .cullingMask =~(1<<(4))&m_CastShadowLayers .value ;
 
-		// The texture is static, so each instance's render overwrites what earlier instances drew
-		// into it.
 		shadowCamera .targetTexture =m_ShadowTexture ;
 
 		shadowCamera .renderingPath =RenderingPath .VertexLit ;// Make sure the rendering path is set to VertexLit.
@@ -297,6 +295,7 @@ public class FakeShadow : MonoBehaviour {
 	}
 	private void OnDestroy ()
 	{	
+		DestroyShadowTexture ();
 	}
 
 	/// <summary>
