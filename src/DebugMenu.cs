@@ -1129,7 +1129,7 @@ public class DebugMenu : MonoBehaviour
 	public static void SendMailToDevelopers(string sTitle, string dataString)
 	{
 		System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage();
-		message.From = new System.Net.Mail.MailAddress("Thelostkids"); 
+		message.From = new System.Net.Mail.MailAddress("dev1@studio.example", "Thelostkids"); 
 		
 		// Add team members
 		message.To.Add("dev1@studio.example");
