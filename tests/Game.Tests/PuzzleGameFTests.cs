@@ -203,7 +203,7 @@ namespace Game.Tests
 			PuzzleScene.BuildExtraStage("Extra01-01");
 
 			EventManager.Broadcast("BatShockWave");
-			EngineLoop.RunUntil(() => false, 60);
+			EngineLoop.Run(60);
 			Assert.Equal(new Vector3(45f, 0f, 30f), wolf.transform.position);
 		}
 
